@@ -1,0 +1,8 @@
+public enum AnimationType
+{
+	PULSE,
+	FADE,
+	PICTURES,
+	BRIGHT,
+	BLINK
+}

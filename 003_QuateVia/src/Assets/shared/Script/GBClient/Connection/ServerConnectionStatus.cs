@@ -1,0 +1,7 @@
+namespace Assets.shared.Script.GBClient.Connection
+{
+    public enum ServerConnectionStatus
+    {
+        ONLINE, OFFLINE, UNKNOWN
+    }
+}

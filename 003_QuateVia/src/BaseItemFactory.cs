@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using QuateVia;
+using QuateVia.adaptation;
+using UnityEngine;
+
+public abstract class BaseItemFactory : MonoBehaviour
+{
+    public abstract List<BaseTrialObject> activeTrialObjects { get; protected set; }
+
+    public abstract void ResetTrialItems();
+
+    public abstract IList<BaseTrialObject> GenerateTrial(Trial activeTrial, GameEventListener<QuateVia.game.BaseEvent> eventListener, GameEventListener<QuateVia.game.BaseEvent> removeItemListener);
+
+    public abstract BaseTrialObject CreateItem(TrialItem item);
+
+    public abstract void SetTrialItemsClickable(bool value);
+
+    public abstract void ResetItemObject(BaseTrialObject trialObject);
+
+    public abstract void SetTrialItemParent(Transform item, bool activeParent, bool worldPositionStays = true);
+
+    public abstract BaseTrialObject ItemPrefab { get; }
+}

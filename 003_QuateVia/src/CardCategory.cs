@@ -1,0 +1,11 @@
+using System;
+
+[Flags]
+public enum CardCategory
+{
+	MAP = 1,
+	INGAME = 2,
+	USE_ON_ACQUIRE = 4,
+	INVENTORY = 8,
+	WEARABLE = 0x10
+}

@@ -1,0 +1,6 @@
+public enum CardPermanentType
+{
+	NOT_PERMANENT,
+	PERMANENT,
+	PERMANENT_HIDDEN
+}

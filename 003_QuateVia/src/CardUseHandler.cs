@@ -1,0 +1,23 @@
+using UnityEngine;
+
+
+public class CardUseHandler : MonoBehaviour
+{
+    public InventoryHandler inventory;
+
+    void Awake()
+    {
+        inventory.CardChangedListeners += HandleCardChanged;
+    }
+
+    void HandleCardChanged(Card card)
+    {
+        bool showSelect = false;
+
+        if(card != null && card.CanUse())
+            showSelect = card.Category == CardCategory.INVENTORY;           
+
+       
+        inventory.selectedCard.EnableSelecting = showSelect;
+    }
+}

@@ -1,0 +1,7 @@
+public enum CenteringType
+{
+	NONE,
+	VERTICAL,
+	HORIZONTAL,
+	BOTH
+}

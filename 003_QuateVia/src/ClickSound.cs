@@ -1,0 +1,10 @@
+using QuateVia.sound;
+using UnityEngine;
+
+public class ClickSound : MonoBehaviour
+{
+    public void PlayClickSound()
+    {
+        SoundEngine.Instance.PlayClickEffect();
+    }
+}

@@ -1,0 +1,12 @@
+using GraphoGame.graphics;
+using QuateVia.player;
+
+public class ClothesColorUnlock : BaseColorUnlockBehaviour
+{
+    public override bool Use()
+    {
+        base.Use();
+        PlayerHandler.CurrentPlayer.avatarColors.UnlockClothesColor(Card.prefabID);
+        return true;
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[CreateAssetMenu]
+public class ContentLanguageAsset : ScriptableObject
+{
+    public ContentLanguage[] languages;
+}

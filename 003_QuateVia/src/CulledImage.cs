@@ -1,0 +1,6 @@
+using System;
+using UnityEngine.UI;
+
+[Obsolete]
+public class CulledImage : Image {
+}

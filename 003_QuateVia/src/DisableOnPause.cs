@@ -1,0 +1,27 @@
+using UnityEngine;
+using QuateVia;
+using QuateVia.Ekapeli;
+
+public class DisableOnPause : MonoBehaviour 
+{
+    void Start()
+    {
+        EkapeliInstance.PauseEvent += PauseListener;
+    }
+
+    void OnDestroy()
+    {
+        if (!QuateVia.Game.Exited)
+        {
+            EkapeliInstance.PauseEvent -= PauseListener;
+        }
+    }
+
+    void PauseListener(bool value, PauseCause cause)
+    {
+        if (value)
+        {
+            gameObject.SetActive(false);
+        }
+    } 
+}

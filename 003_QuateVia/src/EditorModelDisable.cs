@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class EditorModelDisable : MonoBehaviour {
+
+	void Awake () {
+        Destroy(gameObject);
+    }
+    
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public abstract class FollowWithOffset : MonoBehaviour {
+
+	public Transform followTarget;
+	public Vector3 offset;
+}

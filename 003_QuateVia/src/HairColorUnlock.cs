@@ -1,0 +1,13 @@
+using GraphoGame.graphics;
+using QuateVia.player;
+
+public class HairColorUnlock : BaseColorUnlockBehaviour
+{
+
+    public override bool Use()
+    {
+        base.Use();
+        PlayerHandler.CurrentPlayer.avatarColors.UnlockHairColor(Card.prefabID);
+        return true;
+    }
+}

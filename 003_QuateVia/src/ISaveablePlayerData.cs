@@ -1,0 +1,9 @@
+using QuateVia.player;
+
+internal interface ISaveablePlayerData
+{
+
+	void SaveToDisk(byte[] data);
+	Player GetPlayer();
+	byte[] Serialize();
+}

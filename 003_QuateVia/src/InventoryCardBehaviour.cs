@@ -1,0 +1,6 @@
+public abstract class InventoryCardBehaviour : BaseCardBehaviour {
+
+    public override CardCategory GetCategory() {
+        return CardCategory.INVENTORY;
+    }
+}

@@ -1,0 +1,38 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class InventoryInfoPanelSwitcher : MonoBehaviour
+{
+
+    public GameObject cardRelated;
+    public GameObject avatarRelated;
+    public GameObject colorChooser;
+
+
+    internal void ShowHideObjects(bool showCardRelated, bool showAvatarRelated)
+    {
+        cardRelated.SetActive(showCardRelated);
+        avatarRelated.SetActive(showAvatarRelated);
+    }
+
+    public void SwitchTab(BaseInventory.InventoryTab tab)
+    {
+        bool showCardRelated = true, showAvatarRelated = false;
+
+        switch (tab)
+        {
+            case BaseInventory.InventoryTab.Cards:
+            default:
+                showCardRelated = true;
+                showAvatarRelated = false;
+                colorChooser.SetActive(false);
+
+                break;
+            case BaseInventory.InventoryTab.Wearables:
+                showCardRelated = false;
+                showAvatarRelated = true;
+                break;
+        }
+        ShowHideObjects(showCardRelated, showAvatarRelated);
+    }
+}

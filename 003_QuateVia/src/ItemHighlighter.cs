@@ -1,0 +1,8 @@
+using QuateVia;
+
+using UnityEngine;
+
+public abstract class ItemHighlighter : MonoBehaviour
+{
+   
+}

@@ -1,0 +1,7 @@
+using QuateVia.adaptation;
+using UnityEngine;
+
+public class ItemHolder : MonoBehaviour
+{
+    public TrialItem item;
+}

@@ -1,0 +1,9 @@
+using QuateVia;
+
+public class KnownLettersMenuButton : UnityEngine.MonoBehaviour
+{
+    public void OpenLettersScreen()
+    {
+        Game.Instance.ActivateModule(Scene.KnownLetters);
+    }
+}

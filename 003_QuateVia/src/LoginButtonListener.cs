@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class LoginButtonListener : MonoBehaviour {
+    private void OnClick() {
+        QuateVia.Game.Instance.ActivateModule(Scene.LoginScreen);
+    }
+}

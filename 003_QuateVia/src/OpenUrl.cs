@@ -1,0 +1,9 @@
+using UnityEngine;
+
+internal class OpenUrl : MonoBehaviour
+{
+  public void OpenURL(string url)
+  {
+    Application.OpenURL(url);
+  }
+}

@@ -1,0 +1,5 @@
+public enum PreferredTrajectory
+{
+	HIGH,
+	LOW
+}

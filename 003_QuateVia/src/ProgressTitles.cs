@@ -1,0 +1,1 @@
+public delegate void ProgressTitleChanged(string newTitle);

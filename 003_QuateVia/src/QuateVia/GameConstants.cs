@@ -1,0 +1,7 @@
+namespace QuateVia
+{
+    public class GameConstants
+    {
+		public const GameID GAME_ID = GameID.Dislexia;
+    }
+}

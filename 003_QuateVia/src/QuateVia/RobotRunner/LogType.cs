@@ -1,0 +1,11 @@
+namespace QuateVia.RobotRunner
+{
+	public enum LogType
+	{
+		Error,
+		Assert,
+		Warning,
+		Log,
+		Exception
+	}
+}

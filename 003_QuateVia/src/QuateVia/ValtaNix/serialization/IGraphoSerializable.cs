@@ -1,0 +1,9 @@
+namespace QuateVia.ValtaNix.serialization
+{
+	public interface IGraphoSerializable
+	{
+		GraphoSerializableID GetSerializableID();
+		byte[] Serialize();
+		void Deserialize(byte[] bytes);
+	}
+}

@@ -1,0 +1,11 @@
+namespace QuateVia.adaptation
+{
+	public enum ContentType
+	{
+		Undefined,
+		Letters,
+		Syllables,
+		Words,
+		Sentences
+	}
+}

@@ -1,0 +1,13 @@
+namespace QuateVia.adaptation
+{
+	public enum ItemType
+	{
+		SELECTION,
+		DISTRACTOR,
+		MODEL,
+		PREVIEW,
+		TEXT,
+		POSTVIEW,
+		INSTRUCTION
+	}
+}

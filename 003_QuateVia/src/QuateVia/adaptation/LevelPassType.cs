@@ -1,0 +1,14 @@
+namespace QuateVia.adaptation
+{
+	public enum LevelPassType
+	{
+		AdaptationDetermines,
+		Always,
+		CorrectAnswersCount,
+		CorrectAnswersCountAtEnd,
+		CorrectPercentage,
+		MaxMistakes,
+		AfterTries,
+		NeverPass
+	}
+}

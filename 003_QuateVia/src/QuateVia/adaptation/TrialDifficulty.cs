@@ -1,0 +1,9 @@
+namespace QuateVia.adaptation
+{
+	public enum TrialDifficulty
+	{
+		DEFAULT,
+		EASY,
+		HARD
+	}
+}

@@ -1,0 +1,9 @@
+namespace QuateVia.adaptation.dimension
+{
+	public enum RequirementType
+	{
+		knowsNothing,
+		knowsAlphabet,
+		knowsAlphabetAndSyllableStructure
+	}
+}

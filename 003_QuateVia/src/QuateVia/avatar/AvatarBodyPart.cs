@@ -1,0 +1,11 @@
+using System;
+
+namespace QuateVia.avatar
+{
+	[Serializable]
+	public enum AvatarBodyPart : byte
+	{
+		Avatar,
+		Head
+	}
+}

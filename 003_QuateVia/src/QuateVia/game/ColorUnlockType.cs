@@ -1,0 +1,8 @@
+namespace QuateVia.game
+{
+    public enum ColorUnlockType
+    {
+        Clothes,
+        Hair
+    }
+}

@@ -1,0 +1,10 @@
+namespace QuateVia.game
+{
+    public enum InstructorType
+    {
+        SoundOnly,
+        Default,
+        Pelican,
+        Starling
+    }
+}

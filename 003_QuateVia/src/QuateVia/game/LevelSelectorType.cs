@@ -1,0 +1,11 @@
+namespace QuateVia.game
+{
+    public enum LevelSelectorType
+    {
+        LIST,
+        MAP,
+        STARS,
+        CHOICE,
+        DESK
+    }
+}

@@ -1,0 +1,10 @@
+namespace QuateVia.game.Logging
+{
+    public enum AnalysisMethod
+    {
+        Default,
+        LetterSoundTest,
+        WordRecognition,
+        PhonologyTest
+    }
+}

@@ -1,0 +1,31 @@
+namespace QuateVia.game.Logging
+{
+    public enum GameLogEventType
+    {
+        None,
+        SceneStart,
+        SceneEnd,
+        PauseStart,
+        PauseEnd,
+        Quit,
+        AutoAbort,
+        LevelStart,
+        LevelEnd,
+        LevelTimeOut,
+        Trial,
+        TrialStart,
+        TrialEnd,
+        TrialFinished,
+        TrialSoundStart,
+        TrialSoundEnd,
+        TrialSelection,
+        TrialTimeOut,
+        TrialItemsSelectable,
+        TrialItemsUnselectable,
+        TrialAnimationStart,
+        TrialAnimationEnd,
+        AdaptationParams,
+        LevelInstructionStart,
+        LevelInstructionEnd
+    }
+}

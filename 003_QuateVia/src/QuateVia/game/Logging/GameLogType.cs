@@ -1,0 +1,8 @@
+namespace QuateVia.game.Logging
+{
+    public enum GameLogType
+    {
+        Session,
+        Level
+    }
+}

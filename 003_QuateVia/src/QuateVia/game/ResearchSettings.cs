@@ -1,0 +1,8 @@
+namespace QuateVia.game
+{
+    public struct ResearchSettings
+    {
+        public float limitExtraActivitySeconds;
+        public bool hideItemDescription;
+    }
+}

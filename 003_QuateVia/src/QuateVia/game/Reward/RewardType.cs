@@ -1,0 +1,12 @@
+namespace QuateVia.game.Reward
+{
+    public enum RewardType
+    {
+        GameDefault,
+        None,
+        Story,
+        Coins,
+        StickerBook,
+        ConstantCoins
+    }
+}

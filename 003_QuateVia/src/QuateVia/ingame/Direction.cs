@@ -1,0 +1,10 @@
+namespace QuateVia.ingame
+{
+    public enum Direction
+    {
+        UP,
+        DOWN,
+        LEFT,
+        RIGHT
+    }
+}

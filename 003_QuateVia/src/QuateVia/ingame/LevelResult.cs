@@ -1,0 +1,10 @@
+namespace QuateVia.ingame
+{
+    public enum LevelResult
+    {
+        Passed,
+        Failed,
+        Quit,
+        Cheated
+    }
+}

@@ -1,0 +1,8 @@
+namespace QuateVia.ingame
+{
+    public enum TrialCorrectFeedback
+    {
+        NoFeedback,
+        ShowCorrect
+    }
+}

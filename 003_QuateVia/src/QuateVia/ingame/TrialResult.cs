@@ -1,0 +1,11 @@
+namespace QuateVia.ingame
+{
+    public enum TrialResult
+    {
+        Undetermined,
+        CorrectOnFirst,
+        Wrong,
+        Skipped,
+        Canceled
+    }
+}

@@ -1,0 +1,10 @@
+namespace QuateVia.ingame
+{
+    public enum TrialWrongFeedback
+    {
+        EndNoFeedback,
+        EndShowCorrect,
+        ForceCorrect,
+        DisableAnswer
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+namespace QuateVia.ingame.flashlight
+{
+    public class LookAtTarget : MonoBehaviour
+    {
+        public Transform target;
+
+        void Update()
+        {
+            transform.LookAt(target);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace QuateVia.ingame.flashlight
+{
+    public enum TrialType
+    {
+        Dialog,
+        ImageSelection
+    }
+}

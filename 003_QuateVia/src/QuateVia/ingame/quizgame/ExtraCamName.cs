@@ -1,0 +1,10 @@
+namespace QuateVia.ingame.quizgame
+{
+    public enum ExtraCamName
+    {
+        none,
+        player,
+        host,
+        audience
+    }
+}

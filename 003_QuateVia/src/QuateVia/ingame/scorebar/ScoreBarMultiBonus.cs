@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace QuateVia.ingame.scorebar
+{
+	public class ScoreBarMultiBonus : ScoreBarCoins
+	{
+	}
+}

@@ -1,0 +1,4 @@
+namespace QuateVia.ingame.stargame
+{
+    public delegate void AnimationFinishedHandler();
+}

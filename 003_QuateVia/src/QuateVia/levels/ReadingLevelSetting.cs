@@ -1,0 +1,15 @@
+namespace Quatevia.levels
+{
+
+	public enum ReadingLevelSetting
+	{
+		Automatic,
+		Letters,
+		Words,
+		Fluency,
+        AuditoryDuration,
+		Undefined
+
+	}
+
+}

@@ -1,0 +1,9 @@
+namespace QuateVia.player
+{
+    public enum DataChangeImportance
+    {
+        Critical,
+        Normal,
+        DoesNotTriggerSaveToServer,
+    }
+}

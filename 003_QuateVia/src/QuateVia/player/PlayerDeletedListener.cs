@@ -1,0 +1,4 @@
+namespace QuateVia.player
+{
+    public delegate void PlayerDeletedListener(Player player);
+}

@@ -1,0 +1,9 @@
+namespace QuateVia.player.alerts
+{
+    public enum PlayerAlertLevel
+    {
+        Normal,
+        MediumAlert,
+        HighAlert,
+    }
+}

@@ -1,0 +1,8 @@
+namespace QuateVia.player.alerts
+{
+    public enum PlayerAlertType
+    {
+        SimpleAlert,
+        DetailedAlert,
+    }
+}

@@ -1,0 +1,10 @@
+namespace QuateVia.playerselector
+{
+    public enum LoadingStatus
+    {
+        None,
+        Loading,
+        Loaded,
+        FailedFromServer
+    }
+}

@@ -1,0 +1,10 @@
+namespace QuateVia.rendering
+{
+    public enum CollisionType
+    {
+        BOUNDINGBOX,
+        CIRCLE,
+        HEXAGON,
+        MESH
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ScriptableCurve : ScriptableObject
+{
+	public AnimationCurve curve;
+}

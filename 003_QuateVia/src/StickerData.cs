@@ -1,0 +1,10 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public struct StickerData
+{
+	public Sprite sprite;
+
+	public int id;
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public enum SwipeDirection
+{
+	DIAGONAL,
+	UP,
+	DOWN,
+	LEFT,
+	RIGHT
+};

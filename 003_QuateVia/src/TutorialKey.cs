@@ -1,0 +1,17 @@
+public enum TutorialKey : byte
+{
+	NONE,
+	FirstColorUnlock,
+	FirstUsableAcquired,
+	FirstWearableAcquired = 4,
+	PlayerInventory,
+	PlayerAvatarMenu,
+	Shop,
+	StickerBook,
+	ColorsButton,
+	TreasureChest,
+	StickerShop,
+	StickerBookNewPage,
+	LevelButton,
+	StreamButton
+}

@@ -1,0 +1,6 @@
+public abstract class UseOnAcquireCardBehaviour : BaseCardBehaviour {
+
+    public override CardCategory GetCategory() {
+        return CardCategory.USE_ON_ACQUIRE;
+    }
+}

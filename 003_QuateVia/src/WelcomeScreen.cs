@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class WelcomeScreen : GameModule {
+    public override bool ExitModule() {
+        return true;
+    }
+}

@@ -1,0 +1,1 @@
+public delegate void WormStateChangeHandler(Worm w, Worm.WormState oldState, Worm.WormState newState);

@@ -8,7 +8,6 @@ using System.Collections;
 using System.Collections.Generic;
 using QuateVia.game.Logging;
 
-using RandExt;
 
 public class AuditoryDetectionAdaptation : AdaptationBase
 {

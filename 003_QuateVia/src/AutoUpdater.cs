@@ -1,5 +1,5 @@
 using QuateVia;
-using GraphoGame.files;
+using QuateVia.files;
 using QuateVia.updater;
 using UnityEngine;
 

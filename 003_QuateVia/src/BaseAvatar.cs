@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using QuateVia.avatar;
+using QuateVia.avatar.items;
+using QuateVia.player;
 
 [SelectionBase]
 public abstract class BaseAvatar : MonoBehaviour
@@ -572,7 +575,7 @@ public abstract class BaseAvatar : MonoBehaviour
 		//hat, but no hair, reset shader
 		if (!hair) {
 			if (hairClipper != null && hairClipper.clipped)
-				hairClipper.Reset ();
+				hairClipper.ResetHair ();
 			return;
 		}
 
@@ -584,7 +587,7 @@ public abstract class BaseAvatar : MonoBehaviour
         Transform clipMesh = hatItem.transform.FindTransformInChildren("ClipMesh");
 		if (clipMesh == null) {
 			if (hairClipper != null && hairClipper.clipped)
-				hairClipper.Reset ();
+				hairClipper.ResetHair ();
 			return;
         }
 
@@ -593,7 +596,7 @@ public abstract class BaseAvatar : MonoBehaviour
             return;
 
         if (hairClipper == null)
-            hairClipper = new HairClipper();
+            hairClipper = gameObject.AddComponent<HairClipper>();
 
 		Transform hairModelTrans = hairItem.transform.GetChild(0); //skip renderer always at child 0;
 		hairClipper.ClipMesh (clipMesh, hairModelTrans);

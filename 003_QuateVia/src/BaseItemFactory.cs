@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using QuateVia;
 using QuateVia.adaptation;
+using QuateVia.game;
 using UnityEngine;
 
 public abstract class BaseItemFactory : MonoBehaviour
@@ -9,7 +10,7 @@ public abstract class BaseItemFactory : MonoBehaviour
 
     public abstract void ResetTrialItems();
 
-    public abstract IList<BaseTrialObject> GenerateTrial(Trial activeTrial, GameEventListener<QuateVia.game.BaseEvent> eventListener, GameEventListener<QuateVia.game.BaseEvent> removeItemListener);
+    public abstract IList<BaseTrialObject> GenerateTrial(Trial activeTrial, GameEventListener<QuateVia.game.BaseEvent> eventListener, GameEventListener<QuateVia.game.BaseEvent> removeItemListener = null);
 
     public abstract BaseTrialObject CreateItem(TrialItem item);
 

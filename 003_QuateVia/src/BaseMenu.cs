@@ -1,8 +1,6 @@
 using UnityEngine;
-using GraphoGame.files;
-using GraphoGame.latin;
-using GraphoGame.menus;
-using GraphoGame.utils;
+using QuateVia.files;
+using QuateVia.utils;
 using QuateVia.sound;
 using QuateVia.levelselector;
 

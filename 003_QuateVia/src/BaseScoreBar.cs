@@ -6,6 +6,8 @@ using QuateVia.game;
 using QuateVia.ingame.scorebar;
 using UnityEngine;
 using QuateVia.adaptation;
+using QuateVia;
+using QuateVia.ingame;
 
 /// <summary>
 /// Score.
@@ -154,7 +156,10 @@ public abstract class BaseScoreBar : MonoBehaviour, ScoreBarSystem
 
     public abstract void WrongClick(TrialResult trialResultBefore, TrialResult trialResultAfter);
 
-    public abstract void UndeterminedTrial();
+    public virtual void UndeterminedTrial()
+    {
+        // noop - the bar's value changes only on correct and wrong answers
+    }
 
     public abstract void LevelFinished();
 

@@ -2,10 +2,8 @@ using System;
 using System.Collections;
 using QuateVia;
 using QuateVia.adaptation;
-using GraphoGame.data;
-using GraphoGame.grapho;
 using QuateVia.sound;
-using GraphoGame.utils;
+using QuateVia.utils;
 
 using UnityEngine;
 using UnityEngine.Serialization;
@@ -67,7 +65,9 @@ public abstract class BaseTrialObject : MonoBehaviour
     {
         ACTIVE,
         DISABLED,
-        DEACTIVATED
+        DEACTIVATED,
+        Active = ACTIVE,
+        Disabled = DISABLED
     }
 
     protected abstract void Activate();

@@ -1,6 +1,5 @@
 using UnityEngine;
 using QuateVia.player;
-using QuateVia.experiment;
 using System;
 using System.Collections.Generic;
 

@@ -19,5 +19,6 @@ public enum CardFeature
 	IngameAffectsAdaptation = 0x2000,
 	IngameAffectsTrials = 0x4000,
 	NotForSale = 0x8000,
-	Colorable = 0x10000
+	Colorable = 0x10000,
+	ALL = 0x1FFFF
 }

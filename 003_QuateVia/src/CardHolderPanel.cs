@@ -59,7 +59,7 @@ public class CardHolderPanel : MonoBehaviour {
 		GetComponent<VerticalLayoutGroup>().enabled = orientation == PanelOrientation.VERTICAL;
 		// switch dpi constraint direction according to layouting
 		GetComponent<ComponentDPIScaler>().constraintDirection = orientation == PanelOrientation.HORIZONTAL ?
-			ComponentDPIScaler.ConstraintDirection.VERTICAL : ComponentDPIScaler.ConstraintDirection.HORIZONTAL;
+			ComponentDPIScaler.ConstraintDirection.Height : ComponentDPIScaler.ConstraintDirection.Width;
 	}
 
 	void Start () {
@@ -105,7 +105,7 @@ public class CardHolderPanel : MonoBehaviour {
 		// Only show the panel in levels with the default level intention.
 		gameModule = FindObjectOfType<QuateVia.ingame.BaseTrialGame>();
 		if (cardCount <= 0 || gameModule && gameModule.currentLevel.analysisSettings.levelIntention !=
-			default(QuateVia.Protobuf.Play.ProtoLevelIntention)) {
+			default(QuateVia.levels.LevelIntention)) {
 			gameObject.SetActive(false);
 		}
 
@@ -117,7 +117,7 @@ public class CardHolderPanel : MonoBehaviour {
 		}
 	}
 
-	private void Destroy(){
+	private void OnDestroy(){
 		StopCoroutine(iconAnim);
 		if(GoKitLite.instance){
 			GoKitLite.instance.stopTween(iconTween, false);

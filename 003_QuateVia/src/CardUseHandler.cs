@@ -1,4 +1,5 @@
 using UnityEngine;
+using QuateVia.avatar.items;
 
 
 public class CardUseHandler : MonoBehaviour

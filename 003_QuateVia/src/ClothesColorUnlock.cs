@@ -1,4 +1,3 @@
-using GraphoGame.graphics;
 using QuateVia.player;
 
 public class ClothesColorUnlock : BaseColorUnlockBehaviour

@@ -1,6 +1,6 @@
 using UnityEngine;
 using QuateVia;
-using QuateVia.Ekapeli;
+using static QuateVia.Ekapeli;
 
 public class DisableOnPause : MonoBehaviour 
 {

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using QuateVia;
-using GraphoGame.files;
+using QuateVia.files;
 using UnityEngine;
 
 public class DiskSpaceChecker  {

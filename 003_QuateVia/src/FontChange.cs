@@ -1,4 +1,3 @@
-using GraphoGame.graphics;
 using TMPro;
 using UnityEngine;
 

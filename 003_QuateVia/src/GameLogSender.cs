@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.IO;
 using Assets.unityscripts.Script.GBClient.Connection;
-using GraphoGame.files;
+using QuateVia.files;
 using QuateVia.game;
 using Debug = UnityEngine.Debug;
 using Assets.shared.Script.GBClient.Connection;

@@ -1,4 +1,3 @@
-using Core.Utils.Context;
 using QuateVia.avatar;
 using QuateVia.game;
 using QuateVia.sound;

@@ -8,7 +8,7 @@ public class HairClipperTest : MonoBehaviour
 
     void Start()
     {
-        HairClipper clipper = new HairClipper();
+        HairClipper clipper = gameObject.AddComponent<HairClipper>();
         clipper.ClipMesh(clipMesh, targetMesh);
     }
 

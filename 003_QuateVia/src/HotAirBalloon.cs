@@ -5,7 +5,6 @@ using QuateVia.game;
 using QuateVia.sound;
 using QuateVia;
 using QuateVia.adaptation;
-using GraphoGame.scene.game;
 
 public class HotAirBalloon : MonoBehaviour
 {
@@ -339,7 +338,7 @@ public class HotAirBalloon : MonoBehaviour
             
             if(impactSounds != null && impactSounds.Length > 0)
             {
-                SoundEngine.Instance.Play(impactSounds[RandRange.RandInt(0, impactSounds.Length - 1)], 1f);
+                SoundEngine.Instance.Play(impactSounds[RandRange.RandInt(0, impactSounds.Length)], 1f);
             }
             exploder.Explode(ParticleTintColor);
 
@@ -352,7 +351,7 @@ public class HotAirBalloon : MonoBehaviour
 	{
 		if (yarrSounds != null && yarrSounds.Length > 0)
 		{
-			SoundEngine.Instance.Play(yarrSounds[RandRange.RandInt(0, yarrSounds.Length - 1)], 1f);
+			SoundEngine.Instance.Play(yarrSounds[RandRange.RandInt(0, yarrSounds.Length)], 1f);
 		}
 	}
 

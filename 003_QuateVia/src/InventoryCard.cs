@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using TMPro;
 using QuateVia.avatar.items;
 using Prime31.GoKitLite;
+using QuateVia;
 
 public class InventoryCard : MonoBehaviour
 {

@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using QuateVia.game;
 using QuateVia.avatar;
+using QuateVia;
 
 [RequireComponent(typeof(GridLayoutGroup))]
 public class InventoryContents : UIBehaviour

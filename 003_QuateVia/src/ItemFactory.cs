@@ -3,7 +3,7 @@ using QuateVia;
 using QuateVia.adaptation;
 using QuateVia.game;
 using QuateVia.sound;
-using GraphoGame.utils;
+using QuateVia.utils;
 using UnityEngine;
 
 public abstract class ItemFactory : BaseItemFactory

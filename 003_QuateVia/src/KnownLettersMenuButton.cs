@@ -4,6 +4,6 @@ public class KnownLettersMenuButton : UnityEngine.MonoBehaviour
 {
     public void OpenLettersScreen()
     {
-        Game.Instance.ActivateModule(Scene.KnownLetters);
+        Game.Instance.ActivateModule(SceneName.KnownLetters);
     }
 }

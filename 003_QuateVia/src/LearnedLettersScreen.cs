@@ -8,6 +8,7 @@ using QuateVia.ingame;
 using QuateVia.adaptation;
 using QuateVia.Protobuf.Logging;
 using QuateVia.Protobuf.Analysis;
+using QuateVia.Modules;
 
 public class LearnedLettersScreen : GameModule {
     public const float LETTER_KNOWN_THRESHOLD = 4.0f;

@@ -28,7 +28,7 @@ public class LevelExitScript : MonoBehaviour
                 GInput.GetKey(KeyCode.RightShift))
             {
                 base.enabled = false;
-                gameModule.AbortLevel(bypassGameWindow: true);
+                gameModule.AbortLevel(startLevelSelector: true);
             }
             else
             {

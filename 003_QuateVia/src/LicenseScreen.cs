@@ -32,7 +32,7 @@ public class LicenseScreen : MonoBehaviour {
         WWWForm form = new WWWForm();
         var key = input.text;
         form.AddField("key", key);
-        WWW www = new WWW("https://licenseserver.example/activate", form);
+        WWW www = new WWW(LaunchConfig.Instance.LicenseServerSettings.ServerURL + "/activate", form);
         yield return www;
         if (www.error != null) {
             GUIHandler.ShowMessageDialog("Lisenssi", "Yhteys palvelimeen ei toimi. Yritä myöhemmin uudestaan.", DialogType.Warning, null);
@@ -51,7 +51,7 @@ public class LicenseScreen : MonoBehaviour {
                         } else if (sub.Name == "type") {
                             licenseType = int.Parse(sub.ReadString().Trim());
                         } else if (sub.Name == "validUntil") {
-                            validUntil = new DateTime(TimeSpan.TicksPerMillisecond * long.Parse(sub.ReadString()));
+                            validUntil = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(long.Parse(sub.ReadString())).ToLocalTime();
                         }
                     }
                 }

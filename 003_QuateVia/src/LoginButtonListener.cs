@@ -2,6 +2,6 @@ using UnityEngine;
 
 public class LoginButtonListener : MonoBehaviour {
     private void OnClick() {
-        QuateVia.Game.Instance.ActivateModule(Scene.LoginScreen);
+        QuateVia.Game.Instance.ActivateModule(SceneName.LoginScreen);
     }
 }

@@ -89,7 +89,7 @@ public class MeshItemFactory : PositioningItemFactory
 			trialItemPool.Add(itemToBeCloned);
 		}
 		itemToBeCloned.ItemState = BaseTrialObject.TrialItemState.ACTIVE;
-		SetTrialItemParent(itemToBeCloned.transform);
+		SetTrialItemParent(itemToBeCloned.transform, true);
 		itemToBeCloned.name = "ItemObject " + item.name;
 		itemToBeCloned.Item = item;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using QuateVia.game;
-using Logger = QuateVia.game.Logger;
 using QuateVia.adaptation;
 
 public class MeshTrialObject : TrialObject

@@ -6,7 +6,7 @@ public class Mist : MonoBehaviour {
 
 	void Awake() {
 		GetComponent<MeshFilter>().sharedMesh = Resources.Load("SimpleMesh") as Mesh;
-		var material = Instantiate(mistMaterials[RandRange.RandInt(0, mistMaterials.Length - 1)]) as Material;
+		var material = Instantiate(mistMaterials[RandRange.RandInt(0, mistMaterials.Length)]) as Material;
 
 		float shadowColor = RandRange.RandFloat(0, 0.75f);
 		material.color = new Color(

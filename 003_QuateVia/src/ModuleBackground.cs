@@ -107,7 +107,7 @@ public class ModuleBackground : MonoBehaviour {
 			// Original case
 			float scale = Mathf.Max(scaleX, scaleY);
             _transform.localScale = new Vector3(scale, scale, _transform.localScale.z);
-			Vector3 spriteSize = (sprite != null ? sprite.bounds.size : bgSize) * scale;
+			Vector3 spriteSize = (sprite != null ? sprite.bounds.size : (Vector3)bgSize) * scale;
 			float yPosition = 0.0f;
 		    if (!centered) {
                 yPosition = -orthoCam.orthographicSize + spriteSize.y * 0.5f;    

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class OpenScene : MonoBehaviour
 {
-    public Scene SceneToOpen;
+    public SceneName SceneToOpen;
 
     public void Clicked()
     {

@@ -1,9 +1,8 @@
 using System;
 using System.Threading;
-using GameDataOnline;
 using QuateVia;
-using GraphoGame.files;
-using GraphoGame.http;
+using QuateVia.files;
+using QuateVia.http;
 using QuateVia.updater;
 using UnityEngine;
 
@@ -107,7 +106,7 @@ public class PCUpdateChecker : UpdaterBase
 
             var updateChannel = LocalSettingsManager.Instance.updateChannel;
 
-            var info = GetServerUpdateInfo(LaunchConfig.UpdateServer, platform, LaunchConfig.gameID, updateChannel);
+            var info = GetServerUpdateInfo(LaunchConfig.UpdateServer, platform, (long)LaunchConfig.Instance.gameID, updateChannel);
             Loom.QueueOnMainThread(() => // Continue on the main thread..
             {
                 SaveUpdateInfo(info);

@@ -39,6 +39,7 @@ public class PCUpdateHandler : MonoBehaviour
 
 	void Awake ()
 	{
+		instance = this;
 		updateChecker = new PCUpdateChecker ();
 		updateChecker.checkingDoneListener += UpdateChecked;
 	}
@@ -51,7 +52,7 @@ public class PCUpdateHandler : MonoBehaviour
 
 			// prepare temp dir
 			DirectoryInfo downloadDir = new DirectoryInfo (Path.Combine (DataStorage.temporaryCachePath,
-				String.Format ("{0}/{1}", LaunchConfig.gameID, serverVersion.versionCode
+				String.Format ("{0}/{1}", LaunchConfig.Instance.gameID, serverVersion.versionCode
 			)));
 			FileInfo downloadFile = new FileInfo (Path.Combine (downloadDir.FullName, String.Format ("update_{0}_{1}.zip", serverVersion.gameID, serverVersion.versionCode)));
 			
@@ -89,7 +90,7 @@ public class PCUpdateHandler : MonoBehaviour
 		progressUpdate = new ProgressUpdate ("Extracting update...", 0);
 		extractDir = new DirectoryInfo (
 			Path.Combine (DataStorage.temporaryCachePath,
-			              string.Format ("{0}_{1}_{2}", "gg_extracted_update", QuateVia.LaunchConfig.gameID, Path.GetFileNameWithoutExtension (updateArchive.Name))
+			              string.Format ("{0}_{1}_{2}", "gg_extracted_update", QuateVia.LaunchConfig.Instance.gameID, Path.GetFileNameWithoutExtension (updateArchive.Name))
 			)
 		);
         if (extractDir.Exists) { 
@@ -109,7 +110,7 @@ public class PCUpdateHandler : MonoBehaviour
 
 	private void ExtractionDone (ProcessDoneResult result)
 	{
-        GInput.enabled = true;
+        GInput.inputEnabled = true;
 
 		Destroy (buttonCanvasObject);
 		
@@ -119,7 +120,7 @@ public class PCUpdateHandler : MonoBehaviour
             UpdateState = PCUpdateState.READY_TO_INSTALL;
             Debug.Log("Update extracted to " + extractDir.FullName);
 			
-            if (QuateVia.Game.Instance.CurrentModuleIs(Scene.MAIN_MENU)) {
+            if (QuateVia.Game.Instance.CurrentModuleIs(SceneName.MAIN_MENU)) {
                 ShowInstallConfirmation();
             }
 		} else {
@@ -147,7 +148,7 @@ public class PCUpdateHandler : MonoBehaviour
 	private void SceneLoadListener (string moduleName)
 	{
 		CreateProgressButton ();
-		if (UpdateState == PCUpdateState.READY_TO_INSTALL && moduleName == Scene.MAIN_MENU.ToString()) {
+		if (UpdateState == PCUpdateState.READY_TO_INSTALL && moduleName == SceneName.MAIN_MENU.ToString()) {
             ShowInstallConfirmation();
 		}
 	}
@@ -160,7 +161,7 @@ public class PCUpdateHandler : MonoBehaviour
 	{
         if (UpdateState == PCUpdateState.DOWNLOADING_UPDATE || UpdateState == PCUpdateState.EXTRACTING_UPDATE)
         {
-            if (Game.Instance.CurrentModuleIs(Scene.MAIN_MENU))
+            if (Game.Instance.CurrentModuleIs(SceneName.MAIN_MENU))
 			{
 				buttonCanvasObject = Instantiate (Resources.Load ("UpdaterButtonCanvas")) as GameObject;
 				progressButton = buttonCanvasObject.GetComponentInChildren<ProgressButton> ();

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using GraphoGame.utils;
+using QuateVia.utils;
 
 [RequireComponent(typeof(MeshRenderer))]
 public class Pirate : MonoBehaviour

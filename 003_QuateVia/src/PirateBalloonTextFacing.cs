@@ -1,5 +1,5 @@
 using UnityEngine;
-using GraphoGame.utils;
+using QuateVia.utils;
 
 [RequireComponent(typeof(TMPro.TextMeshPro))]
 public class PirateBalloonTextFacing : MonoBehaviour

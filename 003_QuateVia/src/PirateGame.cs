@@ -8,9 +8,7 @@ using QuateVia.adaptation;
 using QuateVia.game;
 using QuateVia.ingame;
 using QuateVia.levels;
-using GraphoGame.logging;
 using QuateVia.sound;
-using GraphoGame.util;
 
 using EasingFunction = Prime31.GoKitLite.GoKitLiteEasing.Sinusoidal;
 
@@ -176,7 +174,7 @@ public class PirateGame : BaseTrialGame
 
 			// Taunt
 			if (this.tauntSounds != null && this.tauntSounds.Length > 0) {
-				AudioClip taunt = tauntSounds[RandRange.RandInt(0, tauntSounds.Length-1)];
+				AudioClip taunt = tauntSounds[RandRange.RandInt(0, tauntSounds.Length)];
 				SoundEngine.Instance.Play(taunt);
 
 				yield return new WaitForSeconds(taunt.length);
@@ -186,7 +184,7 @@ public class PirateGame : BaseTrialGame
 			}
 
 			// Shoot the projectile
-			Arrow projectile = balloon.Shoot(accurate: true, removeItemOnDestroy: false);
+			Arrow projectile = balloon.Shoot(missTarget: false);
 
 			if (projectile != null) {
 				// Only proceed if the projectile didn't inherently miss
@@ -205,7 +203,7 @@ public class PirateGame : BaseTrialGame
 
 					// Show some disappointment
 					if (this.disappointmentSounds != null && this.disappointmentSounds.Length > 0) {
-						AudioClip disappointment = disappointmentSounds[RandRange.RandInt(0, disappointmentSounds.Length-1)];
+						AudioClip disappointment = disappointmentSounds[RandRange.RandInt(0, disappointmentSounds.Length)];
 						SoundEngine.Instance.Play(disappointment);
 
 						yield return new WaitForSeconds(disappointment.length);
@@ -263,7 +261,7 @@ public class PirateGame : BaseTrialGame
 		}
 
 		// Shoot down a balloon
-		Arrow projectile = shootingBalloon.Shoot(accurate: false, removeItemOnDestroy: false);
+		Arrow projectile = shootingBalloon.Shoot(missTarget: true);
 
 		if (projectile) {
 			// Wait until the arrow has landed
@@ -319,7 +317,7 @@ public class PirateGame : BaseTrialGame
 		for (int i = 0; i < visibleBalloons.Count; i++) {
 			HotAirBalloon b = visibleBalloons[i];
 			if (!b.isHit) {
-				HotAirBalloon.Direction dir = b.transform.position.x < 0f ? HotAirBalloon.Direction.Left : HotAirBalloon.Direction.Right;
+				HotAirBalloon.Direction dir = b.transform.position.x < 0f ? HotAirBalloon.Direction.LEFT : HotAirBalloon.Direction.RIGHT;
 				b.StartFleeingAnimation(dir, false);
 			}
 		}

@@ -130,7 +130,7 @@ public class PirateGameItemFactory : ItemFactory
 			HotAirBalloon b = idleBalloons[i];
 
 			if (!b.IsFleeing && !b.IsDropping) {
-				HotAirBalloon.Direction dir = b.transform.position.x < 0f ? HotAirBalloon.Direction.Left : HotAirBalloon.Direction.Right;
+				HotAirBalloon.Direction dir = b.transform.position.x < 0f ? HotAirBalloon.Direction.LEFT : HotAirBalloon.Direction.RIGHT;
 				b.StartFleeingAnimation(dir, false);
 			}
 			idleBalloons.RemoveAt(i);

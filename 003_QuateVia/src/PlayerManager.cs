@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
-using GraphoGame.files;
+using QuateVia.files;
 using QuateVia.player;
 using System.IO;
 using System.IO.IsolatedStorage;

@@ -55,7 +55,7 @@ public abstract class PositioningItemFactory : ItemFactory
         return GenerateTrial(activeTrial, lastLayout, eventListener, removeItemListener);
     }
 
-    public List<BaseTrialObject> GenerateLineTrial(Trial activeTrial, int columnCount, GameEventListener<BaseEvent> eventListener, GameEventListener<BaseEvent> removeItemListener, bool customLayout = false)
+    public List<BaseTrialObject> GenerateLineTrial(Trial activeTrial, int columnCount, GameEventListener<BaseEvent> eventListener, GameEventListener<BaseEvent> removeItemListener = null, bool customLayout = false)
     {
         LayoutParameter layout = new LayoutParameter();
         layout.orientation = overridingOrientation;

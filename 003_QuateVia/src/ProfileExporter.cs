@@ -1,6 +1,6 @@
 using System;
 using QuateVia;
-using GraphoGame.files;
+using QuateVia.files;
 using QuateVia.ui;
 using ICSharpCode.SharpZipLib.Zip;
 using UnityEngine;

@@ -92,7 +92,7 @@ public class QuestionnaireTrialBehaviour : BaseTrialBehaviour
         }
         foreach (BaseTrialObject obj in buttons)
         {
-            baseModule.trialItemFactory.SetTrialItemParent(obj.transform, shadow: false);
+            baseModule.trialItemFactory.SetTrialItemParent(obj.transform, activeParent: false);
         }
 		base.EndTrial();
 	}
@@ -111,7 +111,7 @@ public class QuestionnaireTrialBehaviour : BaseTrialBehaviour
             {
                 delay = 1;
             }
-            baseModule.trialItemFactory.SetTrialItemParent(trialObject.transform, shadow: false);
+            baseModule.trialItemFactory.SetTrialItemParent(trialObject.transform, activeParent: false);
             baseModule.FadeAndResetTrialItem(trialObject.gameObject, false, 0f, delay);
         }
 

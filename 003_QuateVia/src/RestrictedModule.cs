@@ -89,7 +89,7 @@ public class RestrictedModule : MonoBehaviour
 
     private void Update()
     {
-        if (QuateVia.ModuleTime.instance.elapsedModuleTime.Seconds > initialLimit)
+        if (QuateVia.ModuleTime.instance.elapsedModuleTime.TotalSeconds > initialLimit)
         {
             totalExtraSeconds = startExtraTimeSeconds + (float) stopWatch.Elapsed.TotalSeconds;
             bool showCountDown = totalExtraSeconds > game.GameSettings.researchSettings.limitExtraActivitySeconds - countDownLimit;

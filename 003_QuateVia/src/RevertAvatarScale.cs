@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using QuateVia.player;
+using QuateVia.avatar;
 
 public class RevertAvatarScale : MonoBehaviour 
 {
@@ -36,7 +37,7 @@ public class RevertAvatarScale : MonoBehaviour
         if(scaler != null)
         {
             Destroy(scaler);
-            PlayerHandler.CurrentPlayer.Progress.RemoveSetting(ProgressID.avatarScalerData, DataChangeImportance.Normal);
+            PlayerHandler.CurrentPlayer.progress.RemoveSetting(ProgressID.avatarScalerData, DataChangeImportance.Normal);
 
             if(QuateVia.Game.IsDebugBuild)
                 Debug.Log("Reverted avatar scaler.");

@@ -92,4 +92,21 @@ public class Robot : MonoBehaviour
 
         return false;
     }
+
+    /// <summary>
+    /// A number given to the robot run on the command line ("-name value"), or the default.
+    /// </summary>
+    public static float GetRuntimeParam(string name, float defaultValue)
+    {
+        string[] args = System.Environment.GetCommandLineArgs();
+        for (int i = 0; i < args.Length - 1; i++)
+        {
+            float value;
+            if (args[i] == "-" + name && float.TryParse(args[i + 1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value))
+            {
+                return value;
+            }
+        }
+        return defaultValue;
+    }
 }

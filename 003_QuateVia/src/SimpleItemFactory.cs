@@ -30,7 +30,7 @@ public class SimpleItemFactory : ItemFactory
 			ResetItemObject(itemToBeCloned);
 		}
 		itemToBeCloned.ItemState = BaseTrialObject.TrialItemState.ACTIVE;
-		SetTrialItemParent(itemToBeCloned.transform);
+		SetTrialItemParent(itemToBeCloned.transform, true);
 		if (item != null)
 		{
 			itemToBeCloned.name = "ItemObject " + item.name;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using QuateVia;
 using QuateVia.sound;
-using GraphoGame.files;
+using QuateVia.files;
 
 
 public class SoundMenu : BaseMenu

@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using QuateVia.adaptation;
 using Prime31.GoKitLite;
 
 // Should only be used with the SpriteItemFactory

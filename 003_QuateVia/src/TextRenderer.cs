@@ -1,6 +1,6 @@
 using UnityEngine;
 using QuateVia;
-using GraphoGame.files;
+using QuateVia.files;
 
 /// <summary>
 /// Handles setting text to text objects.

@@ -47,7 +47,7 @@ public class Trajectory {
 
         float angle;
 
-        if (preferredTrajectory == PreferredTrajectory.Smaller)
+        if (preferredTrajectory == PreferredTrajectory.HIGH)
             angle = Mathf.Max(angleA, angleB);
         else
             angle = Mathf.Min(angleA, angleB);

@@ -1,6 +1,7 @@
 public enum TutorialKey : byte
 {
 	NONE,
+	None = NONE,
 	FirstColorUnlock,
 	FirstUsableAcquired,
 	FirstWearableAcquired = 4,

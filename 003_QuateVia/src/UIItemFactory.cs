@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using QuateVia;
 using QuateVia.adaptation;
+using QuateVia.game;
 using QuateVia.rendering;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 
+using QuateVia;
 using QuateVia.game;
 using GraphoGame.input;
 

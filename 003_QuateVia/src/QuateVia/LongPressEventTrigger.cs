@@ -28,7 +28,7 @@ namespace QuateVia
                 if (Time.time - timePressStarted > durationThreshold)
                 {
                     longPressTriggered = true;
-                    if (Game.Game.IsMobile || !mobileOnly) onLongPress.Invoke();
+                    if (Game.IsMobile || !mobileOnly) onLongPress.Invoke();
                 }
             }
         }
@@ -55,7 +55,7 @@ namespace QuateVia
 
         private void Cancel()
         {
-            if (Game.Game.IsMobile || !mobileOnly) onCancel.Invoke();
+            if (Game.IsMobile || !mobileOnly) onCancel.Invoke();
             longPressTriggered = false;
         }
     }

@@ -22,7 +22,7 @@ namespace QuateVia
             rect = GetComponent<ScrollRect>();
             if (rect != null)
             {
-                if (Game.Game.IsMobile || !mobileOnly) rect.onValueChanged.AddListener(OnScroll);
+                if (Game.IsMobile || !mobileOnly) rect.onValueChanged.AddListener(OnScroll);
             }
         }
 
@@ -30,7 +30,7 @@ namespace QuateVia
         {
             if (rect != null)
             {
-                if (Game.Game.IsMobile || !mobileOnly)
+                if (Game.IsMobile || !mobileOnly)
                 {
                     rect.onValueChanged.RemoveListener(OnScroll);
                     rect = null;

@@ -21,12 +21,12 @@ namespace QuateVia
             {
                 _transform = GetComponent<RectTransform>();
             }
-            if (!Game.Game.IsMobile) {
+            if (!Game.IsMobile) {
                 _transform.pivot = new Vector2(1f, 0.5f);
                 GetComponent<CanvasGroup>().blocksRaycasts = false;
             }
 
-            if (Game.game.GameSettings.researchSettings.hideItemDescription)
+            if (QuateVia.game.GameSettings.researchSettings.hideItemDescription)
                 description.enabled = false;
         }
 
@@ -50,8 +50,8 @@ namespace QuateVia
             tr.GetWorldCorners(corners);
             float height = corners[2].y - corners[0].y;
             _transform.position = new Vector3(
-                tr.position.x + (Game.Game.IsMobile ? 0 : -height * 0.5f),
-                tr.position.y + (Game.Game.IsMobile ? height : 0),
+                tr.position.x + (Game.IsMobile ? 0 : -height * 0.5f),
+                tr.position.y + (Game.IsMobile ? height : 0),
                 _transform.position.z);
 
             if (renderingCamera != null)

@@ -41,7 +41,7 @@ namespace UnityTest
                             {
                                 expectDistractorsToBeClickable = false;
                                 expectTargetsToBeClickable =
-                                    Module.trialBehaviour.feedback.wrong != TrialWrongFeedback.NoFeedback &&
+                                    Module.trialBehaviour.feedback.wrong != TrialWrongFeedback.EndNoFeedback &&
                                     Module.trialBehaviour.feedback.wrong != TrialWrongFeedback.EndShowCorrect;
                             }
                         }

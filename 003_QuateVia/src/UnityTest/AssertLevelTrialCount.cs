@@ -4,10 +4,8 @@ namespace UnityTest
 
     using UnityEngine;
 
-    using DarkTonic.MasterAudio;
 
     using QuateVia.adaptation;
-    using QuateVia.adaptation.rules;
     using QuateVia.ingame;
 
     public class AssertLevelTrialCount : AssertionTestInteger

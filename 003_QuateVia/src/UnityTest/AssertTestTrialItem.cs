@@ -8,7 +8,6 @@ namespace UnityTest
     using QuateVia.ingame;
     using QuateVia.adaptation;
 
-    using ItemSelectDelegate = QuateVia.ingame.BaseItemBehaviour.ItemSelectedDelegate;
 
     public abstract class AssertTestTrialItem : AssertionTestBoolean
     {
@@ -28,7 +27,7 @@ namespace UnityTest
         Module.trialBehaviour.trialEvents.TrialFinishedEvent += OnTrialFinished;
         Module.trialBehaviour.trialEvents.ItemsClickableEvent += OnItemsClickable;
 
-        Module.itemBehaviour.ItemSelectedEvent += OnTrialItemSelected;
+        Module.itemBehaviour.itemEvents.ItemSelectedEvent += trialObject => OnTrialItemSelected(trialObject.Item, trialObject.Item.isTarget);
     }
 
     protected virtual void OnTrialItemSelected(TrialItem item, bool correct)

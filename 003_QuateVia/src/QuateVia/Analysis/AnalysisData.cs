@@ -133,6 +133,33 @@ namespace QuateVia.Analysis {
 			return protoData.itemDistractorKnowledge[itemName];
 		}
 
+		// The item's knowledge summed over its spellings that differ only in case ("a", "A"), as a new object.
+		internal ProtoItemDistractorKnowledge GetCombinedItemDistractorKnowledge(string itemName) {
+			ProtoItemDistractorKnowledge combined = new ProtoItemDistractorKnowledge(itemName);
+			foreach(KeyValuePair<string, ProtoItemDistractorKnowledge> kvp in protoData.itemDistractorKnowledge) {
+				if(!kvp.Key.EqualsIgnoreCase(itemName)) {
+					continue;
+				}
+				ProtoItemDistractorKnowledge itemData = kvp.Value;
+				combined.timesAppearedAsTarget += itemData.timesAppearedAsTarget;
+				combined.timesCorrectAsTarget += itemData.timesCorrectAsTarget;
+				combined.timesAppearedAsDistractorInAllTrials += itemData.timesAppearedAsDistractorInAllTrials;
+				combined.timesWronglySelectedAsDistractor += itemData.timesWronglySelectedAsDistractor;
+				combined.timesAppearedAsDistractorInCorrectTrial += itemData.timesAppearedAsDistractorInCorrectTrial;
+				foreach(KeyValuePair<string, ProtoDistractorData> distractor in itemData.distractorData) {
+					ProtoDistractorData combinedDistractor;
+					if(!combined.distractorData.TryGetValue(distractor.Key, out combinedDistractor)) {
+						combinedDistractor = new ProtoDistractorData();
+						combined.distractorData[distractor.Key] = combinedDistractor;
+					}
+					combinedDistractor.timesAppearedInAllTrials += distractor.Value.timesAppearedInAllTrials;
+					combinedDistractor.timesWronglySelected += distractor.Value.timesWronglySelected;
+					combinedDistractor.timesAppearedInCorrectTrial += distractor.Value.timesAppearedInCorrectTrial;
+				}
+			}
+			return combined;
+		}
+
 		internal void SetMyItemDistractorKnowledge(ProtoItemDistractorKnowledge itemData) {
 			protoData.itemDistractorKnowledge[itemData.itemName] = itemData;
 			Changed(DataChangeImportance.DoesNotTriggerSaveToServer);

@@ -1,4 +1,3 @@
-using QuateVia.Data;
 
 namespace QuateVia.Analysis {
 	public struct LevelStars {

@@ -5,7 +5,6 @@ using QuateVia.user;
 using QuateVia.player;
 using QuateVia.adaptation;
 using QuateVia.Protobuf.Player;
-using GraphoGame.SyncData;
 
 namespace QuateVia.Analysis
 {
@@ -219,7 +218,7 @@ namespace QuateVia.Analysis
         public LevelStars GetLevelStars(GameLevel level, bool passed, ProtoPlayedLevelResult bestResult = null)
         {
             LevelStars ret = new LevelStars();
-            if (level.settings.analysisSettings.levelIntention == LevelIntention.TRAINING_LEVEL)
+            if (level.settings.analysisSettings.levelIntention == LevelIntention.LEVEL)
             {
                 ret.maxStars = 3;
             }

@@ -4,6 +4,7 @@ using UnityEngine;
 using System.Reflection;
 using System.IO;
 using System.Text;
+using System.Net;
 using Debug = UnityEngine.Debug;
 using LogType = UnityEngine.LogType;
 
@@ -164,6 +165,21 @@ public class RobotReport {
 				CopyStream(memoryStream, fileStream);	
 			}
 		}
+	}
+
+	public string ToHTML() {
+		StringBuilder html = new StringBuilder();
+		html.Append("<h2>").Append(WebUtility.HtmlEncode(projectName)).Append(succeeded ? " succeeded" : " FAILED").Append("</h2>\n");
+		html.Append("<p>").Append(WebUtility.HtmlEncode(projectPath)).Append("<br/>Started ").Append(startTime).Append(", ended ").Append(endTime).Append(", run time ").Append(runTime).Append("</p>\n");
+		html.Append("<table>\n");
+		if (logEntries != null) {
+			foreach (var entry in logEntries) {
+				html.Append("<tr><td>").Append(entry.timeStamp).Append("</td><td>").Append(entry.type).Append("</td><td><pre>")
+					.Append(WebUtility.HtmlEncode(entry.message)).Append("\n").Append(WebUtility.HtmlEncode(entry.stackTrace)).Append("</pre></td></tr>\n");
+			}
+		}
+		html.Append("</table>");
+		return html.ToString();
 	}
 
 	public static void CopyStream(System.IO.Stream input, System.IO.Stream output) {

@@ -8,7 +8,6 @@ using QuateVia.player;
 using UnityEngine;
 
 using QuateVia.game.Logging;
-using GraphoGame.Util;
 
 namespace QuateVia.adaptation
 {
@@ -141,8 +140,9 @@ namespace QuateVia.adaptation
             List<QuateVia.Protobuf.Logging.ProtoMiniLog> miniLogs = player.PlayerHandler.CurrentPlayer.MiniLogs.miniLogs;
             List<float> list = new List<float>();
             GameLevels instance = GameLevels.Instance;
-            foreach (QuateVia.Protobuf.Logging.ProtoMiniLog log in miniLogs)
+            for (int m = miniLogs.Count - 1; m >= 0; m--)
             {
+                QuateVia.Protobuf.Logging.ProtoMiniLog log = miniLogs[m];
                 GameLevel level = instance.GetLevel(log.levelName, false);
                 if (!(level == null))
                 {
@@ -200,7 +200,7 @@ namespace QuateVia.adaptation
             get
             {
                 var setting = this.levelSettings.rewardSettings.scoreMeterType;
-                if (setting == ScoreMeterType.P_None)
+                if (setting == ScoreMeterType.GAME_DEFAULT)
                 {
                     return QuateVia.game.GameSettings.ScoreMeterType;
                 }
@@ -213,7 +213,7 @@ namespace QuateVia.adaptation
             get
             {
                 var setting = this.levelSettings.rewardSettings.rewardType;
-                if (setting == RewardType.D_None)
+                if (setting == RewardType.GameDefault)
                 {
                     return QuateVia.game.GameSettings.DefaultReward;
                 }
@@ -286,7 +286,7 @@ namespace QuateVia.adaptation
             }
             if (allowChangeItemCase && PlayerHandler.CurrentPlayer != null)
             {
-                itemCase = PlayerHandler.CurrentPlayer.progress.GetSetting<ItemCase>(QuateVia.player.ProgressID.itemCase, ItemCase.Preset);
+                itemCase = PlayerHandler.CurrentPlayer.progress.GetSetting<ItemCase>(QuateVia.player.ProgressID.letterCase, ItemCase.Preset);
             }
             return itemCase;
         }
@@ -622,7 +622,7 @@ namespace QuateVia.adaptation
             }
             if (itemField5 != null)
             {
-                trialItem.SetShowItemBackground(bool.Parse(itemField5));
+                trialItem.SetShowItemBackground(!bool.Parse(itemField5));
             }
             if (itemField6 != null && bool.Parse(itemField6))
             {

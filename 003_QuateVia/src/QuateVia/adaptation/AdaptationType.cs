@@ -23,6 +23,7 @@ namespace QuateVia.adaptation
 		EkapeliAlkuFluencyAdaptation,
 		RandomTestAdaptation,
 		SentenceAdaptation,
-		AuditoryDurationAdaptation
+		AuditoryDurationAdaptation,
+		INVALID = UNDEFINED
 	}
 }

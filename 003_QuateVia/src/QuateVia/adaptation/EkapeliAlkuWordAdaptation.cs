@@ -324,8 +324,9 @@ namespace QuateVia.adaptation
             int trialCount = 0;
             int correctTrialCount = 0;
             int checkTrialsCount = 20;
-            foreach(ProtoMiniLog miniLog in miniLogs)
+            for (int m = miniLogs.Count - 1; m >= 0; m--)
             {
+                ProtoMiniLog miniLog = miniLogs[m];
                 // loop from end (latest are there)
                 for (int i = miniLog.trials.Count-1; i >= 0; i--)
                 {
@@ -357,8 +358,11 @@ namespace QuateVia.adaptation
             {
                 return;
             }
-            int newCount = defaultDistractorCount;
-            distractorCount.TryGetValue(trial.firstTarget.PlainText.Length, out newCount);
+            int newCount;
+            if (!distractorCount.TryGetValue(trial.firstTarget.PlainText.Length, out newCount))
+            {
+                newCount = defaultDistractorCount;
+            }
             if (trialResult == TrialResult.CorrectOnFirst)
             {
                 newCount++;

@@ -172,15 +172,15 @@ namespace QuateVia.adaptation
                         }
                     }
                 }
-                else if(requireCorrectAnswerGroupCounter >= requireCorrectAnswerGroupSize) //fixed group check
+                else if(requireCorrectAnswerGroupCounter >= requireCorrectAnswerGroupSize) { //fixed group check
                     notEnoughCorrectAnswers = correctAnswersGiven < requireCorrectAnswerGroupRequired;
+                    requireCorrectAnswerGroupCounter = 0;
+                    correctAnswersGiven = 0;
+                }
 
                 if(notEnoughCorrectAnswers) {
                     return null;
                 }
-
-                requireCorrectAnswerGroupCounter = 0;
-                correctAnswersGiven = 0;
             }
 
             Trial newTrial = new Trial();

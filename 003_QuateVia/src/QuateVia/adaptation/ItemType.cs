@@ -8,6 +8,10 @@ namespace QuateVia.adaptation
 		PREVIEW,
 		TEXT,
 		POSTVIEW,
-		INSTRUCTION
+		INSTRUCTION,
+		LETTER,
+		TARGET = SELECTION,
+		NORMAL = SELECTION,
+		QUERY = SELECTION
 	}
 }

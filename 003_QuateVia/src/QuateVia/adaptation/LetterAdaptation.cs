@@ -89,7 +89,7 @@ namespace QuateVia.adaptation
                 LetterAdaptationItem item = pair.Value;
                 if (isKnown(item) && !item.initiallyKnown)
                 {
-                    if (!KnownInOtherCase(item.item.RichText) || letterCaseSetting != ItemCase.ALL){
+                    if (!KnownInOtherCase(item.item.RichText) || PlayerHandler.CurrentPlayer.progress.GetLetterCase() != ItemCase.ALL){
                         LearnedLettersScreen.newLetters.Add(item.item.RichText);
                         somethingNew = true;
                     }
@@ -263,6 +263,7 @@ namespace QuateVia.adaptation
                 if (waitingTrials.Count != 0)
                 {
                     currentTrial = waitingTrials.Dequeue();
+                    givenAnswerToTrial = false;
                 }
                 if (currentTrial == null)
                 {

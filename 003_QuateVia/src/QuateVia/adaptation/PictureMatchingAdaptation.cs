@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using GraphoGame.analysis;
 using QuateVia.game;
 using QuateVia.ingame;
 using QuateVia.sound;

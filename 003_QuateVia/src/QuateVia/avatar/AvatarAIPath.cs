@@ -44,7 +44,7 @@ namespace QuateVia.avatar
 
 			if ( Vector3.SqrMagnitude ( previousScale - transform.lossyScale ) > 0.001f )
 			{
-				speed *= transform.localScale.x / previousScale.x;
+				speed *= transform.lossyScale.x / previousScale.x;
 
 				previousScale = transform.lossyScale;
 			}

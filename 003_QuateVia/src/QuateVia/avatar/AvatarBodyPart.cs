@@ -6,6 +6,8 @@ namespace QuateVia.avatar
 	public enum AvatarBodyPart : byte
 	{
 		Avatar,
+		Body = Avatar,
+		FullBody = Avatar,
 		Head
 	}
 }

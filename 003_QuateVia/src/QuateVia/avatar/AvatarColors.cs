@@ -141,7 +141,7 @@ namespace QuateVia.avatar
             {
                 return Mathf.Max(
                     0,
-                    UnlockedColorsCount - DEFAULT_CLOTHES_COLOR_IDS.Length - DEFAULT_CLOTHES_COLOR_IDS.Length);
+                    UnlockedColorsCount - DEFAULT_HAIR_COLOR_IDS.Length - DEFAULT_CLOTHES_COLOR_IDS.Length);
             }
         }
 
@@ -223,7 +223,7 @@ namespace QuateVia.avatar
 
             unlockedHairColors.Add(prefabID);
             playerProgress.AddToList(ProgressID.playerTutorial, TutorialKey.FirstColorUnlock, true);
-            playerProgress.AddToList(ProgressID.unlockedHairColors, prefabID, shouldSave: true);
+            playerProgress.AddToList(ProgressID.unlockedHairColors, prefabID);
 
             Debug.Log("Unlocked hair color ID " + prefabID);
         }
@@ -241,7 +241,7 @@ namespace QuateVia.avatar
 
             unlockedClothesColors.Add(prefabID);
             playerProgress.AddToList(ProgressID.playerTutorial, TutorialKey.FirstColorUnlock, true);
-            playerProgress.AddToList(ProgressID.unlockedClothesColors, prefabID, shouldSave: true);
+            playerProgress.AddToList(ProgressID.unlockedClothesColors, prefabID);
 
             Debug.Log("Unlocked clothes color ID " + prefabID);
         }

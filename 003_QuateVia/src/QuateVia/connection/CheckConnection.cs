@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Collections;
 using System.Net.Sockets;
-using Ekapeli;
+using static QuateVia.Ekapeli;
 
 namespace QuateVia.connection
 {

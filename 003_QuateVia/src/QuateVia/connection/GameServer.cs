@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using QuateVia.compression;
-using GraphoGame.files;
-using GraphoGame.utils;
+using QuateVia.files;
+using QuateVia.utils;
 using UnityEngine;
 using QuateVia.avatar;
 using QuateVia.player;
@@ -211,8 +211,10 @@ namespace QuateVia.connection
 				} else {
 					AuthServer.Instance.AuthSuccess ();
 
-					UserHandler.Instance.CurrentUser.PlayerGroupNames.Add (groupName);
-					UserHandler.Instance.SaveToFile ();
+					if (response.serverResult == GraphoStatusCode.OK) {
+						UserHandler.Instance.CurrentUser.PlayerGroupNames.Add (groupName);
+						UserHandler.Instance.SaveToFile ();
+					}
 
 					// Other commands may be waiting for callback results, must run at main thread
 					Loom.QueueOnMainThread (() => {
@@ -1068,7 +1070,7 @@ namespace QuateVia.connection
 			player.MiniLogs.GetUnsynchedMiniLogFiles (logFiles);
 
 
-			SendLogs (GraphoServerCommands.SEND_MINILOGS, logFiles , callback, player, "minilogs", "minilogs_synched",true, UserHandler.Instance.CurrentUser  );
+			SendLogs (GraphoServerCommands.SEND_MINILOGS, logFiles , callback, player, "minilogs", "minilogs_synched",true, UserHandler.Instance.CurrentUser, null, int.MaxValue);
 		}
 
 		/// <summary>
@@ -1102,7 +1104,7 @@ namespace QuateVia.connection
 				player.MiniLogs.NewLogsLoaded(newLogs);
 
 				callback (result, player_, cursor_);
-			}, minilogDownloadUpdate, fetchSize, GraphoServerCommands.GET_MINILOGS, true, createDataPath);
+			}, minilogDownloadUpdate, fetchSize, GraphoServerCommands.GET_MINILOGS, true, createDataPath, null, 0, 100);
 		}
 
 		public void SetGameState(Player player, SetGameStateCallback callback, bool forceUpdate = false) {

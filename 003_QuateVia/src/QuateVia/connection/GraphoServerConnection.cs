@@ -4,14 +4,11 @@ using System.IO;
 using System.Net;
 using System.Runtime.InteropServices;
 using System.Threading;
-using Assets.shared.Script.Valtanix;
 using QuateVia.files;
 using QuateVia.http;
-using QuateVia.localize;
 using QuateVia.player;
 using QuateVia.user;
 using QuateVia.utils;
-using I2.Loc;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 
@@ -234,7 +231,7 @@ namespace QuateVia.connection
 
             lock (_locker)
             {
-                processQueue.Enqueue(enumerator, priority);
+                processQueue.Enqueue(enumerator, (float)priority);
             }
 
             _wh.Set();
@@ -357,7 +354,7 @@ namespace QuateVia.connection
 						if (dataLength>0)
 						{
 							logsMergedSize += data.Length;
-							if (logsMergedSize > maxBatchSize)
+							if (logsMergedSize > maxBatchSize && filesToSend.Count > 0)
 							{
 								break;
 							}

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using GraphoGame.files;
+using QuateVia.files;
 using QuateVia.user;
 using QuateVia.player;
 using QuateVia.game;
@@ -85,7 +85,7 @@ namespace QuateVia.connection
 
                         Loom.QueueOnMainThread(() =>
                         {
-                            callback.Invoke(result, callbackUser, player);
+                            callback.Invoke(GraphoStatusCode.NoRightsToPlayer, callbackUser, player);
                         });
 
                         return;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using System;
 using QuateVia;
-using GraphoGame.debug;
 using QuateVia.levelselector;
 using QuateVia.levelselector.stars;
 

@@ -1,6 +1,4 @@
 using QuateVia.player;
-using GraphoGame.stats;
-using GraphoGame.tutorial;
 using System;
 using System.Collections.Generic;
 

@@ -163,7 +163,7 @@ namespace QuateVia.game
             CardFeature features;
             String sortingCategory;
 
-            if (colorCardInfo.colorType == ColorUnlockType.CLOTHES_COLOR)
+            if (colorCardInfo.colorType == ColorUnlockType.Clothes)
             {
                 features = CardFeature.AvatarColorUnlock | CardFeature.AvatarClothing;
                 sortingCategory = "ColorClothes";
@@ -200,7 +200,7 @@ namespace QuateVia.game
         {
             GameObject cardObject;
 
-            if (colorInfo.colorType == ColorUnlockType.CLOTHES_COLOR)
+            if (colorInfo.colorType == ColorUnlockType.Clothes)
             {
                 cardObject = GameObject.Instantiate(Resources.Load("GenericClothesColorUnlock")) as GameObject;
             }

@@ -1,11 +1,9 @@
-using GraphoGame.stats;
-using GraphoGame.tutorial;
 
 namespace QuateVia.game
 {
     public class ShopSettings
     {
-        public enum ProgressType { PassedLevelsPercentage, Dynamic }
+        public enum ProgressType { PassedLevelsPercentage, Dynamic, Custom = PassedLevelsPercentage }
 
         public ProgressType progressType;
         public bool showLockedItems;

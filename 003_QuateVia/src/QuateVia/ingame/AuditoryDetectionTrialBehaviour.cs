@@ -36,7 +36,7 @@ public class AuditoryDetectionTrialBehaviour : BaseTrialBehaviour
 
     public override BaseTrialObject GetTargetAnswerObject(bool target)
     {
-        if (module.trialResult != TrialResult.NotStarted)
+        if (module.trialResult != TrialResult.Undetermined)
         {
             return null;
         }

@@ -10,6 +10,7 @@ using QuateVia.levels;
 using TMPro;
 using QuateVia.avatar;
 using Prime31.GoKitLite;
+using QuateVia.ingame.balloongame;
 
 namespace QuateVia.ingame
 {
@@ -163,7 +164,7 @@ namespace QuateVia.ingame
 		public override GameLevel GetLevelForTesting()
 		{
 			GameLevel newTestLevel = null;
-			if (LaunchConfig.gameID == GameID.BalloonGame)
+			if (LaunchConfig.Instance.gameID == GameID.BalloonGame)
 			{
 				newTestLevel = new GameLevel("BalloonGame");
 			}
@@ -299,7 +300,7 @@ namespace QuateVia.ingame
 			{
 				cinematic.ShowStartCinematic(delegate
 				                             {
-					PlayLevelInstructionsAndStartTrial(0.2f, 0.2f);
+					PlayLevelInstructionsAndStartTrial(0.2f);
 				});
 			}
 			else
@@ -508,7 +509,7 @@ namespace QuateVia.ingame
 			//override the automatic layouting done by the item factory. We don't need that here, and the balloons will use this to sort themselves
 			LayoutParameter customLayout = new LayoutParameter();
 			customLayout.customLayout = true;
-			trialItemFactory.lastLayout = customLayout;
+			((PositioningItemFactory)trialItemFactory).lastLayout = customLayout;
 
 			int remainingBalloons = balloonsAtStart;
 			
@@ -551,7 +552,7 @@ namespace QuateVia.ingame
 
 		private BaseTrialObject CreateBalloon()
 		{
-			BaseTrialObject newBalloon = trialItemFactory.CreateItem();
+			BaseTrialObject newBalloon = trialItemFactory.CreateItem(null);
 			balloons.Add(newBalloon.gameObject);
 
 			newBalloon.gameObject.AddEventListener<MouseClickedEvent>(itemBehaviour.ItemClicked);
@@ -568,10 +569,10 @@ namespace QuateVia.ingame
 			return newBalloon;
 		}
 
-		protected internal override void PlayLevelInstructionsAndStartTrial(float delay = 0.2f, float timeBetweenSounds = 0.2f)
+		protected internal override void PlayLevelInstructionsAndStartTrial(float delay = 0.2f)
 		{
 			aidingBird.Flying = true;
-			base.PlayLevelInstructionsAndStartTrial(delay, timeBetweenItemSounds);
+			base.PlayLevelInstructionsAndStartTrial(delay);
 		}
 
 		#region Procedural balloons
@@ -762,9 +763,9 @@ namespace QuateVia.ingame
 					GameObject balloon = balloons[i];
 					TrialObject trialObject = balloon.GetComponent<TrialObject>();
 					trialObject.Item = items[i];
-					textLabels.Add(trialObject.tmpText);
-					trialObject.tmpText.text = trialObject.Item.RichText;
-					trialItemFactory.SetTrialItemEnabled(trialObject, true);
+					textLabels.Add((TextMeshPro)trialObject.text);
+					trialObject.text.text = trialObject.Item.RichText;
+					((ItemFactory)trialItemFactory).SetTrialItemEnabled(trialObject, true);
 					balloon.name = trialObject.Item.name;
 				}
 			}
@@ -882,7 +883,7 @@ namespace QuateVia.ingame
 
 			Destroy(explosion, 1);
 			
-			trialItemFactory.RemoveItemObject(targetBalloon.GetComponent<BaseTrialObject>());
+			((ItemFactory)trialItemFactory).RemoveItemObject(targetBalloon.GetComponent<BaseTrialObject>());
 			Destroy(targetBalloon);
 
 			// send other balloons flying away from the target

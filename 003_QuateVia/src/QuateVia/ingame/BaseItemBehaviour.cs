@@ -1,5 +1,4 @@
 namespace QuateVia.ingame {
-    using GraphoGame.domain;
     using QuateVia.game;
     using UnityEngine;
     using System.Collections;
@@ -296,6 +295,8 @@ namespace QuateVia.ingame {
             if (baseModule.trialBehaviour.feedback.wrongAnswerCountLimitDuringForceCorrect <= 0 || (baseModule.trialBehaviour.feedback.wrongAnswerCountLimitDuringForceCorrect > 0 &&
                 baseModule.wrongAnswerClickedTimesOnTrial >= baseModule.trialBehaviour.feedback.wrongAnswerCountLimitDuringForceCorrect)) {
                 MakePlayerClickCorrect();
+            } else if (scheduleEvents) {
+                StartCoroutine(EnableItemsAfterDelay(GameSettings.defaultWaitAfterWrong));
             }
         }
         #endregion

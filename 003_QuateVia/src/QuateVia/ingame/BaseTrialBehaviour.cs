@@ -1,8 +1,6 @@
-using Ekapeli;
+using static QuateVia.Ekapeli;
 using QuateVia.adaptation;
-using QuateVia.adaptation.Generators;
 using QuateVia.levels;
-using QuateVia.Scripts;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -428,7 +426,7 @@ namespace QuateVia.ingame
 
             if (baseModule.replayButton != null) baseModule.replayButton.SetActive(false);
 
-            if (baseModule.trialResult == TrialResult.NoResult)
+            if (baseModule.trialResult == TrialResult.Undetermined)
             {
                 // Result has not been set -> trial has been skipped in some way
                 baseModule.trialResult = TrialResult.Skipped;

@@ -9,12 +9,10 @@ using UnityEngine.SceneManagement;
 using TMPro;
 using QuateVia.adaptation;
 using QuateVia.avatar;
-using GraphoGame.Content.Theme;
 using QuateVia.game;
 using QuateVia.game.Reward;
 using QuateVia.levels;
 using QuateVia.game.Logging;
-using GraphoGame.GUI;
 using QuateVia.ingame.scorebar;
 using QuateVia.levelselector;
 using QuateVia.player;
@@ -773,8 +771,8 @@ namespace QuateVia.ingame
                 itemParticles = Instantiate(itemParticlesPrefab).GetComponent<ItemParticles>();
             }
 
-            float timeOut = GetModuleParam<int>(BaseModuleParams.TrialTimeOut, 0);
-            float skipTime = GetModuleParam<int>(BaseModuleParams.TrialSkipButtonTime, 0);
+            float timeOut = GetModuleParam<float>(BaseModuleParams.TrialTimeOut, 0);
+            float skipTime = GetModuleParam<float>(BaseModuleParams.TrialSkipButtonTime, 0);
 
             if (timeOut > 0 || skipTime > 0)
             {
@@ -880,7 +878,7 @@ namespace QuateVia.ingame
 
         protected virtual void InitCardHolderPanel(CardHolderPanel.PanelOrientation panelOrientation = CardHolderPanel.PanelOrientation.HORIZONTAL)
         {
-            if (adaptation.levelSettings.analysisSettings.levelIntention == LevelIntention.GENERAL_LEVEL
+            if (adaptation.levelSettings.analysisSettings.levelIntention == LevelIntention.LEVEL
                 && (GameSettings.cardSettings.availableCardCategories & CardCategory.INGAME) != 0)
             {
                 var inventory = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.playerInventory, new PlayerInventory());
@@ -1122,7 +1120,7 @@ namespace QuateVia.ingame
 
             levelResult = LevelResult.Failed;
 
-            PlayerDataStorage currentPlayer = PlayerHandler.CurrentPlayer;
+            Player currentPlayer = PlayerHandler.CurrentPlayer;
             currentPlayer.ChangeGraphoPointsCount(5000);
 
             #region Skip cheating checks
@@ -1273,7 +1271,7 @@ namespace QuateVia.ingame
                 // Display level summary page with stars if the avatar is not visible...
                if (GameSettings.showLevelSummary)
                {
-                    if (currentLevel.analysisSettings.levelIntention == LevelIntention.GENERAL_LEVEL || currentLevel.analysisSettings.levelIntention == LevelIntention.ASSESSMENT_LEVEL)
+                    if (currentLevel.analysisSettings.levelIntention == LevelIntention.LEVEL || currentLevel.analysisSettings.levelIntention == LevelIntention.ASSESSMENT_LEVEL)
                     {
                         ShowLevelSummary();
                         yield return new WaitForSeconds(4f);
@@ -1556,7 +1554,7 @@ namespace QuateVia.ingame
             if (skipLimit > 0 && triesCount >= skipLimit)
             {
                 levelResultParams.Add(new LogEventParameter(LevelResultParams.ParamKey.SkipLimit, skipLimit));
-                PlayerHandler.CurrentPlayer.playedLevels.AddTimes(currentLevel.FullName, 1, 1);
+                PlayerHandler.CurrentPlayer.playedLevels.AddTimes(currentLevel.FullName, 0, 1);
             }
         }
 
@@ -1640,7 +1638,7 @@ namespace QuateVia.ingame
 
             QuateVia.game.Reward.RewardType rewardType = adaptation.RewardType;
 
-            SceneName rewardScene = SceneName.Unknown;
+            SceneName rewardScene = SceneName.None;
 
             switch (rewardType)
             {
@@ -2223,7 +2221,7 @@ namespace QuateVia.ingame
                 int numTrials = trialCountBehaviour.GetTrialsLeft(false); //Not including practice trials, its good enough.
                 ScoreBarSystem referenceBar = BaseScoreBar.Create(scoreMeterType, numTrials);
                 scoreBar = referenceBar;
-                scoreBarObj = referenceBar.transform.parent.gameObject;
+                scoreBarObj = ((MonoBehaviour)referenceBar).transform.parent.gameObject;
             }
         }
 
@@ -2773,7 +2771,7 @@ namespace QuateVia.ingame
 
             if (!levelEnded && adaptation.levelSettings.passSettings.levelTimeOut > 0 && !activeTrial.practiceTrial)
             {
-                if (currentLevel.analysisSettings.levelIntention == LevelIntention.GENERAL_LEVEL)
+                if (currentLevel.analysisSettings.levelIntention == LevelIntention.LEVEL)
                 {
                     //Check how long the trial took
                     float avgTrialTime = trialCountBehaviour.GetExpectedAverageTrialSelectableTime();

@@ -3,6 +3,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using QuateVia.adaptation;
 using QuateVia.levels;
+using QuateVia.game;
 
 
 namespace QuateVia.ingame {
@@ -34,7 +35,7 @@ namespace QuateVia.ingame {
         protected override void Start () {
         base.Start();
 
-            if (this.backgroundScenes == BackgroundScenes.Prefab) {
+            if (this.backgroundScenes == BackgroundScene.None) {
                 UseTemplateBackground();
 
                 //fast hack

@@ -59,7 +59,7 @@ namespace QuateVia.ingame
 							break;
 						case '#': // found actual level
 							demoLevel = GameLevels.Instance.GetLevel(value);
-							if (demoInstructions != null)
+							if (demoInstructions.Length > 0)
 								demoLevel.settings.instructionSettings.instructionSounds = demoInstructions.ToString();
 							idx = i+1;
 							levelFound = true;

@@ -5,7 +5,6 @@ using QuateVia.ingame.flashingtext;
 using QuateVia.ingame.flashlight;
 using QuateVia.ingame.memorytaskcolours;
 using QuateVia.ingame.quizgame;
-using QuateVia.ingame.shootingrangegame;
 using QuateVia.ingame.sentenceforming;
 using QuateVia.ingame.segmentation;
 using QuateVia.ingame.sectionpicking;
@@ -108,7 +107,7 @@ namespace QuateVia.ingame
                 case IngameModule.BaseWritingGame:
                     return typeof(BaseWritingGame);
                 case IngameModule.StoryGame:
-                    return typeof(StoryGame);
+                    throw new System.NotImplementedException("Module not in this build: " + type);
                 case IngameModule.StarGame:
                     return typeof(StarGame);
                 case IngameModule.LadderGameClassic:
@@ -126,11 +125,11 @@ namespace QuateVia.ingame
                 case IngameModule.PirateGame:
                     return typeof(PirateGame);
                 case IngameModule.ShootingRangeGame:
-                    return typeof(ShootingRangeGame);
+                    throw new System.NotImplementedException("Module not in this build: " + type);
                 case IngameModule.JoinDemo:
                     return typeof(JoinDemo);
                 case IngameModule.StoryDemo:
-                    return typeof(StoryGame);
+                    throw new System.NotImplementedException("Module not in this build: " + type);
                 case IngameModule.AuditoryDetection:
                     return typeof(AuditoryDetection);
                 case IngameModule.QuizGame:

@@ -4,6 +4,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using QuateVia.game;
+using QuateVia.sound;
 using Prime31.GoKitLite;
 using TMPro;
 

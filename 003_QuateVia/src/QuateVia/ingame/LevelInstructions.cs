@@ -2,10 +2,11 @@ using System.Collections;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
+using QuateVia.sound;
 
 namespace QuateVia.ingame
 {
-    public class LevelInstructions : ui.menus.BaseMenu
+    public class LevelInstructions : BaseMenu
     {
         public TextMeshProUGUI tmpObj;
         private QuateVia.sound.BaseSoundEngine soundEngine;

@@ -34,7 +34,7 @@ namespace QuateVia.ingame
             var gameModules = (IngameModule[])Enum.GetValues(typeof(IngameModule));
             foreach (var gameModule in gameModules)
             {
-                if (gameModule == IngameModule.UNDEFINED)
+                if (gameModule == IngameModule.Generic)
                 {
                     continue;
                 }

@@ -57,7 +57,7 @@ namespace QuateVia.ingame
               Destroy(this.contentGrid.GetChild(i).gameObject);
             }
 
-            if (this.backgroundScenes == BackgroundScenes.None)
+            if (this.backgroundScenes == BackgroundScene.None)
             {
                 this.UseTemplateBackground();
                 this.PlayLevelInstructionsAndStartTrial();

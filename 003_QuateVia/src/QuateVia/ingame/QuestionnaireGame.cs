@@ -166,7 +166,7 @@ namespace QuateVia.ingame
                 buttons[i].SetActive(item != null);
                 SetItem(buttons[i], item);
                 if (item != null)
-                    trialItemFactory.SetTrialItemParent(buttons[i].transform);
+                    trialItemFactory.SetTrialItemParent(buttons[i].transform, true);
                 buttons[i].gameObject.SetClickable(true);
             }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using QuateVia.adaptation;
 using QuateVia.game;
 using QuateVia.levels;
@@ -18,6 +19,15 @@ namespace QuateVia.ingame
         {
             base.Start();
             PlayLevelInstructionsAndStartTrial(0.2f);
+        }
+
+        protected internal override List<TrialItem> GenerateTrial()
+        {
+            SetTrialInstruction();
+            PositioningItemFactory factory = trialItemFactory as PositioningItemFactory;
+            factory.GenerateLineTrial(activeTrial, 0, new GameEventListener<BaseEvent>(itemBehaviour.ItemClicked));
+            PlayTrialInstruction();
+            return activeTrial.Items;
         }
     }
 }

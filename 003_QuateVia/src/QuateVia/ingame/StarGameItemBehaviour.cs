@@ -1,5 +1,4 @@
 using System.Collections;
-using QuateVia.analysis;
 using QuateVia.ingame;
 using QuateVia.sound;
 using UnityEngine;

@@ -118,8 +118,9 @@ namespace QuateVia.ingame
             float maximumTrialTime = MaximumGuessedTrialTime(baseModule.currentLevel);
 
             // Use mini logs in reverse order to easily choose the most recent trials
-            foreach (ProtoMiniLog miniLog in miniLogsList)
+            for (int m = miniLogsList.Count - 1; m >= 0; m--)
             {
+                ProtoMiniLog miniLog = miniLogsList[m];
                 GameLevel recordedLevel = levels.GetLevel(miniLog.levelName, true);
 
                 if (recordedLevel == null)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using QuateVia.ingame;
 using QuateVia.adaptation;
-using GraphoGame.Tools;
+using QuateVia.Tools;
 
 namespace QuateVia.ingame
 {

@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using QuateVia.ingame;
-using GraphoGame.Tools;
 
 namespace QuateVia.ingame
 {
@@ -20,7 +19,7 @@ namespace QuateVia.ingame
             if (game.correctInstruction == null)
                 yield return waitFor;
 
-            baseModule.trialItemFactory.ResetActiveTrialItems();
+            ((ItemFactory)baseModule.trialItemFactory).ResetActiveTrialItems();
 
             for (int i = 0; i < game.answerSlots.Count; i++)
             {

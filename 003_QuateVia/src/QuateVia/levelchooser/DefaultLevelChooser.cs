@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using QuateVia.levels;
 using QuateVia.levelselector;
 using QuateVia.game;
-using GraphoGame.stringutils;
+using QuateVia.stringutils;
 using QuateVia.player;
 using QuateVia.adaptation;
 using QuateVia.ingame;
@@ -38,7 +38,7 @@ namespace QuateVia.levelchooser
             GameLevel gameLevel = GetNextPlayLevel(GameLevels.Instance);
             if (gameLevel == null) return null;
 
-            if (gameLevel.settings.moduleSettings.gameModule == GameLevel.GameModule.GenericLearningModule)
+            if (gameLevel.settings.moduleSettings.gameModule == IngameModule.Generic)
             {
                 if (preferredCount > 1)
                 {
@@ -85,7 +85,7 @@ namespace QuateVia.levelchooser
 
         protected List<GameLevel> GetRandomLevelsFromStream(GameLevels gameLevels, string levelStreamName, int preferredCount)
         {
-            GameLevelStream waitingForPlay = gameLevels.CopyStream(levelStreamName, useOwnLevels: true);
+            GameLevelStream waitingForPlay = gameLevels.CopyStream(levelStreamName);
             waitingForPlay.streamLevels.Shuffle();
 
             List<GameLevel> levelsFromStream = new List<GameLevel>(preferredCount);
@@ -99,7 +99,7 @@ namespace QuateVia.levelchooser
 
             // For generic module levels we need copies of the original
             if (preferredCount > 1 && levelsFromStream.Count == 1 && 
-                levelsFromStream[0].settings.moduleSettings.gameModule == GameLevel.GameModule.GenericLearningModule)
+                levelsFromStream[0].settings.moduleSettings.gameModule == IngameModule.Generic)
             {
                 GameLevel gameLevel = levelsFromStream[0];
                 for (int i = 1; i < preferredCount; i++)
@@ -137,7 +137,7 @@ namespace QuateVia.levelchooser
             
             try
             {
-                string dimensionLimits = level.moduleSettings.GetModuleParam<string>(BaseTrialGame.BaseModuleParams.DimensionLimit);
+                string dimensionLimits = level.moduleSettings.GetModuleParam<string>(BaseTrialGame.BaseModuleParams.DimensionLimit, null);
                 if (dimensionLimits != null)
                 {
                     string[] limits = dimensionLimits.Split(',');

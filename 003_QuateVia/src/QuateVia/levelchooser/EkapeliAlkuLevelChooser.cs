@@ -6,15 +6,11 @@ using QuateVia.game;
 using QuateVia.ingame;
 using QuateVia.Protobuf.Analysis;
 using QuateVia.Protobuf.Logging;
-using QuateVia.Protobuf.SaveData;
 using QuateVia.levels;
 using QuateVia.levelselector;
-using GraphoGame.analysis;
 using QuateVia.player;
-using GraphoGame.letterWordMatching;
-using GraphoGame.menu;
 using Quatevia.levels;
-using GraphoGame.stringutils;
+using QuateVia.stringutils;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
@@ -39,9 +35,9 @@ namespace QuateVia.levelchooser
         {
             GameLevels gameLevels = GameLevels.Instance;
 
-            GameLevelStream letters = HandleRestriction(gameLevels.CopyStream(letterStreamName, useOwnLevels: true), restrictToLevels);
-            GameLevelStream words = HandleRestriction(gameLevels.CopyStream(wordStreamName, useOwnLevels: true), restrictToLevels);
-            GameLevelStream extras = HandleRestriction(gameLevels.CopyStream(fluencyStreamName, useOwnLevels: true), restrictToLevels);
+            GameLevelStream letters = HandleRestriction(gameLevels.CopyStream(letterStreamName), restrictToLevels);
+            GameLevelStream words = HandleRestriction(gameLevels.CopyStream(wordStreamName), restrictToLevels);
+            GameLevelStream extras = HandleRestriction(gameLevels.CopyStream(fluencyStreamName), restrictToLevels);
 
             ReadingLevelSetting readingLevel = PlayerHandler.CurrentPlayer.progress.GetReadingLevelSetting();
 
@@ -115,7 +111,7 @@ namespace QuateVia.levelchooser
                 {
                     if (Game.IsDebugBuild)
                         Debug.Log(" - FORCE AUDITORY DURATION level, likelyhood was " + probabilityAuditoryDuration);
-                    var levelNextLetter = gameLevels.GetLevel(auditoryDurationLevelName, useOwnLevels: true).DeepCopy();
+                    var levelNextLetter = gameLevels.GetLevel(auditoryDurationLevelName).DeepCopy();
                     genericModuleChooser.ChooseGenericModule(levelNextLetter);
                     levelsFromStream.Add(levelNextLetter);
                     return levelsFromStream;

@@ -22,7 +22,7 @@ namespace QuateVia.levelchooser
 
         public void ReloadLevels()
         {
-            this.levelStream = GameLevels.Instance.CopyStream(mainStreamName, useOwnLevels: false);
+            this.levelStream = GameLevels.Instance.CopyStream(mainStreamName);
         }
 
         public override List<GameLevel> FindNextPlayLevels(int preferredCount, IGenericModuleChooser genericModuleChooser, string[] restrictToLevels)
@@ -68,7 +68,7 @@ namespace QuateVia.levelchooser
                 }
             }
 
-            if (nextLevel.settings.moduleSettings.gameModule == GameLevel.GameModule.GenericLearningModule)
+            if (nextLevel.settings.moduleSettings.gameModule == QuateVia.ingame.IngameModule.Generic)
             {
                 if (preferredCount > 1)
                 {

@@ -6,6 +6,6 @@ namespace QuateVia.levelchooser
 {
     public interface LevelChooser
     {
-        List<GameLevel> FindNextPlayLevels(int preferredCount, IGenericModuleChooser genericModuleChooser, string[] restrictToLevels);
+        List<GameLevel> FindNextPlayLevels(int preferredCount, IGenericModuleChooser genericModuleChooser, string[] restrictToLevels = null);
     }
 }

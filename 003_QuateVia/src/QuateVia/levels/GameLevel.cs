@@ -5,8 +5,6 @@ using System.Diagnostics;
 using System.IO;
 
 using QuateVia.adaptation;
-using GraphoGame.learning;
-using GraphoGame.logic;
 using QuateVia.ingame;
 
 namespace QuateVia.levels {

@@ -1,6 +1,5 @@
 using QuateVia.adaptation;
 using QuateVia.ingame;
-using SaveDataSerializer;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -556,7 +555,7 @@ namespace QuateVia.levels
         {
             if (line.StartsWith("levelProbabilityMultiplier:"))
             {
-                level.levelProbabilityMultiplier = int.Parse(line.Substring("levelProbabilityMultiplier:".Length).Trim());
+                level.levelProbabilityMultiplier = float.Parse(line.Substring("levelProbabilityMultiplier:".Length).Trim(), CultureInfo.InvariantCulture);
                 return true;
             }
             else if (line.StartsWith("instructions:"))
@@ -674,7 +673,7 @@ namespace QuateVia.levels
             var moduleParams = moduleParamsRaw.Split('|');
 
             var gameModuleType = IngameModuleFinder.GetGameModuleType(level.settings.moduleSettings.gameModule);
-            var moduleParamsType = gameModuleType.GetNestedType("ModuleParams");
+            var moduleParamsType = gameModuleType.GetNestedType("ModuleParams") ?? gameModuleType.BaseType.GetNestedType("ModuleParams");
 
             foreach (var moduleParamArray in moduleParams)
             {
@@ -717,7 +716,7 @@ namespace QuateVia.levels
             var adaptationParams = adaptationParamsRaw.Split('|');
 
             var adaptationClass = AdaptationFinder.GetAdaptationClass(level.settings.adaptationSettings.adaptation);
-            var adaptationParamsType = adaptationClass.GetNestedType("AdaptationParams");
+            var adaptationParamsType = adaptationClass.GetNestedType("AdaptationParams") ?? adaptationClass.BaseType.GetNestedType("AdaptationParams");
 
             foreach (var adaptationParamArray in adaptationParams)
             {
@@ -782,9 +781,9 @@ namespace QuateVia.levels
             if (containsLevelSeparatorPosition < 0) // One level part => no stream
             {
                 // Use a stream if the settings defines
-                if (Game.game.GameSettings.levelSelection.levelStreamName != null)
+                if (QuateVia.game.GameSettings.levelSelection.levelStreamName != null)
                 {
-                    var stream = GetStream(Game.game.GameSettings.levelSelection.levelStreamName);
+                    var stream = GetStream(QuateVia.game.GameSettings.levelSelection.levelStreamName);
                     GameLevel streamLevel = null;
                     if (stream != null)
                     {
@@ -793,7 +792,7 @@ namespace QuateVia.levels
                     if (shouldExist && streamLevel == null)
                     {
                         Debug.LogError(string.Format("Could not find level {0} in default stream {1}",
-                            levelName, Game.game.GameSettings.levelSelection.levelStreamName));
+                            levelName, QuateVia.game.GameSettings.levelSelection.levelStreamName));
                     }
                     return streamLevel;
                 }

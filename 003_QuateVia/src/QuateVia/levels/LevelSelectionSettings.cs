@@ -1,9 +1,5 @@
 using QuateVia.game;
 using QuateVia.levelchooser;
-using GraphoGame.levelgenerators.assessment;
-using GraphoGame.levelgenerators.level;
-using GraphoGame.leveltracker;
-using GraphoGame.media;
 using QuateVia.player;
 
 namespace Quatevia.levels

@@ -163,7 +163,7 @@ namespace QuateVia.levels
                     }
                     else
                     {
-                        var converted = Convert.ChangeType(pair.Value, settingType);
+                        var converted = Convert.ChangeType(pair.Value, settingType, System.Globalization.CultureInfo.InvariantCulture);
                         fieldToOverride.SetValue(overridenObject, converted);
                     }
                 }
@@ -259,6 +259,11 @@ namespace QuateVia.levels
                 moduleParams[key] = value;
             }
 
+
+            public T GetModuleParam<T>(Enum key)
+            {
+                return GetModuleParam(key, default(T));
+            }
 
             public T GetModuleParam<T>(Enum key, T defaultValue)
             {
@@ -456,7 +461,7 @@ namespace QuateVia.levels
         /// </summary>
         public class RewardSettings : IDeepCopyable<RewardSettings>
         {
-            public Reward.RewardType rewardType;
+            public QuateVia.game.Reward.RewardType rewardType;
             public string rewardParameter;
             public ScoreMeterType scoreMeterType;
 

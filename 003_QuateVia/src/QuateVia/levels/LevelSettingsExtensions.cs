@@ -7,7 +7,6 @@ using QuateVia.ingame;
 using QuateVia.ingame.balloongame;
 using QuateVia.ingame.laddergame;
 
-using DG.Internal.GraphoGameMinigames.Analysis;
 
 namespace QuateVia.levels
 {
@@ -17,7 +16,7 @@ namespace QuateVia.levels
         /// </summary>
         /// <returns>The override level icon.</returns>
         /// <param name="gameModule">Game module.</param>
-        public static string GetOverrideLevelIcon(IngameModule gameModule) {
+        public static string GetOverrideLevelIcon(this IngameModule gameModule) {
             switch(gameModule) {
             case IngameModule.StoryDemo: return "LevelIcons/StoryGame";
             case IngameModule.LadderGameClassic:

@@ -6,16 +6,10 @@ using QuateVia.ingame;
 using QuateVia.ingame.flashingtext;
 using QuateVia.ingame.flashlight;
 using QuateVia.ingame.karaoke;
-using QuateVia.ingame.PhonologyTest;
+using static QuateVia.ingame.PhonologyTest;
 using System;
-using QuateVia.ingame.BaseTrialGame;
-using QuateVia.ingame.Dialogues;
-using QuateVia.ingame.QuizGame;
+using static QuateVia.ingame.BaseTrialGame;
 using QuateVia.game.Logging;
-using QuateVia.ingame.Sentences;
-using QuateVia.adaptation.MemorySpanTaskAdaptation;
-using AuditoryDetectionAdaptation;
-using LetterSoundAdaptation;
 
 namespace QuateVia.levels
 {

@@ -369,7 +369,7 @@ namespace QuateVia.levelselector
     {
         public virtual void ChooseGenericModule(GameLevel level, System.Random random = null)
         {
-            if (level.settings.moduleSettings.gameModule == IngameModule.None)
+            if (level.settings.moduleSettings.gameModule == IngameModule.Generic)
             {
                 IngameModule[] ar = level.settings.moduleSettings.possibleGameModules;
                 IngameModule selected;
@@ -393,7 +393,7 @@ namespace QuateVia.levelselector
                 GameLevel level = availableLevels[i];
                 IngameModule gameModule = level.settings.moduleSettings.gameModule;
 
-                if (gameModule == IngameModule.None)
+                if (gameModule == IngameModule.Generic)
                 {
                     List<IngameModule> possibles = new List<IngameModule>(level.settings.moduleSettings.possibleGameModules);
                     possibles.Shuffle();

@@ -1,6 +1,5 @@
 using QuateVia.levels;
 using QuateVia.player;
-using QuateVia.unlock;
 using QuateVia.ingame;
 using QuateVia.playerselector;
 using UnityEngine;
@@ -90,7 +89,7 @@ namespace QuateVia.levelselector
         {
             Ekapeli.EkapeliInstance.SetRobotLevelLoop(level);
             enabled = false;
-            if (level.moduleSettings.gameModule == DynamicModuleID.None)
+            if (level.moduleSettings.gameModule == IngameModule.Generic)
             {
                 GameLevel levelCopy = level.DeepCopy();
                 genericModuleChooser.ChooseGenericModule(levelCopy);
@@ -172,7 +171,7 @@ namespace QuateVia.levelselector
 
         public override bool ExitModule()
         {
-            if (GameSettings.levelSelection.levelSelector == BaseLevelSelector.LevelSelectors.Playerselector)
+            if (BaseLevelSelector.DefaultLevelSelectorType == SceneName.PlayerSelector)
                 PlayerSelector.StartPlayerSelector();
             else
                 BaseLevelSelector.StartLevelSelector();
@@ -181,13 +180,13 @@ namespace QuateVia.levelselector
 
         protected internal override void ProcessLevelCheat()
         {
-            if (GameSettings.levelSelection.levelSelector == BaseLevelSelector.LevelSelectors.Playerselector)
+            if (BaseLevelSelector.DefaultLevelSelectorType == SceneName.PlayerSelector)
                 PlayerSelector.StartPlayerSelector();
         }
 
         public override void StartLevel(GameLevel level)
         {
-            if (level.settings.moduleSettings.gameModule == DynamicModuleID.None)
+            if (level.settings.moduleSettings.gameModule == IngameModule.Generic)
             {
                 if (level.settings.moduleSettings.possibleGameModules == null ||
                     level.settings.moduleSettings.possibleGameModules.Length == 0)

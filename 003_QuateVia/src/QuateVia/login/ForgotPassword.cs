@@ -45,7 +45,7 @@ namespace QuateVia.login
         public void ServerAnswered(AuthServer.RequestPasswordResult result)
         {
             MenuManager.Instance.BackToPreviousMenu();
-            if (result == AuthServer.RequestPasswordResult.ok)
+            if (result == AuthServer.RequestPasswordResult.succeeded)
             {
                 GUIHandler.ShowMessageDialog(null,
                     Language.Get("loginscreen_retrievePassSucceeded", ValtaNix.Localization.TK.SHEET_SERVERS),

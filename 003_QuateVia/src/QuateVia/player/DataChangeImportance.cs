@@ -3,6 +3,7 @@ namespace QuateVia.player
     public enum DataChangeImportance
     {
         Critical,
+        Important = Critical,
         Normal,
         DoesNotTriggerSaveToServer,
     }

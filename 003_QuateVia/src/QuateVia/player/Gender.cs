@@ -7,5 +7,8 @@ namespace QuateVia.player
 	{
 		boy = 0,
 		girl = 1,
+		Boy = boy,
+		Male = boy,
+		Female = girl,
 	}
 }

@@ -4,7 +4,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using QuateVia.Analysis;
 using QuateVia.avatar;
-using GraphoGame.files;
+using QuateVia.files;
 using QuateVia.game;
 using QuateVia.ValtaNix.serialization;
 using QuateVia.levels;

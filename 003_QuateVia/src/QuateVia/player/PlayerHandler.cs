@@ -1,29 +1,16 @@
-using GraphoGame.analysis;
 using QuateVia.connection;
-using GraphoGame.files;
+using QuateVia.files;
 using QuateVia.game;
-using QuateVia.game.logging;
-using QuateVia.game.timer;
-using GraphoGame.stringutils;
+using QuateVia.stringutils;
 using QuateVia.ui;
 using QuateVia.user;
-using Loom = global::Loom;
-using GA = global::GA;
-using Language = global::Language;
-using MenuManager = global::MenuManager;
-using PlayerDataSaver = global::PlayerDataSaver;
 using System;
 using System.IO;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Analytics;
 using System.Linq;
-using QuateVia.game.math;
-using GraphoGame.building;
 using QuateVia.avatar;
-using GraphoGame.collection;
-using QuateVia.ui.buildingsinfo;
-using GraphoGame.minigame.highscore;
 using QuateVia.ui.menus;
 
 namespace QuateVia.player
@@ -77,7 +64,7 @@ namespace QuateVia.player
                     Loom.QueueOnMainThread(() =>
                     {
                         Analytics.SetUserId(prefix + "_" + value.playerID);
-                        Analytics.SetUserGender(((byte)value.gender) == 0 ? Gender.Male : Gender.Female);
+                        Analytics.SetUserGender(((byte)value.gender) == 0 ? UnityEngine.Analytics.Gender.Male : UnityEngine.Analytics.Gender.Female);
                     });
                 }
 
@@ -196,7 +183,7 @@ namespace QuateVia.player
 
                     if (Application.isPlaying && PlayerHandler.CurrentPlayer != null)
                     {
-                         QuateVia.playerselector.PlayerSelector.StartPlayerSelector();
+                         Loom.QueueOnMainThread(() => QuateVia.playerselector.PlayerSelector.StartPlayerSelector());
                     }
                 }
             }
@@ -295,7 +282,7 @@ namespace QuateVia.player
             do
             {
                 newID = -DateTime.Now.Ticks;
-                file = DataStorage.Instance.GetPlayerFile(newID, newID.ToString());
+                file = DataStorage.Instance.GetPlayerFile(newID, GetPlayerFileName(newID));
                 tries++;
                 if (tries > 50)
                 {
@@ -543,7 +530,7 @@ namespace QuateVia.player
 
 
                             PlayerGroup localGroup = PlayerGroup.LoadPlayerGroup(User.GetDefaultPlayerGroupName(0));
-                            if (localGroup.Players.Remove(player))
+                            if (localGroup != null && localGroup.Players.Remove(player))
                             {
                                 localGroup.SaveToFile();
                                 User user = UserHandler.Instance.GetUser(0);
@@ -563,6 +550,10 @@ namespace QuateVia.player
                             if (!UserHandler.Instance.CurrentUser.CurrentGroup.isDefault)
                             {
                                 PlayerGroup defaultGroup = PlayerGroup.LoadPlayerGroup(User.GetDefaultPlayerGroupName(UserHandler.Instance.CurrentUser.UserID));
+                                if (defaultGroup == null)
+                                {
+                                    defaultGroup = new PlayerGroup(User.GetDefaultPlayerGroupName(UserHandler.Instance.CurrentUser.UserID));
+                                }
                                 if (!defaultGroup.Players.Contains(registeredPlayer))
                                 {
                                     defaultGroup.Players.Add(registeredPlayer);

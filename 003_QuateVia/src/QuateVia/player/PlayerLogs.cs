@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using ICSharpCode.SharpZipLib.Zip;
 using System.IO;
-using GraphoGame.files;
+using QuateVia.files;
 using UnityEngine;
 
 namespace QuateVia.player
@@ -18,7 +18,7 @@ namespace QuateVia.player
 
         private List<FileInfo> GetUnsynchronizedLogFiles()
         {
-            var dir = DataStorage.GetUnsynchedLogsDir(playerID);
+            var dir = DataStorage.Instance.GetUnsynchedLogsDir(playerID);
 
             try
             {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using QuateVia.adaptation;
 using QuateVia.Analysis;
-using GraphoGame.files;
+using QuateVia.files;
 using QuateVia.ValtaNix;
 using QuateVia.ValtaNix.serialization;
 using QuateVia.Protobuf.Player;
@@ -148,7 +148,7 @@ namespace QuateVia.player
             return progressData.ContainsKey(key);
         }
 
-        public T GetSetting<T>(ProgressID key, T defaultValue)
+        public T GetSetting<T>(ProgressID key, T defaultValue = default(T))
         {
             if (progressData.ContainsKey(key))
             {
@@ -178,7 +178,8 @@ namespace QuateVia.player
                 // Don't do anything if the value doesn't change
                 if (progressData.TryGetValue(key, out currentValue))
                 {
-                    if (value.Equals(currentValue))
+                    // (a collection or an object changed in place is the same object, but it has changed)
+                    if (value.Equals(currentValue) && (value is ValueType || value is string))
                     {
                         return;
                     }
@@ -384,7 +385,7 @@ namespace QuateVia.player
                 }
             }
 
-            return false;
+            return true;
         }
         
         public GraphoSerializableID GetSerializableID()
@@ -440,7 +441,7 @@ namespace QuateVia.player
         /// <param name="value"></param>
         /// <param name="unique">Don't add if already exists</param>
         /// <typeparam name="T">Any serializable type</typeparam>
-        internal void AddToList<T>(ProgressID progressID, T value, bool unique)
+        internal void AddToList<T>(ProgressID progressID, T value, bool unique = false)
         {
             
             List<T> list = null;

@@ -47,6 +47,7 @@ namespace QuateVia.player
         EkapeliMaahanmuuttajaContentLanguage = 38,
         LevelToBeRemovedFromQueue = 39,
         MapHasQueuedLevel = 40,
-        AuditoryDurationAnswerHistory = 41
+        AuditoryDurationAnswerHistory = 41,
+        taskCoinCountLastResetTime = 42
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using GraphoGame.files;
+using QuateVia.files;
 using QuateVia.ValtaNix;
 using QuateVia.ValtaNix.serialization;
 using QuateVia.Protobuf.Player;

@@ -88,7 +88,7 @@ namespace QuateVia.playerregistration
 		public List<Player> GetUserPlayers()
 		{
 			PlayerGroup group = null;
-				group = PlayerGroup.LoadPlayerGroup(User.GetDefaultPlayerGroupName());
+				group = PlayerGroup.LoadPlayerGroup(User.GetDefaultPlayerGroupName(0));
 
 			if(group != null && group.Players.Count > 0)
 			{
@@ -155,9 +155,9 @@ namespace QuateVia.playerregistration
 			}
 		}
 
-		void RegisterCallback(ZalnenorStatusCode result, Player updatedPlayer, long oldPlayerID, long newPlayerID)
+		void RegisterCallback(GraphoStatusCode result, Player updatedPlayer, long oldPlayerID, long newPlayerID)
 		{
-			if (result == ZalnenorStatusCode.OK)
+			if (result == GraphoStatusCode.OK)
 			{
 				registered = true;
 				Debug.Log("Local player " + oldPlayerID + " registered as " + newPlayerID);
@@ -175,7 +175,7 @@ namespace QuateVia.playerregistration
 				}
 
 				updatedPlayer.LoadLocalData();
-				updatedPlayer.ChangeZalnenorPointsCount(1);
+				updatedPlayer.ChangeGraphoPointsCount(1);
 
 				//Save and upload the updated player data
 				PlayerHandler.SavePlayerToDisk(updatedPlayer);
@@ -189,9 +189,9 @@ namespace QuateVia.playerregistration
 			}
 		}
 
-		void PlayerDataSent(ZalnenorStatusCode result, Player player, int localDataVersion, System.DateTime localDataTimeStamp, long localZalnenorPoints, int serverDataVersion, System.DateTime serverDataTimeStamp, long serverGraphopoints)
+		void PlayerDataSent(GraphoStatusCode result, Player player, int localDataVersion, System.DateTime localDataTimeStamp, long localZalnenorPoints, int serverDataVersion, System.DateTime serverDataTimeStamp, long serverGraphopoints)
 		{
-			if (result == ZalnenorStatusCode.OK)
+			if (result == GraphoStatusCode.OK)
 			{
 				Debug.Log("Game state set for player " + player.playerID + ", sending minilogs");
 				GameServer.Instance.QueueNetworkCall(() => GameServer.Instance.SendMinilogs(player, MiniLogsSent), 10);
@@ -205,9 +205,9 @@ namespace QuateVia.playerregistration
 			}
 		}
 
-		void MiniLogsSent(ZalnenorStatusCode result, User user, Player player)
+		void MiniLogsSent(GraphoStatusCode result, User user, Player player)
 		{
-			if (result == ZalnenorStatusCode.OK)
+			if (result == GraphoStatusCode.OK)
 			{
 				Debug.Log("Minilogs sent for player " + player.playerID);
 			}
@@ -251,7 +251,7 @@ namespace QuateVia.playerregistration
 
 		private static bool HasUnregisteredPlayers()
 		{
-			PlayerGroup group = PlayerGroup.LoadPlayerGroup(User.GetDefaultPlayerGroupName());
+			PlayerGroup group = PlayerGroup.LoadPlayerGroup(User.GetDefaultPlayerGroupName(0));
 			if(group != null)
 			{
 				return group.HasUnregisteredPlayers();

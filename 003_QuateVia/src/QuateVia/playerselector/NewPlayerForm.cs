@@ -193,9 +193,13 @@ namespace QuateVia.playerselector
 
         private void Update()
         {
-            if (currentFormState == FormState.SelectContentLanguage && GInput.GetKeyDown(KeyCode.Escape))
+            // (this Update replaces BasePlayerCreationForm's, so Escape on the name step exits here)
+            if (GInput.GetKeyDown(KeyCode.Escape))
             {
-                BackToNameAndGender();
+                if (currentFormState == FormState.SelectContentLanguage)
+                    BackToNameAndGender();
+                else
+                    ExitModule();
             }
         }
 

@@ -34,6 +34,9 @@ namespace QuateVia.playerselector
         protected override void Awake()
         {
             base.Awake();
+            // The research code is validated before the player is created
+            createButton.onClick.RemoveListener(createButton.GetComponent<CreatePlayerButton>().OnClick);
+            createButton.onClick.AddListener(ValidateAndCreate);
 
             playerName = this.playerNameField.textComponent;
             if (GameSettings.PlayerCreation.askPlayerCode)

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 
 using System;
 
-using GraphoGame.story;
 using QuateVia.user;
 using QuateVia.player;
 using QuateVia.connection;
@@ -42,7 +41,7 @@ namespace QuateVia.playerselector
 
                 if (name == QuateVia.user.UserHandler.Instance.CurrentUser.CurrentGroup.groupName)
                 {
-                    index = i;
+                    index = groupsDropdown.options.Count;
                 }
 
                 groupsDropdown.options.Add(new Dropdown.OptionData(name));

@@ -11,7 +11,7 @@ using QuateVia.ui;
 using System.IO;
 using System;
 using QuateVia.sound;
-using GraphoGame.files;
+using QuateVia.files;
 using QuateVia.ValtaNix.serialization;
 using QuateVia.connection;
 using QuateVia.user;
@@ -20,10 +20,8 @@ using QuateVia.avatar;
 using QuateVia.avatar.items;
 using QuateVia.game;
 using QuateVia.levelselector;
-using GraphoGame.physics;
 using QuateVia.playerregistration;
 using QuateVia.RobotRunner;
-using QuateVia.sound.synthetics;
 using Prime31.GoKitLite;
 
 namespace QuateVia.playerselector {
@@ -112,9 +110,9 @@ namespace QuateVia.playerselector {
 		/// </summary>
 		public static void StartPlayerSelector() {
 			if (RobotBatchRunner.isRunning) {
-				((QuateVia.game.Ekapeli)Game.Instance).SetTestRobotActive(true);
+				((QuateVia.Ekapeli)Game.Instance).SetTestRobotActive(true);
 			} else {
-				((QuateVia.game.Ekapeli)Game.Instance).SetTestRobotActive(false);
+				((QuateVia.Ekapeli)Game.Instance).SetTestRobotActive(false);
 			}
 			Game.Instance.ActivateModule(SceneName.PLAYER_SELECTOR);
 		}
@@ -193,7 +191,7 @@ namespace QuateVia.playerselector {
 						if (result == GraphoStatusCode.OK) {
 							Debug.Log(String.Format("Loading players from server, user {0}, group {1}", user.UserName, user.CurrentGroup.groupName));
 							OnlineIDsLoaded(onlinePlayerIDs, onlineGroupNames);
-						} else if (result == GraphoStatusCode.CONNECTION_NOT_AVAILABLE) {
+						} else if (result == GraphoStatusCode.NoConnection) {
 							Debug.Log("No server connection");
 							RetryUpdatePlayerProfilesFromServer (user, tryCount);
 						} else if (result == GraphoStatusCode.InvalidRefreshToken) {
@@ -293,7 +291,7 @@ namespace QuateVia.playerselector {
 						} else if (result == GraphoStatusCode.InvalidRefreshToken) {
 							Debug.Log("Invalid refresh token, logging out");
 							Ekapeli.EkapeliInstance.ActivateModule(SceneName.LOGIN_SCREEN);
-						} else if (result == GraphoStatusCode.CONNECTION_NOT_AVAILABLE) {
+						} else if (result == GraphoStatusCode.NoConnection) {
 							loadingStatus = LoadingStatus.FailedFromServer;
 							// Connection not available. Retry but wait a bit.
 							StartCoroutine(UpdatePlayerProfilesFromServer2(playersToUpdate, tryCount + 1));
@@ -934,10 +932,12 @@ namespace QuateVia.playerselector {
 		private void DeletePlayer(Player player) {
 			int playerIndex = playersList.IndexOf(player);
 			if (playerIndex >= 0) {
-				GameObject selPlayerObject = allSelectablePlayers[playerIndex].gameObject;
+				// allSelectablePlayers keeps its order over reloads, playersList is rebuilt
+				int selectableIndex = allSelectablePlayers.FindIndex(selectable => selectable.PlayerData.playerID == player.playerID);
+				GameObject selPlayerObject = allSelectablePlayers[selectableIndex].gameObject;
 				Destroy(selPlayerObject);
 
-				allSelectablePlayers.RemoveAt(playerIndex);
+				allSelectablePlayers.RemoveAt(selectableIndex);
 				playersList.RemoveAt(playerIndex);
 				playerAvatars.RemoveAt(playerIndex);
 

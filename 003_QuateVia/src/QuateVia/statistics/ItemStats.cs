@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using QuateVia.Protobuf.Logging;
-using GraphoGame.utility;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -54,7 +53,7 @@ namespace QuateVia.statistics
             timesShownObj.text = "x" + trials.Count;
             
             // Background gradient
-            itemNameObj.transform.parent.GetComponent<Image>().color = percentageGradient.Evaluate(percentage);
+            itemNameObj.transform.parent.GetComponent<Image>().color = percentageGradient.Evaluate(percentage / 100f);
 
             // Set inactive trials
             for (int i = trials.Count; i < graph.childCount; i++)

@@ -1,4 +1,4 @@
-using GraphoGame.files;
+using QuateVia.files;
 
 namespace QuateVia.updater
 {

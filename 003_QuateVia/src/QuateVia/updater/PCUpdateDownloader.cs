@@ -106,7 +106,7 @@ namespace QuateVia.updater
 		internal void Cancel ()
 		{
 			if (updaterThread != null && updaterThread.IsAlive) {
-				updaterThread.Abort ();
+				fileDownloader.Cancel ();
 				updaterThread = null;
 			}
 		}

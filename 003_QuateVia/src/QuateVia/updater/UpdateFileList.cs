@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Text;
 using QuateVia;
 using QuateVia.files;
+using QuateVia.http;
 
 namespace QuateVia.updater
 {

@@ -1,7 +1,7 @@
 using QuateVia;
 using QuateVia.encryption;
-using GraphoGame.files;
-using GraphoGame.http;
+using QuateVia.files;
+using QuateVia.http;
 using System;
 using System.Diagnostics;
 using System.IO;

@@ -1,4 +1,4 @@
-using GraphoGame.files;
+using QuateVia.files;
 using QuateVia.game;
 using QuateVia.ValtaNix.serialization;
 using QuateVia.Protobuf.User;

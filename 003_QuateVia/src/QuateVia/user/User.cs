@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using GraphoGame.files;
+using QuateVia.files;
 using QuateVia.ValtaNix.serialization;
 using QuateVia.player;
 using QuateVia.Protobuf.User;

@@ -175,7 +175,7 @@ namespace QuateVia.user
 				protoUserSave.users.Add(u);
 			}
 			byte[] protoUserBytes = ValtaNix.serialization.ProtoSerializer.SerializeProtoObject(protoUserSave);
-			FileOperations.WriteBinaryFileAuto(protoUserBytes, file, FileFlags.FAIL_IF_EXISTS);
+			FileOperations.WriteBinaryFileAuto(protoUserBytes, file);
             Debug.Log("Users file saved to " + file.FullName);
 		}
 		internal bool HasActualUsers()
@@ -219,7 +219,7 @@ namespace QuateVia.user
 			CurrentUser = user;
 		}
 
-		internal void RemoveAutoLogin(bool removeFromServer)
+		internal void RemoveAutoLogin(bool removeFromServer = false)
         {
             ProtoUserAutoLogin autoLogin = autoLoginManager.GetAutoLogin();
             if (autoLoginManager != null && autoLogin != null)
@@ -263,7 +263,7 @@ namespace QuateVia.user
 		internal void SaveAutoLogin(User user)
 		{
 			ProtoUserAutoLogin autoLogin = new ProtoUserAutoLogin();
-			autoLogin.gameID = LaunchConfig.Instance.gameID;
+			autoLogin.gameID = (long)LaunchConfig.Instance.gameID;
 			autoLogin.userID = user.UserID;
 			autoLoginManager.SaveAutoLogin(autoLogin);
         }

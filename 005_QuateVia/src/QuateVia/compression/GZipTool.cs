@@ -3,7 +3,6 @@ using System.IO;
 using System.Text;
 using UnityEngine;
 
-using Pathfinding.Ionic.Zlib;
 using ICSharpCode.SharpZipLib.GZip;
 
 /// <summary>

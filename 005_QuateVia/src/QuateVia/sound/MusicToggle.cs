@@ -1,4 +1,4 @@
-using GraphoGame.files;
+using QuateVia.files;
 using UnityEngine;
 using UnityEngine.UI;
 

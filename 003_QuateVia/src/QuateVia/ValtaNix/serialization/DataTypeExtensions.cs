@@ -5,7 +5,7 @@ using System.Collections;
 
 namespace QuateVia.ValtaNix.serialization {
 	public static class DataTypeExtensions {
-		public static DataType GetDataType(object val) {
+		public static DataType GetDataType(this object val) {
 			if (val is byte[]) {
 				return DataType.RAW_BYTES;
 			} else if (val is IGraphoSerializable) {

@@ -623,7 +623,7 @@ namespace QuateVia.adaptation.dimension
                     Debug.Log(" - Dimension " + dimension.ContentType + " percentage: " + percentages[(int)dimension.ContentType]);
                 }
             }
-            PlayerHandler.CurrentPlayer.analysisData.AddDimensionAdaptationState(new DateTime(),
+            PlayerHandler.CurrentPlayer.analysisData.AddDimensionAdaptationState(DateTime.Now,
                 PlayerHandler.CurrentPlayer.analysisData.TotalGameTimeMS, percentages);
         }
 

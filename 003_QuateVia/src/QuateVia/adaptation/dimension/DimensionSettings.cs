@@ -27,7 +27,7 @@ namespace QuateVia.adaptation.dimension
 		{
 		}
 
-        public List<DimensionLimit> GetLimitsForContent(generaldimension.ContentType contentType)
+        public List<DimensionLimit> GetLimitsForContent(ContentType contentType)
         {
             if (dimensionLimits == null || dimensionLimits.Count <= 0)
             {
@@ -48,7 +48,7 @@ namespace QuateVia.adaptation.dimension
         }
 
         // Returns the most limiting active dimension limit
-        public int GetLatestAllowedDimension(generaldimension.ContentType contentType)
+        public int GetLatestAllowedDimension(ContentType contentType)
         {
             List<DimensionLimit> tmp = GetLimitsForContent(contentType);
             int minLimit = -1;
@@ -114,9 +114,9 @@ namespace QuateVia.adaptation.dimension
             dimensionTriggers.Add(trigger);
         }
 
-        public void SetMinContentChance(generaldimension.ContentType contentType, float minChance)
+        public void SetMinContentChance(ContentType contentType, float minChance)
         {
-            if (contentType == generaldimension.ContentType.Syllables)
+            if (contentType == ContentType.Syllables)
             {
                 minSyllableContentsChance = minChance;
             }

@@ -465,6 +465,11 @@ namespace QuateVia.adaptation.dimension
 				
 			return distractors;
 		}
+
+		public virtual IList<TrialItem> GetDistractors(IList<ContentData> adjustedContentDimension, TrialItem target, ContentData content, float percentage)
+		{
+			return GetDistractors(adjustedContentDimension, target, content);
+		}
 			
 		public virtual int GetMaxDistractors()
 		{

@@ -4,6 +4,7 @@ namespace QuateVia.adaptation.dimension
 	{
 		knowsNothing,
 		knowsAlphabet,
-		knowsAlphabetAndSyllableStructure
+		knowsAlphabetAndSyllableStructure,
+		none = knowsNothing
 	}
 }

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using QuateVia.ingame;
 using QuateVia.adaptation.dimension;
-using QuateVia.player.progressConditions;
 using QuateVia.adaptation;
 using QuateVia.player;
 
@@ -240,7 +239,7 @@ namespace QuateVia.adaptation.generaldimension
 		}
 
 
-        public override QuateVia.ingame.Trial GetNextTrialInternal()
+        public override Trial GetNextTrialInternal()
         {
 			{
 				if (trialsLeft == 0)
@@ -490,6 +489,11 @@ namespace QuateVia.adaptation.generaldimension
 			return currentContents[contentType].GetName();
         }
 
+		public override void EndAdaptation(LevelResult levelResult)
+		{
+			Stop();
+		}
+
 		public void Stop()
 		{
 			if (readOnly) return;
@@ -504,7 +508,7 @@ namespace QuateVia.adaptation.generaldimension
 				states[contentType] = percentageShort;
             }
 
-			QuateVia.player.PlayerHandler.CurrentPlayer.analysisData.AddDimensionAdaptationState(default(DateTime), QuateVia.player.PlayerHandler.CurrentPlayer.analysisData.TotalGameTimeMS, states);
+			QuateVia.player.PlayerHandler.CurrentPlayer.analysisData.AddDimensionAdaptationState(DateTime.Now, QuateVia.player.PlayerHandler.CurrentPlayer.analysisData.TotalGameTimeMS, states);
 			QuateVia.game.GameSettings.dimensionSettings.ApplyTriggers(this);
 		}
 

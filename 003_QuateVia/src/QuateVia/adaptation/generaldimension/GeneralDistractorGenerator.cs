@@ -118,6 +118,11 @@ namespace QuateVia.adaptation.generaldimension
             return distractors;
         }
 
+        public IList<TrialItem> GetDistractors(IList<ContentData> adjustedContentDimension, TrialItem target, ContentData content)
+        {
+            return GetDistractors(adjustedContentDimension, target, content, GeneralDimension.target_correct_percentage_items);
+        }
+
         public int GetMaxDistractors()
         {
             return maxDistractorsCount;

@@ -2,12 +2,13 @@ using UnityEngine;
 using System.Collections.Generic;
 using QuateVia.adaptation.dimension;
 using QuateVia.ingame;
+using QuateVia.Analysis;
 
 namespace QuateVia.adaptation.generaldimension
 {
     public class LetterContents : Contents
 	{
-		const global::QuateVia.ingame.ContentType contentType = global::QuateVia.ingame.ContentType.Letters;
+		const ContentType contentType = ContentType.Letters;
 	    LetterDimension letterDimension;
 		
 		public LetterContents(string fileName, int maxItems, int forceDistractors, TargetSelector targetSelector)
@@ -21,7 +22,7 @@ namespace QuateVia.adaptation.generaldimension
 		}
 
 
-		public override global::QuateVia.ingame.Trial GetNextTrial()
+		public override Trial GetNextTrial()
 		{
 			return letterDimension.GetNextTrial();
 		}
@@ -55,9 +56,9 @@ namespace QuateVia.adaptation.generaldimension
 			return knownItems;
 		}
 
-		public override global::QuateVia.ingame.ContentType GetContentType()
+		public override ContentType GetContentType()
 		{
-			return global::QuateVia.ingame.ContentType.Letters;
+			return ContentType.Letters;
 		}
 
 		public override void TrialFinished(TrialResult trialResult, int itemCount, int repeatCount)

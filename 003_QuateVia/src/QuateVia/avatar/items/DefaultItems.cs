@@ -1,3 +1,4 @@
+using UnityEngine;
 using QuateVia.player;
 
 namespace QuateVia.avatar.items

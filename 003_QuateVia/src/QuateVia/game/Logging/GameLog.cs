@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using QuateVia.adaptation;
-using QuateVia.configs;
-using QuateVia.data;
-using QuateVia.data.challenges;
-using QuateVia.data.goals;
 using QuateVia.ingame;
 using QuateVia.levels;
 using UnityEngine;
@@ -155,7 +151,6 @@ namespace QuateVia.game.Logging
             levelParams.Add(new LogEventParameter("trialCorrectFeedback", correctFeedback.ToString()));
             levelParams.Add(new LogEventParameter("repeatSoundAfterWrong", repeatSoundAfterWrong.ToString()));
 
-            if (level.analysisSettings.levelIntention != LevelIntention.None)
             {
                 levelParams.Add(
                     new LogEventParameter("levelIntention", level.analysisSettings.levelIntention.ToString()));
@@ -166,13 +161,13 @@ namespace QuateVia.game.Logging
                 levelParams.Add(new LogEventParameter("analysisType", level.analysisSettings.analysisType));
             }
 
-            if (level.analysisSettings.analysisMethod != AnalysisMethod.None)
+            if (level.analysisSettings.analysisMethod != AnalysisMethod.Default)
             {
                 levelParams.Add(
                     new LogEventParameter("analysisMethod", level.analysisSettings.analysisMethod.ToString()));
             }
 
-            if (level.analysisSettings.contentType != AnalysisContentType.None)
+            if (level.analysisSettings.contentType != ContentType.Undefined)
             {
                 levelParams.Add(
                     new LogEventParameter("contentType", level.analysisSettings.contentType.ToString()));
@@ -255,7 +250,7 @@ namespace QuateVia.game.Logging
         {
             try
             {
-                if (logType == GameLogType.Menu)
+                if (logType == GameLogType.Session)
                 {
                     switch (eventType)
                     {
@@ -539,7 +534,7 @@ namespace QuateVia.game.Logging
                 logRoot.AddField("researchCode", this.researchCode);
             }
 
-            if (logType == GameLogType.Menu)
+            if (logType == GameLogType.Session)
             {
                 var systemInfo = new JSONObject(JSONObject.Type.OBJECT);
                 LogFields(systemInfo, GetSystemInfo());

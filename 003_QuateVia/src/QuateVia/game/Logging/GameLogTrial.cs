@@ -19,7 +19,7 @@ namespace QuateVia.game.Logging
 
         public void LogTrialValues(Trial trial, List<TrialItem> trialItems)
         {
-            if (trial.contentType != AnalysisContentType.None)
+            if (trial.contentType != ContentType.Undefined)
             {
                 parameters.Add(new LogEventParameter("contentType", trial.contentType.ToString()));
             }

@@ -311,7 +311,7 @@ namespace QuateVia.game.Logging {
 
 		public void TrialItemsClickable(bool value) {
 			if (levelLog != null) {
-				GameLogEventType eventType = value ? GameLogEventType.TrialItemsClickable : GameLogEventType.TrialItemsNotClickable;
+				GameLogEventType eventType = value ? GameLogEventType.TrialItemsSelectable : GameLogEventType.TrialItemsUnselectable;
 				levelLog.LogTrialEvent(eventType);
 			}
 		}

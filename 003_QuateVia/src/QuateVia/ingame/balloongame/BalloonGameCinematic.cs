@@ -1,13 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
-using Holoville.HOTween;
 using Prime31.GoKitLite;
 using UnityEngine;
 using QuateVia.avatar;
 using QuateVia.sound;
 using QuateVia.game;
-using Holoville.HOTween.Core;
-using GraphoGame.Dash;
 using Object = UnityEngine.Object;
 using Time = UnityEngine.Time;
 
@@ -75,7 +72,6 @@ namespace QuateVia.ingame.balloongame {
 		}
 
 		private void StartCinematic(IEnumerator cinematic, CinematicEnded endListener) {
-			endCinematicPlaying = true;
 			startCinematicPlaying = true;
 			cinematicEndListener = endListener;
 			enabled = true;

@@ -1,4 +1,3 @@
-using RandRange = global::RandRange;
 using UnityEngine;
 
 namespace QuateVia.ingame.digging

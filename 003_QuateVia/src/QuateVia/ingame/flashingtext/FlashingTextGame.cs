@@ -101,7 +101,7 @@ namespace QuateVia.ingame.flashingtext
             trialBehaviour.trialEvents.TrialFinishedEvent += UpdateTrialSpeed;
             speedAdjuster = new ReadingSpeedAjuster();
             // Check if fixed speed has been set
-            float fixedSpeedValue = this.GetModuleParam<int>(ModuleParams.ReadingSpeedValue, -1);
+            float fixedSpeedValue = this.GetModuleParam<float>(ModuleParams.ReadingSpeedValue, -1f);
             if (fixedSpeedValue >= 0)
             {
                 speedAdjuster.fixedValue = fixedSpeedValue;

@@ -1,5 +1,5 @@
 using System.Collections;
-using GraphoGame.files;
+using QuateVia.files;
 using QuateVia.game;
 using QuateVia.ingame.wordtrainer;
 using Prime31.GoKitLite;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using QuateVia.ingame.wordtrainer;
-using GraphoGame.userdata;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

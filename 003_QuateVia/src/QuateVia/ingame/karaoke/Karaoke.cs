@@ -5,16 +5,11 @@ using QuateVia.adaptation;
 using QuateVia.avatar;
 using QuateVia.game;
 using QuateVia.game.Logging;
-using GraphoGame.graphics;
-using GraphoGame.items;
 using QuateVia.levels;
-using GraphoGame.r;
-using GraphoGame.scripting;
 using QuateVia.sound;
 using QuateVia.ui;
-using GraphoGame.utils;
+using QuateVia.utils;
 using Quatevia.levels;
-using ParserJSON = GraphoGame.taskparser.dataparsers.ParserJSON;
 using TMPro;
 using UnityEngine;
 
@@ -125,6 +120,8 @@ namespace QuateVia.ingame.karaoke
         private void SetWordColor(int currentWord, Color color)
         {
             TMP_TextInfo textInfo = trialText.textInfo;
+            if (currentWord >= textInfo.wordCount)
+                return;
             TMP_WordInfo wordInfo = textInfo.wordInfo[currentWord];
 
             for (int j = wordInfo.firstCharacterIndex; j < textInfo.characterCount; j++)
@@ -189,7 +186,14 @@ namespace QuateVia.ingame.karaoke
                 }
                 else
                 {
-                    listener = soundListener;
+                    listener = (queuedSound) =>
+                    {
+                        if (soundListener != null)
+                        {
+                            soundListener(queuedSound);
+                        }
+                        HideText();
+                    };
                 }
 
                 if (activeTrial.GetInstructionCount() != 1)

@@ -82,6 +82,7 @@ namespace QuateVia.ingame.laddergame
 		{
 			trialResources.Free(this.wallLeft);
 			trialResources.Free(this.wallRight);
+			if (this.floor != null) this.floor.GetComponent<GameObjectResolutionChangeListener>().EventHandler -= HandleFloorResize;
 			trialResources.Free(this.floor);
 			this.wallLeft = null;
 			this.wallRight = null;
@@ -167,8 +168,8 @@ namespace QuateVia.ingame.laddergame
 		public void InitFloor() {
 			gameObject.SetActive(true);
 
-			this.wallLeft = this.trialResources.CreateWall(IsLastFloor ? TrialResources.WallType.WALL_TOP_LEFT : TrialResources.WallType.WALL_LEFT, transform);
-			this.wallRight = this.trialResources.CreateWall(IsLastFloor ? TrialResources.WallType.WALL_TOP_RIGHT : TrialResources.WallType.WALL_RIGHT, transform);
+			this.wallLeft = this.trialResources.CreateWall(IsLastFloor ? TrialResources.WallType.WallTopLeft : TrialResources.WallType.WallLeft, transform);
+			this.wallRight = this.trialResources.CreateWall(IsLastFloor ? TrialResources.WallType.WallTopRight : TrialResources.WallType.WallRight, transform);
 			
 			this.wallLeft.SetObjectLayer(ObjectLayer.ForbiddenArea);
 			this.wallRight.SetObjectLayer(ObjectLayer.ForbiddenArea);

@@ -458,7 +458,7 @@ namespace QuateVia.ingame.laddergame
             float waitTime = 0.2f;
             WaitForSeconds wait = new WaitForSeconds(waitTime);
             float waitTimer = 0;
-            while (ghost.GhostIdle())
+            while (bell != null && ghost.GhostIdle())
             {
                 yield return wait;
                 waitTimer += waitTime;
@@ -564,7 +564,7 @@ namespace QuateVia.ingame.laddergame
         {
             if (delay > 0) yield return new WaitForSeconds(delay);
             while (baseModule.levelAnimPlaying) yield return null;
-            yield return this.StartCoroutine(base.EnableItemsAfterDelay());
+            yield return this.StartCoroutine(base.EnableItemsAfterDelay(0f));
         }
 
         protected override void ScheduleForceCorrectAfterWrong()

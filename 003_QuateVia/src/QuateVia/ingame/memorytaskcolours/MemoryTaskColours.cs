@@ -74,7 +74,7 @@ namespace QuateVia.ingame.memorytaskcolours
                     }
                 }
                 // player clicked our item for the first time
-                else if (trialResult == TrialResult.NotAnswered)
+                else if (trialResult == TrialResult.Undetermined)
                 {
                     trialResult = TrialResult.Wrong;
                     RecordItemMistake();
@@ -103,6 +103,20 @@ namespace QuateVia.ingame.memorytaskcolours
             itemFactory.GenerateLineTrial(activeTrial, activeTrial.Items.Count, itemBehaviour.ItemClicked);
 
             return activeTrial.Items;
+        }
+
+        internal override void SetTestRobotActive(bool testRobotActive)
+        {
+            if (testRobotActive)
+            {
+                var testRobot = new GameObject("TestRobot");
+                testRobot.AddComponent<TestRobotMemoryTaskColours>();
+                HandleAudioSpeed();
+            }
+            else
+            {
+                base.SetTestRobotActive(testRobotActive);
+            }
         }
     }
 }

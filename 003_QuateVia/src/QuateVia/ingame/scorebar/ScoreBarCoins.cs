@@ -1,6 +1,5 @@
 using System;
 using QuateVia.adaptation;
-using GraphoGame.config;
 using QuateVia.game;
 using QuateVia.player;
 using UnityEngine;
@@ -36,7 +35,7 @@ namespace QuateVia.ingame.scorebar
 
         int GetBonusLimit(string levelName)
         {
-            var taskCoinCount = PlayerHandler.CurrentPlayer.Progress.GetTaskCoinCount(levelName);
+            var taskCoinCount = PlayerHandler.CurrentPlayer.progress.GetTaskCoinCount(levelName);
             int numLastResults = 0;
             int taskCoinCountSum = 0;
             int lastResultCount = 2;
@@ -114,7 +113,7 @@ namespace QuateVia.ingame.scorebar
 
         public override void LevelFinished()
         {
-            PlayerHandler.CurrentPlayer.Progress.SaveTaskCoinCount(_levelName, CurrentValue);
+            PlayerHandler.CurrentPlayer.progress.SaveTaskCoinCount(_levelName, CurrentValue);
         }
 
         public override void Initialize(ScoreMeterType meterType, int trialCount)

@@ -13,7 +13,7 @@ namespace QuateVia.ingame.scorebar
         public override void CorrectClick(TrialResult trialResultBefore, TrialResult trialResultAfter)
         {
 
-            if (trialResultBefore ==TrialResult.CorrectOnFirst)
+            if (trialResultBefore ==TrialResult.Undetermined)
             {
                 CurrentValue++;            
             }
@@ -25,7 +25,7 @@ namespace QuateVia.ingame.scorebar
         public override void WrongClick(TrialResult trialResultBefore, TrialResult trialResultAfter)
         {
             // Only count wrongs if this is the first attempt
-            if (trialResultBefore == TrialResult.CorrectOnFirst)
+            if (trialResultBefore == TrialResult.Undetermined)
             {
                 
                 wrongSlider.value++;

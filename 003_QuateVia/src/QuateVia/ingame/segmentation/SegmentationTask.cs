@@ -1,3 +1,4 @@
+using QuateVia.levels;
 using UnityEngine;
 using UnityEngine.Assertions;
 using TMPro;

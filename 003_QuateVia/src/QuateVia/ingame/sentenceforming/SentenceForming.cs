@@ -1,8 +1,5 @@
-using DG.Tweening;
 using QuateVia.adaptation;
-using QuateVia.contentbuilding;
 using QuateVia.levels;
-using QuateVia.mapping;
 using QuateVia.sound;
 using System;
 using System.Collections.Generic;
@@ -30,7 +27,7 @@ namespace QuateVia.ingame.sentenceforming
         protected override void Awake()
         {
             base.Awake();
-            sentencePanel.rightToLeft = GetModuleParam<bool>(BaseWritingGame.ModuleParams.RightToLeft, false);
+            sentencePanel.rightToLeft = GetModuleParam<bool>(ModuleParams.RightToLeft, false);
         }
 
         public override QuateVia.levels.GameLevel GetLevelForTesting()

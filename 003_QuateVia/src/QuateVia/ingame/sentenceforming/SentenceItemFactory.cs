@@ -1,6 +1,5 @@
 using QuateVia.adaptation;
 using QuateVia.levels;
-using QuateVia.scoring;
 using QuateVia.sound;
 using QuateVia.utils;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using QuateVia.ingame.spellOrde;
 using Prime31.GoKitLite;
 using System;
@@ -189,7 +188,7 @@ namespace QuateVia.ingame.sentenceforming
                 SentenceTrialObject trialObject = childTrans.GetComponentInChildren<SentenceTrialObject>();
                 if (trialObject != null)
                 {
-                    if (!trialObject.Item.RichText.Equals(modelParts[i]))
+                    if (!trialObject.Item.PlainText.Equals(modelParts[i]))
                     {
                         SetDisabledColor(trialObject.draggableText, wrongColor);
                     }
@@ -205,7 +204,7 @@ namespace QuateVia.ingame.sentenceforming
                 SentenceTrialObject trialObject = childTrans.GetComponentInChildren<SentenceTrialObject>();
                 if (trialObject != null)
                 {
-                    if (!trialObject.Item.RichText.Equals(modelParts[i]))
+                    if (!trialObject.Item.PlainText.Equals(modelParts[i]))
                     {
                         SetDisabledColor(trialObject.draggableText, Color.white);
                         wordPos.CurrentText = null;

@@ -1,6 +1,6 @@
 using QuateVia.avatar;
 using QuateVia.sound;
-using GraphoGame.utils;
+using QuateVia.utils;
 using QuateVia.ingame;
 using UnityEngine;
 

@@ -1,5 +1,6 @@
 namespace QuateVia.levelselector.map {
   using System.Collections.Generic;
+  using QuateVia.game;
   using QuateVia.levels;
 
   using UnityEngine;

@@ -108,6 +108,7 @@ namespace QuateVia.levelselector.map {
     public MapLevelProgress(string levelName, int row, int column) {
       // Create a Pawn based on the given info.
       this.levelPawns = new MapLevelProgress.Pawn[1] { new MapLevelProgress.Pawn(levelName, row, column) };
+      this.decoratorPawns = new MapLevelProgress.Pawn[0];
       this.selectedLevelPawnIndex = -1;
       this.isSelectedLevelFinished = false;
     }

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using AnalysisData;
 using Prime31.GoKitLite;
 using QuateVia.player;
 using QuateVia.game;
@@ -543,7 +542,7 @@ namespace QuateVia.levelselector.map {
             this.UpdateDecoratorColliders();
         }
 
-		internal override void RecreateNextPlayLevels() {
+		internal void RecreateNextPlayLevels() {
 			if (PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.MapHasQueuedLevel, false)) {
 				return;
 			}

@@ -123,7 +123,7 @@ namespace QuateVia.levelselector.stars
                 }
                 if (marginSum <= 0)
                     marginSum = streamButton.GetComponent<LayoutElement>().preferredWidth;
-                streamButton.image.color = streamMembers.streamsColor.Evaluate((float)i / (streamsCount - 1));
+                streamButton.image.color = streamMembers.streamsColor.Evaluate((float)i / Mathf.Max(1, streamsCount - 1));
 
                 bool streamPassed;
                 streamButton.SetStream(stream, streamLocked, streamMembers.pulse, out streamPassed);
@@ -146,7 +146,7 @@ namespace QuateVia.levelselector.stars
             HorizontalLayoutGroup horizGroup = streamMembers.streamsPanel.GetComponent<HorizontalLayoutGroup>();
             horizGroup.SetAutoPadding(marginSum);
 
-            streamMembers.streamsScroll.horizontalNormalizedPosition = scrollPos / (streamsCount - 1);
+            streamMembers.streamsScroll.horizontalNormalizedPosition = scrollPos / Mathf.Max(1, streamsCount - 1);
         }
 
         private void InitLevelView(GameLevelStream stream)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using QuateVia.adaptation;
-using QuateVia.connection.analysis;
 using QuateVia.Protobuf.Logging;
 using UnityEngine;
 using LetterPerformance = LearnedLettersScreen.LetterPerformance;

@@ -65,7 +65,7 @@ namespace QuateVia.ui.menus
         {
             Debug.Log(Thread.CurrentThread.Name + " server returned " + DateTime.Now.UnixTimeStampMilliSeconds());
             MenuManager.Instance.BackToPreviousMenu();
-            if (result == AuthServer.ChangePasswordResult.ok)
+            if (result == AuthServer.ChangePasswordResult.succeeded)
             {
                 GUIHandler.ShowMessageDialog(null,
                     Language.Get("changePasswordSucceeded", TK.SHEET_SERVERS),

@@ -1,0 +1,4 @@
+namespace QuateVia.http
+{
+    public delegate void DownloadProgressListener(long downloadedBytes, long totalBytes);
+}

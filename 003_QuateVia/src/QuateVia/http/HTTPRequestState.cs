@@ -1,0 +1,9 @@
+namespace QuateVia.http
+{
+    public enum HTTPRequestState
+    {
+        Waiting,
+        Reading,
+        Done
+    }
+}

@@ -1,0 +1,7 @@
+namespace QuateVia.levels
+{
+    public interface IDeepCopyable<T>
+    {
+        T DeepCopy();
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace QuateVia.statistics
+{
+    /// <summary>
+    /// The level statistics view that holds the ItemStats rows.
+    /// </summary>
+    public class LevelStats : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace QuateVia.sound
+{
+	public delegate void SoundListener(QueuedSound sound);
+}

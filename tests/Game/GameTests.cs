@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace QuateVia.Tests
+{
+    public class GameTests
+    {
+        [Fact]
+        public void GameSurvivesModuleSwitchesAndTellsItsListeners()
+        {
+            PlayerLoop.Reset(SceneName.LaunchScreen.ToString());
+            GameObject root = new GameObject("Game");
+            Ekapeli game = root.AddComponent<Ekapeli>();
+            List<string> started = new List<string>();
+            int ended = 0;
+            List<bool> pauses = new List<bool>();
+            game.SceneStartedEvent += started.Add;
+            game.SceneEndedEvent += () => ended++;
+            game.PauseEvent += (paused, cause) => pauses.Add(paused);
+            PlayerLoop.Run(2);
+            Assert.Same(game, Game.Instance);
+            Assert.Same(game, Ekapeli.EkapeliInstance);
+
+            game.ActivateModule(SceneName.PLAYER_SELECTOR);
+            Assert.True(game.IsLoadingNextModule);
+            PlayerLoop.Run(2);
+
+            Assert.False(game.IsLoadingNextModule);
+            Assert.Equal(SceneName.playerSelector, game.CurrentSceneName);
+            Assert.True(game.CurrentModuleIs(SceneName.PlayerSelector));
+            Assert.Equal(new[] { SceneManager.GetActiveScene().name }, started);
+            Assert.Equal(1, ended);
+            Assert.True(root != null && Game.PersistentObject == root);
+
+            Game.SetPaused(true, PauseCause.MENU);
+            Game.SetPaused(true, PauseCause.Menu);
+            Game.SetPaused(false, PauseCause.MENU);
+            Assert.Equal(new[] { true, false }, pauses);
+            Assert.False(Game.Paused);
+        }
+    }
+}

@@ -87,6 +87,18 @@ namespace QuateVia.adaptation
 
         public abstract int GetTrialsLeft(bool includePracticeTrials = true);
 
+        /// <summary>
+        /// The given count of trials left, less the practice trials not shown yet unless they are included.
+        /// </summary>
+        protected int TrialsLeft(int trials, bool includePracticeTrials)
+        {
+            if (!includePracticeTrials)
+            {
+                trials -= Mathf.Max(0, levelSettings.adaptationSettings.practiceTrialsInBeginning - trialsShown);
+            }
+            return Mathf.Max(0, trials);
+        }
+
         public Trial GetNextTrial()
         {
             this.activeTrial = this.GetNextTrialInternal();

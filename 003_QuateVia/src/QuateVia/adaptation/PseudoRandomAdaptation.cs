@@ -61,12 +61,7 @@ namespace QuateVia.adaptation
 
         public override int GetTrialsLeft(bool includePracticeTrials = true)
         {
-            if (includePracticeTrials)
-            {
-                return trialsLeft;
-            }
-            int practiceTrialsLeft = Mathf.Max(0, levelSettings.adaptationSettings.practiceTrialsInBeginning - trialsShown);
-            return Mathf.Max(0, trialsLeft - practiceTrialsLeft);
+            return includePracticeTrials ? trialsLeft : TrialsLeft(trialsLeft, false);
         }
 
         public override Trial GetNextTrialInternal()

@@ -91,12 +91,7 @@ namespace QuateVia.adaptation
 
         public override int GetTrialsLeft(bool includePracticeTrials = true)
         {
-            int left = sentences.Count + (repeatPreviousTrial ? 1 : 0);
-            if (!includePracticeTrials)
-            {
-                left -= Mathf.Max(0, levelSettings.adaptationSettings.practiceTrialsInBeginning - trialsShown);
-            }
-            return Mathf.Max(0, left);
+            return TrialsLeft(sentences.Count + (repeatPreviousTrial ? 1 : 0), includePracticeTrials);
         }
 
         public override Trial GetNextTrialInternal()

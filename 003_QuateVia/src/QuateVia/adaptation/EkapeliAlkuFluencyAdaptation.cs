@@ -58,7 +58,7 @@ namespace QuateVia.adaptation
 
         public override int GetTrialsLeft(bool includePracticeTrials = true)
         {
-            return queue.Count + (repeatPreviousTrial ? 1 : 0);
+            return TrialsLeft(queue.Count + (repeatPreviousTrial ? 1 : 0), includePracticeTrials);
         }
 
         public override Trial GetNextTrialInternal()

@@ -66,8 +66,13 @@ namespace QuateVia.adaptation
 
         public override int GetTrialsLeft(bool includePracticeTrials = true)
         {
-            // calculate how many trials we have of this level
-            return items.Count * correctPerItemNeeded;
+            // calculate how many trials we have of this level: the correct answers each item still needs
+            int trialsLeft = 0;
+            foreach (var item in items)
+            {
+                trialsLeft += Mathf.Max(0, correctPerItemNeeded - correctCounts[item.name]);
+            }
+            return TrialsLeft(trialsLeft, includePracticeTrials);
         }
 
         public override void SetContent(IList<string> content)

@@ -37,7 +37,7 @@ namespace QuateVia.adaptation
 
         public override int GetTrialsLeft(bool includePracticeTrials = true)
         {
-            return trialsLeft;
+            return TrialsLeft(trialsLeft, includePracticeTrials);
         }
 
         public override Trial GetNextTrialInternal()

@@ -40,7 +40,7 @@ namespace QuateVia.adaptation
 
         public override int GetTrialsLeft(bool includePracticeTrials = true)
         {
-            return pages.Count + (repeatPreviousTrial ? 1 : 0);
+            return TrialsLeft(pages.Count + (repeatPreviousTrial ? 1 : 0), includePracticeTrials);
         }
 
         public override Trial GetNextTrialInternal()

@@ -471,6 +471,7 @@ namespace QuateVia.levels
                 }
 
                 var referencedLevels = LoadFileInternal(levelsText, level.referenceFile);
+                phase = Phase.LevelSettings; // the referenced file's reading moved it on; this level's lines go on
                 if (referencedLevels.Count != 1)
                 {
                     throw new IOException("Error reading levels file:" + levelsFileName + "\n  Line: " + lineNumber + ". Referenced file contains " + referencedLevels.Count + " levels:" + level.referenceFile);

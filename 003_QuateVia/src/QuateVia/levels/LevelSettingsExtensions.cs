@@ -533,7 +533,10 @@ namespace QuateVia.levels
                 default:
                     if (Game.IsDebugBuild)
                         Debug.LogWarning("No default level settings for game ID " + LaunchConfig.Instance.gameID);
-                    settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
+                    if (settings.adaptationSettings.adaptation == AdaptationType.INVALID)
+                    {
+                        settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
+                    }
                     settings.adaptationSettings.trialCount = 10;
                     settings.passSettings.levelTimeOut = 45;
                     settings.trialSettings.automatedReplayStimuliTime = 10;

@@ -58,10 +58,11 @@ namespace QuateVia.Tests
             Assert.Equal("sound/stream1", memory.settings.trialSettings.soundFolder);
 
             // Queries: a bare name goes to the game's default stream, streams by name in any case, first and last match.
-            Assert.Null(levels.GetLevel("Letters1", false));
             Quatevia.levels.LevelSelectionSettings selection = GameSettings.levelSelection;
             try
             {
+                GameSettings.levelSelection.levelStreamName = null;
+                Assert.Null(levels.GetLevel("Letters1", false));
                 GameSettings.levelSelection.levelStreamName = "Letters";
                 Assert.Equal("Letters:Letters1", levels.GetLevel("letters1").FullName);
             }
@@ -75,6 +76,17 @@ namespace QuateVia.Tests
             var all = new List<GameLevel>();
             levels.GetLevelList(all);
             Assert.Equal(all.Count, levels.GetStreamsCopy().Sum(s => s.streamLevels.Count));
+
+            // Every game that has a game class has a level, and so has every adaptation but the story ones, whose
+            // game (StoryGame) is not in this code.
+            Type GameType(IngameModule module)
+            {
+                try { return module.GetGameModuleType(); } catch (Exception) { return null; }
+            }
+            Assert.Equal(Enum.GetValues<IngameModule>().Select(GameType).Where(t => t != null).ToHashSet(),
+                all.Select(l => GameType(l.moduleSettings.gameModule)).Where(t => t != null).ToHashSet());
+            Assert.Equal(Enum.GetValues<AdaptationType>().Except(new[] { AdaptationType.UNDEFINED, AdaptationType.StoryAdaptation, AdaptationType.StoryDemoAdaptation }).ToHashSet(),
+                all.Select(l => l.adaptationSettings.adaptation).ToHashSet());
         }
 
         [Fact]
@@ -96,6 +108,7 @@ namespace QuateVia.Tests
             finally
             {
                 GameLevels.LevelsResourcePath = "levels/levels.txt";
+                GameLevels.CreateInstance();
             }
         }
 

@@ -124,6 +124,16 @@ public class MenuManager : MonoBehaviour
         {
             menu.gameObject.SetActive(false);
         }
+        // Leaving the menus is told before the last menu hides: the in-game pause menu stops listening when it hides
+        // (PauseMenu.OnHideMenu) and resumes the game on leaving.
+        if (previous == null)
+        {
+            menu.OnLeavingMenus();
+            if (OnLeavingMenusListener != null)
+            {
+                OnLeavingMenusListener(menu.gameObject);
+            }
+        }
         menu.OnHideMenu();
         // A menu may switch or go back itself while hiding (LevelInstructions does); that call has then done the rest.
         if (openMenus.Count != stillOpen)
@@ -133,14 +143,6 @@ public class MenuManager : MonoBehaviour
         if (previous != null)
         {
             previous.gameObject.SetActive(true);
-        }
-        else
-        {
-            menu.OnLeavingMenus();
-            if (OnLeavingMenusListener != null)
-            {
-                OnLeavingMenusListener(menu.gameObject);
-            }
         }
     }
 

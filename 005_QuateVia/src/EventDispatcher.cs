@@ -110,6 +110,7 @@ public class EventDispatcher : MonoBehaviour {
 			
 			totalDelta += currentPos.position - prevPos.position;
 			totalTime += currentPos.time - prevPos.time;
+			prevPos = currentPos;
 		}
 
 		return new Vector2(totalDelta.x, totalDelta.y)/totalTime;

@@ -54,7 +54,11 @@ namespace QuateVia.Tests
             byte[] sealedData = EncryptionTool.EncryptInsecure(data, 1234);
             Assert.NotEqual(data, sealedData);
             Assert.Equal(data, EncryptionTool.DecryptInsecure(sealedData, 1234));
-            Assert.ThrowsAny<Exception>(() => EncryptionTool.DecryptInsecure(sealedData, 4321));
+            // Another key never gives the data back: it fails the padding check (DecryptionException), or, with about one
+            // random IV in 256, passes it with other bytes.
+            byte[] wrongKey = null;
+            try { wrongKey = EncryptionTool.DecryptInsecure(sealedData, 4321); } catch (EncryptionTool.DecryptionException) { }
+            Assert.NotEqual(data, wrongKey);
 
             string hash = PasswordHashTool.CreateHash("Salasana1!");
             Assert.True(PasswordHashTool.ValidatePassword("Salasana1!", hash));

@@ -12,5 +12,6 @@ namespace QuateVia.levels
         LEVEL,
         ASSESSMENT_LEVEL,
         DEMO,
+        None, // no intention: GameLog.StartLevel leaves it out of the log; last, so the default stays LEVEL
     }
 }

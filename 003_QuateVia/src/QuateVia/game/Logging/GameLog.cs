@@ -151,6 +151,7 @@ namespace QuateVia.game.Logging
             levelParams.Add(new LogEventParameter("trialCorrectFeedback", correctFeedback.ToString()));
             levelParams.Add(new LogEventParameter("repeatSoundAfterWrong", repeatSoundAfterWrong.ToString()));
 
+            if (level.analysisSettings.levelIntention != LevelIntention.None)
             {
                 levelParams.Add(
                     new LogEventParameter("levelIntention", level.analysisSettings.levelIntention.ToString()));

@@ -56,8 +56,9 @@ namespace QuateVia.game.Logging {
 
         public void PlayerChanged() {
             if (PlayerHandler.IsPlayerSelected()) {
-                if (Game.Instance.CurrentSceneName != SceneName.Playerlogin) {
-                    StartSession();
+                if (Game.Instance.CurrentSceneName != SceneName.Playerlogin && !IsSessionActive()) {
+                    // A session opens within the scene the player is chosen in, so its first event is that scene's start.
+                    StartScene(SceneManager.GetActiveScene().name);
                 }
             } else {
                 QuitSession();

@@ -9,13 +9,11 @@ namespace QuateVia.Tests
 {
     public class InputTests
     {
-        // A scene with an orthographic main camera (72 px a world unit) and a clickable one-unit item at its centre.
+        // A scene with the main camera and a clickable one-unit item at its centre.
         static GameObject SceneWithItem()
         {
             PlayerLoop.Reset();
-            GameObject cameraObject = new GameObject("Main Camera") { tag = "MainCamera" };
-            cameraObject.transform.position = new Vector3(0f, 0f, -10f);
-            cameraObject.AddComponent<Camera>().orthographic = true;
+            SceneObjects.MainCamera();
             GameObject item = new GameObject("Item");
             item.AddComponent<BoxCollider2D>();
             return item;

@@ -9,18 +9,12 @@ using UnityEngine.Events;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
+using static QuateVia.Tests.SceneObjects;
 
 namespace QuateVia.Tests
 {
     public class MenuTests
     {
-        static GameObject Child(GameObject parent, string name)
-        {
-            GameObject child = new GameObject(name, typeof(RectTransform));
-            child.transform.SetParent(parent.transform, false);
-            return child;
-        }
-
         // The scene's menus (named objects under the menu manager) and the button that opens the pause menu.
         static OpenMenu SceneWithMenus(out PauseMenu pauseMenu)
         {
@@ -90,10 +84,6 @@ namespace QuateVia.Tests
             Assert.False(Game.Paused);
         }
     
-        static T Add<T>(GameObject parent, string name) where T : Component
-        {
-            return Child(parent, name).AddComponent<T>();
-        }
 
         // The graphics settings apply a resolution and a quality for ten seconds and go back to the old ones unless accepted.
         [Fact]

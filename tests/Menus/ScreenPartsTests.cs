@@ -11,36 +11,16 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
+using static QuateVia.Tests.SceneObjects;
 
 namespace QuateVia.Tests
 {
     public class ScreenPartsTests
     {
-        static GameObject Child(GameObject parent, string name)
-        {
-            GameObject child = new GameObject(name, typeof(RectTransform));
-            child.transform.SetParent(parent.transform, false);
-            return child;
-        }
-
-        static T Add<T>(GameObject parent, string name) where T : Component
-        {
-            return Child(parent, name).AddComponent<T>();
-        }
-
         // A [SerializeField] that the scene or prefab sets.
         static void Set(object target, string field, object value)
         {
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-        }
-
-        static Camera MainCamera()
-        {
-            GameObject cameraObject = new GameObject("Main Camera") { tag = "MainCamera" };
-            cameraObject.transform.position = new Vector3(0f, 0f, -10f);
-            Camera camera = cameraObject.AddComponent<Camera>();
-            camera.orthographic = true;
-            return camera;
         }
 
         // A module's background is a colour ("RGB:r,g,b", grey when it can't be read) or a sprite of the Resources.

@@ -49,7 +49,8 @@ namespace QuateVia
 				Game.Instance.SceneStartedEvent += StartModule;
 				Game.Instance.SceneEndedEvent += EndModule;
 				Game.Instance.PauseEvent += PauseListener;
-				// The module open at quit ends with the game; Game raises QuitEvent before the player data is saved.
+				// The module open at quit ends with the game: Game raises QuitEvent in its OnApplicationQuit, before the
+				// PlayerDataSaverEvents added after it save the player data.
 				Game.Instance.QuitEvent += EndModule;
 			}
 			StartModule(SceneManager.GetActiveScene().name);

@@ -66,7 +66,7 @@ public class MeshItemFactory : PositioningItemFactory
 			return null;
 		if (itemPrefab == null)
 		{
-			itemPrefab = Resources.Load("ItemObject") as TrialObject;
+			itemPrefab = Resources.Load<TrialObject>("ItemObject");
 		}
 
 		// Find an inactive trial item to be cloned

@@ -98,7 +98,7 @@ public class SpriteItemFactory : PositioningItemFactory
     {
         if (itemPrefab == null)
         {
-            itemPrefab = Resources.Load("ItemObject") as TrialObject;
+            itemPrefab = Resources.Load<TrialObject>("ItemObject");
         }
 
         BaseTrialObject trialItemObject = null;

@@ -1,6 +1,11 @@
-// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent(s) whose listeners AddListener/RemoveListener/Invoke really call (no persistent, inspector-set listeners exist).
+// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent(s) whose listeners AddListener/RemoveListener/Invoke really call.
+// Persistent listeners (set in a prefab: a target object's method by name, with a fixed argument or the event's own) are called first,
+// and an instantiated copy keeps them, pointed at the copy's own objects; runtime listeners are not copied, as in Unity.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 namespace UnityEngine.Events
 {
@@ -14,15 +19,41 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> m_Calls = new List<Delegate>();
+        readonly List<(Object target, string method, object[] argument)> m_PersistentCalls = new List<(Object, string, object[])>();
 
         private protected void Add(Delegate d) { if (d != null) m_Calls.Add(d); }
         private protected void Remove(Delegate d) { int i = m_Calls.LastIndexOf(d); if (i >= 0) m_Calls.RemoveAt(i); }
         private protected Delegate[] Calls => m_Calls.ToArray();
 
         public void RemoveAllListeners() => m_Calls.Clear();
+        public int GetPersistentEventCount() => m_PersistentCalls.Count;
 
-        // A copy for an instantiated object: Unity copies only the persistent listeners, which the stand-in does not have.
-        internal UnityEventBase CloneWithoutRuntimeListeners() => (UnityEventBase)Activator.CreateInstance(GetType(), true);
+        // A persistent listener: target.method(argument), or target.method(the event's arguments) when argument is null.
+        internal void AddPersistentListener(Object target, string method, object[] argument) => m_PersistentCalls.Add((target, method, argument));
+
+        // A copy for an instantiated object: the persistent listeners, their targets mapped to the copies (runtime listeners are not copied).
+        internal UnityEventBase CloneForInstance(Func<Object, Object> map)
+        {
+            var copy = (UnityEventBase)Activator.CreateInstance(GetType(), true);
+            foreach (var (target, method, argument) in m_PersistentCalls) copy.m_PersistentCalls.Add((map(target), method, argument));
+            return copy;
+        }
+
+        private protected void InvokePersistent(params object[] args)
+        {
+            foreach (var (target, method, argument) in m_PersistentCalls.ToArray())
+            {
+                if (!target) continue;
+                object[] values = argument ?? args;
+                MethodInfo m = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+                    .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == values.Length) ?? target.GetType().GetMethod(method, Type.EmptyTypes);
+                if (m == null) { Debug.LogError("UnityEvent: " + target.GetType().Name + " has no method " + method); continue; }
+                ParameterInfo[] ps = m.GetParameters();
+                object[] callArgs = ps.Select((p, i) => values[i] is IConvertible c && p.ParameterType.IsPrimitive ? Convert.ChangeType(c, p.ParameterType) : values[i]).ToArray();
+                try { m.Invoke(target, ps.Length == 0 ? null : callArgs); }
+                catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+            }
+        }
     }
 
     [Serializable]
@@ -30,7 +61,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => Add(call);
         public void RemoveListener(UnityAction call) => Remove(call);
-        public void Invoke() { foreach (UnityAction c in Calls) c(); }
+        public void Invoke() { InvokePersistent(); foreach (UnityAction c in Calls) c(); }
     }
 
     [Serializable]
@@ -38,7 +69,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
         public void RemoveListener(UnityAction<T0> call) => Remove(call);
-        public void Invoke(T0 arg0) { foreach (UnityAction<T0> c in Calls) c(arg0); }
+        public void Invoke(T0 arg0) { InvokePersistent(arg0); foreach (UnityAction<T0> c in Calls) c(arg0); }
     }
 
     [Serializable]
@@ -46,7 +77,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1> call) => Add(call);
         public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
-        public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> c in Calls) c(arg0, arg1); }
+        public void Invoke(T0 arg0, T1 arg1) { InvokePersistent(arg0, arg1); foreach (UnityAction<T0, T1> c in Calls) c(arg0, arg1); }
     }
 
     [Serializable]
@@ -54,7 +85,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1, T2> call) => Add(call);
         public void RemoveListener(UnityAction<T0, T1, T2> call) => Remove(call);
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (UnityAction<T0, T1, T2> c in Calls) c(arg0, arg1, arg2); }
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { InvokePersistent(arg0, arg1, arg2); foreach (UnityAction<T0, T1, T2> c in Calls) c(arg0, arg1, arg2); }
     }
 
     [Serializable]
@@ -62,6 +93,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1, T2, T3> call) => Add(call);
         public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => Remove(call);
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) { foreach (UnityAction<T0, T1, T2, T3> c in Calls) c(arg0, arg1, arg2, arg3); }
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) { InvokePersistent(arg0, arg1, arg2, arg3); foreach (UnityAction<T0, T1, T2, T3> c in Calls) c(arg0, arg1, arg2, arg3); }
     }
 }

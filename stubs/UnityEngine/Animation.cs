@@ -116,6 +116,7 @@ namespace UnityEngine
         }
     }
 
+    [Serializable]
     public sealed class AnimationState
     {
         public string name { get; internal set; }
@@ -132,8 +133,8 @@ namespace UnityEngine
     // Legacy Animation: clips are held; Play marks a clip playing until its length has passed in game time.
     public sealed class Animation : Behaviour, IEnumerable
     {
-        readonly List<AnimationState> m_States = new List<AnimationState>();
-        AnimationState m_Playing;
+        List<AnimationState> m_States = new List<AnimationState>();
+        [NonSerialized] AnimationState m_Playing;
         float m_StartTime;
 
         public AnimationClip clip { get; set; }
@@ -142,6 +143,11 @@ namespace UnityEngine
         public bool isPlaying => m_Playing != null && (m_Playing.wrapMode == WrapMode.Loop || wrapMode == WrapMode.Loop || Time.time - m_StartTime < m_Playing.length / Math.Max(0.0001f, Math.Abs(m_Playing.speed)));
 
         public AnimationState this[string name] => m_States.FirstOrDefault(s => s.name == name);
+        public void AddClip(AnimationClip clip, string newName)
+        {
+            m_States.RemoveAll(s => s.name == newName);
+            m_States.Add(new AnimationState { name = newName, clip = clip });
+        }
         public AnimationClip GetClip(string name) => this[name]?.clip;
 
         public bool Play() => clip != null ? Play(clip.name) : m_States.Count > 0 && Play(m_States[0].name);

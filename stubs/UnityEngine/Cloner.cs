@@ -26,7 +26,7 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             GameObject clone = CloneTree(srcGo, map);
             foreach (var pair in map.ToList())
-                if (pair.Key is Component src && !(src is Transform)) CopyFields(src, (Component)pair.Value, map);
+                if (pair.Key is Component src && !(src is Transform)) { CopyFields(src, (Component)pair.Value, map); CreateSerializedFields(pair.Value, 0); }
             clone.name = srcGo.name + "(Clone)";
 
             // Place it: keep the original's world pose unless a parent (local pose) or an explicit pose is given.
@@ -122,6 +122,27 @@ namespace UnityEngine
             }
         }
 
+        // Unity's serializer gives each serialized field of a [Serializable] class type an instance (AddComponent, Instantiate).
+        internal static void CreateSerializedFields(object obj, int depth)
+        {
+            for (Type t = obj.GetType(); t != null && t != typeof(object) && t.Assembly != s_Engine; t = t.BaseType)
+                foreach (var f in t.GetFields(Fields))
+                {
+                    Type ft = f.FieldType;
+                    if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false) || !f.IsPublic && !f.IsDefined(typeof(SerializeField), true)
+                        || !ft.IsClass || ft.IsAbstract || ft.IsGenericType || !ft.IsDefined(typeof(SerializableAttribute), false) || ft.Assembly == typeof(object).Assembly
+                        || typeof(Object).IsAssignableFrom(ft) || typeof(Delegate).IsAssignableFrom(ft)) continue;
+                    object value = f.GetValue(obj);
+                    if (value == null)
+                    {
+                        value = ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                            ? Activator.CreateInstance(ft, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(ft);
+                        f.SetValue(obj, value);
+                    }
+                    if (depth < 7) CreateSerializedFields(value, depth + 1);
+                }
+        }
+
         // Unity's rule of what a field may hold to be serialized.
         static bool Serializable(Type t, int depth)
         {
@@ -140,7 +161,7 @@ namespace UnityEngine
                 case null: return null;
                 case Object o: return map.TryGetValue(o, out var m) ? m : o;
                 case string _: return v;
-                case Events.UnityEventBase e: return e.CloneWithoutRuntimeListeners();
+                case Events.UnityEventBase e: return e.CloneForInstance(o => o != null && map.TryGetValue(o, out var m) ? m : o);
                 case Array a:
                     {
                         var copy = Array.CreateInstance(a.GetType().GetElementType(), a.Length);

@@ -9,6 +9,7 @@ namespace UnityEngine
 
         Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f);
         Vector2 m_SizeDelta = new Vector2(100f, 100f), m_Pivot = new Vector2(0.5f, 0.5f);
+        [NonSerialized] Vector2? m_NotifiedSize;    // the size last told to OnRectTransformDimensionsChange
 
         internal RectTransform() { }
 
@@ -124,9 +125,11 @@ namespace UnityEngine
 
         internal override void OnParentChanged() => DimensionsChanged();
 
+        // Unity tells the components only when the size has really changed.
         void DimensionsChanged()
         {
-            if (m_GameObject == null || !m_GameObject.IsLive) return;
+            if (m_GameObject == null || !m_GameObject.IsLive || m_NotifiedSize == Size) return;
+            m_NotifiedSize = Size;
             foreach (var mb in m_GameObject.GetComponents<MonoBehaviour>())
                 if (mb.m_Awoken && mb.isActiveAndEnabled) World.Call(mb, "OnRectTransformDimensionsChange");
         }

@@ -1,12 +1,13 @@
-// Stand-in for UnityEngine's Resources, TextAsset and ScriptableObject: assets are read from the folders in StandIn.Folders.ResourceRoots; missing art (sprites, textures, sounds, prefabs, materials, fonts...) is a blank placeholder named after the path, a missing text or data asset is null.
+// Stand-in for UnityEngine's Resources, TextAsset and ScriptableObject: assets are read from the folders in StandIn.Folders.ResourceRoots
+// (prefabs from "<name>.prefab" JSON descriptions, see Prefabs.cs; a component type loads that component of the prefab); a typed load of
+// missing art (sprites, textures, sounds, prefabs, materials, fonts...) is a blank placeholder named after the path; a missing text or
+// data asset, and an untyped load of anything missing, is null, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Text.Json;
-using System.Text.Json.Nodes;
 using UnityEngine.StandIn;
 
 namespace UnityEngine
@@ -66,7 +67,9 @@ namespace UnityEngine
             if (path == null) return null;
             path = path.Replace('\\', '/').Trim('/');
             if (s_Cache.TryGetValue((path.ToLowerInvariant(), type), out var cached) && cached) return cached;
-            Object asset = Find(path, type) ?? Placeholder(path, type);
+            Object asset = Find(path, type);
+            if (asset == null && typeof(Component).IsAssignableFrom(type) && Load(path, typeof(GameObject)) is GameObject prefab) asset = prefab.GetComponent(type);
+            if (asset == null && type != typeof(Object)) asset = Placeholder(path, type);
             if (asset != null) s_Cache[(path.ToLowerInvariant(), type)] = asset;
             return asset;
         }
@@ -134,7 +137,7 @@ namespace UnityEngine
             if (AudioExt.Contains(ext)) return type.IsAssignableFrom(typeof(AudioClip)) ? AudioClip.FromFile(name, bytes) : null;
             if ((ext == ".ttf" || ext == ".otf") && type.IsAssignableFrom(typeof(Font))) return new Font(name);
             if (ext == ".mat" && type.IsAssignableFrom(typeof(Material))) return new Material((Shader)null) { name = name };
-            if (ext == ".prefab") return Placeholder(name, type);
+            if (ext == ".prefab") return type.IsAssignableFrom(typeof(GameObject)) ? Prefabs.Load(Encoding.UTF8.GetString(bytes), name) : null;
             return null;
         }
 
@@ -170,15 +173,7 @@ namespace UnityEngine
         {
             var so = ScriptableObject.CreateInstance(type);
             so.name = name;
-            try
-            {
-                var node = JsonNode.Parse(json) as JsonObject;
-                var options = new JsonSerializerOptions { IncludeFields = true, PropertyNameCaseInsensitive = true };
-                for (Type t = type; t != null && t != typeof(ScriptableObject); t = t.BaseType)
-                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && node != null && node.TryGetPropertyValue(f.Name, out var value))
-                            f.SetValue(so, value?.Deserialize(f.FieldType, options));
-            }
+            try { Prefabs.Fill(so, json); }
             catch (Exception e) { Debug.LogWarning("Resources: could not read " + name + ": " + e.Message); }
             return so;
         }

@@ -97,6 +97,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c.m_GameObject = go;
             go.m_Components.Add(c);
+            Cloner.CreateSerializedFields(c, 0);
             c.Added();
             if (c is MonoBehaviour mb && !go.m_IsAsset)
             {

@@ -22,7 +22,7 @@ namespace QuateVia.game
         public const string COLORS_MAP_RES_FILE = "ColorsMap";
 
         //  Map between color card prefab ids and their archived data
-        Dictionary<int, ColorCardInfo> colorMap;
+        Dictionary<int, ColorCardInfo> colorMap = new Dictionary<int, ColorCardInfo>();
 
         static ColorsMap _instance = null;
 

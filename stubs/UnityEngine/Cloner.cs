@@ -122,24 +122,28 @@ namespace UnityEngine
             }
         }
 
-        // Unity's serializer gives each serialized field of a [Serializable] class type an instance (AddComponent, Instantiate).
+        // Unity's serializer gives each serialized field of a [Serializable] class type an instance, and each serialized
+        // list or array an empty one (AddComponent, Instantiate).
         internal static void CreateSerializedFields(object obj, int depth)
         {
             for (Type t = obj.GetType(); t != null && t != typeof(object) && t.Assembly != s_Engine; t = t.BaseType)
                 foreach (var f in t.GetFields(Fields))
                 {
                     Type ft = f.FieldType;
-                    if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false) || !f.IsPublic && !f.IsDefined(typeof(SerializeField), true)
-                        || !ft.IsClass || ft.IsAbstract || ft.IsGenericType || !ft.IsDefined(typeof(SerializableAttribute), false) || ft.Assembly == typeof(object).Assembly
-                        || typeof(Object).IsAssignableFrom(ft) || typeof(Delegate).IsAssignableFrom(ft)) continue;
+                    if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false) || !f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
+                    bool serializedClass = ft.IsClass && !ft.IsAbstract && !ft.IsArray && !ft.IsGenericType && ft.IsDefined(typeof(SerializableAttribute), false)
+                        && ft.Assembly != typeof(object).Assembly && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft);
+                    bool list = ft.IsArray || ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>);
+                    if (!serializedClass && !(list && Serializable(ft, 0))) continue;
                     object value = f.GetValue(obj);
                     if (value == null)
                     {
-                        value = ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                        value = ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0)
+                            : ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                             ? Activator.CreateInstance(ft, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(ft);
                         f.SetValue(obj, value);
                     }
-                    if (depth < 7) CreateSerializedFields(value, depth + 1);
+                    if (depth < 7 && serializedClass) CreateSerializedFields(value, depth + 1);
                 }
         }
 

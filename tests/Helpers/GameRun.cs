@@ -1,13 +1,34 @@
-// Shared test helper: runs the game as the program does, for tests of modules and games.
-// Boot() starts the first scene's object as host/ does; ChooseNewPlayer() creates an offline player through the game's
-// own classes and picks it as the player selector does; Level() reads a level from the shipped catalogue;
-// StartLevel() starts it through GameHandler.StartLevel and calls the test's sceneHolds hook when the module's scene
-// loads, so the test can create what that scene would hold; RunUntil() runs frames until a condition holds.
+// Shared test helper: runs the game as the program does, for the tests of modules and games.
+//   Boot()                 a fresh world with the first scene's object (QuateVia.Ekapeli), as host/ starts it;
+//   ChooseNewPlayer()      an offline player created through the game's own classes, chosen in the player selector,
+//                          which then opens the level selector, as the program does;
+//   Level("Stream:Name")   a level of the shipped catalogue (levels/levels.txt);
+//   StartLevel(level, holds[, module])  starts it through GameHandler.StartLevel (a Generic level takes the module
+//                          the player picks, as the list level selector sets it); when the module's scene loads,
+//                          holds(scene) creates what that scene would hold;
+//   WhenSceneLoads(name, holds)  the same for a scene loaded later or additively (a game's background scene);
+//   Click(obj)             a player's click on a world object, through the game's input (TouchHandler);
+//   RunUntil(condition)    runs frames until the condition holds.
+// Example:
+//   GameRun.Boot();
+//   GameRun.ChooseNewPlayer();
+//   ClassicGame game = null;
+//   GameRun.StartLevel(GameRun.Level("Letters:Letters2"), scene => {
+//       var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>(); ...
+//       var controller = new GameObject("GameController") { tag = "GameController" };
+//       controller.AddComponent<SpriteItemFactory>();
+//       game = controller.AddComponent<ClassicGame>();
+//   });
+//   GameRun.RunUntil(() => game != null && game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active);
+//   GameRun.Click(game.trialBehaviour.GetTargetAnswerObject().gameObject);
 using System;
 using QuateVia.connection;
+using QuateVia.ingame;
 using QuateVia.levels;
+using QuateVia.levelselector;
 using QuateVia.player;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 
@@ -15,7 +36,6 @@ namespace QuateVia.Tests
 {
     public static class GameRun
     {
-        // A fresh world with the game's root object in the first scene, run until it has started.
         public static Ekapeli Boot()
         {
             PlayerLoop.Reset(SceneName.LaunchScreen.ToString());
@@ -25,7 +45,6 @@ namespace QuateVia.Tests
             return game;
         }
 
-        // A new offline player, registered and then chosen as the player selector does, in the player selector's module.
         public static Player ChooseNewPlayer(string name = "Tester")
         {
             Game.Instance.ActivateModule(SceneName.PlayerSelector);
@@ -33,29 +52,42 @@ namespace QuateVia.Tests
             var player = new Player(PlayerHandler.GetUniqueTempPlayerID()) { playerName = name };
             bool registered = false;
             PlayerHandler.RegisterNewPlayer(player, (result, p, oldID, newID) => registered = result == GraphoStatusCode.OK);
-            if (!PlayerLoop.RunUntil(() => registered, 10)) throw new InvalidOperationException("player not registered");
+            if (!PlayerLoop.RunUntil(() => registered, 10)) throw new InvalidOperationException("The player was not registered");
             PlayerHandler.CurrentPlayer = player;
             player.LoadLocalData();
-            levelselector.BaseLevelSelector.StartLevelSelector();
+            BaseLevelSelector.StartLevelSelector();
             PlayerLoop.Run(2);
             return player;
         }
 
-        // A level of the shipped catalogue (levels/levels.txt), by its full name ("Stream:Level").
         public static GameLevel Level(string fullName)
         {
             GameLevels.CreateInstance();
             return GameLevels.Instance.GetLevel(fullName);
         }
 
-        // Starts the level as a level selector does; when the module's scene loads, sceneHolds creates what it would hold.
-        public static void StartLevel(GameLevel level, Action<Scene> sceneHolds)
+        public static void StartLevel(GameLevel level, Action<Scene> holds, IngameModule? module = null)
         {
-            UnityEngine.Events.UnityAction<Scene, LoadSceneMode> loaded = null;
-            loaded = (scene, mode) => { SceneManager.sceneLoaded -= loaded; sceneHolds(scene); };
-            SceneManager.sceneLoaded += loaded;
-            ingame.GameHandler.Instance.StartLevel(level);
+            if (module.HasValue) level.settings.SetBaseSettings(module.Value);
+            WhenSceneLoads(null, holds);
+            GameHandler.Instance.StartLevel(level);
         }
+
+        // holds runs once, when the named scene (or, for null, the next module's scene) has loaded.
+        public static void WhenSceneLoads(string sceneName, Action<Scene> holds)
+        {
+            UnityAction<Scene, LoadSceneMode> loaded = null;
+            loaded = (scene, mode) =>
+            {
+                if (sceneName == null ? mode != LoadSceneMode.Single : scene.name != sceneName) return;
+                SceneManager.sceneLoaded -= loaded;
+                holds(scene);
+            };
+            SceneManager.sceneLoaded += loaded;
+        }
+
+        public static void Click(GameObject worldObject) =>
+            SimulatedInput.ClickMouse(Camera.main.WorldToScreenPoint(worldObject.transform.position));
 
         public static bool RunUntil(Func<bool> condition, int maxFrames = 3000) => PlayerLoop.RunUntil(condition, maxFrames);
     }

@@ -60,10 +60,9 @@ namespace QuateVia.Tests
             GameRun.Boot();
             GameRun.ChooseNewPlayer();
             ClassicGame game = null;
-            Camera camera = null;
             GameRun.StartLevel(GameRun.Level("Letters:Letters2"), scene =>
             {
-                camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+                var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
                 camera.orthographic = true;
                 camera.orthographicSize = 1;
                 camera.transform.position = new Vector3(0, 0, -10);
@@ -73,8 +72,7 @@ namespace QuateVia.Tests
             });
             Assert.True(GameRun.RunUntil(() => game != null && game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active));
             Trial first = game.activeTrial;
-            BaseTrialObject target = game.trialBehaviour.GetTargetAnswerObject();
-            SimulatedInput.ClickMouse(camera.WorldToScreenPoint(target.transform.position));
+            GameRun.Click(game.trialBehaviour.GetTargetAnswerObject().gameObject);
 
             Assert.True(GameRun.RunUntil(() => game.activeTrial != first && game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active));
             Assert.Equal(1, UnityEngine.Object.FindObjectOfType<ScoreBarRadial>().GetScore());

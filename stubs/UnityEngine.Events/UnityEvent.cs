@@ -96,3 +96,16 @@ namespace UnityEngine.Events
         public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) { InvokePersistent(arg0, arg1, arg2, arg3); foreach (UnityAction<T0, T1, T2, T3> c in Calls) c(arg0, arg1, arg2, arg3); }
     }
 }
+
+namespace UnityEditor.Events
+{
+    // Stand-in for the Unity editor's UnityEventTools: sets a persistent listener, as a scene's or prefab's wiring is
+    // set in the editor (tests use it for what a scene holds). The target is the listener's object, which must be a UnityEngine.Object.
+    public static class UnityEventTools
+    {
+        public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call) =>
+            unityEvent.AddPersistentListener((UnityEngine.Object)call.Target, call.Method.Name, null);
+        public static void AddPersistentListener<T0>(UnityEngine.Events.UnityEvent<T0> unityEvent, UnityEngine.Events.UnityAction<T0> call) =>
+            unityEvent.AddPersistentListener((UnityEngine.Object)call.Target, call.Method.Name, null);
+    }
+}

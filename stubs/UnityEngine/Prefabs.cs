@@ -49,7 +49,7 @@ namespace UnityEngine
             return root;
         }
 
-        // A ScriptableObject asset ("<name>.json" or ".asset"): its serialized fields, given as in a component.
+        // A ScriptableObject asset ("<name>.json"): its serialized fields, given as in a component.
         internal static void Fill(ScriptableObject asset, string json)
         {
             foreach (var field in Parse(json)) SetMember(asset, field.Key, field.Value, null);

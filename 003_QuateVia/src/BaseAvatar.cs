@@ -173,7 +173,7 @@ public abstract class BaseAvatar : MonoBehaviour
     public void UpdateItemsAndColors(bool updateColors = true)
     {
         if (!enabled) {
-            updated |= UpdateType.Colors;
+            updated |= UpdateType.Items;
             return;
         }
         SetupItems(false);
@@ -677,7 +677,7 @@ public abstract class BaseAvatar : MonoBehaviour
     public void UpdateColors(bool updateColors = true)
     {
         if (!enabled) {
-            updated |= UpdateType.Items;
+            updated |= UpdateType.Colors;
             return;
         }
         

@@ -83,6 +83,7 @@ namespace QuateVia
 		{
 			EkapeliInitializer.Initialize();
 			GameHandler.CreateInstance();
+			QuateVia.levels.GameLevels.CreateInstance();
 			ModuleTime.CreateInstance();
 			if (GameSettings.useServers)
 				GraphoServerConnection.InitServers(LaunchConfig.Instance.gameID);

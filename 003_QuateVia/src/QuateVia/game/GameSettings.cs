@@ -1,5 +1,6 @@
 using QuateVia.adaptation;
 using QuateVia.adaptation.dimension;
+using QuateVia.levelchooser;
 using QuateVia.game.Reward;
 using QuateVia.player;
 using QuateVia.player.alerts;
@@ -74,6 +75,9 @@ namespace QuateVia.game
             PlayerDataProcessor = new PlayerDataProcessor();
             PlayerDataProcessor.AddListener(PlayerStatsProvider);
             PlayerDataProcessor.AddListener(new LetterMistakeAlertProcessor(LetterScreenLetters));
+            // The immigrant game reloads its levels in the player's content language (BaseLevelSelector.PrepareImmigrantContent)
+            if (LaunchConfig.Instance.gameID == GameID.Adaptive)
+                levelSelection.levelChooser = new EkapeliMaahanmuuttajaLevelChooser("Main", "Story");
         }
 
         private GameSettings()

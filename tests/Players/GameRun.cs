@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using QuateVia.player;
+using QuateVia.user;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+namespace QuateVia.Tests
+{
+    // One run of the game for a test: its own data folder, a fresh stand-in world, the local user, and the
+    // game's root object as the first scene holds it (which starts player saving, GameHandler and the levels).
+    public abstract class GameRun : IDisposable
+    {
+        readonly string dataRoot = Path.Combine(Path.GetTempPath(), "qv-run-" + Guid.NewGuid().ToString("N"));
+        readonly string oldDataRoot = Folders.DataRoot;
+        protected readonly Ekapeli game;
+        protected readonly List<string> errors = new List<string>();
+
+        protected GameRun()
+        {
+            Folders.DataRoot = dataRoot;
+            PlayerLoop.Reset(SceneName.LaunchScreen.ToString());
+            UserHandler.CreateInstance();
+            Application.logMessageReceived += LogReceived;
+            game = new GameObject("Game").AddComponent<Ekapeli>();
+            PlayerLoop.Run(1);
+        }
+
+        void LogReceived(string message, string stackTrace, LogType type)
+        {
+            if (type == LogType.Exception)
+                errors.Add(message);
+        }
+
+        protected static User LocalUser { get { return UserHandler.Instance.CurrentUser; } }
+
+        // A player registered as the new-player form registers one (no server: a local player in the current group).
+        protected static Player RegisterLocalPlayer(string name, Gender gender = Gender.girl)
+        {
+            Player player = new Player(PlayerHandler.GetUniqueTempPlayerID());
+            player.playerName = name;
+            player.gender = gender;
+            player.avatarSettings.Gender = gender;
+            bool registered = false;
+            PlayerHandler.RegisterNewPlayer(player, (result, p, oldID, newID) => registered = result == QuateVia.connection.GraphoStatusCode.OK);
+            PlayerLoop.RunUntil(() => registered, 10);
+            if (!registered)
+                throw new InvalidOperationException("player not registered");
+            return player;
+        }
+
+        // Player files are written in the background, in the order asked (FileFlags.Async): one more async write
+        // that has landed means that those before it have too.
+        protected static void WaitForFileWrites()
+        {
+            FileInfo marker = new FileInfo(Path.Combine(Application.temporaryCachePath, Guid.NewGuid().ToString("N")));
+            QuateVia.files.FileOperations.WriteBinaryFileAuto(new byte[] { 1 }, marker, QuateVia.files.FileFlags.Async);
+            for (int i = 0; i < 500 && !File.Exists(marker.FullName); i++)
+                System.Threading.Thread.Sleep(10);
+        }
+
+        // The current player, chosen as the player selector chooses one (its data loaded from disk).
+        protected static Player SelectPlayer(Player player)
+        {
+            PlayerHandler.CurrentPlayer = player;
+            player.LoadLocalData();
+            return player;
+        }
+
+        public virtual void Dispose()
+        {
+            Application.logMessageReceived -= LogReceived;
+            PlayerHandler.ExitPlayer();
+            PlayerLoop.Reset();
+            Folders.DataRoot = oldDataRoot;
+            try { Directory.Delete(dataRoot, true); } catch (IOException) { }
+        }
+    }
+}

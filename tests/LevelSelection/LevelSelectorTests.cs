@@ -16,12 +16,13 @@ using Xunit;
 
 namespace QuateVia.Tests
 {
-    public class LevelSelectorTests : GameRun
+    // A player chosen, and the level selector scenes opened as the game opens them.
+    public abstract class LevelSelectorRun : GameRun
     {
         readonly LevelSelectionSettings gameSelection = GameSettings.levelSelection;
         protected readonly Player player;
 
-        public LevelSelectorTests()
+        protected LevelSelectorRun()
         {
             player = SelectPlayer(RegisterLocalPlayer("Aino"));
         }
@@ -30,18 +31,6 @@ namespace QuateVia.Tests
         {
             GameSettings.levelSelection = gameSelection;
             base.Dispose();
-        }
-
-        // A scene object as the loaded scene holds it: its fields are set before it wakes.
-        protected static T SceneObject<T>(string name, Action<T> set = null, Transform parent = null) where T : Component
-        {
-            GameObject go = new GameObject(name);
-            go.SetActive(false);
-            go.transform.SetParent(parent, false);
-            T component = go.AddOrGetComponent<T>();
-            set?.Invoke(component);
-            go.SetActive(true);
-            return component;
         }
 
         // Opens the game's level selector of the given type, as the player selector does, and waits for its scene.
@@ -53,6 +42,24 @@ namespace QuateVia.Tests
             Assert.Equal(BaseLevelSelector.ResolveLevelSelector(type).ToString(), SceneManager.GetActiveScene().name);
         }
 
+        // A button prefab as the selector scenes reference it: a Button with an Image and a child per name
+        // (a Text, or an Image named "...Icon").
+        protected static GameObject ButtonPrefab(string name, params string[] children)
+        {
+            Button button = SceneObject<Button>(name, b => b.gameObject.AddComponent<Image>());
+            foreach (string child in children)
+            {
+                if (child.EndsWith("Icon"))
+                    SceneObject<Image>(child, null, button.transform);
+                else
+                    SceneObject<Text>(child, null, button.transform);
+            }
+            return button.gameObject;
+        }
+    }
+
+    public class LevelSelectorTests : LevelSelectorRun
+    {
         DeskLevelSelector CreateDeskScene()
         {
             TextMeshProUGUI header = SceneObject<TextMeshProUGUI>("Header");
@@ -62,8 +69,8 @@ namespace QuateVia.Tests
                 d.tag = "GameController";
                 d.headerText = header;
                 d.levelButton = SceneObject<Button>("LevelButton", b => b.gameObject.AddComponent<Image>()).gameObject;
-                d.playerNameText = SceneObject<TextMeshProUGUI>("PlayerName", t => t.gameObject.SetActive(false));
-                d.contentText = SceneObject<TextMeshProUGUI>("Content", t => t.gameObject.SetActive(false));
+                d.playerNameText = SceneObject<TextMeshProUGUI>("PlayerName", null, null, false);
+                d.contentText = SceneObject<TextMeshProUGUI>("Content", null, null, false);
                 d.stickerBook = new GameObject("StickerBook");
                 d.diploma = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
             });
@@ -109,6 +116,51 @@ namespace QuateVia.Tests
             Assert.Same(desk.diploma, desk.levelButton.GetComponent<Image>().sprite);
             Assert.True(desk.playerNameText.gameObject.activeSelf);
             Assert.Null(desk.levelButton.GetComponent<EventDispatcher>());
+        }
+
+        // Job 9, list: a button per stream and per level of the selected stream, a passed level coloured and its
+        // tries shown; a generic level asks for its module first and then starts in the chosen one.
+        [Fact]
+        public void ListSelectorListsStreamsAndLevelsAndStartsAGenericLevelInTheChosenModule()
+        {
+            GameLevelStream stream = GameLevels.Instance.GetStreamsReference()[0];
+            int generic = stream.streamLevels.FindIndex(level => level.moduleSettings.gameModule == IngameModule.Generic);
+            player.playedLevels.AddTimes(stream.streamLevels[generic].FullName, 1, 1);
+            OpenLevelSelector(LevelSelectorType.LIST);
+            GameObject chooser = SceneObject<Transform>("ModuleChooser", t =>
+            {
+                SceneObject<Text>("Text", null, t);
+                SceneObject<RectTransform>("ModuleButtons", null, SceneObject<RectTransform>("Panel", null, t));
+            }).gameObject;
+            ListLevelSelector list = SceneObject<ListLevelSelector>("ListLevelSelector", l =>
+            {
+                l.tag = "GameController";
+                l.streamSelectionButtonPrefab = ButtonPrefab("StreamButton", "Name");
+                GameObject levelButton = ButtonPrefab("LevelButton", "Name", "LevelIcon", "Tries");
+                levelButton.AddComponent<LongPressEventTrigger>();
+                l.levelSelectionButtonPrefab = levelButton;
+                l.moduleChooserPrefab = chooser;
+                l.moduleChooseButtonPrefab = ButtonPrefab("ModuleButton", "Name");
+                l.streamButtonsPanel = SceneObject<RectTransform>("Streams");
+                l.levelButtonsPanel = SceneObject<RectTransform>("Levels");
+            });
+            PlayerLoop.Run(1);
+
+            Assert.Equal(GameLevels.Instance.GetStreamNamesList(), list.streamButtonsPanel.Cast<Transform>().Select(t => t.GetComponentInChildren<Text>().text));
+            Transform[] levelButtons = list.levelButtonsPanel.Cast<Transform>().ToArray();
+            Assert.Equal(stream.streamLevels.Select(level => level.LevelName), levelButtons.Select(t => t.GetComponentInChildren<Text>().text));
+            Assert.Equal(Color.green, levelButtons[generic].GetComponent<Image>().color);
+            Assert.Equal("1", levelButtons[generic].GetChild(2).GetComponent<Text>().text);
+
+            levelButtons[generic].GetComponent<Button>().Press();
+            Button[] modules = UnityEngine.Object.FindObjectsOfType<Button>().Where(b => b.name.StartsWith("ModuleButton(")).ToArray();
+            Assert.Equal(stream.streamLevels[generic].moduleSettings.possibleGameModules.Length, modules.Length);
+            string module = modules.Last().GetComponentInChildren<Text>().text;
+            modules.Last().Press();
+            PlayerLoop.Run(1);
+            Assert.Equal(stream.streamLevels[generic].FullName, GameHandler.Instance.CurrentLevel.FullName);
+            Assert.Equal(module, GameHandler.Instance.CurrentLevel.moduleSettings.gameModule.ToString());
+            Assert.Equal(IngameModuleFinder.GetGameModuleScene(GameHandler.Instance.CurrentLevel.moduleSettings.gameModule).ToString(), SceneManager.GetActiveScene().name);
         }
     }
 }

@@ -50,6 +50,30 @@ namespace QuateVia.Tests
             return player;
         }
 
+        // A scene object as the loaded scene holds it: its fields are set before it wakes (if it is active).
+        protected static T SceneObject<T>(string name, Action<T> set = null, Transform parent = null, bool active = true) where T : Component
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            go.transform.SetParent(parent, false);
+            if (typeof(T).Namespace == "UnityEngine.UI" || typeof(T).Namespace == "TMPro")
+                go.AddComponent<RectTransform>();
+            T component = go.AddOrGetComponent<T>();
+            set?.Invoke(component);
+            go.SetActive(active);
+            return component;
+        }
+
+        // A private [SerializeField] field set as the scene sets it; a serialized holder class is created when missing.
+        protected static object Serialized(object target, string field, object value = null)
+        {
+            System.Reflection.FieldInfo info = target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+            if (value == null)
+                value = info.GetValue(target) ?? Activator.CreateInstance(info.FieldType, true);
+            info.SetValue(target, value);
+            return value;
+        }
+
         // Player files are written in the background, in the order asked (FileFlags.Async): one more async write
         // that has landed means that those before it have too.
         protected static void WaitForFileWrites()

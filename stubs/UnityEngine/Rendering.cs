@@ -177,6 +177,7 @@ namespace UnityEngine
     {
         readonly Dictionary<int, float> m_BlendShapes = new Dictionary<int, float>();
         public void SetBlendShapeWeight(int index, float value) => m_BlendShapes[index] = value;
+        public float GetBlendShapeWeight(int index) => m_BlendShapes.TryGetValue(index, out float value) ? value : 0f;
         public Mesh sharedMesh { get; set; }
         public Transform rootBone { get; set; }
     }

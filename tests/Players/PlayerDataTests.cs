@@ -32,7 +32,7 @@ namespace QuateVia.Tests
             loaded.LoadLocalData();
             Assert.True(loaded.progress.GetSetting(ProgressID.hasPlayed, false));
             Assert.Null(LocalUser.GetPlayer(eero.playerID));
-            Assert.True(File.Exists(PlayerHandler.GetPlayerFile(eero.playerID).FullName + ".bak"));
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(PlayerHandler.GetPlayerFile(eero.playerID).FullName + ".bak"));
 
             long localID = loaded.playerID;
             loaded.ChangePlayerID(localID, 4711);
@@ -56,10 +56,9 @@ namespace QuateVia.Tests
             Assert.Empty(LocalUser.CurrentGroup.Players);
         }
 
-        // Job 2: a list in the progress changed in place is still saved by PlayerDataSaver (and counts a point);
-        // letter confusions in the mini-logs become an alert through the game's processing pipeline, kept in the overview.
+        // Job 2: a list in the progress changed in place is still saved by PlayerDataSaver (and counts a point).
         [Fact]
-        public void InPlaceProgressChangeIsSavedAndMiniLogsGiveAlerts()
+        public void InPlaceProgressChangeIsSaved()
         {
             Player player = SelectPlayer(RegisterLocalPlayer("Aino"));
             player.progress.AddToList(ProgressID.unlockedHairColors, 11);
@@ -69,7 +68,19 @@ namespace QuateVia.Tests
             Assert.Equal(points + 1, player.LocalGraphoPoints);
             PlayerDataSaver.Instance.SaveToDisk();
             Assert.Equal(new[] { 11, 12 }, PlayerProgress.LoadFromFile(player.playerID).GetSetting<System.Collections.Generic.List<int>>(ProgressID.unlockedHairColors));
+        }
 
+        // Job 2 and job 7's stats providers: at a level's end the mini-logs go through the game's processing pipeline;
+        // letter confusions become an alert and the words read give the reading level and speed, both kept in the
+        // overview that the player manager shows.
+        [Fact]
+        public void MiniLogsGiveAlertsAndPlayerStats()
+        {
+            Player player = SelectPlayer(RegisterLocalPlayer("Aino"));
+            ProtoMiniLog words = new ProtoMiniLog { levelName = "Words:WordForming1" };
+            for (int i = 0; i < 40; i++)
+                words.trials.Add(new ProtoMiniLogTrial { target = "kala", answer = "kala", answerWasCorrect = true, trialSelectableTime = 2f });
+            player.MiniLogs.SaveMiniLog(words);
             ProtoMiniLog log = new ProtoMiniLog { levelName = "Letters:Letters1" };
             for (int i = 0; i < 10; i++)
             {
@@ -84,6 +95,14 @@ namespace QuateVia.Tests
             Alert alert = player.Alerts.GetAlert(LetterMistakeAlertProcessor.ALERT_LETTER_MISTAKES_LOWERCASE);
             Assert.Equal("(b,d)", ((DetailedAlert)alert).AdditionalInfo);
             Assert.False(player.Alerts.HasAlert(LetterMistakeAlertProcessor.ALERT_LETTER_MISTAKES_UPPERCASE));
+
+            IPlayerStatsProvider stats = GameSettings.PlayerStatsProvider;
+            Assert.Equal(PlayerAlertLevel.MediumAlert, stats.GetPlayerAlertLevel(player));
+            Assert.Contains("(b,d)", Assert.Single(stats.GetAlertRows(player)).alertText);
+            Assert.Equal(0.6f, player.progressOverview.GetVaryingFloat(EkapeliAlkuPlayerStatsProvider.KEY_READING_LEVEL, 0f), 3);
+            Assert.Equal(8f, player.progressOverview.GetVaryingFloat(EkapeliAlkuPlayerStatsProvider.KEY_READING_SPEED, 0f), 3);
+            Assert.Equal(0, player.progressOverview.GetVaryingInt(EkapeliAlkuPlayerStatsProvider.KEY_KNOWN_LETTERS, -1));
+            Assert.Equal(4, stats.GetBasicStatRows(player).Count);
         }
 
         // Job 3: the current, test and exit player, and the registry of local players with unique temporary ids.

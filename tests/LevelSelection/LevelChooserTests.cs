@@ -85,9 +85,7 @@ namespace QuateVia.Tests
         {
             List<GameLevelStream> streams = GameLevels.Instance.GetStreamsReference();
             string letters = streams[0].streamName, words = streams.Last().streamName;
-            Func<LevelChooser> chooser = () => (LevelChooser)Activator.CreateInstance(
-                typeof(LevelChooser).Assembly.GetType("QuateVia.levelchooser.EkapeliAlkuLevelChooser"),
-                letters, words, words, streams[0].streamLevels[0].FullName);
+            Func<LevelChooser> chooser = () => new EkapeliAlkuLevelChooser(letters, words, words, streams[0].streamLevels[0].FullName);
 
             List<GameLevel> next = NextLevels(chooser(), streams[0].streamLevels.Count + 2);
             Assert.Equal(streams[0].streamLevels.Count, next.Count);

@@ -33,6 +33,12 @@ namespace QuateVia.Tests
             base.Dispose();
         }
 
+        // The level that a new player is offered first: the first active one of the catalogue.
+        protected static GameLevel FirstLevel()
+        {
+            return GameLevels.Instance.GetStreamsReference().SelectMany(s => s.streamLevels).First(level => !level.settings.inactive);
+        }
+
         // Opens the game's level selector of the given type, as the player selector does, and waits for its scene.
         protected static void OpenLevelSelector(LevelSelectorType type)
         {
@@ -86,7 +92,7 @@ namespace QuateVia.Tests
         {
             OpenLevelSelector(LevelSelectorType.DESK);
             DeskLevelSelector desk = CreateDeskScene();
-            GameLevel first = GameLevels.Instance.GetStreamsReference()[0].streamLevels[0];
+            GameLevel first = FirstLevel();
             Assert.Equal(first.VisibleName, desk.headerText.text);
             Assert.True(player.progress.GetSetting(ProgressID.hasPlayed, false));
 

@@ -123,7 +123,7 @@ namespace QuateVia.Tests
         [Fact]
         public void MapLaysOutLevelsTheAvatarWalksToOneAndTheProgressIsReadBack()
         {
-            GameLevel first = GameLevels.Instance.GetStreamsReference()[0].streamLevels[0];
+            GameLevel first = FirstLevel();
             OpenLevelSelector(LevelSelectorType.MAP);
             MapScreen map = ShowMap();
             MapLevelBatch batch = map.levelCreator.LastLevel;

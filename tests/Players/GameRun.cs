@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using QuateVia.player;
 using QuateVia.user;
@@ -15,22 +14,14 @@ namespace QuateVia.Tests
         readonly string dataRoot = Path.Combine(Path.GetTempPath(), "qv-run-" + Guid.NewGuid().ToString("N"));
         readonly string oldDataRoot = Folders.DataRoot;
         protected readonly Ekapeli game;
-        protected readonly List<string> errors = new List<string>();
 
         protected GameRun()
         {
             Folders.DataRoot = dataRoot;
             PlayerLoop.Reset(SceneName.LaunchScreen.ToString());
             UserHandler.CreateInstance();
-            Application.logMessageReceived += LogReceived;
             game = new GameObject("Game").AddComponent<Ekapeli>();
             PlayerLoop.Run(1);
-        }
-
-        void LogReceived(string message, string stackTrace, LogType type)
-        {
-            if (type == LogType.Exception)
-                errors.Add(message);
         }
 
         protected static User LocalUser { get { return UserHandler.Instance.CurrentUser; } }
@@ -94,7 +85,6 @@ namespace QuateVia.Tests
 
         public virtual void Dispose()
         {
-            Application.logMessageReceived -= LogReceived;
             PlayerHandler.ExitPlayer();
             PlayerLoop.Reset();
             Folders.DataRoot = oldDataRoot;

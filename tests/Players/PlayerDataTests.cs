@@ -47,9 +47,10 @@ namespace QuateVia.Tests
             Assert.Equal(4711, rekeyed.avatarSettings.PlayerID);
 
             Player deleted = null;
-            PlayerHandler.PlayerDeletedEvent += p => deleted = p;
+            PlayerDeletedListener listener = p => deleted = p;
+            PlayerHandler.PlayerDeletedEvent += listener;
             PlayerHandler.DeletePlayer(rekeyed);
-            PlayerHandler.PlayerDeletedEvent = null;
+            PlayerHandler.PlayerDeletedEvent -= listener;
             Assert.Same(rekeyed, deleted);
             Assert.False(Directory.Exists(QuateVia.files.DataStorage.Instance.GetPlayerDir(4711).FullName));
             LocalUser.ResetCurrentPlayerGroup();
@@ -110,7 +111,8 @@ namespace QuateVia.Tests
         public void CurrentTestAndExitPlayerAndLocalRegistry()
         {
             int changes = 0;
-            PlayerHandler.PlayerChangedEvent += () => changes++;
+            DefaultDelegate counter = () => changes++;
+            PlayerHandler.PlayerChangedEvent += counter;
             Player aino = RegisterLocalPlayer("Aino");
             Player eero = RegisterLocalPlayer("Eero");
             Assert.NotEqual(aino.playerID, eero.playerID);
@@ -136,7 +138,7 @@ namespace QuateVia.Tests
             PlayerHandler.ExitPlayer();
             Assert.False(Directory.Exists(QuateVia.files.DataStorage.Instance.GetPlayerDir(PlayerHandler.TEST_PLAYER_ID).FullName));
             Assert.Equal(4, changes);
-            PlayerHandler.PlayerChangedEvent = null;
+            PlayerHandler.PlayerChangedEvent -= counter;
         }
     }
 }

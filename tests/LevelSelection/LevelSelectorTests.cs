@@ -1,0 +1,172 @@
+using System;
+using System.Linq;
+using QuateVia.game;
+using QuateVia.ingame;
+using QuateVia.levels;
+using QuateVia.levelselector;
+using QuateVia.player;
+using QuateVia.ValtaNix.Localization;
+using Quatevia.levels;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace QuateVia.Tests
+{
+    // A player chosen, and the level selector scenes opened as the game opens them.
+    public abstract class LevelSelectorRun : GameRun
+    {
+        readonly LevelSelectionSettings gameSelection = GameSettings.levelSelection;
+        protected readonly Player player;
+
+        protected LevelSelectorRun()
+        {
+            player = SelectPlayer(RegisterLocalPlayer("Aino"));
+        }
+
+        public override void Dispose()
+        {
+            GameSettings.levelSelection = gameSelection;
+            base.Dispose();
+        }
+
+        // The level that a new player is offered first: the first active one of the catalogue.
+        protected static GameLevel FirstLevel()
+        {
+            return GameLevels.Instance.GetStreamsReference().SelectMany(s => s.streamLevels).First(level => !level.settings.inactive);
+        }
+
+        // Opens the game's level selector of the given type, as the player selector does, and waits for its scene.
+        protected static void OpenLevelSelector(LevelSelectorType type)
+        {
+            GameSettings.levelSelection = new LevelSelectionSettings(type, null, null, 0, false);
+            BaseLevelSelector.StartLevelSelector();
+            PlayerLoop.Run(1);
+            Assert.Equal(BaseLevelSelector.ResolveLevelSelector(type).ToString(), SceneManager.GetActiveScene().name);
+        }
+
+        // A button prefab as the selector scenes reference it: a Button with an Image and a child per name
+        // (a Text, or an Image named "...Icon").
+        protected static GameObject ButtonPrefab(string name, params string[] children)
+        {
+            Button button = SceneObject<Button>(name, b => b.gameObject.AddComponent<Image>());
+            foreach (string child in children)
+            {
+                if (child.EndsWith("Icon"))
+                    SceneObject<Image>(child, null, button.transform);
+                else
+                    SceneObject<Text>(child, null, button.transform);
+            }
+            return button.gameObject;
+        }
+    }
+
+    public class LevelSelectorTests : LevelSelectorRun
+    {
+        DeskLevelSelector CreateDeskScene()
+        {
+            TextMeshProUGUI header = SceneObject<TextMeshProUGUI>("Header");
+            header.gameObject.AddComponent<ComponentTranslator>();
+            DeskLevelSelector desk = SceneObject<DeskLevelSelector>("DeskLevelSelector", d =>
+            {
+                d.tag = "GameController";
+                d.headerText = header;
+                d.levelButton = SceneObject<Button>("LevelButton", b => b.gameObject.AddComponent<Image>()).gameObject;
+                d.playerNameText = SceneObject<TextMeshProUGUI>("PlayerName", null, null, false);
+                d.contentText = SceneObject<TextMeshProUGUI>("Content", null, null, false);
+                d.stickerBook = new GameObject("StickerBook");
+                d.diploma = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
+            });
+            PlayerLoop.Run(1);
+            return desk;
+        }
+
+        // Job 8: the selector finds the next level through the game's chooser, starts it through GameHandler into its
+        // module's scene, and the finished level leads back to the level selector with its play time counted.
+        // (A level played to its result needs a trial game's scene objects, which ship with the Resources issue.)
+        [Fact]
+        public void SelectorStartsTheNextLevelInItsModuleAndTheGameComesBack()
+        {
+            OpenLevelSelector(LevelSelectorType.DESK);
+            DeskLevelSelector desk = CreateDeskScene();
+            GameLevel first = FirstLevel();
+            Assert.Equal(first.VisibleName, desk.headerText.text);
+            Assert.True(player.progress.GetSetting(ProgressID.hasPlayed, false));
+
+            desk.levelButton.GetComponent<EventDispatcher>().NotifyMouseClicked();
+            PlayerLoop.Run(1);
+            GameLevel started = GameHandler.Instance.CurrentLevel;
+            Assert.Equal(first.FullName, started.FullName);
+            Assert.NotEqual(IngameModule.Generic, started.moduleSettings.gameModule);
+            Assert.Equal(IngameModuleFinder.GetGameModuleScene(started.moduleSettings.gameModule).ToString(), SceneManager.GetActiveScene().name);
+
+            PlayerLoop.Run(30);
+            GameHandler.Instance.LevelFinished();
+            PlayerLoop.Run(1);
+            Assert.Equal(SceneName.DeskLevelSelector.ToString(), SceneManager.GetActiveScene().name);
+            Assert.Null(GameHandler.Instance.CurrentLevel);
+            Assert.True(player.analysisData.TotalLevelTimeMS > 0);
+        }
+
+        // Job 9, desk: when every level is passed the desk shows the diploma instead of a next level.
+        [Fact]
+        public void DeskShowsTheDiplomaWhenEveryLevelIsPassed()
+        {
+            foreach (GameLevel level in GameLevels.Instance.GetStreamsReference().SelectMany(s => s.streamLevels))
+                player.playedLevels.AddTimes(level.FullName, 1, 1);
+            OpenLevelSelector(LevelSelectorType.DESK);
+            DeskLevelSelector desk = CreateDeskScene();
+            Assert.Same(desk.diploma, desk.levelButton.GetComponent<Image>().sprite);
+            Assert.True(desk.playerNameText.gameObject.activeSelf);
+            Assert.Null(desk.levelButton.GetComponent<EventDispatcher>());
+        }
+
+        // Job 9, list: a button per stream and per level of the selected stream, a passed level coloured and its
+        // tries shown; a generic level asks for its module first and then starts in the chosen one.
+        [Fact]
+        public void ListSelectorListsStreamsAndLevelsAndStartsAGenericLevelInTheChosenModule()
+        {
+            GameLevelStream stream = GameLevels.Instance.GetStreamsReference()[0];
+            int generic = stream.streamLevels.FindIndex(level => level.moduleSettings.gameModule == IngameModule.Generic);
+            player.playedLevels.AddTimes(stream.streamLevels[generic].FullName, 1, 1);
+            OpenLevelSelector(LevelSelectorType.LIST);
+            GameObject chooser = SceneObject<Transform>("ModuleChooser", t =>
+            {
+                SceneObject<Text>("Text", null, t);
+                SceneObject<RectTransform>("ModuleButtons", null, SceneObject<RectTransform>("Panel", null, t));
+            }).gameObject;
+            ListLevelSelector list = SceneObject<ListLevelSelector>("ListLevelSelector", l =>
+            {
+                l.tag = "GameController";
+                l.streamSelectionButtonPrefab = ButtonPrefab("StreamButton", "Name");
+                GameObject levelButton = ButtonPrefab("LevelButton", "Name", "LevelIcon", "Tries");
+                levelButton.AddComponent<LongPressEventTrigger>();
+                l.levelSelectionButtonPrefab = levelButton;
+                l.moduleChooserPrefab = chooser;
+                l.moduleChooseButtonPrefab = ButtonPrefab("ModuleButton", "Name");
+                l.streamButtonsPanel = SceneObject<RectTransform>("Streams");
+                l.levelButtonsPanel = SceneObject<RectTransform>("Levels");
+            });
+            PlayerLoop.Run(1);
+
+            Assert.Equal(GameLevels.Instance.GetStreamNamesList(), list.streamButtonsPanel.Cast<Transform>().Select(t => t.GetComponentInChildren<Text>().text));
+            Transform[] levelButtons = list.levelButtonsPanel.Cast<Transform>().ToArray();
+            Assert.Equal(stream.streamLevels.Select(level => level.LevelName), levelButtons.Select(t => t.GetComponentInChildren<Text>().text));
+            Assert.Equal(Color.green, levelButtons[generic].GetComponent<Image>().color);
+            Assert.Equal("1", levelButtons[generic].GetChild(2).GetComponent<Text>().text);
+
+            levelButtons[generic].GetComponent<Button>().Press();
+            Button[] modules = UnityEngine.Object.FindObjectsOfType<Button>().Where(b => b.name.StartsWith("ModuleButton(")).ToArray();
+            Assert.Equal(stream.streamLevels[generic].moduleSettings.possibleGameModules.Length, modules.Length);
+            string module = modules.Last().GetComponentInChildren<Text>().text;
+            modules.Last().Press();
+            PlayerLoop.Run(1);
+            Assert.Equal(stream.streamLevels[generic].FullName, GameHandler.Instance.CurrentLevel.FullName);
+            Assert.Equal(module, GameHandler.Instance.CurrentLevel.moduleSettings.gameModule.ToString());
+            Assert.Equal(IngameModuleFinder.GetGameModuleScene(GameHandler.Instance.CurrentLevel.moduleSettings.gameModule).ToString(), SceneManager.GetActiveScene().name);
+        }
+    }
+}

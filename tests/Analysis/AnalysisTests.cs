@@ -40,7 +40,7 @@ namespace QuateVia.Tests
         [Fact]
         public void AnalysisDataOfThePlayerIsSavedAndReadBack()
         {
-            using (var run = new GameRun())
+            using (var run = new GameRun(SceneName.PlayerSelector, choosePlayer: true))
             {
                 // Three letter trials (LetterAdaptation.cs:660): "a" answered right, "a" mistaken for "o", "o" right.
                 LetterKnowledge.addItemKnowledge("a", "a", new List<string> { "o", "e" });
@@ -91,7 +91,7 @@ namespace QuateVia.Tests
         [Fact]
         public void PlayedLevelsGiveTheNextLevelAndStars()
         {
-            using (var run = new GameRun())
+            using (var run = new GameRun(SceneName.PlayerSelector, choosePlayer: true))
             {
                 GameLevels.CreateInstance();
                 GameLevelStream stream = GameLevels.Instance.GetStreamsCopy()[0];
@@ -147,7 +147,7 @@ namespace QuateVia.Tests
         [Fact]
         public void MiniLogsOfALevelAreSavedAndFound()
         {
-            using (var run = new GameRun())
+            using (var run = new GameRun(SceneName.PlayerSelector, choosePlayer: true))
             {
                 GameLevels.CreateInstance();
                 GameLevel level = GameLevels.Instance.GetStreamsCopy()[0].streamLevels[0];
@@ -192,7 +192,7 @@ namespace QuateVia.Tests
         [Fact]
         public void ModuleTimeLeavesOutPausesAndCountsTheModuleLeftAtQuit()
         {
-            using (var run = new GameRun())
+            using (var run = new GameRun(SceneName.PlayerSelector, choosePlayer: true))
             {
                 run.Switch(SceneName.MapLevelSelector);
                 Thread.Sleep(50);

@@ -17,7 +17,7 @@ namespace QuateVia.Tests
         [Fact]
         public void HotkeysToggleTheFpsMeterAndTheTestRobot()
         {
-            using (var run = new GameRun(SceneName.LaunchScreen, choosePlayer: false))
+            using (var run = new GameRun())
             {
                 PlayerLoop.RunFrame();
                 SimulatedInput.TapKey(KeyCode.F1);

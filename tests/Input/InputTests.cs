@@ -73,7 +73,7 @@ namespace QuateVia.Tests
         [Fact]
         public void GameAdvancesTheKeyboardReaderThroughGInput()
         {
-            using (var run = new GameRun(SceneName.LaunchScreen, choosePlayer: false))
+            using (var run = new GameRun())
             {
                 KeyboardReader keyboard = KeyboardReader.Instance;
                 keyboard.Flush();
@@ -103,7 +103,7 @@ namespace QuateVia.Tests
         [Fact]
         public void CursorFollowsTheChosenCursorType()
         {
-            using (var run = new GameRun(SceneName.LaunchScreen, choosePlayer: false))
+            using (var run = new GameRun())
             {
                 Assert.NotNull(run.game.GetComponent<MouseCursorManager>());
                 FieldInfo cursor = typeof(Cursor).GetField("s_Texture", BindingFlags.Static | BindingFlags.NonPublic);

@@ -21,7 +21,7 @@ namespace QuateVia.Tests
         public void SessionAndLevelLogsFollowTheGameToTheUnsynchedLogs()
         {
             using (var errors = new LoggedErrors())
-            using (var run = new GameRun())
+            using (var run = new GameRun(SceneName.PlayerSelector, choosePlayer: true))
             {
                 run.Switch(SceneName.ClassicGame);
                 GameLevels.CreateInstance();
@@ -46,6 +46,7 @@ namespace QuateVia.Tests
                 secondLevel.StartTrial();
                 Application.Quit();
                 PlayerLoop.RunFrame();
+                GameRun.WaitForFileWrites();
 
                 Dictionary<string, JSONObject> logs = run.UnsynchedLogs.GetFiles("*.zip").ToDictionary(f => Path.GetFileNameWithoutExtension(f.Name), GameLog.DeserializeToJSON);
                 Assert.Equal(3, logs.Count);

@@ -167,7 +167,7 @@ namespace QuateVia.Tests
         [Fact]
         public void SoundTestListsTheSoundsByFolderAndPlaysThem()
         {
-            using (var run = new GameRun(SceneName.LaunchScreen, choosePlayer: false))
+            using (var run = new GameRun())
             {
                 GameObject folderPrefab = new GameObject("FolderButton", typeof(RectTransform), typeof(Image), typeof(Button));
                 folderPrefab.AddComponent<SoundFolderButton>().text = Add<Text>(folderPrefab, "Text");

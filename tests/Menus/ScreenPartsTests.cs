@@ -53,7 +53,7 @@ namespace QuateVia.Tests
         [Fact]
         public void CanvasSwitcherPlacesObjectsAndClosesModalsOnAnOutsideClick()
         {
-            using (var run = new GameRun(SceneName.LaunchScreen, choosePlayer: false))
+            using (var run = new GameRun())
             {
                 GameObject holder = new GameObject("uGUI Holder", typeof(RectTransform));
                 foreach (string canvas in new[] { "Canvas", "OverlayCanvas", "ModalCanvas" })

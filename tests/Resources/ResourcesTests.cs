@@ -13,12 +13,11 @@ using Xunit;
 
 namespace QuateVia.Tests
 {
-    public class ResourcesTests
+    public class ResourcesTests : GameRun
     {
         [Fact]
         public void CataloguesLoadThroughTheirOwnClasses()
         {
-            GameRun.Boot();
 
             Assert.Equal(20, StickersMap.Instance.GetStickerInfo(3).price);
             Assert.True(StickersMap.Instance.ContainsSprite("stickers/Cat"));
@@ -57,7 +56,6 @@ namespace QuateVia.Tests
         [Fact]
         public void TrialGameStartsFromTheCatalogueAndPlaysATrial()
         {
-            GameRun.Boot();
             GameRun.ChooseNewPlayer();
             ClassicGame game = null;
             GameRun.StartLevel(GameRun.Level("Letters:Letters2"), scene =>

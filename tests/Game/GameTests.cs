@@ -33,6 +33,12 @@ namespace QuateVia.Tests
             Assert.True(game.CurrentModuleIs(SceneName.PlayerSelector));
             Assert.Equal(new[] { SceneManager.GetActiveScene().name }, started);
             Assert.Equal(1, ended);
+
+            // a game's background scene loads beside the module: no module switch
+            SceneManager.LoadScene("BalloonGameBackground", LoadSceneMode.Additive);
+            PlayerLoop.Run(2);
+            Assert.Equal(SceneName.playerSelector, game.CurrentSceneName);
+            Assert.Single(started);
             Assert.True(root != null && Game.PersistentObject == root);
 
             Game.SetPaused(true, PauseCause.MENU);

@@ -119,6 +119,8 @@ namespace QuateVia
 
 		void SceneLoaded(Scene scene, LoadSceneMode mode)
 		{
+			if (mode == LoadSceneMode.Additive)
+				return; // a game's background scene, not a module switch
 			IsLoadingNextModule = false;
 			CurrentSceneName = ParseSceneName(scene.name);
 			if (SceneStartedEvent != null)

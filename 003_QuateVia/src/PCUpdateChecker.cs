@@ -27,12 +27,12 @@ public class PCUpdateChecker : UpdaterBase
         request.Send();
         while (!request.isDone) Thread.Sleep(50);
 
-        if (request.response.status != 200) return null;
         if (request.exception != null)
         {
             Debug.LogError("Error downloading latest server version info");
             throw request.exception;
         }
+        if (request.response.status != 200) return null;
 
         string str = request.response.Text;
         return str;
@@ -58,18 +58,18 @@ public class PCUpdateChecker : UpdaterBase
                 throw new ArgumentOutOfRangeException("updateChannel", updateChannel, null);
         }
 
-        string url = string.Format("https://{0}/files/{1}/{2}/latest_{3}.txt", updateServer, platform, gameID, updateChannelString);
+        string url = string.Format("{0}/files/{1}/{2}/latest_{3}.txt", updateServer, platform, gameID, updateChannelString);
 
         var request = new HTTPRequest("get", url);
         request.Send();
         while (!request.isDone) Thread.Sleep(50);
 
-        if (request.response.status != 200) return null;
         if (request.exception != null)
         {
             Debug.LogError("Error downloading latest server version info");
             throw request.exception;
         }
+        if (request.response.status != 200) return null;
 
         var str = request.response.Text;
         var latestinfo = LatestUpdateInfo.Parse(str);
@@ -78,7 +78,7 @@ public class PCUpdateChecker : UpdaterBase
 
     public static string GetUpdateInfoURL(string updateServer, GamePlatform platform, long gameID, UpdateChannel updateChannel)
     {
-        return string.Format("https://{0}/files/{1}/{2}/{3}.txt", updateServer, platform, gameID, updateChannel);
+        return string.Format("{0}/files/{1}/{2}/{3}.txt", updateServer, platform, gameID, updateChannel);
     }
 
     protected override void DownloadUpdateInfo()
@@ -94,7 +94,7 @@ public class PCUpdateChecker : UpdaterBase
                     break;
                 case RuntimePlatform.OSXEditor:
                 case RuntimePlatform.OSXPlayer:
-                    platform = GamePlatform.unity_ios;
+                    platform = GamePlatform.unity_osx;
                     break;
                 case RuntimePlatform.LinuxPlayer:
                     platform = GamePlatform.unity_linux;
@@ -115,6 +115,7 @@ public class PCUpdateChecker : UpdaterBase
         catch (Exception e)
         {
             Debug.LogException(e);
+            Loom.QueueOnMainThread(() => SaveUpdateInfo(null));
         }
     }
 

@@ -25,6 +25,9 @@ namespace QuateVia
 
 		public static string ExecutableName { get { return Instance.Get("EXECUTABLE_NAME"); } }
 		public static string UpdateServer { get { return Instance.Get("UPDATE_SERVER"); } }
+		public static string UpdateInfoURL { get { return Instance.Get("UPDATE_INFO_URL"); } }
+		public static string UpdaterPublicKey { get { return Instance.Get("UPDATER_PUBLIC_KEY"); } }
+		public static string RobotReportServer { get { return Instance.Get("ROBOT_REPORT_SERVER"); } }
 		public static string LogServerName
 		{
 			get { return Instance.LogServerSettings != null ? new Uri(Instance.LogServerSettings.ServerURL).Host : null; }

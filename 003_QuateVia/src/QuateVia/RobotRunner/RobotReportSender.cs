@@ -7,7 +7,7 @@ namespace QuateVia.RobotRunner
 {
     public static class RobotReportSender
     {
-        const string serverUrl = "http://testlog-server.example/testlog";
+        static string serverUrl { get { return LaunchConfig.RobotReportServer; } }
 
         public static bool IsSent { get; private set; }
 

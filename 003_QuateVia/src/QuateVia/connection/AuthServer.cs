@@ -49,7 +49,8 @@ namespace QuateVia.connection
 
             if (response == null)
             {
-                throw new Exception("Registration failed");
+                Loom.QueueOnMainThread(() => { callback(RegisterUserResult.connectiondown); });
+                return;
             }
             else if (response.serverResult != GraphoStatusCode.OK)
             {

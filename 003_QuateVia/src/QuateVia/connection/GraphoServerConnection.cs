@@ -273,6 +273,7 @@ namespace QuateVia.connection
                     _wh.WaitOne();
                 }
             }
+            processingNetwork = false;
 
             if (Game.IsDebugBuild)
                 Debug.Log("network thread ended");

@@ -24,7 +24,7 @@ namespace QuateVia.game
         public static bool UseAnalytics = false;
         public static bool ShowServerIntroMessage = false;
         public static bool ShowFeedbackScreen = true;
-        public static string UpdateInfoURL = null;
+        public static string UpdateInfoURL { get { return LaunchConfig.UpdateInfoURL; } }
 
         // Licence and expiry of a released game: a licence code is asked for, the release does not expire.
         public static bool RequireLicenseCode = true;

@@ -23,9 +23,9 @@ namespace QuateVia.updater
 
 		private DownloadProgressListener downloadProgressListener;
 
-		private const string FILE_COPIER_URL = "http://updates.example/files/unity_windows/Updater.exe";
+		private static string FILE_COPIER_URL { get { return LaunchConfig.UpdateServer + "/files/unity_windows/Updater.exe"; } }
 		
-		private const string FILE_COPIER_ADMIN_URL = "http://updates.example/files/unity_windows/FileCopyAdmin.exe";
+		private static string FILE_COPIER_ADMIN_URL { get { return LaunchConfig.UpdateServer + "/files/unity_windows/FileCopyAdmin.exe"; } }
 		
 		private const string UPDATE_THREAD_NAME = "GGUpdaterThread";
 		

@@ -31,7 +31,7 @@ namespace QuateVia.updater
         {
             FileDownloader fileDownloader = new FileDownloader();
             DirectoryInfo folder = GetTempFolder();
-            FileDownload updaterInfo = new FileDownload("http://updates.example/files/unity_windows/updater/updaterinfo.txt", Path.Combine(folder.FullName, "updaterinfo.txt"), 0L, null);
+            FileDownload updaterInfo = new FileDownload(LaunchConfig.UpdateServer + "/files/unity_windows/updater/updaterinfo.txt", Path.Combine(folder.FullName, "updaterinfo.txt"), 0L, null);
             FileInfo infoFile = fileDownloader.DownloadFile(null, updaterInfo);
             string[] lines = FileOperations.ReadTextLines(infoFile, true);
             string updaterInfoSignature = lines[0];

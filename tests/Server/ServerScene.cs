@@ -1,0 +1,76 @@
+using System.Linq;
+using QuateVia.connection;
+using QuateVia.user;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace QuateVia.Tests
+{
+    /// <summary>What the server tests' scenes hold: the game's root object, input fields as the login forms have them, dialogs.</summary>
+    static class ServerScene
+    {
+        public static Ekapeli StartGame()
+        {
+            PlayerLoop.Reset(SceneName.LaunchScreen.ToString());
+            Ekapeli game = new GameObject("Game").AddComponent<Ekapeli>();
+            PlayerLoop.RunFrame();
+            return game;
+        }
+
+        // Registers an account on the stand-in and logs it in, as the login forms do; the user is then the current one.
+        public static User LogInNewUser(string email, string password, bool stayLoggedIn)
+        {
+            AuthServer.RegisterUserResult? registered = null;
+            AuthServer.Instance.QueueNetworkCall(() => AuthServer.Instance.RegisterUser(email, password, result => registered = result));
+            Assert.True(LocalServers.RunUntil(() => registered != null));
+            Assert.Equal(AuthServer.RegisterUserResult.succeeded, registered);
+            return LogIn(email, password, stayLoggedIn, GraphoStatusCode.OK);
+        }
+
+        public static User LogIn(string email, string password, bool stayLoggedIn, GraphoStatusCode expected)
+        {
+            GraphoStatusCode? answer = null;
+            User user = null;
+            AuthServer.Instance.QueueNetworkCall(() => AuthServer.Instance.LoginWithPassword(email, password, "Luokan kone", stayLoggedIn,
+                (result, loggedIn, secondsToWait) => { answer = result; user = loggedIn; }));
+            Assert.True(LocalServers.RunUntil(() => answer != null));
+            Assert.Equal(expected, answer);
+            return user;
+        }
+
+        // An input field with its validator, which the scene wires to re-validate on each change.
+        public static InputField Field(GameObject parent, string name)
+        {
+            GameObject fieldObject = new GameObject(name, typeof(RectTransform));
+            fieldObject.transform.SetParent(parent.transform, false);
+            InputField field = fieldObject.AddComponent<InputField>();
+            field.image = fieldObject.AddComponent<Image>();
+            InputFieldValidator validator = fieldObject.AddComponent<InputFieldValidator>();
+            validator.inputField = field;
+            field.onValueChanged.AddListener(text => validator.Validate());
+            return field;
+        }
+
+        public static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            GameObject child = new GameObject(name, typeof(RectTransform));
+            child.transform.SetParent(parent.transform, false);
+            return child.AddComponent<T>();
+        }
+
+        // The message of the newest dialog, or null.
+        public static string Dialog()
+        {
+            BaseDialog dialog = Object.FindObjectsOfType<BaseDialog>().LastOrDefault();
+            return dialog != null ? dialog.transform.Find("Message").GetComponent<Text>().text : null;
+        }
+
+        public static void AnswerDialog(int button = 0)
+        {
+            Object.FindObjectsOfType<BaseDialog>().Last().GetComponentsInChildren<Button>()[button].Press();
+            PlayerLoop.RunFrame();
+        }
+    }
+}

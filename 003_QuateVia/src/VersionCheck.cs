@@ -101,7 +101,7 @@ public class VersionCheck : MonoBehaviour
 									this.link = link.Trim();
 									if(!String.IsNullOrEmpty(buttontext))
 									{
-										var buttonTextComponent = button.GetComponentInChildren<TextMeshProUGUI>();
+										var buttonTextComponent = button.GetComponentInChildren<TextMeshProUGUI>(true);
 										if (buttonTextComponent != null)
 										{
 											buttonTextComponent.text = buttontext;

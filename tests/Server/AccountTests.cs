@@ -77,10 +77,7 @@ namespace QuateVia.Tests
 
         static GraphoStatusCode AuthToken(User user)
         {
-            GraphoStatusCode? answer = null;
-            AuthServer.Instance.QueueNetworkCall(() => AuthServer.Instance.GetAuthToken(user, (result, tokenUser) => answer = result));
-            Assert.True(LocalServers.RunUntil(() => answer != null));
-            return answer.Value;
+            return ServerScene.Call<GraphoStatusCode>(AuthServer.Instance, done => AuthServer.Instance.GetAuthToken(user, (result, tokenUser) => done(result)));
         }
 
         [Fact]
@@ -231,9 +228,8 @@ namespace QuateVia.Tests
                 Assert.Equal(user.RefreshToken, current.RefreshToken);
                 Assert.Null(current.AuthToken);
 
-                System.Collections.Generic.List<string> groups = null;
-                GameServer.Instance.QueueNetworkCall(() => GameServer.Instance.GetPlayerGroups((result, names) => groups = names));
-                Assert.True(LocalServers.RunUntil(() => groups != null));
+                var groups = ServerScene.Call<System.Collections.Generic.List<string>>(GameServer.Instance,
+                    done => GameServer.Instance.GetPlayerGroups((result, names) => done(names)));
                 Assert.Equal(new[] { User.GetDefaultPlayerGroupName(user.UserID) }, groups);
                 Assert.NotNull(current.AuthToken);
             }

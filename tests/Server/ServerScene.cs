@@ -19,25 +19,30 @@ namespace QuateVia.Tests
             return game;
         }
 
+        // Queues a server call on the client and runs frames until its callback has handed on the answer.
+        public static T Call<T>(GraphoServerConnection client, System.Action<System.Action<T>> call)
+        {
+            bool answered = false;
+            T answer = default(T);
+            client.QueueNetworkCall(() => call(value => { answer = value; answered = true; }));
+            Assert.True(LocalServers.RunUntil(() => answered));
+            return answer;
+        }
+
         // Registers an account on the stand-in and logs it in, as the login forms do; the user is then the current one.
         public static User LogInNewUser(string email, string password, bool stayLoggedIn)
         {
-            AuthServer.RegisterUserResult? registered = null;
-            AuthServer.Instance.QueueNetworkCall(() => AuthServer.Instance.RegisterUser(email, password, result => registered = result));
-            Assert.True(LocalServers.RunUntil(() => registered != null));
-            Assert.Equal(AuthServer.RegisterUserResult.succeeded, registered);
+            Assert.Equal(AuthServer.RegisterUserResult.succeeded, Call<AuthServer.RegisterUserResult>(AuthServer.Instance,
+                done => AuthServer.Instance.RegisterUser(email, password, result => done(result))));
             return LogIn(email, password, stayLoggedIn, GraphoStatusCode.OK);
         }
 
         public static User LogIn(string email, string password, bool stayLoggedIn, GraphoStatusCode expected)
         {
-            GraphoStatusCode? answer = null;
-            User user = null;
-            AuthServer.Instance.QueueNetworkCall(() => AuthServer.Instance.LoginWithPassword(email, password, "Luokan kone", stayLoggedIn,
-                (result, loggedIn, secondsToWait) => { answer = result; user = loggedIn; }));
-            Assert.True(LocalServers.RunUntil(() => answer != null));
-            Assert.Equal(expected, answer);
-            return user;
+            var answer = Call<(GraphoStatusCode result, User user)>(AuthServer.Instance, done => AuthServer.Instance.LoginWithPassword(
+                email, password, "Luokan kone", stayLoggedIn, (result, user, secondsToWait) => done((result, user))));
+            Assert.Equal(expected, answer.result);
+            return answer.user;
         }
 
         // An input field with its validator, which the scene wires to re-validate on each change.

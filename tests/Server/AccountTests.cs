@@ -162,7 +162,7 @@ namespace QuateVia.Tests
                 Assert.False(MenuManager.Instance.InMenus());
             }
         }
-    
+
         [Fact]
         public void PasswordChangesOnlyWithTheOldOneAndAResetMailIsSent()
         {

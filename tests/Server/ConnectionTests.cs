@@ -31,7 +31,7 @@ namespace QuateVia.Tests
                 Assert.All(times, time => Assert.InRange(time, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1)));
             }
         }
-    
+
         static GraphoStatusCode AuthServerTime()
         {
             return ServerScene.Call<GraphoStatusCode>(AuthServer.Instance, done => AuthServer.Instance.GetServerTime((result, time) => done(result)));

@@ -11,12 +11,11 @@ namespace QuateVia.Tests
     /// <summary>What the server tests' scenes hold: the game's root object, input fields as the login forms have them, dialogs.</summary>
     static class ServerScene
     {
-        public static Ekapeli StartGame()
+        public static void StartGame()
         {
             PlayerLoop.Reset(SceneName.LaunchScreen.ToString());
-            Ekapeli game = new GameObject("Game").AddComponent<Ekapeli>();
+            new GameObject("Game").AddComponent<Ekapeli>();
             PlayerLoop.RunFrame();
-            return game;
         }
 
         // Queues a server call on the client and runs frames until its callback has handed on the answer.
@@ -72,9 +71,9 @@ namespace QuateVia.Tests
             return dialog != null ? dialog.transform.Find("Message").GetComponent<Text>().text : null;
         }
 
-        public static void AnswerDialog(int button = 0)
+        public static void AnswerDialog()
         {
-            Object.FindObjectsOfType<BaseDialog>().Last().GetComponentsInChildren<Button>()[button].Press();
+            Object.FindObjectsOfType<BaseDialog>().Last().GetComponentInChildren<Button>().Press();
             PlayerLoop.RunFrame();
         }
     }

@@ -100,7 +100,7 @@ namespace ServerStandIn
                 return InvalidAuthToken;
             switch (p.Command)
             {
-                case 0x04: refreshTokens.Remove(p.Next<string>()); return OK;
+                case 0x04: return LogOut(account, p.Next<string>());
                 case 0x05: return ChangePassword(account, p);
                 case 0x31: return CodeFree(p.Next<string>(), 0) ? OK : InvalidAuthCode;
                 case 0x33: account.groups.ForEach(r.Str); return OK;
@@ -182,6 +182,15 @@ namespace ServerStandIn
             string auth = NewToken();
             authTokens[auth] = account;
             r.Str(auth);
+            return OK;
+        }
+
+        // Logs a device out: its refresh token, if it is the account's, no longer gives auth tokens.
+        byte LogOut(Account account, string refresh)
+        {
+            Account owner;
+            if (refreshTokens.TryGetValue(refresh, out owner) && owner == account)
+                refreshTokens.Remove(refresh);
             return OK;
         }
 

@@ -125,10 +125,13 @@ namespace QuateVia.Tests
             return component;
         }
 
-        // A private [SerializeField] field set as the scene sets it; a serialized holder class is created when missing.
+        // A private [SerializeField] field (of the class or a base class) set as the scene sets it; a serialized holder
+        // class is created when missing.
         public static object Serialized(object target, string field, object value = null)
         {
-            FieldInfo info = target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            FieldInfo info = null;
+            for (Type type = target.GetType(); info == null; type = type.BaseType)
+                info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
             if (value == null)
                 value = info.GetValue(target) ?? Activator.CreateInstance(info.FieldType, true);
             info.SetValue(target, value);

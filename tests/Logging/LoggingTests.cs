@@ -66,7 +66,7 @@ namespace QuateVia.Tests
             return log;
         }
 
-        static string Events(JSONObject log)
+        internal static string Events(JSONObject log)
         {
             return string.Join(" ", log.GetField(GameLog.EVENTS_STR).list.Select(e =>
             {

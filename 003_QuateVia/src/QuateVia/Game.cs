@@ -122,6 +122,7 @@ namespace QuateVia
 			if (mode == LoadSceneMode.Additive)
 				return; // a game's background scene, not a module switch
 			IsLoadingNextModule = false;
+			GInput.inputEnabled = true; // a level's abort and the selector's exit turn input off until the next module
 			CurrentSceneName = ParseSceneName(scene.name);
 			if (SceneStartedEvent != null)
 				SceneStartedEvent(scene.name);

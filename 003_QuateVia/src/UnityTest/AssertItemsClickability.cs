@@ -26,7 +26,7 @@ namespace UnityTest
             bool expectTargetsToBeClickable = false;
             bool expectDistractorsToBeClickable = false;
 
-            if(Module.levelAnimPlaying == false)
+            if(Module.levelAnimPlaying == false && !Module.trialBehaviour.trialAnimPlaying) // items wait while the trial animates (after a wrong answer)
             {
                 switch (trialState)
                 {

@@ -187,7 +187,7 @@ namespace UnityTest
                         {
                             expectingOnlyTargets = true;
 
-                            if(Module.levelAnimPlaying == false)
+                            if(Module.levelAnimPlaying == false && !Module.trialBehaviour.trialAnimPlaying) // the correct answer is shown while the trial animates
                             {
                                 if(visibleTrialObjects.Count == 0)
                                 {

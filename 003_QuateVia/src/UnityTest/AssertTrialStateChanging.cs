@@ -34,7 +34,7 @@ namespace UnityTest
                             break;
 
                         case State.Ending:
-                            allowedStates = new State[] { State.Finished };
+                            allowedStates = new State[] { State.Finished, State.Ready, State.Starting }; // Finished passes to Ready at once
                             break;
 
                         case State.Finished:

@@ -721,7 +721,7 @@ namespace QuateVia.ingame
         protected virtual void Start()
         {
 
-            maxTrials = trialCountBehaviour.GetTrialsLeft(true);
+            maxTrials = trialCountBehaviour.GetTrialsLeft(false); // as correctTrialsInLevel, no practice trials
             scoreMeterType = adaptation.ScoreMeterType;
 
             CreateIngameGUI();
@@ -780,6 +780,8 @@ namespace QuateVia.ingame
                 trialObj.Init(timeOut, skipTime);
             }
 
+            GameHandler.Instance.CallLevelStartedEvent(); // the level log hears of the time-out before the level ends on it
+
             #region Iitialize timeout
             if (adaptation.levelSettings.passSettings.levelTimeOut > 0)
             {
@@ -814,8 +816,6 @@ namespace QuateVia.ingame
             replayButton.GetComponent<Button>().onClick.AddListener(ReplayStimuli);
 
             InitCardHolderPanel(CardHolderPanel.PanelOrientation.HORIZONTAL);
-
-            GameHandler.Instance.CallLevelStartedEvent();
 
             if (GameSettings.CheckLoggingLevel(LoggingLevel.FullLogs))
             {

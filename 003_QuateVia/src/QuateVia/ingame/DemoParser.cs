@@ -58,7 +58,12 @@ namespace QuateVia.ingame
 							demoInstructions.Append(value);
 							break;
 						case '#': // found actual level
-							demoLevel = GameLevels.Instance.GetLevel(value);
+							if (demoStimuli.Length > 0)
+							{
+								levelFound = true; // the join demo of the stimuli before it first, the level next time
+								break;
+							}
+							demoLevel = GameLevels.Instance.GetLevel(value).DeepCopy();
 							if (demoInstructions.Length > 0)
 								demoLevel.settings.instructionSettings.instructionSounds = demoInstructions.ToString();
 							idx = i+1;

@@ -178,16 +178,16 @@ namespace QuateVia.Tests
 
             GameLevel paused = Classic();
             paused.settings.passSettings.trialPauseTimeout = 0.05f;
-            paused.settings.passSettings.levelPauseTimeout = 0.3f;
+            paused.settings.passSettings.levelPauseTimeout = 0.5f;
             Play<ClassicGame, SpriteItemFactory>(paused);
             first = game.activeTrial;
             Game.SetPaused(true, PauseCause.MENU);
-            System.Threading.Thread.Sleep(100); // pause time is real time
+            System.Threading.Thread.Sleep(60); // pause time is real time
             Game.SetPaused(false, PauseCause.MENU);
             Assert.True(RunUntil(() => game.activeTrial != first && WaitsForAnswer()));
             Assert.Equal(first.firstTarget.name, game.activeTrial.firstTarget.name);
             Game.SetPaused(true, PauseCause.MENU);
-            System.Threading.Thread.Sleep(400);
+            System.Threading.Thread.Sleep(600);
             Game.SetPaused(false, PauseCause.MENU);
             RunUntilLevelLeft();
             Assert.Equal(BaseLevelSelector.DefaultLevelSelectorType, Game.Instance.CurrentSceneName);

@@ -67,7 +67,10 @@ namespace QuateVia.treasure
 				available.RemoveAll (info => info.IsPermanent () && inventory.GetCardList ().Exists (owned => owned.prefabID == info.prefabID));
 				for (; given < contents.totalCards && available.Count > 0; given++) {
 					int index = Random.Range (0, available.Count);
-					inventory.AddCard (available [index]);
+					CardInfo info = available [index];
+					// the card itself, as the shop gives it: a card used on acquire (a colour) is used now
+					inventory.AddCard ((info.features & CardFeature.AvatarColorUnlock) != 0
+						? ColorsMap.Instance.CreateCardInstance (info) : CardsMap.Instance.GetCard (info));
 					available.RemoveAt (index);
 				}
 			}

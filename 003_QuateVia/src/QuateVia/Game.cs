@@ -122,6 +122,7 @@ namespace QuateVia
 			if (mode == LoadSceneMode.Additive)
 				return; // a game's background scene, not a module switch
 			IsLoadingNextModule = false;
+			GInput.inputEnabled = true; // a module leaving turns input off (a level's abort, the player selector's exit)
 			CurrentSceneName = ParseSceneName(scene.name);
 			if (SceneStartedEvent != null)
 				SceneStartedEvent(scene.name);

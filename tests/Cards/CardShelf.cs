@@ -28,15 +28,6 @@ namespace QuateVia.Tests
             player.progress.SetSetting(ProgressID.playerInventory, inventory);
         }
 
-        // A right answer to the active trial, given as a player clicks it; returns when
-        // the next trial is active.
-        public static void AnswerRight(QuateVia.ingame.BaseTrialGame game)
-        {
-            QuateVia.adaptation.Trial answered = game.activeTrial;
-            GameRun.Click(game.trialBehaviour.GetTargetAnswerObject().gameObject);
-            Xunit.Assert.True(GameRun.RunUntil(() => game.levelEnded || game.activeTrial != answered && game.trialBehaviour.trialState == QuateVia.ingame.BaseTrialBehaviour.TrialState.Active));
-        }
-
         // The player's data as saved on disk, loaded as the player selector loads it.
         public static Player ReadBack(Player player)
         {

@@ -1,39 +1,19 @@
 using System.Collections.Generic;
 using System.Linq;
-using QuateVia.adaptation;
+using QuateVia.avatar;
 using QuateVia.game;
 using QuateVia.ingame;
 using QuateVia.player;
 using QuateVia.treasure;
-using QuateVia.avatar;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace QuateVia.Tests
 {
     public class CardTests : GameRun
     {
-        readonly ITestOutputHelper output;
-        public CardTests(ITestOutputHelper output) { this.output = output; }
-
-        static ClassicGame StartClassicGame()
-        {
-            ClassicGame game = null;
-            StartLevel(Level("Games:ClassicGame"), scene =>
-            {
-                SceneObjects.MainCamera().orthographicSize = 1;
-                var controller = new GameObject("GameController") { tag = "GameController" };
-                SpriteItemFactory factory = controller.AddComponent<SpriteItemFactory>();
-                factory.baseSprite = factory.correctSprite = factory.wrongSprite = Resources.Load<Sprite>("graphics/ItemBase");
-                game = controller.AddComponent<ClassicGame>();
-            });
-            Assert.True(RunUntil(() => game != null && game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active));
-            return game;
-        }
-
         // A map card is used once, in the map or the shop: it leaves the inventory, no other map card can be used until
         // the next level starts, and that level gets its effect (at most two distractors).
         [Fact]
@@ -50,14 +30,14 @@ namespace QuateVia.Tests
             Assert.False(fewer.Use());
             Assert.Single(CardShelf.Inventory(player).GetCardsOfCategory(CardCategory.MAP));
 
-            ClassicGame game = StartClassicGame();
+            ClassicGame game = ClassicLevel.Start();
             Assert.Equal(2, game.adaptation.MaxDistractors);
             Assert.Null(GameHandler.Instance.ActiveLevelCardAction);
             Assert.True(fewer.CanUse());
             for (int trial = 0; trial < 3; trial++)
             {
                 Assert.InRange(game.activeTrial.GetDistractors().Count, 1, 2);
-                CardShelf.AnswerRight(game);
+                ClassicLevel.AnswerRight(game);
             }
         }
 
@@ -70,7 +50,7 @@ namespace QuateVia.Tests
             Player player = ChooseNewPlayer();
             CardShelf.Give(player, CardsMap.Instance.GetCard(CardShelf.Info("HideDistractorsCard")), CardsMap.Instance.GetCard(CardShelf.Info("GiantCard")));
 
-            ClassicGame game = StartClassicGame();
+            ClassicGame game = ClassicLevel.Start();
             CardHolderPanel panel = game.levelCards.cardHolderPanel;
             CardIconHolder holder = panel.GetComponentInChildren<CardIconHolder>();
             Assert.Single(panel.GetComponentsInChildren<CardIconHolder>());
@@ -90,7 +70,7 @@ namespace QuateVia.Tests
                 BaseTrialObject[] hidden = game.trialItemFactory.activeTrialObjects.Where(o => o.ItemState == BaseTrialObject.TrialItemState.DISABLED).ToArray();
                 Assert.Single(hidden);
                 Assert.False(hidden[0].Item.isTarget);
-                CardShelf.AnswerRight(game);
+                ClassicLevel.AnswerRight(game);
             }
             Assert.True(holder.IsUsed);
             Assert.True(RunUntil(() => !panel.gameObject.activeSelf, 200));
@@ -120,20 +100,18 @@ namespace QuateVia.Tests
             Assert.InRange(player.progress.CoinCount - coinCount, ShopContents.ConvertCardPrice(5), ShopContents.ConvertCardPrice(50));
             coinCount = player.progress.CoinCount;
 
-            PlayerInventory inventory = CardShelf.Inventory(CardShelf.ReadBack(player));
+            Player loaded = CardShelf.ReadBack(player);
+            PlayerInventory inventory = CardShelf.Inventory(loaded);
             Assert.Equal(new[] { "CoinsCard", "MagnifyingGlassCard", "FewerDistractorsCard", "CapCard", hair.name },
                 inventory.GetCardList().Select(c => c.name));
             Assert.Single(inventory.GetCardsOfCategory(CardCategory.INVENTORY));
+            Assert.Single(inventory.GetCardsOfCategory(CardCategory.MAP));
             CardInfo magnifier = inventory.GetCardsOfCategory(CardCategory.INGAME).Single();
             Assert.Equal(CardShelf.Info("MagnifyingGlassCard").features, magnifier.features);
             Assert.Equal(CardShelf.Info("MagnifyingGlassCard").price, magnifier.price);
             Assert.False(magnifier.IsPermanent());
             Assert.Equal(CardPermanentType.PERMANENT, inventory.GetCardsOfCategory(CardCategory.WEARABLE).Single().cardPermanentType);
-            CardInfo colour = inventory.GetCardsOfCategory(CardCategory.USE_ON_ACQUIRE).Single();
-            Assert.Equal(CardPermanentType.PERMANENT_HIDDEN, colour.cardPermanentType);
-            Assert.Equal(CardCategory.MAP | CardCategory.INGAME, inventory.GetCardsOfCategory(CardCategory.MAP | CardCategory.INGAME)
-                .Aggregate((CardCategory)0, (all, c) => all | c.cardCategory));
-            Player loaded = CardShelf.ReadBack(player);
+            Assert.Equal(CardPermanentType.PERMANENT_HIDDEN, inventory.GetCardsOfCategory(CardCategory.USE_ON_ACQUIRE).Single().cardPermanentType);
             Assert.Equal(coinCount, loaded.progress.CoinCount);
             Assert.True(loaded.avatarColors.IsHairColorUnlocked(1001));
         }

@@ -13,30 +13,6 @@ namespace QuateVia.Tests
     // The screens and buttons of a level: leaving and aborting it, the end-of-level summary.
     public class LevelScreenTests : GameRun
     {
-        // The scene of a classic game level (Games:ClassicGame, six trials), with the menus the game opens.
-        static ClassicGame StartClassicGame()
-        {
-            ClassicGame game = null;
-            StartLevel(Level("Games:ClassicGame"), scene =>
-            {
-                MainCamera().orthographicSize = 1;
-                GameObject menus = new GameObject("Menus", typeof(RectTransform));
-                GameObject pause = Child(menus, "Pause Menu");
-                PauseMenu pauseMenu = pause.AddComponent<PauseMenu>();
-                pauseMenu.buttons = Child(pause, "Buttons");
-                Child(pauseMenu.buttons, "SettingsButton");
-                pauseMenu.quitButton = Child(pauseMenu.buttons, "QuitButton");
-                pauseMenu.changePlayerButton = Child(pauseMenu.buttons, "ChangePlayerButton");
-                menus.AddComponent<MenuManager>();
-                var controller = new GameObject("GameController") { tag = "GameController" };
-                SpriteItemFactory factory = controller.AddComponent<SpriteItemFactory>();
-                factory.baseSprite = factory.correctSprite = factory.wrongSprite = Resources.Load<Sprite>("graphics/ItemBase");
-                game = controller.AddComponent<ClassicGame>();
-            });
-            Assert.True(RunUntil(() => game != null && game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active));
-            return game;
-        }
-
         // Escape in a level pauses it and opens the pause menu (where the level exit button does nothing); shift-escape
         // aborts the level and goes back to the level selector, which takes input again. In a level the resolution button
         // is hidden.
@@ -45,7 +21,7 @@ namespace QuateVia.Tests
         {
             ChooseNewPlayer();
             SceneName levelSelector = game.CurrentSceneName;
-            ClassicGame level = StartClassicGame();
+            ClassicGame level = ClassicLevel.Start();
             Assert.False(SceneObject<ResolutionButton>("ResolutionButton").gameObject.activeSelf);
             SimulatedInput.TapKey(KeyCode.Escape);
             PlayerLoop.Run(2);
@@ -77,14 +53,14 @@ namespace QuateVia.Tests
             try
             {
                 QuateVia.player.Player player = ChooseNewPlayer();
-                ClassicGame game = StartClassicGame();
-                CardShelf.AnswerRight(game);
+                ClassicGame game = ClassicLevel.Start();
+                ClassicLevel.AnswerRight(game);
                 Highlight[] highlights = Object.FindObjectsOfType<Highlight>();
                 Assert.NotEmpty(highlights);
                 PlayerLoop.RunSeconds(5.2f); // the particles' lifetime: then the timed callback puts them back in their pool
                 Assert.All(highlights, h => Assert.False(h.gameObject.activeInHierarchy));
                 while (!game.levelEnded)
-                    CardShelf.AnswerRight(game);
+                    ClassicLevel.AnswerRight(game);
                 Assert.True(RunUntil(() => Object.FindObjectOfType<LevelSummary>() != null, 600));
                 LevelSummary summary = Object.FindObjectOfType<LevelSummary>();
                 TMP_Text[] texts = summary.GetComponentsInChildren<TMP_Text>();

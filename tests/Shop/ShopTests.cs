@@ -18,7 +18,7 @@ namespace QuateVia.Tests
         public void ShopSellsCardsForCoinsAndRefusesTooDearOnes()
         {
             Player player = ChooseNewPlayer();
-            player.progress.ChangeCoinCount(75);
+            player.progress.ChangeCoinCount(85);
             ShopScene scene = ShopScene.Open(ShopScene.Inventory("AllCards", (CardCategory)(-1)));
             ShopCard magnifier = scene.Card("MagnifyingGlassCard"), cap = scene.Card("CapCard");
             ShopCard red = scene.Card("Color#FFE04040");
@@ -29,6 +29,14 @@ namespace QuateVia.Tests
             Assert.Equal(ColorsMap.Instance.GetColor(1001), icon.color);
             Assert.EndsWith("HairColorDetail", icon.transform.GetChild(0).GetComponent<Image>().sprite.name);
             Assert.False(magnifier.GetComponentsInChildren<Image>(true).Single(i => i.name == "CardDetail").gameObject.activeSelf);
+
+            SimulatedInput.PressKey(KeyCode.LeftShift); // a shift-click buys at once
+            PlayerLoop.RunFrame();
+            scene.Card("CoinsCard").button.Press();
+            Assert.Equal(75, player.progress.CoinCount);
+            Assert.Null(scene.selector.SelectedShopCard);
+            SimulatedInput.ReleaseKey(KeyCode.LeftShift);
+            PlayerLoop.RunFrame();
 
             magnifier.button.Press();
             PlayerLoop.Run(2);
@@ -61,7 +69,7 @@ namespace QuateVia.Tests
             Assert.Equal(5, player.progress.CoinCount);
             Player saved = CardShelf.ReadBack(player);
             Assert.Equal(5, saved.progress.CoinCount);
-            Assert.Equal(new[] { "MagnifyingGlassCard", "CapCard" }, CardShelf.Inventory(saved).GetCardList().Select(c => c.name));
+            Assert.Equal(new[] { "CoinsCard", "MagnifyingGlassCard", "CapCard" }, CardShelf.Inventory(saved).GetCardList().Select(c => c.name));
         }
 
         // The map advances a shop's progress when it places the shop (kept with the player's progress); the shop, opened

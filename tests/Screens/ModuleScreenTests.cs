@@ -179,7 +179,12 @@ namespace QuateVia.Tests
                 game.ActivateModule(SceneName.PlayerSelector);
                 PlayerLoop.Run(2);
                 InfoLookup.FindInfo();
-                Assert.True(RunUntil(() => screen != null, 100));
+                for (int wait = 0; wait < 500 && screen == null; wait++) // the notices are read in the background
+                {
+                    System.Threading.Thread.Sleep(10);
+                    PlayerLoop.RunFrame();
+                }
+                Assert.NotNull(screen);
                 PlayerLoop.RunFrame();
                 Assert.Equal("Uusia tehtäviä!", screen.text.text);
                 Assert.True(screen.readMoreButton.activeSelf);

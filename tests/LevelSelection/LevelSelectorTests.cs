@@ -104,6 +104,7 @@ namespace QuateVia.Tests
             Assert.Equal(IngameModuleFinder.GetGameModuleScene(started.moduleSettings.gameModule).ToString(), SceneManager.GetActiveScene().name);
 
             PlayerLoop.Run(30);
+            System.Threading.Thread.Sleep(5); // module time is real time: 30 frames of an empty scene can take under a millisecond
             GameHandler.Instance.LevelFinished();
             PlayerLoop.Run(1);
             Assert.Equal(SceneName.DeskLevelSelector.ToString(), SceneManager.GetActiveScene().name);

@@ -1,8 +1,11 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ICSharpCode.SharpZipLib.Zip;
 using QuateVia.avatar;
+using QuateVia.avatar.items;
 using QuateVia.files;
+using QuateVia.game;
 using QuateVia.levelselector.map;
 using QuateVia.player;
 using QuateVia.sound;
@@ -114,14 +117,56 @@ namespace QuateVia.Tests
             Assert.Equal(4f, path.speed, 3);
         }
 
+        // The player's avatar as a scene holds it (the map's, a game's): a copy of the avatar prefab, tagged Player.
+        static GameObject SceneAvatar()
+        {
+            Transform prefabs = new GameObject("Prefabs").transform;
+            prefabs.gameObject.SetActive(false);
+            GameObject prefab = AvatarPrefab.Create(prefabs).gameObject;
+            prefab.tag = "Player";
+            return Object.Instantiate(prefab);
+        }
+
+        // Job 7, colours and wearables: a colour card, acquired as the shop hands it over, unlocks its colour for the
+        // player, and the avatar shows an unlocked colour chosen for its hair; a wearable card puts its item on the
+        // avatar's bone and in the saved settings, and used again takes it off for the default.
+        [Fact]
+        public void ColourCardsUnlockColoursAndWearableCardsDressTheAvatar()
+        {
+            Player player = SelectPlayer(RegisterLocalPlayer("Aino"));
+            PlayerAvatar avatar = SceneAvatar().GetComponent<PlayerAvatar>();
+            var offered = new List<CardInfo>();
+            CardsMap.Instance.GetFilteredCardInfoList(ref offered);
+            CardInfo hairColour = offered.First(c => (c.features & CardFeature.AvatarHair) != 0 && !player.avatarColors.IsHairColorUnlocked(c.prefabID));
+            Assert.True(new PlayerInventory().AddCard(ColorsMap.Instance.CreateCardInstance(hairColour)));
+            PlayerDataSaver.Instance.SaveToDisk();
+            Player saved = new Player(player.playerID);
+            saved.LoadLocalData();
+            ColorUnlock unlocked = saved.avatarColors.GetHairColors().Single(c => c.prefabID == hairColour.prefabID);
+            player.avatarSettings.HairColorUnlock = unlocked;
+            Renderer hair = avatar.GetComponentsInChildren<WearableItem>().Single(i => i.slot == AvatarSlot.hair).GetComponentInChildren<MeshRenderer>();
+            Assert.Equal(ColorsMap.Instance.GetColor(hairColour.prefabID), hair.material.GetColor("_HairColor"));
+
+            Card cap = Object.Instantiate(CardsMap.Instance.GetCard(offered.First(c => c.cardCategory == CardCategory.WEARABLE)));
+            int capID = cap.GetComponent<WearableItemCard>().itemDefinitions.Single().prefabID;
+            Assert.True(cap.Use());
+            WearableItem worn = avatar.GetComponentsInChildren<WearableItem>().Single(i => i.prefabID == capID);
+            Assert.Equal(avatar.GetBone(worn.slot).transform, worn.transform.parent);
+            Assert.Contains(capID, player.avatarSettings.EquippedItems);
+            Assert.True(cap.Use());
+            PlayerLoop.Run(1);
+            Assert.DoesNotContain(avatar.GetComponentsInChildren<WearableItem>(), i => i.prefabID == capID);
+            Assert.DoesNotContain(capID, player.avatarSettings.EquippedItems);
+        }
+
         // Job 7, TimedAvatarScaler: an avatar scaler card makes the player's avatar big for its minutes of play; the
-        // effect is kept in the progress and the map hears it; when the time is up the avatar returns to its size.
+        // effect is kept in the progress, so that after a restart the player's avatar is big again at once; when the
+        // time is up the avatar returns to its size.
         [Fact]
         public void ScalerCardScalesTheAvatarForItsTime()
         {
             Player player = SelectPlayer(RegisterLocalPlayer("Aino"));
-            GameObject avatar = Object.Instantiate(AvatarPrefab.Create(new GameObject("Prefabs").transform).gameObject);
-            avatar.tag = "Player";
+            GameObject avatar = SceneAvatar();
             Card card = new GameObject("ScalerCard").AddComponent<AvatarScalerCardBehaviour>().GetComponent<Card>();
             AvatarScalerCardBehaviour scaler = card.GetComponent<AvatarScalerCardBehaviour>();
             scaler.targetBodyPart = AvatarBodyPart.Body;
@@ -134,11 +179,20 @@ namespace QuateVia.Tests
             Assert.NotNull(player.progress.GetSetting<QuateVia.Protobuf.ProtoTimedAvatarScaler>(ProgressID.avatarScalerData));
             PlayerLoop.RunSeconds(0.6f);
             Assert.Equal(new Vector3(2f, 2f, 2f), avatar.transform.localScale);
+
+            Application.Quit();
+            PlayerLoop.RunFrame();
+            WaitForFileWrites();
+            ServerScene.StartGame();
+            PlayerAvatar.restoreScalerEffect = true; // (a new run's static, which the player selector turns off and on)
+            player = SelectPlayer(new Player(player.playerID));
+            avatar = SceneAvatar();
+            Assert.NotNull(Object.FindObjectOfType<TimedAvatarScaler>());
+            Assert.Equal(new Vector3(2f, 2f, 2f), avatar.transform.localScale);
             PlayerLoop.RunSeconds(3f);
             Assert.Equal(Vector3.one, avatar.transform.localScale);
             Assert.Null(Object.FindObjectOfType<TimedAvatarScaler>());
             Assert.False(player.progress.Contains(ProgressID.avatarScalerData));
-            Assert.True(card.CanUse());
         }
 
         // Job 7, profile exporter: the debug export asks for a folder and zips the players' data there.

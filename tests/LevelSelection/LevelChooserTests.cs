@@ -94,5 +94,31 @@ namespace QuateVia.Tests
             player.progress.SetSetting(ProgressID.EkapeliAlkuWordAdaptationIndex, new Dictionary<string, int> { { "kala", 700 } });
             Assert.Equal(words, Assert.Single(NextLevels(chooser(), 1)).StreamName);
         }
+
+        // Job 10, EkapeliMaahanmuuttaja, built as GameSettings builds it for the immigrant game: the levels of the
+        // player's language (levels/levels-ru.txt), the main stream in order, every third try with the first story
+        // level added; a finished main stream offers nothing.
+        [Fact]
+        public void EkapeliMaahanmuuttajaPlaysTheMainStreamWithAStoryEveryThirdTry()
+        {
+            var chooser = new EkapeliMaahanmuuttajaLevelChooser("Main", "Stories");
+            try
+            {
+                var played = new List<string>();
+                List<GameLevel> next;
+                while (played.Count < 10 && (next = NextLevels(chooser, 1)) != null)
+                {
+                    played.Add(string.Join(" + ", next.Select(level => level.FullName)));
+                    Pass(next[0]);
+                }
+                Assert.Equal("levels/levels-ru.txt", GameLevels.LevelsResourcePath);
+                Assert.Equal(new[] { "Main:Letters1", "Main:Syllables1", "Main:Words1 + Stories:Story1", "Main:MemorySpan" }, played);
+            }
+            finally
+            {
+                GameLevels.LevelsResourcePath = "levels/levels.txt";
+                GameLevels.CreateInstance();
+            }
+        }
     }
 }

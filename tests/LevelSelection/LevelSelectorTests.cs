@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using QuateVia.adaptation;
 using QuateVia.game;
 using QuateVia.ingame;
 using QuateVia.levels;
@@ -84,32 +85,47 @@ namespace QuateVia.Tests
             return desk;
         }
 
-        // Job 8: the selector finds the next level through the game's chooser, starts it through GameHandler into its
-        // module's scene, and the finished level leads back to the level selector with its play time counted.
-        // (A level played to its result needs a trial game's scene objects, which ship with the Resources issue.)
+        // Job 8: the selector finds the next level through the game's chooser and starts it through GameHandler into
+        // its module's scene; the level is played to its end there, and the selector shows the next level, with the
+        // result recorded in the played levels (its stars) and the play time counted.
         [Fact]
-        public void SelectorStartsTheNextLevelInItsModuleAndTheGameComesBack()
+        public void SelectorStartsTheNextLevelInItsModuleAndThePlayedResultIsRecorded()
         {
+            var levels = GameLevels.Instance.GetStreamsReference().SelectMany(s => s.streamLevels).ToList();
+            int at = levels.FindIndex(level => level.FullName == "Games:ClassicGame");
+            GameLevel classic = levels[at];
+            levels.Take(at).ToList().ForEach(level => player.playedLevels.AddTimes(level.FullName, 1, 1));
             OpenLevelSelector(LevelSelectorType.DESK);
             DeskLevelSelector desk = CreateDeskScene();
-            GameLevel first = FirstLevel();
-            Assert.Equal(first.VisibleName, desk.headerText.text);
+            Assert.Equal(classic.VisibleName, desk.headerText.text);
             Assert.True(player.progress.GetSetting(ProgressID.hasPlayed, false));
 
+            ClassicGame game = null;
+            WhenSceneLoads(null, scene =>
+            {
+                SceneObjects.MainCamera().orthographicSize = 1;
+                GameObject controller = new GameObject("GameController") { tag = "GameController" };
+                controller.AddComponent<SpriteItemFactory>();
+                game = controller.AddComponent<ClassicGame>();
+            });
             desk.levelButton.GetComponent<EventDispatcher>().NotifyMouseClicked();
             PlayerLoop.Run(1);
-            GameLevel started = GameHandler.Instance.CurrentLevel;
-            Assert.Equal(first.FullName, started.FullName);
-            Assert.NotEqual(IngameModule.Generic, started.moduleSettings.gameModule);
-            Assert.Equal(IngameModuleFinder.GetGameModuleScene(started.moduleSettings.gameModule).ToString(), SceneManager.GetActiveScene().name);
+            Assert.Equal(classic.FullName, GameHandler.Instance.CurrentLevel.FullName);
+            Assert.Equal(SceneName.ClassicGame.ToString(), SceneManager.GetActiveScene().name);
 
-            PlayerLoop.Run(30);
-            System.Threading.Thread.Sleep(5); // module time is real time (ModuleTime)
-            GameHandler.Instance.LevelFinished();
-            PlayerLoop.Run(1);
-            Assert.Equal(SceneName.DeskLevelSelector.ToString(), SceneManager.GetActiveScene().name);
+            // (each trial's target clicked as the touch handler clicks it)
+            for (int clicks = 0; clicks < 20 && RunUntil(() => game.levelEnded || game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active) && !game.levelEnded; clicks++)
+            {
+                Trial trial = game.activeTrial;
+                game.trialBehaviour.GetTargetAnswerObject().GetComponent<EventDispatcher>().NotifyMouseClicked();
+                RunUntil(() => game.activeTrial != trial || game.levelEnded);
+            }
+            Assert.True(RunUntil(() => SceneManager.GetActiveScene().name == SceneName.DeskLevelSelector.ToString()));
             Assert.Null(GameHandler.Instance.CurrentLevel);
+            Assert.True(player.playedLevels.IsPassed(classic));
+            Assert.Equal(3, player.playedLevels.GetLevelStars(classic).stars);
             Assert.True(player.analysisData.TotalLevelTimeMS > 0);
+            Assert.Equal(levels[at + 1].VisibleName, CreateDeskScene().headerText.text);
         }
 
         // Job 9, desk: when every level is passed the desk shows the diploma instead of a next level.

@@ -1,7 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
+using QuateVia.avatar.items;
+using QuateVia.connection;
 using QuateVia.game;
 using QuateVia.player;
+using QuateVia.playerregistration;
 using QuateVia.playerselector;
 using TMPro;
 using UnityEngine;
@@ -146,6 +149,31 @@ namespace QuateVia.Tests
             Assert.Equal(BaseLevelSelectorScene, SceneManager.GetActiveScene().name);
         }
 
+        // Job 4, the cheat player: a new player with every card the game offers in its inventory, its avatar wearing
+        // the wearable cards' items; both are saved.
+        [Fact]
+        public void CheatPlayerOwnsEveryCardAndWearsTheWearables()
+        {
+            PlayerSelector selector = OpenPlayerSelector();
+            selector.CreateCheatPlayer();
+            PlayerLoop.Run(2);
+            Player cheat = Assert.Single(ShownPlayers()).PlayerData;
+            Assert.Equal("N " + cheat.playerID, cheat.playerName);
+
+            var offered = new List<CardInfo>();
+            CardsMap.Instance.GetFilteredCardInfoList(ref offered);
+            int[] wearables = offered.Where(c => c.cardCategory == CardCategory.WEARABLE)
+                .SelectMany(c => CardsMap.Instance.GetCard(c).GetComponent<WearableItemCard>().itemDefinitions).Select(i => i.prefabID).ToArray();
+            Assert.NotEmpty(wearables);
+            WaitForFileWrites();
+            LocalUser.ResetCurrentPlayerGroup();
+            Player saved = LocalUser.GetPlayer(cheat.playerID);
+            saved.LoadLocalData();
+            Assert.Equal(offered.Select(c => c.prefabID).OrderBy(id => id),
+                saved.progress.GetSetting<PlayerInventory>(ProgressID.playerInventory, null).GetCardList().Select(c => c.prefabID).OrderBy(id => id));
+            Assert.Subset(wearables.ToHashSet(), saved.avatarSettings.EquippedItems.ToHashSet());
+        }
+
         // Job 4: an expired build stops at the expiry notice and lists no players.
         [Fact]
         public void ExpiredBuildListsNoPlayers()
@@ -186,6 +214,77 @@ namespace QuateVia.Tests
             CreateSelectorScene();
             Assert.Equal("Luokka 1A", LocalUser.CurrentGroup.groupName);
             Assert.Equal(new[] { "Eero" }, ShownPlayers().Select(p => p.playerName.text));
+        }
+
+        // The registration menus under the selector scene's menu manager, each listing players with the entry prefab.
+        static (PlayerAdopter adopter, ForceSync forceSync) RegistrationMenus()
+        {
+            Transform prefabs = SceneObject<Transform>("MenuPrefabs", null, null, false);
+            AdoptablePlayerEntry entry = SceneObject<AdoptablePlayerEntry>("AdoptablePlayerEntry", e =>
+            {
+                e.toggle = SceneObject<Toggle>("Toggle", null, e.transform);
+                e.nameText = SceneObject<TextMeshProUGUI>("Name", null, e.transform);
+            }, prefabs);
+            GameObject menus = SceneObject<RectTransform>("Menus", null, null, false).gameObject;
+            PlayerAdopter adopter = ServerScene.Child<PlayerAdopter>(menus, "PlayerAdoption");
+            adopter.adoptablePlayerPrefab = entry;
+            adopter.playersHolder = SceneObject<RectTransform>("Players", null, adopter.transform);
+            ForceSync forceSync = ServerScene.Child<ForceSync>(menus, "ForceSync");
+            forceSync.adoptablePlayerPrefab = entry;
+            forceSync.playersHolder = SceneObject<RectTransform>("Players", null, forceSync.transform);
+            menus.AddComponent<MenuManager>();
+            menus.SetActive(true);
+            return (adopter, forceSync);
+        }
+
+        // Job 6: when a user logs in on this device, the selector offers its local players for adoption; the chosen
+        // ones are registered into the account, their progress sent, and the selector shows them. Then the force-sync
+        // menu's upload and download.
+        [Fact]
+        public void LocalPlayersAreAdoptedIntoTheAccountAndForceSynced()
+        {
+            using (new LocalServers())
+            {
+                ServerScene.StartGame();
+                Player local = RegisterLocalPlayer("Aino");
+                local.LoadLocalData();
+                local.progress.ChangeCoinCount(30);
+                PlayerDataSaver.Instance.SaveToDisk();
+                WaitForFileWrites();
+                ServerScene.LogInNewUser("opettaja@koulu.fi", "Lukutaito2024!", false);
+                PlayerSelector.ForcePlayersReload();
+
+                OpenPlayerSelector();
+                var menus = RegistrationMenus();
+                Assert.True(LocalServers.RunUntil(() => menus.adopter.gameObject.activeSelf));
+                AdoptablePlayerEntry entry = Assert.Single(menus.adopter.GetComponentsInChildren<AdoptablePlayerEntry>());
+                Assert.Equal("Aino", entry.nameText.text);
+                Assert.True(entry.toggle.isOn);
+                menus.adopter.RegisterSelected();
+                Assert.True(LocalServers.RunUntil(() => !menus.adopter));
+                CreateSelectorScene();
+                menus = RegistrationMenus();
+                Assert.True(LocalServers.RunUntil(() => ShownPlayers().Length == 1));
+                Player adopted = ShownPlayers()[0].PlayerData;
+                Assert.True(adopted.IsRegistered);
+                Assert.Equal("Aino", adopted.playerName);
+                Assert.True(LocalServers.RunUntil(() => !adopted.HasUnsynchedGameData()));
+
+                // Force sync: a forced upload sends the player's state again; a forced download drops this device's copy
+                // of the player and the selector reloads it from the server.
+                System.DateTime loaded = adopted.LoadedServerDataTimeStamp;
+                MenuManager.Instance.SwitchMenu("ForceSync");
+                Assert.Single(menus.forceSync.GetComponentsInChildren<AdoptablePlayerEntry>()).toggle.isOn = true;
+                menus.forceSync.ForceUploadSelected();
+                Assert.True(LocalServers.RunUntil(() => adopted.LoadedServerDataTimeStamp > loaded && !GameServer.InstanceProcessing));
+                WaitForFileWrites();
+                menus.forceSync.ForceDownloadSelected();
+                Assert.False(PlayerHandler.GetPlayerFile(adopted.playerID).Exists);
+                PlayerLoop.RunFrame();
+                CreateSelectorScene();
+                Assert.True(LocalServers.RunUntil(() => PlayerSelector.loadingStatus == LoadingStatus.Loaded && !GameServer.InstanceProcessing && !LogServer.InstanceProcessing));
+                Assert.Equal(adopted.playerID, Assert.Single(ShownPlayers()).PlayerData.playerID);
+            }
         }
     }
 }

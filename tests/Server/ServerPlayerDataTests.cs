@@ -15,7 +15,7 @@ namespace QuateVia.Tests
     public class ServerPlayerDataTests
     {
         // A new player registered on the server as the new player form does it; its server ID replaces the temporary one.
-        static Player RegisterPlayer(string name, string researchCode)
+        internal static Player RegisterPlayer(string name, string researchCode)
         {
             Player player = new Player(PlayerHandler.GetUniqueTempPlayerID());
             player.playerName = name;

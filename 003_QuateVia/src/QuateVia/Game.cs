@@ -122,6 +122,7 @@ namespace QuateVia
 			if (mode == LoadSceneMode.Additive)
 				return; // a game's background scene, not a module switch
 			IsLoadingNextModule = false;
+			GInput.inputEnabled = true; // a module leaving turns input off (BaseTrialGame.AbortLevel, PlayerSelector, NewPlayerFormResearch)
 			CurrentSceneName = ParseSceneName(scene.name);
 			if (SceneStartedEvent != null)
 				SceneStartedEvent(scene.name);

@@ -77,7 +77,7 @@ namespace QuateVia.game
             PlayerDataProcessor.AddListener(new LetterMistakeAlertProcessor(LetterScreenLetters));
             // The immigrant game reloads its levels in the player's content language (BaseLevelSelector.PrepareImmigrantContent)
             if (LaunchConfig.Instance.gameID == GameID.Adaptive)
-                levelSelection.levelChooser = new EkapeliMaahanmuuttajaLevelChooser("Main", "Story");
+                levelSelection.levelChooser = new EkapeliMaahanmuuttajaLevelChooser("Main", "Stories");
         }
 
         private GameSettings()

@@ -108,7 +108,8 @@ namespace QuateVia.ingame.froggame
 
 			float scrollDistance = Camera.main.orthographicSize * 2f * Camera.main.aspect;
 
-			// The flowers of the previous trial float away to the left...
+			// The flowers of the previous trial float away to the left, out of the item pool so that the new trial does not take them...
+			PositioningItemFactory itemFactory = trialItemFactory as PositioningItemFactory;
 			List<GameObject> leavingFlowers = new List<GameObject>();
 			for (int i = 0; i < previousFlowers.Count; i++)
 			{
@@ -116,12 +117,12 @@ namespace QuateVia.ingame.froggame
 				if (flower.activeSelf)
 				{
 					flower.GetComponent<ScriptFlower>().MoveFlower(flower.transform.position + Vector3.left * scrollDistance, scrollDuration);
+					itemFactory.RemoveItemObject(flower.GetComponent<BaseTrialObject>());
 					leavingFlowers.Add(flower);
 				}
 			}
 
 			// ...while the new ones come in from the right.
-			PositioningItemFactory itemFactory = trialItemFactory as PositioningItemFactory;
 			List<BaseTrialObject> trialObjects = itemFactory.GenerateLineTrial(activeTrial, 0, itemBehaviour.ItemClicked);
 			for (int i = 0; i < trialObjects.Count; i++)
 			{
@@ -184,7 +185,7 @@ namespace QuateVia.ingame.froggame
 		}
 
 		/// <summary>
-		/// Holds the trial until the flowers have moved, then puts the flowers that left back to the item pool.
+		/// Holds the trial until the flowers have moved, then removes the flowers that left.
 		/// </summary>
 		private IEnumerator ScrollRoutine(List<GameObject> leavingFlowers)
 		{
@@ -193,7 +194,8 @@ namespace QuateVia.ingame.froggame
 
 			for (int i = 0; i < leavingFlowers.Count; i++)
 			{
-				trialItemFactory.ResetItemObject(leavingFlowers[i].GetComponent<BaseTrialObject>());
+				flowerColors.Remove(leavingFlowers[i]);
+				Destroy(leavingFlowers[i]);
 			}
 			trialBehaviour.trialAnimPlaying = false;
 		}

@@ -22,7 +22,7 @@ public class FlowItemFactory : PositioningItemFactory {
 
 		// If item factory isn't initialized do it now.
 		if (itemPrefab == null) {
-			itemPrefab = Resources.Load("ItemObject") as TrialObject;
+			itemPrefab = Resources.Load<TrialObject>("ItemObject");
 		}
 
 		BaseTrialObject trialObject = null;

@@ -164,11 +164,12 @@ public static class GameObjectExtensions {
 	}
 
 	/// <summary>
-	/// Places the object at the depth of the layer, keeping its x and y.
+	/// Places the object at the depth of the layer, keeping its x and y. The layers lie close together (a hundredth
+	/// of a unit apart), as the flow game's worm (Background) reaches its items (WORLD) by their distance.
 	/// </summary>
 	public static void SetObjectLayer(this GameObject gameObject, ObjectLayer layer) {
 		Vector3 position = gameObject.transform.localPosition;
-		position.z = (float)layer;
+		position.z = (float)layer * 0.01f;
 		gameObject.transform.localPosition = position;
 	}
 

@@ -1,5 +1,5 @@
 /// <summary>
-/// Depth layers of the 2D game world; the value is the z position (the camera looks from z = -10 towards +z).
+/// Depth layers of the 2D game world; the value is the z position in hundredths (the camera looks from z = -10 towards +z).
 /// </summary>
 public enum ObjectLayer {
 	UI = -5,

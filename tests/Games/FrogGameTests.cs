@@ -21,7 +21,7 @@ namespace QuateVia.Tests
                 game = Controller<FrogGame>(g =>
                 {
                     Serialized(g, "frog", frog);
-                    Serialized(g.GetComponent<SpriteItemFactory>(), "itemPrefab", Resources.Load<SpriteTrialObject>("ingame/FrogFlower"));
+                    Serialized(g.GetComponent<SpriteItemFactory>(), "itemPrefab", Resources.Load<SpriteTrialObject>("ingame/froggame/Flower"));
                 }, typeof(SpriteItemFactory), typeof(FrogGameItemBehaviour), typeof(FrogGameTrialBehaviour));
             });
 

@@ -42,6 +42,14 @@ namespace QuateVia.Tests
             Assert.True(RunUntil(() => loaded), "the level's scene does not load");
         }
 
+        // The game's background scene, as its scene sets it (the Farm flag); when that scene loads beside the module,
+        // it holds a camera position.
+        protected static void InBackgroundScene(BaseTrialGame game)
+        {
+            Serialized(game, "backgroundScenes", BackgroundScene.Farm);
+            WhenSceneLoads("Farm", scene => new GameObject("Positions").AddComponent<ScenePositions>().cameraPos = new GameObject("CameraPosition").transform);
+        }
+
         // A player's click on a world object, through the game's input, and the two frames it takes.
         protected static void Tap(GameObject worldObject)
         {

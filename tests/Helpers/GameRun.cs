@@ -128,7 +128,9 @@ namespace QuateVia.Tests
         // A private [SerializeField] field set as the scene sets it; a serialized holder class is created when missing.
         public static object Serialized(object target, string field, object value = null)
         {
-            FieldInfo info = target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            FieldInfo info = null; // a base class's private field too
+            for (Type type = target.GetType(); info == null; type = type.BaseType)
+                info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
             if (value == null)
                 value = info.GetValue(target) ?? Activator.CreateInstance(info.FieldType, true);
             info.SetValue(target, value);

@@ -262,6 +262,9 @@ namespace QuateVia.ingame.karaoke
             trialBehaviour.trialAnimPlaying = true;
             trialPanel.SetActive(true);
             trialText.gameObject.SetActive(true);
+            // the last trial's question goes until this sentence has been read
+            dialogContainer.SetActive(false);
+            imageSelection.SetActive(false);
             ResetTrial();
             PlayTrialInstruction(0.5f);
             return items;

@@ -155,9 +155,9 @@ namespace QuateVia.Tests
                 Serialized(g, "spotLight", spot);
                 Serialized(g, "sceneAvatar", avatar.transform);
                 Serialized(g, "ground", ground.transform);
-                ((FollowWithOffset)Serialized(g, "playerFollow", avatar.AddComponent<AvatarMover>())).followTarget = light.transform;
-                ((FollowWithOffset)Serialized(g, "spotlightFollow", spot.gameObject.AddComponent<FollowTransform>())).followTarget = light.transform;
-                ((FollowWithOffset)Serialized(g, "cameraFollow", Camera.main.gameObject.AddComponent<FollowTransform>())).followTarget = light.transform;
+                Serialized(g, "playerFollow", avatar.AddComponent<AvatarMover>()).followTarget = light.transform;
+                Serialized(g, "spotlightFollow", spot.gameObject.AddComponent<FollowTransform>()).followTarget = light.transform;
+                Serialized(g, "cameraFollow", Camera.main.gameObject.AddComponent<FollowTransform>()).followTarget = light.transform;
             }, typeof(DialogueItemBehaviour), typeof(BaseTrialBehaviour)));
             AnswerRightThenWrong(game, () => ShownThenQuestion(() => spot.enabled, wall, (GameObject)Serialized(game, "dialogContainer"), 0.3f), "Reading:Flashlight");
         }

@@ -42,6 +42,13 @@ namespace QuateVia.Tests
             Assert.True(RunUntil(() => loaded), "the level's scene does not load");
         }
 
+        // A field the scene sets (GameRun.Serialized), giving back the value set.
+        protected static T Serialized<T>(object target, string field, T value)
+        {
+            GameRun.Serialized(target, field, value);
+            return value;
+        }
+
         // The game's background scene, as its scene sets it (the Farm flag); when that scene loads beside the module,
         // it holds a camera position.
         protected static void InBackgroundScene(BaseTrialGame game)

@@ -29,7 +29,7 @@ namespace QuateVia.ingame.sentenceforming
                     SentenceTrialObject obj = (SentenceTrialObject)baseModule.trialItemFactory.activeTrialObjects[i];
                     if (target)
                     {
-                        if (obj.Item.originalIndex == targetIndex)
+                        if (obj.Item.isTarget && obj.Item.originalIndex == targetIndex) // a distractor has no place in the sentence
                         {
                             return obj;
                         }

@@ -33,7 +33,7 @@ namespace QuateVia.Tests
 
             for (int trial = 0; trial < 6; trial++)
             {
-                NextTrial(game, game.activeTrial);
+                NextTrial(game);
                 var items = game.trialItemFactory.activeTrialObjects.ToList();
                 Assert.Single(items.Select(i => i.GetComponent<FlowItem>().selectedFlowItemIndex).Distinct());
                 Assert.All(items, i => Assert.InRange(Vector2.Distance(i.transform.position, Camera.main.transform.position), 0.4f, 1.2f));

@@ -27,7 +27,7 @@ namespace QuateVia.Tests
 
             for (int trial = 0; trial < 6; trial++)
             {
-                NextTrial(game, game.activeTrial);
+                NextTrial(game);
                 BaseTrialObject target = game.trialBehaviour.GetTargetAnswerObject();
                 Assert.True(target != null && target.gameObject.activeInHierarchy, "no target flower at trial " + (trial + 1));
                 Transform bee = target.transform.Find("Bee");

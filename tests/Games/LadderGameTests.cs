@@ -35,7 +35,7 @@ namespace QuateVia.Tests
 
             for (int trial = 0; trial < 6; trial++)
             {
-                NextTrial(game, game.activeTrial);
+                NextTrial(game);
                 int floor = game.CurrentFloorId;
                 var ladders = game.GetFloor(floor).ladders.Select(l => l.transform.position.x).ToList();
                 Assert.All(game.CurrentFloorItems, i => Assert.Contains(ladders, x => Mathf.Abs(x - i.transform.position.x) < 0.001f));

@@ -41,18 +41,16 @@ namespace QuateVia.Tests
             var lit = game.activeTrial.Items.Cast<TrialItemWithOrder>().Where(i => i.correctOrder >= 0).OrderBy(i => i.correctOrder).ToList();
             foreach (TrialItemWithOrder item in lit)
                 Tap(Block(game, item));
-            Trial first = game.activeTrial;
             Tap(flower);
-            NextTrial(game, first);
+            NextTrial(game);
             Assert.Equal((string.Join("|", lit.Select(i => i.loggingName)), true), selections.Single());
 
             // then three trials ended with the flower before a block: wrong; the second wrong in a row ends the level
             for (int trial = 0; trial < 3; trial++)
             {
-                Trial current = game.activeTrial;
                 RunUntil(() => !((MemoryTaskTrialBehaviour)game.trialBehaviour).IsPlayingInstruction);
                 Tap(flower);
-                if (trial < 2) NextTrial(game, current);
+                if (trial < 2) NextTrial(game);
             }
             Assert.Equal((string.Empty, false), selections.Last());
             AssertLevelPlayed(game, "Tests:MemorySpan", 1, 3);

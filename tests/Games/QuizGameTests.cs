@@ -69,7 +69,7 @@ namespace QuateVia.Tests
             Assert.Null(game.activeTrial); // nothing before the camera path's end
             for (int trial = 0; trial < 6; trial++)
             {
-                NextTrial(game, game.activeTrial);
+                NextTrial(game);
                 Assert.False(game.extraCameras.audienceCamera.activeSelf);
                 var right = (UITrialObject)game.trialBehaviour.GetTargetAnswerObject();
                 if (trial % 2 == 1)

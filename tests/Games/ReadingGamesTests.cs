@@ -64,7 +64,7 @@ namespace QuateVia.Tests
             for (int trial = 0; trial < 2; trial++)
             {
                 shown();
-                NextTrial(game, null);
+                NextTrial(game);
                 Assert.True(SimulatedInput.ClickUI(Answer(game, trial == 0).gameObject));
             }
             AssertLevelPlayed(game, level, 1, 1);
@@ -97,7 +97,7 @@ namespace QuateVia.Tests
             for (int trial = 0; trial < 2; trial++)
             {
                 Assert.True(RunUntil(() => question.activeSelf));
-                NextTrial(game, null);
+                NextTrial(game);
                 var answer = (ImageTrialObject)Answer(game, trial == 0);
                 Assert.Equal(answer.Item.Image.Substring(answer.Item.Image.LastIndexOf('/') + 1), answer.itemImage.sprite.name);
                 Assert.False(answer.text.gameObject.activeSelf);
@@ -206,7 +206,7 @@ namespace QuateVia.Tests
 
             for (int trial = 0; trial < 2; trial++)
             {
-                NextTrial(game, game.activeTrial);
+                NextTrial(game);
                 Assert.True(game.dialogue.activeSelf);
                 Assert.Equal(game.activeTrial.Items.Single(i => i.itemType == QuateVia.adaptation.ItemType.MODEL).RichText, game.dialogueText.text);
                 UITrialObject right = Answer(game, true);

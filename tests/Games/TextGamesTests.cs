@@ -86,7 +86,7 @@ namespace QuateVia.Tests
 
             for (int trial = 0; trial < 2; trial++)
             {
-                NextTrial(game, game.activeTrial);
+                NextTrial(game);
                 string sentence = game.activeTrial.Items[0].RichText;
                 Assert.Equal(sentence.Replace(" ", ""), game.trialText.text);
                 if (trial == 1)
@@ -152,7 +152,7 @@ namespace QuateVia.Tests
 
             for (int trial = 0; trial < 3; trial++)
             {
-                NextTrial(game, game.activeTrial);
+                NextTrial(game);
                 string model = game.activeTrial.Items.Single(i => i.itemType == QuateVia.adaptation.ItemType.MODEL).PlainText;
                 if (trial == 1)
                 {
@@ -200,7 +200,7 @@ namespace QuateVia.Tests
 
             for (int trial = 0; trial < 2; trial++)
             {
-                NextTrial(game, game.activeTrial);
+                NextTrial(game);
                 if (trial == 0) game.itemBehaviour.itemEvents.TrialSelectedEvent += (words, correct) => selections.Add((words, correct));
                 string[] words = game.activeTrial.Items[0].RichText.Split(' ');
                 Assert.Equal(string.Join(" ", words).Replace("*", ""), game.trialText.text);

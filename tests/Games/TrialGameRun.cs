@@ -67,9 +67,14 @@ namespace QuateVia.Tests
         protected static bool TrialActive(BaseTrialGame game) =>
             game != null && game.trialBehaviour != null && game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active;
 
-        // Waits for the next active trial (after the given one).
-        protected static void NextTrial(BaseTrialGame game, QuateVia.adaptation.Trial after = null) =>
-            Assert.True(RunUntil(() => TrialActive(game) && game.activeTrial != after), "no active trial");
+        QuateVia.adaptation.Trial lastTrial;
+
+        // Waits for the next trial to be active (the trial after the one this waited for last).
+        protected void NextTrial(BaseTrialGame game)
+        {
+            Assert.True(RunUntil(() => TrialActive(game) && game.activeTrial != lastTrial), "no active trial");
+            lastTrial = game.activeTrial;
+        }
 
         // The level has ended, its result is saved with the player, and the game has moved on to the next module.
         protected void AssertLevelPlayed(BaseTrialGame game, string levelName, int correct, int wrong)

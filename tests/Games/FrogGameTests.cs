@@ -1,6 +1,7 @@
 using QuateVia.adaptation;
 using QuateVia.ingame;
 using QuateVia.ingame.froggame;
+using QuateVia.ingame.scorebar;
 using UnityEngine;
 using Xunit;
 
@@ -8,8 +9,9 @@ namespace QuateVia.Tests
 {
     public class FrogGameTests : TrialGameRun
     {
-        // Each trial's flowers come in from the right while the last trial's float away and go back to the pool;
-        // the frog eats the bee of the flower picked. Every trial shows its target flower with its bee, to the level's end.
+        // Each trial's flowers come in from the right while the last trial's float away; the frog eats the bee of the
+        // flower picked. Every trial shows its target flower with its bee, to the level's end. The level's radial score
+        // bar (BaseScoreBar.Create) fills with the trials right at the first try, its red part with the wrong ones.
         [Fact]
         public void FlowersOfEachTrialComeInAndTheFrogEatsTheBee()
         {
@@ -38,6 +40,9 @@ namespace QuateVia.Tests
                 Tap(target.gameObject);
                 Assert.True(RunUntil(() => !bee.gameObject.activeSelf), "the frog does not eat the bee");
             }
+            ScoreBarRadial bar = GameObject.Find("ScoreBar").GetComponentInChildren<ScoreBarRadial>();
+            Assert.True(RunUntil(() => bar.GetScore() == 3));
+            Assert.Equal((0.5f, 0.5f), (bar.filler.fillAmount, bar.redFiller.fillAmount));
             AssertLevelPlayed(game, "Games:FrogGame", 3, 3);
         }
     }

@@ -54,8 +54,7 @@ namespace QuateVia.Tests
                         || game.blocks.GetBlock<RockBlock>(game.blocks.Center.row, game.blocks.Center.column - 1) != null
                         || game.blocks.GetBlock<RockBlock>(game.blocks.Center.row, game.blocks.Center.column + 1) != null), "no rock hit");
                 }
-                BlockTrialObject target = null;
-                Assert.True(RunUntil(() => (target = (BlockTrialObject)game.trialBehaviour.GetTargetAnswerObject()) != null), "no target to click");
+                BlockTrialObject target = Target<BlockTrialObject>(game);
                 BlockGrid.Coordinate block = target.Block.Coordinate;
                 Tap(target.gameObject);
                 Assert.True(RunUntil(() => game.blocks.Center.Equals(block)), "the avatar does not dig to the block");

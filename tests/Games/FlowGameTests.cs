@@ -44,8 +44,7 @@ namespace QuateVia.Tests
                     Tap(wrong.gameObject);
                     Assert.True(RunUntil(() => worm.State != Worm.WormState.IDLE || !wrong.gameObject.activeSelf));
                 }
-                BaseTrialObject target = null;
-                Assert.True(RunUntil(() => (target = game.trialBehaviour.GetTargetAnswerObject()) != null), "no target to click");
+                BaseTrialObject target = Target<BaseTrialObject>(game);
                 Tap(target.gameObject);
                 Assert.True(RunUntil(() => worm.EatingTarget == target), "the worm does not go for the item");
                 Assert.True(RunUntil(() => worm.State == Worm.WormState.IDLE && !target.gameObject.activeSelf), "the worm does not eat the item");

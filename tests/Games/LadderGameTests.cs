@@ -46,8 +46,7 @@ namespace QuateVia.Tests
                     Tap(game.trialBehaviour.GetTargetAnswerObject(false).gameObject);
                     Assert.True(RunUntil(() => game.ghost.State == Ghost.GhostState.FALLING), "the ghost does not fall");
                 }
-                BaseTrialObject target = null;
-                Assert.True(RunUntil(() => (target = game.trialBehaviour.GetTargetAnswerObject()) != null), "no target to click");
+                BaseTrialObject target = Target<BaseTrialObject>(game);
                 Tap(target.gameObject);
                 Assert.True(RunUntil(() => game.CurrentFloorId == floor + 1), "the ghost does not climb");
             }

@@ -76,6 +76,14 @@ namespace QuateVia.Tests
             lastTrial = game.activeTrial;
         }
 
+        // The trial's target, once the player may click it.
+        protected static T Target<T>(BaseTrialGame game) where T : BaseTrialObject
+        {
+            T target = null;
+            Assert.True(RunUntil(() => (target = (T)game.trialBehaviour.GetTargetAnswerObject()) != null), "no target to click");
+            return target;
+        }
+
         // The level has ended, its result is saved with the player, and the game has moved on to the next module.
         protected void AssertLevelPlayed(BaseTrialGame game, string levelName, int correct, int wrong)
         {

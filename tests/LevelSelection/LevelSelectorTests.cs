@@ -104,6 +104,7 @@ namespace QuateVia.Tests
             Assert.Equal(IngameModuleFinder.GetGameModuleScene(started.moduleSettings.gameModule).ToString(), SceneManager.GetActiveScene().name);
 
             PlayerLoop.Run(30);
+            System.Threading.Thread.Sleep(5); // the module's time is measured by the clock (ModuleTime's stopwatch), not in frames
             GameHandler.Instance.LevelFinished();
             PlayerLoop.Run(1);
             Assert.Equal(SceneName.DeskLevelSelector.ToString(), SceneManager.GetActiveScene().name);

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using QuateVia.Analysis;
 using QuateVia.ingame;
 using QuateVia.player;
 using UnityEngine;
@@ -16,7 +15,6 @@ namespace QuateVia.Tests
 
         protected TrialGameRun()
         {
-            UnityEngine.StandIn.PlayerLoop.EchoLog = Environment.GetEnvironmentVariable("QV_ECHO") != null; // the game's log, to follow a run
             ChooseNewPlayer();
         }
 
@@ -35,10 +33,10 @@ namespace QuateVia.Tests
         }
 
         // Starts the level as GameRun.StartLevel does, and runs until its scene has loaded and holds what holds creates.
-        protected static void Start(string level, Action<UnityEngine.SceneManagement.Scene> holds, IngameModule? module = null)
+        protected static void Start(string level, Action<UnityEngine.SceneManagement.Scene> holds)
         {
             bool loaded = false;
-            StartLevel(Level(level), scene => { holds(scene); loaded = true; }, module);
+            StartLevel(Level(level), scene => { holds(scene); loaded = true; });
             Assert.True(RunUntil(() => loaded), "the level's scene does not load");
         }
 
@@ -88,14 +86,9 @@ namespace QuateVia.Tests
         protected void AssertLevelPlayed(BaseTrialGame game, string levelName, int correct, int wrong)
         {
             Assert.True(RunUntil(() => game == null, 6000), "the level does not end");
-            ProtoPlayedLevelResultCheck(levelName, correct, wrong);
-            Assert.Empty(errors.Where(e => !e.StartsWith("No sound found")));
-        }
-
-        static void ProtoPlayedLevelResultCheck(string levelName, int correct, int wrong)
-        {
             var result = PlayerHandler.CurrentPlayer.playedLevels.GetLevelResults(levelName).Single();
             Assert.Equal((correct, wrong), (result.correct, result.wrong));
+            Assert.Empty(errors.Where(e => !e.StartsWith("No sound found")));
         }
 
         public override void Dispose()

@@ -262,7 +262,7 @@ namespace QuateVia.ingame.karaoke
             trialBehaviour.trialAnimPlaying = true;
             trialPanel.SetActive(true);
             trialText.gameObject.SetActive(true);
-            // the last trial's question goes until this sentence has been read
+            // the last trial's question is hidden until this sentence has been read
             dialogContainer.SetActive(false);
             imageSelection.SetActive(false);
             ResetTrial();

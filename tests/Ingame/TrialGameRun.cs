@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using QuateVia.adaptation;
 using QuateVia.ingame;
 using QuateVia.levels;
+using QuateVia.player;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -16,13 +18,14 @@ namespace QuateVia.Tests
     /// camera (the logical height of 2 that item placement uses), a canvas with the level exit button (wired to
     /// LevelExitScript) and the replay button in its corners, and the GameController with its item factory (sprites
     /// set) and game component; a test adds the rest of the scene with <c>holds</c>. Play, Click and PlayToEnd answer
-    /// as the player does and wait until the game takes the next answer.
+    /// as the player does and wait until the game takes the next answer. Games whose scene holds more build it with
+    /// Start and Controller (InBackgroundScene for a game's background scene), and answer with Tap, NextTrial and Target.
     /// </summary>
     public abstract class TrialGameRun : GameRun
     {
         protected BaseTrialGame game;
         SceneName gameScene;
-        private protected readonly LoggedErrors errors = new LoggedErrors();
+        internal readonly LoggedErrors errors = new LoggedErrors();
 
         protected TrialGameRun()
         {
@@ -141,6 +144,79 @@ namespace QuateVia.Tests
                 trials.Add(trial);
             }
             return trials;
+        }
+
+        // The scene's main camera and its game controller with its components (game, factory, behaviours); the game
+        // wakes when the scene is set up: set sets the fields the scene sets.
+        protected static T Controller<T>(Action<T> set, params Type[] components) where T : BaseTrialGame
+        {
+            SceneObjects.MainCamera().orthographicSize = 1f; // the games' logical coordinates: the screen is 2 high
+            GameObject controller = new GameObject("GameController") { tag = "GameController" };
+            controller.SetActive(false);
+            T game = controller.AddComponent<T>();
+            foreach (Type type in components) controller.AddComponent(type);
+            set?.Invoke(game);
+            controller.SetActive(true);
+            return game;
+        }
+
+        // Starts the level as GameRun.StartLevel does, and runs until its scene has loaded and holds what holds creates.
+        protected static void Start(string level, Action<UnityEngine.SceneManagement.Scene> holds)
+        {
+            bool loaded = false;
+            StartLevel(Level(level), scene => { holds(scene); loaded = true; });
+            Assert.True(RunUntil(() => loaded), "the level's scene does not load");
+        }
+
+        // A field the scene sets (GameRun.Serialized), giving back the value set.
+        protected static T Serialized<T>(object target, string field, T value)
+        {
+            GameRun.Serialized(target, field, value);
+            return value;
+        }
+
+        // The game's background scene, as its scene sets it (the Farm flag); when that scene loads beside the module,
+        // it holds a camera position.
+        protected static void InBackgroundScene(BaseTrialGame game)
+        {
+            Serialized(game, "backgroundScenes", BackgroundScene.Farm);
+            WhenSceneLoads("Farm", scene => new GameObject("Positions").AddComponent<ScenePositions>().cameraPos = new GameObject("CameraPosition").transform);
+        }
+
+        // A player's click on a world object, through the game's input, and the two frames it takes.
+        protected static void Tap(GameObject worldObject)
+        {
+            GameRun.Click(worldObject);
+            UnityEngine.StandIn.PlayerLoop.Run(2);
+        }
+
+        protected static bool TrialActive(BaseTrialGame game) =>
+            game != null && game.trialBehaviour != null && game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active;
+
+        QuateVia.adaptation.Trial lastTrial;
+
+        // Waits for the next trial to be active (the trial after the one this waited for last).
+        protected void NextTrial(BaseTrialGame game)
+        {
+            Assert.True(RunUntil(() => TrialActive(game) && game.activeTrial != lastTrial), "no active trial");
+            lastTrial = game.activeTrial;
+        }
+
+        // The trial's target, once the player may click it.
+        protected static T Target<T>(BaseTrialGame game) where T : BaseTrialObject
+        {
+            T target = null;
+            Assert.True(RunUntil(() => (target = (T)game.trialBehaviour.GetTargetAnswerObject()) != null), "no target to click");
+            return target;
+        }
+
+        // The level has ended, its result is saved with the player, and the game has moved on to the next module.
+        protected void AssertLevelPlayed(BaseTrialGame game, string levelName, int correct, int wrong)
+        {
+            Assert.True(RunUntil(() => game == null, 6000), "the level does not end");
+            var result = PlayerHandler.CurrentPlayer.playedLevels.GetLevelResults(levelName).Single();
+            Assert.Equal((correct, wrong), (result.correct, result.wrong));
+            Assert.Empty(errors.Where(e => !e.StartsWith("No sound found")));
         }
 
         /// <summary>Runs until the game has left the level (the reward, or the next module, has started).</summary>

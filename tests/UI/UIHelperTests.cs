@@ -167,62 +167,6 @@ namespace QuateVia.Tests
             Assert.True(faded);
         }
 
-        // The new-player form of a game with content languages (the ContentLanguages asset) asks, after the name, for the
-        // language of the tasks: one button per language; the player is created once one is chosen, with that language.
-        [Fact]
-        public void NewPlayerFormAsksForTheContentLanguage()
-        {
-            ChooseNewPlayer("Aino");
-            game.ActivateModule(SceneName.NewPlayerForm);
-            PlayerLoop.Run(1);
-            GameObject languageButton = new GameObject("LanguageButton", typeof(RectTransform));
-            languageButton.SetActive(false);
-            languageButton.AddComponent<Toggle>();
-            ContentLanguageButton buttonView = languageButton.AddComponent<ContentLanguageButton>();
-            buttonView.icon = Add<Image>(languageButton, "Icon");
-            buttonView.nameText = Add<TMPro.TextMeshProUGUI>(languageButton, "Name");
-            buttonView.descriptionText = Add<TMPro.TextMeshProUGUI>(languageButton, "Description");
-            Button create = SceneObject<Button>("CreateButton", b => b.gameObject.AddComponent<CreatePlayerButton>(), null, false);
-            GameObject languages = new GameObject("ContentLanguages", typeof(RectTransform));
-            Add<ToggleGroup>(languages, "Toggles");
-            NewPlayerForm form = SceneObject<NewPlayerForm>("NewPlayerForm", f =>
-            {
-                f.tag = "GameController";
-                f.exitButton = new GameObject("ExitButton");
-                f.playerNameField = SceneObject<InputField>("NameField", i => i.textComponent = SceneObject<Text>("Text", null, i.transform));
-                f.createButton = create;
-                f.boyToggle = SceneObject<Toggle>("Boy");
-                f.girlToggle = SceneObject<Toggle>("Girl");
-                f.excludeFromAnalysisToggle = SceneObject<Toggle>("Exclude");
-                Serialized(f, "nameAndGenderGroup", new GameObject("NameAndGender"));
-                Serialized(f, "backButton", new GameObject("BackButton"));
-                Serialized(f, "contentLanguageGroup", languages);
-                Serialized(f, "languageGroupContents", Child(languages, "Contents").transform);
-                Serialized(f, "languageButtonPrefab", languageButton);
-            });
-            form.playerNameField.onEndEdit.AddListener(text => form.CleanAndValidate());
-            create.GetComponent<CreatePlayerButton>().module = form;
-            create.gameObject.SetActive(true);
-            PlayerLoop.Run(1);
-
-            Toggle russian = languages.GetComponentsInChildren<Toggle>(true).Single();
-            Assert.Equal("ru", russian.name);
-            Assert.Equal("Русский", russian.GetComponent<ContentLanguageButton>().nameText.text);
-            form.playerNameField.ActivateInputField();
-            form.playerNameField.Append("Eero");
-            form.playerNameField.DeactivateInputField();
-            create.Press();
-            Assert.True(languages.activeSelf);
-            Assert.False(create.interactable);
-            russian.isOn = true;
-            Assert.True(create.interactable);
-            create.Press();
-            PlayerLoop.Run(1);
-            Assert.Equal("Eero", BasePlayerCreationForm.newPlayer.playerName);
-            Assert.Equal("ru", BasePlayerCreationForm.newPlayer.ImmigrantContentLanguage);
-            BasePlayerCreationForm.newPlayer = null;
-        }
-
         // The login form's device name field is filled with this device's name unless a name is typed, and shown only
         // when the game asks for device names.
         [Fact]

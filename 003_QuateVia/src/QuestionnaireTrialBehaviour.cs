@@ -48,14 +48,20 @@ public class QuestionnaireTrialBehaviour : BaseTrialBehaviour
     protected override void Awake()
     {
         base.Awake();
-        trialEvents.TrialEndingEvent += HandleTrialEndingEvent;
-        trialEvents.TrialActiveEvent += HandleTrialStartedEvent;
         
         buttons = new TrialQuestionnaireObject[]
         {
             Module.trueButton.GetComponent<TrialQuestionnaireObject>(),
             Module.falseButton.GetComponent<TrialQuestionnaireObject>(),
         };
+    }
+
+    // trialEvents is created when the game wakes (BaseTrialGame.InitLevel), which may be after this behaviour wakes
+    protected override void Start()
+    {
+        base.Start();
+        trialEvents.TrialEndingEvent += HandleTrialEndingEvent;
+        trialEvents.TrialActiveEvent += HandleTrialStartedEvent;
     }
 
     private void HandleTrialStartedEvent()

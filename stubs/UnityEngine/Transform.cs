@@ -95,6 +95,7 @@ namespace UnityEngine
             if (p == m_Parent) return;
             Vector3 wp = position, ws = lossyScale;
             Quaternion wr = rotation;
+            Vector2? anchored = !worldPositionStays && this is RectTransform rt ? rt.anchoredPosition : (Vector2?)null; // what Unity keeps
             bool wasLive = m_GameObject.IsLive;
             int oldScene = root.m_GameObject.m_SceneHandle;
             if (m_Parent != null) m_Parent.m_Children.Remove(this);
@@ -109,6 +110,7 @@ namespace UnityEngine
                 Vector3 ps = p == null ? Vector3.one : p.lossyScale;
                 m_LocalScale = new Vector3(ps.x == 0 ? 0 : ws.x / ps.x, ps.y == 0 ? 0 : ws.y / ps.y, ps.z == 0 ? 0 : ws.z / ps.z);
             }
+            else if (anchored.HasValue) ((RectTransform)this).anchoredPosition = anchored.Value;
             hasChanged = true;
             OnParentChanged();
             World.ActivationChanged(m_GameObject, wasLive);

@@ -189,6 +189,7 @@ namespace QuateVia.Tests
         {
             PlayerHandler.PlayerChangedEvent = null;
             if (PlayerHandler.CurrentPlayer != null) PlayerHandler.ExitPlayer();
+            Application.Quit(); // the player quits before it unloads the world (Game.Exited, OnApplicationQuit)
             PlayerLoop.Reset();
             Folders.DataRoot = oldDataRoot;
             try { Directory.Delete(dataRoot, true); } catch (IOException) { }

@@ -9,7 +9,7 @@ namespace QuateVia.adaptation
 		TEXT,
 		POSTVIEW,
 		INSTRUCTION,
-		LETTER,
+		LETTER = SELECTION, // a word part (WordFormifyTool), as the level content gives it
 		TARGET = SELECTION,
 		NORMAL = SELECTION,
 		QUERY = SELECTION

@@ -22,6 +22,12 @@ public class AuditoryDetectionTrialBehaviour : BaseTrialBehaviour
     {
         base.Awake();
         this.module = this.baseModule as AuditoryDetection;
+    }
+
+    // trialEvents is created when the game wakes (BaseTrialGame.InitLevel), which may be after this behaviour wakes
+    protected override void Start()
+    {
+        base.Start();
         if (GameSettings.CheckLoggingLevel(LoggingLevel.FullLogs))
         {
             trialEvents.TrialActiveEvent += LogAdditionalTrialInfo;

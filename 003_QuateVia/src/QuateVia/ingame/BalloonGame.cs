@@ -300,7 +300,7 @@ namespace QuateVia.ingame
 			{
 				cinematic.ShowStartCinematic(delegate
 				                             {
-					PlayLevelInstructionsAndStartTrial(0.2f);
+					PlayLevelInstructionsAndStartTrial(0.2f, 0.2f);
 				});
 			}
 			else
@@ -569,10 +569,10 @@ namespace QuateVia.ingame
 			return newBalloon;
 		}
 
-		protected internal override void PlayLevelInstructionsAndStartTrial(float delay = 0.2f)
+		protected internal override void PlayLevelInstructionsAndStartTrial(float delay = 0.2f, float timeBetweenSounds = 0.2f)
 		{
 			aidingBird.Flying = true;
-			base.PlayLevelInstructionsAndStartTrial(delay);
+			base.PlayLevelInstructionsAndStartTrial(delay, timeBetweenSounds);
 		}
 
 		#region Procedural balloons

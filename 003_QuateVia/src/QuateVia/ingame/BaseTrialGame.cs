@@ -1984,13 +1984,13 @@ namespace QuateVia.ingame
             trialSoundEngine.StopAllSounds(true);
         }
 
-        protected internal virtual void PlayLevelInstructionsAndStartTrial(float delay = 0.2f)
+        protected internal virtual void PlayLevelInstructionsAndStartTrial(float delay = 0.2f, float timeBetweenSounds = 0.2f)
         {
             pauseTimeOutTimer = true; // Pause timeout when playing level instructions
 
             EventScheduler.Instance.ScheduleEvent(delegate
             {
-                PlayLevelInstructions(delegate
+                PlayLevelInstructions(timeBetweenSounds, delegate
                 {
                     if (playingLevelInstructions && GameSettings.CheckLoggingLevel(LoggingLevel.FullLogs))
                     {
@@ -2008,7 +2008,7 @@ namespace QuateVia.ingame
         /// Play full view instructions with text and/or image.
         /// </summary>
         /// <param name="listener"></param>
-        private void PlayLevelInstructions(DefaultDelegate listener)
+        private void PlayLevelInstructions(float timeBetweenSounds, DefaultDelegate listener)
         {
             InstructorType instructorType = currentLevel.settings.instructionSettings.instructorType;
 
@@ -2097,7 +2097,7 @@ namespace QuateVia.ingame
                                 audioIndicatorObject.SetActive(false);
                             }
                         };
-                        trialSoundEngine.QueueSounds(clips, playbackListener, null, 0f, 0.2f);
+                        trialSoundEngine.QueueSounds(clips, playbackListener, null, 0f, timeBetweenSounds);
                         listenerCalled = false;
                     }
                 }

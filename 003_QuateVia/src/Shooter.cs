@@ -190,7 +190,7 @@ public class Shooter : MonoBehaviour
         {
             Vector3 pos = ShootingPoint;
             Vector3 pos2 = targetPos;
-            Vector3 direction = (pos - pos2).normalized;
+            Vector3 direction = (pos2 - pos).normalized;
 
             return ShootTowards(direction, targetPos);
         }

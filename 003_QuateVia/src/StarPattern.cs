@@ -154,7 +154,7 @@ public class StarPattern : MonoBehaviour {
                 var epsilonNear = new List<Vector2>();
                 for (int otherPoint = eachPoint + 1; otherPoint < allPoints.Count(); otherPoint++) {
                     var other = allPoints[otherPoint];
-                    if (Vector2.Distance(other, source) <= distance && !epsilonNear.Contains(other))
+                    if (other != source && Vector2.Distance(other, source) <= distance && !epsilonNear.Contains(other))
                         epsilonNear.Add(other);
                 }
                 uniquePoints.Add(source, epsilonNear);

@@ -70,7 +70,14 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type) => World.FindObjects(type, false).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => World.FindObjects(typeof(T), false).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => World.FindObjects(type, false).ToArray();
+        // As in Unity, the array's element type is the type asked for (so `as Light[]` works).
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            var found = World.FindObjects(type, false).ToList();
+            var array = (Object[])Array.CreateInstance(type, found.Count);
+            found.CopyTo(array);
+            return array;
+        }
 
         internal void ResetInstanceId() { m_InstanceID = ++s_NextId; m_Destroyed = false; m_DestroyQueued = false; }
         internal Object ShallowCopy() { var o = (Object)MemberwiseClone(); o.ResetInstanceId(); return o; }

@@ -107,6 +107,8 @@ namespace UnityEngine
         public float breakForce { get; set; } = float.PositiveInfinity;
     }
 
+    public sealed class CharacterJoint : Joint { }
+
     public abstract class Joint2D : Behaviour
     {
         public Rigidbody2D connectedBody { get; set; }

@@ -25,7 +25,7 @@ namespace QuateVia.Tests
             Part<MeshRenderer>("right_pupil", head);
             foreach (string bone in new[] { "LeftHandIndex2", "RightHandIndex2", "LeftFoot", "RightFoot" })
                 Part<Transform>(bone, root);
-            foreach (string mesh in new[] { "HeadModel", "Feet", "Hands" })
+            foreach (string mesh in new[] { "HeadModel", "Feet", "Hands", "Shirt", "Dress", "Pants" })
                 Part<SkinnedMeshRenderer>(mesh, model.transform);
             Part<Transform>("MicroMaleOriginal", model.transform);
             Part<Transform>("morphtargets", model.transform);

@@ -1,12 +1,75 @@
-using System;
+using QuateVia.avatar;
 using QuateVia.ingame;
 using UnityEngine;
+using Xunit;
 
 namespace QuateVia.Tests
 {
     // What the scenes of the root-folder games hold in common, as the tests build them.
     static class RootGameScenes
     {
+        // A prefab that the scene references: built under an inactive holder, so it never wakes; its copies do.
+        public static GameObject Prefab(string name, params System.Type[] components)
+        {
+            GameObject holder = new GameObject("Prefabs");
+            holder.SetActive(false);
+            return Part(holder, name, components);
+        }
+
+        // A child object with the given components (added once it is in place, so that they wake as the parent does).
+        public static GameObject Part(GameObject parent, string name, params System.Type[] components)
+        {
+            GameObject part = new GameObject(name);
+            part.transform.SetParent(parent.transform, false);
+            foreach (System.Type type in components) part.AddComponent(type);
+            return part;
+        }
+
+        // The player's avatar as the game scenes hold it (tagged Player), its model animated.
+        public static PlayerAvatar Avatar(Transform holder = null)
+        {
+            PlayerAvatar avatar = AvatarPrefab.Create(holder);
+            avatar.tag = "Player";
+            avatar.ModelInstance.AddComponent<Animator>();
+            return avatar;
+        }
+
+        // Plays the level to its end with clicks on its world items: each trial answered right, but the trials whose
+        // number is in wrongTrials first with a wrong item (then the right one, where the trial goes on); then waits
+        // for the level's ending animations to end.
+        public static void PlayLevel(BaseTrialGame game, params int[] wrongTrials)
+        {
+            BaseTrialBehaviour trials = game.trialBehaviour;
+            bool Active() => trials.trialState == BaseTrialBehaviour.TrialState.Active;
+            bool TargetClickable() => Active() && !game.levelAnimPlaying && trials.GetTargetAnswerObject() != null && trials.GetTargetAnswerObject().gameObject.IsClickable();
+            for (int trial = 0; ; trial++)
+            {
+                Assert.True(GameRun.RunUntil(() => game.levelEnded || TargetClickable()), "trial " + trial + " takes no click");
+                if (game.levelEnded) break;
+                if (System.Array.IndexOf(wrongTrials, trial) >= 0)
+                {
+                    GameRun.Click(trials.GetTargetAnswerObject(false).gameObject);
+                    Assert.True(GameRun.RunUntil(() => game.trialResult == TrialResult.Wrong && (!Active() || TargetClickable())));
+                }
+                if (Active()) GameRun.Click(trials.GetTargetAnswerObject().gameObject);
+                Assert.True(GameRun.RunUntil(() => game.levelEnded || !Active()));
+            }
+            // the level's ending animations, then the reward starts (the game stops updating)
+            Assert.True(GameRun.RunUntil(() => !game.enabled), "the level does not end");
+        }
+
+        // The scene's sprite item factory, with its item sprites.
+        public static SpriteItemFactory ItemFactory(GameObject controller)
+        {
+            var factory = controller.AddComponent<SpriteItemFactory>();
+            factory.baseSprite = factory.correctSprite = factory.wrongSprite = Art;
+            return factory;
+        }
+
+        // Missing art is a blank placeholder.
+        public static Sprite Art => Resources.Load<Sprite>("graphics/ItemBase");
+        public static AudioClip Sound => Resources.Load<AudioClip>("sound/effects/effect");
+
         // A game whose scene names a background scene (the scene's flag): when that scene loads additively, it holds
         // one camera and avatar placement.
         public static void WithBackgroundScene(BaseTrialGame game, BackgroundScene background)

@@ -9,35 +9,23 @@ namespace QuateVia.Tests
 {
     public class WordFormingTests : GameRun
     {
-        static Sprite Art => Resources.Load<Sprite>("graphics/ItemBase"); // art is not shipped: a blank placeholder
-
-        // The scene's letter block prefab (its 2D parts) and answer slot prefab, kept aside as templates.
+        // The scene's letter block prefab (its 2D parts) and answer slot prefab.
         static WordFormingItem BlockPrefab()
         {
-            GameObject block = new GameObject("Block");
-            block.SetActive(false);
-            block.AddComponent<SpriteRenderer>().sprite = Art;
-            var body = block.AddComponent<Rigidbody2D>();
-            var joint = block.AddComponent<SpringJoint2D>();
-            var collider = block.AddComponent<BoxCollider2D>();
-            GameObject text = new GameObject("Text");
-            text.AddComponent<MeshRenderer>();
-            text.AddComponent<TextMeshPro>();
-            text.transform.SetParent(block.transform, false);
+            GameObject block = RootGameScenes.Prefab("Block", typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(SpringJoint2D), typeof(BoxCollider2D));
+            block.GetComponent<SpriteRenderer>().sprite = RootGameScenes.Art;
+            RootGameScenes.Part(block, "Text", typeof(MeshRenderer), typeof(TextMeshPro));
             var item = block.AddComponent<WordFormingItem>();
-            item.rb2D = body;
-            item.joint2D = joint;
-            item.coll2D = collider;
+            item.rb2D = block.GetComponent<Rigidbody2D>();
+            item.joint2D = block.GetComponent<SpringJoint2D>();
+            item.coll2D = block.GetComponent<BoxCollider2D>();
             return item;
         }
 
         static GameObject SlotPrefab()
         {
-            GameObject slot = new GameObject("EmptySlot");
-            slot.SetActive(false);
-            slot.AddComponent<SpriteRenderer>().sprite = Art;
-            slot.AddComponent<BoxCollider2D>();
-            slot.AddComponent<Slot>();
+            GameObject slot = RootGameScenes.Prefab("EmptySlot", typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(Slot));
+            slot.GetComponent<SpriteRenderer>().sprite = RootGameScenes.Art;
             return slot;
         }
 
@@ -55,7 +43,7 @@ namespace QuateVia.Tests
                 controller.AddComponent<WordFormingItemBehaviour>();
                 var factory = controller.AddComponent<SpriteItemFactory>();
                 Serialized(factory, "itemPrefab", BlockPrefab());
-                factory.baseSprite = Art;
+                factory.baseSprite = RootGameScenes.Art;
                 game = controller.AddComponent<BaseWritingGame>();
                 game.emptySlotPrefab = SlotPrefab();
                 RootGameScenes.WithBackgroundScene(game, BackgroundScene.Park);

@@ -1,0 +1,77 @@
+using System.Collections.Generic;
+using System.Linq;
+using QuateVia.avatar;
+using QuateVia.ingame;
+using QuateVia.player;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace QuateVia.Tests
+{
+    public class StarGameTests : GameRun
+    {
+        // The scene's shooting star prefab: its burst, twinkle and explosion effects.
+        static GameObject ShootingStarPrefab()
+        {
+            GameObject star = RootGameScenes.Prefab("ShootingStar", typeof(ShootingStar));
+            foreach (string effect in new[] { "Star Burst", "Star Twinkle", "Star Explosion" })
+                RootGameScenes.Part(star, effect, typeof(ParticleSystem), typeof(ParticleAnimationMonitor)).GetComponent<ParticleSystem>().startLifetime = 0.5f;
+            return star;
+        }
+
+        [Fact]
+        public void StarsFillThePatternThroughALevel()
+        {
+            var player = ChooseNewPlayer();
+            var errors = new LoggedErrors();
+            // a returning player: three stars of the kite are in the sky
+            player.progress.SetSetting(ProgressID.starGamePatterId, "Kite", DataChangeImportance.Normal);
+            player.progress.SetSetting(ProgressID.starGameProgress, 3, DataChangeImportance.Normal);
+            StarGame game = null;
+            StarPattern pattern = null;
+            bool linesShown = false;
+            StartLevel(Level("Games:StarGame"), scene =>
+            {
+                SceneObjects.MainCamera().orthographicSize = 1;
+                pattern = SceneObject<StarPattern>("StarPattern", p =>
+                {
+                    p.starPatterns = new List<TextAsset> { Resources.Load<TextAsset>("StarPatterns/Kite"), Resources.Load<TextAsset>("StarPatterns/Dipper") };
+                    p.shootingStarPrefab = ShootingStarPrefab();
+                    p.starLineCamera = Camera.main;
+                });
+                var sputnik = new GameObject("Sputnik", typeof(MeshRenderer), typeof(BoxCollider2D));
+                RootGameScenes.Part(sputnik, "Strobe Light", typeof(ParticleSystem));
+                RootGameScenes.Part(sputnik, "Explosion Particle", typeof(ParticleSystem));
+                PlayerAvatar avatar = RootGameScenes.Avatar();
+                var controller = new GameObject("GameController") { tag = "GameController" };
+                controller.SetActive(false);
+                controller.AddComponent<StarGameItemBehaviour>();
+                RootGameScenes.ItemFactory(controller);
+                game = controller.AddComponent<StarGame>();
+                game.sputnik = sputnik.AddComponent<Sputnik>();
+                game.sputnik.explosionSound = RootGameScenes.Sound;
+                game.avatar = avatar.gameObject.AddComponent<StarGameAvatar>();
+                game.avatar.telescopeEnd = RootGameScenes.Part(avatar.gameObject, "TelescopeEnd").transform;
+                controller.SetActive(true);
+            });
+            Assert.True(RunUntil(() => game != null && game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active));
+            Assert.Equal(3, pattern.Progress);
+            Assert.Equal(1, pattern.StarsLeft);
+            // the sputnik flies over once; a click blows it up
+            Assert.True(RunUntil(() => game.sputnik.Enabled && Camera.main.WorldToViewportPoint(game.sputnik.transform.position).x > 0.2f, 1500));
+            Click(game.sputnik.gameObject);
+            Assert.True(RunUntil(() => game.sputnik.IsExploding, 10));
+            // the first right answer completes the kite: its lines show, its stars explode, and the dipper comes
+            game.trialBehaviour.trialEvents.TrialFinishedEvent += () => linesShown |= GameObject.Find("StarLine") != null;
+            RootGameScenes.PlayLevel(game, 1);
+            Assert.True(linesShown);
+            Assert.Equal("Dipper", player.progress.GetSetting(ProgressID.starGamePatterId, ""));
+            Assert.Equal(4, player.progress.GetSetting(ProgressID.starGameProgress, 0));
+            Assert.Equal(3, pattern.StarsLeft);
+
+            errors.Dispose();
+            Assert.Empty(errors);
+        }
+    }
+}

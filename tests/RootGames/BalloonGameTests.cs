@@ -1,0 +1,142 @@
+using System.Linq;
+using QuateVia.avatar;
+using QuateVia.ingame;
+using QuateVia.ingame.balloongame;
+using TMPro;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+using static QuateVia.Tests.RootGameScenes;
+
+namespace QuateVia.Tests
+{
+    public class BalloonGameTests : GameRun
+    {
+        // The scene's balloon prefab: a 2D body with its colours, its stub, its text and its string to the avatar.
+        static GameObject BalloonPrefab()
+        {
+            GameObject balloon = Prefab("Balloon", typeof(SpriteRenderer), typeof(CircleCollider2D), typeof(Rigidbody2D), typeof(SpriteColorHighlighter));
+            balloon.GetComponent<SpriteRenderer>().sprite = Art;
+            balloon.GetComponent<CircleCollider2D>().radius = 0.2f;
+            GameObject stub = Part(balloon, "Stub", typeof(SpriteRenderer), typeof(SpriteColorHighlighter));
+            stub.transform.localPosition = new Vector3(0, -0.2f, 0);
+            Part(balloon, "Text", typeof(MeshRenderer), typeof(TextMeshPro));
+            Part(balloon, "String", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>().sprite = Art;
+            balloon.transform.Find("String").gameObject.AddComponent<SpriteLineRenderer>();
+            balloon.transform.Find("String").gameObject.AddComponent<BalloonLine>();
+            Balloon b = balloon.AddComponent<Balloon>();
+            b.hilighter = balloon.GetComponent<SpriteColorHighlighter>();
+            b.stubColor = stub.GetComponent<SpriteColorHighlighter>();
+            balloon.AddComponent<BalloonTrialObject>();
+            return balloon;
+        }
+
+        // A bird as the scene holds it (and the cinematic's prefab of the flock): its sprite, face, speech bubble and chirps.
+        static BirdScript Bird(GameObject bird)
+        {
+            Part(bird, "Sprite", typeof(SpriteRenderer));
+            Part(bird, "Text").SetActive(false);
+            bird.AddComponent<Interpolation>();
+            BirdScript script = bird.AddComponent<BirdScript>();
+            script.face = Part(bird, "Face");
+            script.birdAnimation = new[] { Art, Art };
+            script.chirps = Enumerable.Repeat(Sound, 5).ToArray();
+            Serialized(script, "exclamationPrefab", Prefab("Exclamation", typeof(SpriteRenderer)));
+            return script;
+        }
+
+        static BalloonGame BalloonScene()
+        {
+            Camera camera = SceneObjects.MainCamera();
+            camera.orthographicSize = 1;
+            new GameObject("Walls").AddComponent<RelativePositioner>();
+            new GameObject("Background", typeof(SpriteRenderer)) { tag = "TAG_BACKGROUNDIMAGE" }.AddComponent<ModuleBackground>();
+            PlayerAvatar avatar = Avatar();
+            avatar.gameObject.AddComponent<Animator>();
+            GameObject hanger = new GameObject("CharacterHanger", typeof(HingeJoint2D));
+            hanger.transform.position = new Vector3(0, -0.3f, 0);
+            avatar.transform.SetParent(hanger.transform, false);
+            GameObject anchor = Part(avatar.gameObject, "CharacterRopeHanger");
+            anchor.AddComponent<CharacterHangerHinge>().enabled = false;
+
+            var controller = new GameObject("GameController") { tag = "GameController" };
+            controller.SetActive(false);
+            controller.AddComponent<AudioSource>();
+            controller.AddComponent<BalloonGameTrialBehaviour>();
+            controller.AddComponent<BalloonGameItemBehaviour>();
+            SpriteItemFactory factory = RootGameScenes.ItemFactory(controller);
+            Serialized(factory, "itemPrefab", BalloonPrefab().GetComponent<BalloonTrialObject>());
+            BalloonGame game = controller.AddComponent<BalloonGame>();
+            BalloonGameCinematic cinematic = controller.AddComponent<BalloonGameCinematic>();
+            cinematic.startCinematicTimes = new[] { 0.5f, 0.5f, 0.5f };
+            cinematic.birdPrefab = Bird(Prefab("Bird"));
+            cinematic.scream = cinematic.endCheer = Sound;
+            Serialized(game, "cinematic", cinematic);
+            game.characterAnchor = anchor;
+            game.characterHanger = hanger;
+            game.groundLevelTarget = new GameObject("Ground");
+            game.groundLevelTarget.transform.position = new Vector3(0, -0.9f, 0);
+            game.explosionPrefab = Prefab("Explosion", typeof(ParticleSystem));
+            game.aidingBird = Bird(new GameObject("AidingBird"));
+            game.balloonPop = game.boingSound = Sound;
+            controller.SetActive(true);
+            return game;
+        }
+
+        // Classic: each right answer pops a balloon and the avatar sinks toward the ground; continuous: a new balloon
+        // comes for each popped one. The intro shows the bird (the continuous run skips it); at the end a flock of birds
+        // pops the balloons left, and the avatar drops to the ground.
+        [Theory]
+        [InlineData("Games:BalloonGame")]
+        [InlineData("Games:BalloonGameContinuous")]
+        public void BalloonsPopToTheLevelsEnd(string level)
+        {
+            bool continuous = level.EndsWith("Continuous");
+            ChooseNewPlayer();
+            BalloonGame game = null;
+            var errors = new LoggedErrors();
+            StartLevel(Level(level), scene => game = BalloonScene());
+            GameObject skip = null;
+            Assert.True(RunUntil(() => (skip = GameObject.Find("SkipButton_old(Clone)")) != null));
+            BalloonGameCinematic cinematic = game.GetComponent<BalloonGameCinematic>();
+            if (continuous)
+            {
+                Click(skip);
+                Assert.True(RunUntil(() => !cinematic.Playing, 3));
+            }
+            else
+            {
+                Assert.True(RunUntil(() => game.aidingBird.transform.Find("Text").gameObject.activeSelf)); // the bird's scream
+                Assert.True(RunUntil(() => !cinematic.Playing));
+                Assert.True(skip == null);
+            }
+            Assert.True(game.aidingBird.Flying);
+            int balloons = game.balloons.Count;
+            float hangerStart = game.characterHanger.transform.position.y;
+
+            // a right answer: the bird dashes at the balloon, which pops
+            Assert.True(RunUntil(() => game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active && !game.levelAnimPlaying));
+            GameObject first = game.trialBehaviour.GetTargetAnswerObject().gameObject;
+            Click(first);
+            Assert.True(RunUntil(() => game.aidingBird.Dashing));
+            Assert.True(RunUntil(() => first == null));
+            Assert.Equal(continuous ? balloons : balloons - 1, game.balloons.Count);
+            Assert.All(game.balloons, b => Assert.Equal(game.characterAnchor.transform.position, b.GetComponentInChildren<SpriteLineRenderer>().endPoint));
+
+            int flock = 0;
+            bool hangerOnGround = false;
+            Game.Instance.SceneEndedEvent += () =>
+            {
+                flock = Object.FindObjectsOfType<BirdScript>().Length - 1;
+                hangerOnGround = game.characterHanger.GetComponent<HingeJoint2D>() == null;
+            };
+            PlayLevel(game, 0);
+            Assert.Equal(continuous ? balloons : 0, flock); // the classic level's six answers pop its six balloons
+            Assert.Empty(game.balloons);
+            Assert.True(hangerOnGround);
+            Assert.True(game.characterHanger.transform.position.y < hangerStart || continuous);
+            errors.Dispose();
+            Assert.Empty(errors);
+        }
+    }
+}

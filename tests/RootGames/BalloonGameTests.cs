@@ -117,7 +117,7 @@ namespace QuateVia.Tests
             // a right answer: the bird dashes at the balloon, which pops
             Assert.True(RunUntil(() => game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active && !game.levelAnimPlaying));
             GameObject first = game.trialBehaviour.GetTargetAnswerObject().gameObject;
-            Click(first);
+            RootGameScenes.Click(first);
             Assert.True(RunUntil(() => game.aidingBird.Dashing));
             Assert.True(RunUntil(() => first == null));
             Assert.Equal(continuous ? balloons : balloons - 1, game.balloons.Count);

@@ -1,6 +1,8 @@
 using QuateVia.avatar;
 using QuateVia.ingame;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.StandIn;
 using Xunit;
 
 namespace QuateVia.Tests
@@ -48,10 +50,10 @@ namespace QuateVia.Tests
                 if (game.levelEnded) break;
                 if (System.Array.IndexOf(wrongTrials, trial) >= 0)
                 {
-                    GameRun.Click(trials.GetTargetAnswerObject(false).gameObject);
+                    Click(trials.GetTargetAnswerObject(false).gameObject);
                     Assert.True(GameRun.RunUntil(() => game.trialResult == TrialResult.Wrong && (!Active() || TargetClickable())));
                 }
-                if (Active()) GameRun.Click(trials.GetTargetAnswerObject().gameObject);
+                if (Active()) Click(trials.GetTargetAnswerObject().gameObject);
                 Assert.True(GameRun.RunUntil(() => game.levelEnded || !Active()));
             }
             // the level's ending animations, then the reward starts (the game stops updating)
@@ -64,6 +66,25 @@ namespace QuateVia.Tests
             var factory = controller.AddComponent<SpriteItemFactory>();
             factory.baseSprite = factory.correctSprite = factory.wrongSprite = Art;
             return factory;
+        }
+
+        // A click on a 2D item where no other clickable item lies over it (the stand-in does not push overlapping
+        // bodies apart, as physics would).
+        public static void Click(GameObject item)
+        {
+            Collider2D collider = item.GetComponent<Collider2D>();
+            var others = Object.FindObjectsOfType<Collider2D>().Where(c => c != collider && c.enabled && c.gameObject.IsClickable()).ToList();
+            Vector3 extents = collider == null ? Vector3.zero : collider.bounds.extents;
+            foreach (Vector2 offset in new[] { Vector2.zero, Vector2.left, Vector2.right, Vector2.up, Vector2.down })
+            {
+                Vector3 point = item.transform.position + Vector3.Scale(offset * 0.7f, extents);
+                if (collider == null || !others.Any(c => c.OverlapPoint(point)))
+                {
+                    SimulatedInput.ClickMouse(Camera.main.WorldToScreenPoint(point));
+                    return;
+                }
+            }
+            GameRun.Click(item);
         }
 
         // Missing art is a blank placeholder.

@@ -138,5 +138,46 @@ namespace QuateVia.Tests
             errors.Dispose();
             Assert.Empty(errors);
         }
+
+        // The avatar hangs from every balloon on springs, let go one by one; a popped balloon bursts in a darker tint
+        // of its colour from a pool of four effects, used in turn.
+        [Fact]
+        public void AvatarHangsFromTheBalloonsThatPop()
+        {
+            var errors = new LoggedErrors();
+            GameObject[] balloons = Enumerable.Range(0, 5).Select(i =>
+            {
+                GameObject balloon = new GameObject("Balloon" + i, typeof(Rigidbody2D), typeof(CircleCollider2D)) { tag = "TAG_INGAME" };
+                balloon.transform.position = new Vector3(i - 2, 2, 0);
+                Part(balloon, "Mesh", typeof(MeshFilter), typeof(MeshRenderer), typeof(RandomMeshColor)).GetComponent<MeshFilter>().mesh = new Mesh();
+                return balloon;
+            }).ToArray();
+            GameObject character = new GameObject("Character");
+            var hanger = character.AddComponent<CharacterHanger>();
+            SpringJoint2D[] joints = character.GetComponents<SpringJoint2D>();
+            Assert.Equal(balloons.Select(b => b.GetComponent<Rigidbody2D>()), joints.Select(j => j.connectedBody));
+            hanger.RemoveBalloon(balloons[0]);
+            PlayerLoop.Run(1);
+            Assert.Equal(4, character.GetComponents<SpringJoint2D>().Length);
+
+            ParticleSystem effectPrefab = Prefab("BalloonBurst", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+            var effects = balloons.Select(balloon =>
+            {
+                var exploder = Part(balloon, "Exploder").AddComponent<BalloonExploder>();
+                exploder.balloonRenderer = balloon.GetComponentInChildren<MeshRenderer>();
+                exploder.explosionEffectPrefab = effectPrefab;
+                PlayerLoop.Run(1);
+                exploder.Explode(Color.white);
+                Assert.False(exploder.balloonRenderer.enabled);
+                Color32 color = balloon.GetComponentInChildren<RandomMeshColor>().color32;
+                ParticleSystem effect = Object.FindObjectsOfType<ParticleSystem>().Single(p => p.isPlaying && p.transform.position == exploder.transform.position);
+                Assert.Equal(new Color(color.r / 255f * 0.75f, color.g / 255f * 0.75f, color.b / 255f * 0.75f), effect.startColor);
+                return effect;
+            }).ToList();
+            Assert.Same(effects[0], effects[4]);
+            Assert.Equal(4, effects.Distinct().Count());
+            errors.Dispose();
+            Assert.Empty(errors);
+        }
     }
 }

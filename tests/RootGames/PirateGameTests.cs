@@ -14,6 +14,8 @@ namespace QuateVia.Tests
     {
         static ParticleSystem Effect(GameObject parent, string name) => Part(parent, name, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
 
+        static readonly Color Dusk = new Color(0.9f, 0.6f, 0.5f);
+
         static Shooter.ShootingArea Area(Vector3 center) => new Shooter.ShootingArea(center, 2, 2);
 
         // A hot-air balloon as the scene's prefab and the captain's balloon hold it: the balloon, its text, its exploder
@@ -128,6 +130,7 @@ namespace QuateVia.Tests
             game.tauntSounds = game.disappointmentSounds = new[] { Sound };
             WithBackgroundScene(game, BackgroundScene.Boat);
             controller.SetActive(true);
+            new GameObject("Lighting").AddComponent<LightmapManager>().lightingSetups.Add(new LightmapManager.LightingSetup { name = "Dusk", globalTint = Dusk });
             return game;
         }
 
@@ -163,6 +166,7 @@ namespace QuateVia.Tests
             Assert.True(RunUntil(() => target.isHit));
             Assert.False(target.exploder.balloonRenderer.enabled);
             Assert.True(target.IsDropping);
+            Assert.Equal(Dusk, target.ParticleTintColor); // the scene's lighting tints the burst
 
             // the rest of the level: all right to win, three more wrong to lose; the ending as the game leaves the level
             CannonBreaking breaking = game.cannon.GetComponent<CannonBreaking>();

@@ -86,5 +86,97 @@ namespace QuateVia.Tests
             Assert.Equal(1, game.wrongTrialsInLevel);
             Assert.True(player.playedLevels.IsPassed("Words:WordForming1"));
         }
+
+        // A worm part as the worm's scene holds it: its sprite, fins and their sprites.
+        static WormPart WormPart(GameObject part)
+        {
+            part.AddComponent<SpriteRenderer>().sprite = RootGameScenes.Art;
+            WormPart wormPart = part.AddComponent<WormPart>();
+            wormPart.fins = RootGameScenes.Part(part, "Fins", typeof(SpriteRenderer));
+            wormPart.finSprites = wormPart.tailSprites = new[] { RootGameScenes.Art, RootGameScenes.Art };
+            return wormPart;
+        }
+
+        // The worm swims to the item it is told to eat, eats it, and grows a tail part for a right item; a wrong one
+        // gives no progress. While idle it follows the pointer.
+        [Fact]
+        public void WormEatsItemsAndGrows()
+        {
+            Camera camera = SceneObjects.MainCamera();
+            camera.orthographicSize = 1;
+            GameObject wormObject = new GameObject("Worm");
+            wormObject.SetActive(false);
+            Worm worm = wormObject.AddComponent<Worm>();
+            worm.head = WormPart(RootGameScenes.Part(wormObject, "Head"));
+            worm.face = RootGameScenes.Part(wormObject, "Face", typeof(SpriteRenderer));
+            worm.faceIdle = worm.faceEating = worm.faceEaten = worm.faceFailed = RootGameScenes.Art;
+            worm.tailPrefab = WormPart(RootGameScenes.Prefab("WormTail"));
+            wormObject.SetActive(true);
+            var states = new System.Collections.Generic.List<Worm.WormState>();
+            worm.stateHandler += (w, from, to) => states.Add(to);
+
+            BaseTrialObject Food(float x)
+            {
+                GameObject food = new GameObject("Food", typeof(SpriteRenderer));
+                food.SetLogicalPosition(x, 0.4f);
+                return food.AddComponent<SpriteTrialObject>();
+            }
+            worm.EatItem(Food(0.6f), true, Worm.WORM_GROWTH_RATE);
+            Assert.True(RunUntil(() => worm.State == Worm.WormState.IDLE, 600));
+            Assert.Equal(new[] { Worm.WormState.EATING, Worm.WormState.EATEN, Worm.WormState.IDLE }, states);
+            Assert.Equal(Worm.WORM_GROWTH_RATE, worm.Progress);
+            Assert.Equal(1, worm.TailLength);
+
+            worm.EatItem(Food(-0.6f), false, 0);
+            Assert.True(RunUntil(() => worm.State == Worm.WormState.EATEN, 600));
+            Assert.True(RunUntil(() => worm.State == Worm.WormState.IDLE, 600));
+            Assert.Equal(Worm.WORM_GROWTH_RATE, worm.Progress);
+
+            // idle, it heads for the pointer
+            SimulatedInput.MousePosition = new Vector2(Screen.width, Screen.height * 0.5f);
+            float before = worm.gameObject.GetLogicalPositionX();
+            PlayerLoop.RunSeconds(2);
+            Assert.True(worm.gameObject.GetLogicalPositionX() > before + 0.2f);
+        }
+
+        // A draggable UI button follows the pointer while dragged and tells when it is dropped; a drag is no click,
+        // a press and release in place is.
+        [Fact]
+        public void DraggableButtonFollowsThePointer()
+        {
+            Camera camera = SceneObjects.MainCamera();
+            Object.Instantiate(Resources.Load<GameObject>("GUI/EventSystem"));
+            Canvas canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(UnityEngine.UI.GraphicRaycaster)).GetComponent<Canvas>();
+            canvas.renderMode = RenderMode.ScreenSpaceCamera; // the sticker book's canvas, seen by the main camera
+            canvas.worldCamera = camera;
+            GameObject button = SceneObjects.Child(canvas.gameObject, "Sticker");
+            button.AddComponent<UnityEngine.UI.Image>();
+            var draggable = button.AddComponent<uGUIDraggableButton>();
+            int clicks = 0, drops = 0, begins = 0;
+            draggable.onClick.AddListener(() => clicks++);
+            draggable.OnDragBegin.AddListener(() => begins++);
+            draggable.OnDrop.AddListener(() => drops++);
+            PlayerLoop.Run(1);
+
+            Vector2 start = RectTransformUtility.WorldToScreenPoint(camera, button.transform.position);
+            SimulatedInput.MousePosition = start;
+            SimulatedInput.PressMouse();
+            PlayerLoop.Run(1);
+            foreach (Vector2 pointer in new[] { new Vector2(20, 20), new Vector2(50, 40), new Vector2(80, 60) })
+            {
+                SimulatedInput.MousePosition = start + pointer;
+                PlayerLoop.Run(1);
+            }
+            SimulatedInput.ReleaseMouse();
+            PlayerLoop.Run(2);
+            Assert.Equal((1, 1, 0), (begins, drops, clicks));
+            // it kept its place under the pointer from where the drag began (20, 20)
+            Vector2 moved = RectTransformUtility.WorldToScreenPoint(camera, button.transform.position) - start;
+            Assert.True((moved - new Vector2(60, 40)).magnitude < 0.01f);
+
+            SimulatedInput.ClickMouse(start + moved);
+            PlayerLoop.Run(3);
+            Assert.Equal((1, 1, 1), (begins, drops, clicks));
+        }
     }
 }

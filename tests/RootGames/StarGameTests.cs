@@ -20,6 +20,34 @@ namespace QuateVia.Tests
             return star;
         }
 
+        // What the star game's scene holds: the star pattern with its pattern data and shooting star prefab, the
+        // sputnik, the avatar at the telescope, the game and its item factory.
+        internal static StarGame StarScene()
+        {
+            SceneObjects.MainCamera().orthographicSize = 1;
+            SceneObject<StarPattern>("StarPattern", p =>
+            {
+                p.starPatterns = new List<TextAsset> { Resources.Load<TextAsset>("StarPatterns/Kite"), Resources.Load<TextAsset>("StarPatterns/Dipper") };
+                p.shootingStarPrefab = ShootingStarPrefab();
+                p.starLineCamera = Camera.main;
+            });
+            var sputnik = new GameObject("Sputnik", typeof(MeshRenderer), typeof(BoxCollider2D));
+            RootGameScenes.Part(sputnik, "Strobe Light", typeof(ParticleSystem));
+            RootGameScenes.Part(sputnik, "Explosion Particle", typeof(ParticleSystem));
+            PlayerAvatar avatar = RootGameScenes.Avatar();
+            var controller = new GameObject("GameController") { tag = "GameController" };
+            controller.SetActive(false);
+            controller.AddComponent<StarGameItemBehaviour>();
+            RootGameScenes.ItemFactory(controller);
+            StarGame game = controller.AddComponent<StarGame>();
+            game.sputnik = sputnik.AddComponent<Sputnik>();
+            game.sputnik.explosionSound = RootGameScenes.Sound;
+            game.avatar = avatar.gameObject.AddComponent<StarGameAvatar>();
+            game.avatar.telescopeEnd = RootGameScenes.Part(avatar.gameObject, "TelescopeEnd").transform;
+            controller.SetActive(true);
+            return game;
+        }
+
         [Fact]
         public void StarsFillThePatternThroughALevel()
         {
@@ -31,31 +59,9 @@ namespace QuateVia.Tests
             StarGame game = null;
             StarPattern pattern = null;
             bool linesShown = false;
-            StartLevel(Level("Games:StarGame"), scene =>
-            {
-                SceneObjects.MainCamera().orthographicSize = 1;
-                pattern = SceneObject<StarPattern>("StarPattern", p =>
-                {
-                    p.starPatterns = new List<TextAsset> { Resources.Load<TextAsset>("StarPatterns/Kite"), Resources.Load<TextAsset>("StarPatterns/Dipper") };
-                    p.shootingStarPrefab = ShootingStarPrefab();
-                    p.starLineCamera = Camera.main;
-                });
-                var sputnik = new GameObject("Sputnik", typeof(MeshRenderer), typeof(BoxCollider2D));
-                RootGameScenes.Part(sputnik, "Strobe Light", typeof(ParticleSystem));
-                RootGameScenes.Part(sputnik, "Explosion Particle", typeof(ParticleSystem));
-                PlayerAvatar avatar = RootGameScenes.Avatar();
-                var controller = new GameObject("GameController") { tag = "GameController" };
-                controller.SetActive(false);
-                controller.AddComponent<StarGameItemBehaviour>();
-                RootGameScenes.ItemFactory(controller);
-                game = controller.AddComponent<StarGame>();
-                game.sputnik = sputnik.AddComponent<Sputnik>();
-                game.sputnik.explosionSound = RootGameScenes.Sound;
-                game.avatar = avatar.gameObject.AddComponent<StarGameAvatar>();
-                game.avatar.telescopeEnd = RootGameScenes.Part(avatar.gameObject, "TelescopeEnd").transform;
-                controller.SetActive(true);
-            });
+            StartLevel(Level("Games:StarGame"), scene => game = StarScene());
             Assert.True(RunUntil(() => game != null && game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active));
+            pattern = GameObject.Find("StarPattern").GetComponent<StarPattern>();
             Assert.Equal(3, pattern.Progress);
             Assert.Equal(1, pattern.StarsLeft);
             // the sputnik flies over once; a click blows it up

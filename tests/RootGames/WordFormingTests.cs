@@ -29,26 +29,31 @@ namespace QuateVia.Tests
             return slot;
         }
 
+        // What the word-forming scene holds: the game with its item factory (the block prefab) and slot prefab, and
+        // the background scene it names.
+        internal static BaseWritingGame WordFormingScene()
+        {
+            SceneObjects.MainCamera();
+            var controller = new GameObject("GameController") { tag = "GameController" };
+            controller.SetActive(false);
+            controller.AddComponent<WordFormingTrialBehaviour>();
+            controller.AddComponent<WordFormingItemBehaviour>();
+            var factory = controller.AddComponent<SpriteItemFactory>();
+            Serialized(factory, "itemPrefab", BlockPrefab());
+            factory.baseSprite = RootGameScenes.Art;
+            BaseWritingGame game = controller.AddComponent<BaseWritingGame>();
+            game.emptySlotPrefab = SlotPrefab();
+            RootGameScenes.WithBackgroundScene(game, BackgroundScene.Park);
+            controller.SetActive(true);
+            return game;
+        }
+
         [Fact]
         public void LettersClickedIntoSlotsFormTheWord()
         {
             var player = ChooseNewPlayer();
             BaseWritingGame game = null;
-            StartLevel(Level("Words:WordForming1"), scene =>
-            {
-                SceneObjects.MainCamera();
-                var controller = new GameObject("GameController") { tag = "GameController" };
-                controller.SetActive(false);
-                controller.AddComponent<WordFormingTrialBehaviour>();
-                controller.AddComponent<WordFormingItemBehaviour>();
-                var factory = controller.AddComponent<SpriteItemFactory>();
-                Serialized(factory, "itemPrefab", BlockPrefab());
-                factory.baseSprite = RootGameScenes.Art;
-                game = controller.AddComponent<BaseWritingGame>();
-                game.emptySlotPrefab = SlotPrefab();
-                RootGameScenes.WithBackgroundScene(game, BackgroundScene.Park);
-                controller.SetActive(true);
-            });
+            StartLevel(Level("Words:WordForming1"), scene => game = WordFormingScene());
             Assert.True(RunUntil(() => game != null && game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active && game.AllowInteraction));
             WordFormingItem Block(string text) => game.trialItemFactory.activeTrialObjects.OfType<WordFormingItem>().Single(b => b.Item.PlainText == text);
             string word = game.activeTrial.firstTarget.PlainText;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using QuateVia.ingame;
-using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -10,19 +9,14 @@ namespace QuateVia.Tests
 {
     public class AuditoryDetectionTests : GameRun
     {
-        // One of the scene's two answer buttons: the button's click goes to the item's dispatcher (the scene's wiring).
+        // One of the scene's two answer buttons, with its audio icon.
         static AuditoryDetectionTrialObject AnswerButton(string name, Transform canvas)
         {
-            GameObject button = SceneObjects.Child(canvas.gameObject, name);
-            button.SetActive(false);
-            Button b = button.AddComponent<Button>();
-            b.targetGraphic = button.AddComponent<Image>();
-            var dispatcher = button.AddComponent<EventDispatcher>();
-            UnityEventTools.AddPersistentListener(b.onClick, dispatcher.NotifyMouseClicked);
-            var item = button.AddComponent<AuditoryDetectionTrialObject>();
-            Serialized(item, "button", b);
-            Serialized(item, "audioIcon", SceneObjects.Add<Image>(button, "AudioIcon"));
-            button.SetActive(true);
+            Button button = RootGameScenes.AnswerButton(canvas, name);
+            var item = button.gameObject.AddComponent<AuditoryDetectionTrialObject>();
+            Serialized(item, "button", button);
+            Serialized(item, "audioIcon", SceneObjects.Add<Image>(button.gameObject, "AudioIcon"));
+            button.gameObject.SetActive(true);
             return item;
         }
 

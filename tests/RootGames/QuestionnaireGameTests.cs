@@ -1,7 +1,6 @@
 using System.Linq;
 using QuateVia.ingame;
 using TMPro;
-using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -11,16 +10,12 @@ namespace QuateVia.Tests
 {
     public class QuestionnaireGameTests : GameRun
     {
-        // A true/false answer button of the scene: its click goes to the item's dispatcher (the scene's wiring).
+        // A true/false answer button of the scene, with its text.
         static GameObject AnswerButton(string name, Transform canvas)
         {
-            GameObject button = SceneObjects.Child(canvas.gameObject, name);
-            button.AddComponent<Image>();
-            Button b = button.AddComponent<Button>();
-            var dispatcher = button.AddComponent<EventDispatcher>();
-            UnityEventTools.AddPersistentListener(b.onClick, dispatcher.NotifyMouseClicked);
-            var text = SceneObjects.Add<TextMeshProUGUI>(button, "Text");
-            button.AddComponent<TrialQuestionnaireObject>().text = text;
+            GameObject button = RootGameScenes.AnswerButton(canvas, name).gameObject;
+            button.AddComponent<TrialQuestionnaireObject>().text = SceneObjects.Add<TextMeshProUGUI>(button, "Text");
+            button.SetActive(true);
             return button;
         }
 

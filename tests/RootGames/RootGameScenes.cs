@@ -3,6 +3,8 @@ using QuateVia.ingame;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
+using UnityEditor.Events;
 using Xunit;
 
 namespace QuateVia.Tests
@@ -25,6 +27,18 @@ namespace QuateVia.Tests
             part.transform.SetParent(parent.transform, false);
             foreach (System.Type type in components) part.AddComponent(type);
             return part;
+        }
+
+        // An answer button of a UI scene: its click goes to the item's dispatcher (the scene's wiring). It is inactive,
+        // so that the caller sets its item's fields before it wakes.
+        public static Button AnswerButton(Transform canvas, string name)
+        {
+            GameObject button = SceneObjects.Child(canvas.gameObject, name);
+            button.SetActive(false);
+            Button b = button.AddComponent<Button>();
+            b.targetGraphic = button.AddComponent<Image>();
+            UnityEventTools.AddPersistentListener(b.onClick, button.AddComponent<EventDispatcher>().NotifyMouseClicked);
+            return b;
         }
 
         // The player's avatar as the game scenes hold it (tagged Player), its model animated.

@@ -53,17 +53,27 @@ namespace QuateVia.Tests
         {
             var player = ChooseNewPlayer();
             var errors = new LoggedErrors();
-            // a returning player: three stars of the kite are in the sky
-            player.progress.SetSetting(ProgressID.starGamePatterId, "Kite", DataChangeImportance.Normal);
-            player.progress.SetSetting(ProgressID.starGameProgress, 3, DataChangeImportance.Normal);
+            // a returning player: two stars of the dipper are in the sky
+            player.progress.SetSetting(ProgressID.starGamePatterId, "Dipper", DataChangeImportance.Normal);
+            player.progress.SetSetting(ProgressID.starGameProgress, 2, DataChangeImportance.Normal);
             StarGame game = null;
             StarPattern pattern = null;
             bool linesShown = false;
             StartLevel(Level("Games:StarGame"), scene => game = StarScene());
             Assert.True(RunUntil(() => game != null && game.trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active));
             pattern = GameObject.Find("StarPattern").GetComponent<StarPattern>();
-            Assert.Equal(3, pattern.Progress);
-            Assert.Equal(1, pattern.StarsLeft);
+            Assert.Equal(("Dipper", 2), (pattern.PatternId, pattern.Progress));
+            // the debug key (AltGr+H) brings the kite but one star
+            SceneObject<DebugStarPattern>("DebugStarPattern", d =>
+            {
+                Serialized(d, "pattern", pattern);
+                Serialized(d, "patternFile", Resources.Load<TextAsset>("StarPatterns/Kite"));
+            });
+            SimulatedInput.PressKey(KeyCode.AltGr);
+            SimulatedInput.TapKey(KeyCode.H);
+            PlayerLoop.Run(2);
+            SimulatedInput.ReleaseKey(KeyCode.AltGr);
+            Assert.Equal(("Kite", 3, 1), (pattern.PatternId, pattern.Progress, pattern.StarsLeft));
             // the sputnik flies over once; a click blows it up
             Assert.True(RunUntil(() => game.sputnik.Enabled && Camera.main.WorldToViewportPoint(game.sputnik.transform.position).x > 0.2f, 1500));
             Click(game.sputnik.gameObject);

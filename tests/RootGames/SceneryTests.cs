@@ -131,7 +131,8 @@ namespace QuateVia.Tests
             Assert.Equal(0.5f, shadow.transform.position.x);
             Assert.Equal(1f - 0.5f * shadow.fadeAmount, shadow.GetComponent<SpriteRenderer>().color.a, 3);
 
-            // moving things: lerped, drifting, scrolled, kept upright, pinned to the screen's edge, hovering
+            // moving things: lerped, drifting, scrolled, kept upright, pinned to the screen's edge, hovering, a texture
+            // scrolled up
             var mover = new GameObject("Mover").AddComponent<Movement>();
             mover.Lerp(new Vector3(1, 1, 0), 0.5f);
             var drifter = new GameObject("Drifter").AddComponent<RectTransMove>();
@@ -150,6 +151,11 @@ namespace QuateVia.Tests
             wall.y = 0.5f;
             wall.target = jumper;
             var wisp = Part(new GameObject("Wisp"), "Star").AddComponent<WispStar>();
+            GameObject blocks = new GameObject("Blocks", typeof(MeshRenderer));
+            blocks.GetComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
+            blocks.AddComponent<ScriptBGBlocks>().MoveTextureUp(0.5f);
+            PlayerLoop.Run(1);
+            Assert.True(blocks.GetComponent<Renderer>().material.mainTextureOffset.y > 0.9f);
             float drifterStart = drifter.transform.position.x;
             PlayerLoop.RunSeconds(1);
             Assert.Equal(new Vector3(1, 1, 0), mover.transform.position);
@@ -158,6 +164,7 @@ namespace QuateVia.Tests
             Assert.Equal(Vector3.up, upright.transform.up);
             Assert.Equal(camera.ViewportToWorldPoint(new Vector3(1, 0.5f, 10)).x, wall.transform.position.x, 3);
             Assert.True(wisp.transform.localPosition.magnitude <= wisp.hoverMaxDistance * 1.5f);
+            Assert.Equal(0f, blocks.GetComponent<Renderer>().material.mainTextureOffset.y); // scrolled up from 1
 
             // a fish of a school swims about, near its school
             var school = new GameObject("School").AddComponent<FishSchool2>();

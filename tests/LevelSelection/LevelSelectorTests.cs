@@ -104,6 +104,7 @@ namespace QuateVia.Tests
             Assert.Equal(IngameModuleFinder.GetGameModuleScene(started.moduleSettings.gameModule).ToString(), SceneManager.GetActiveScene().name);
 
             PlayerLoop.Run(30);
+            System.Threading.Thread.Sleep(2); // module time is real time: empty frames can pass in under a millisecond
             GameHandler.Instance.LevelFinished();
             PlayerLoop.Run(1);
             Assert.Equal(SceneName.DeskLevelSelector.ToString(), SceneManager.GetActiveScene().name);

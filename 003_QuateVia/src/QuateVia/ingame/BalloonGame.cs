@@ -572,7 +572,7 @@ namespace QuateVia.ingame
 		protected internal override void PlayLevelInstructionsAndStartTrial(float delay = 0.2f, float timeBetweenSounds = 0.2f)
 		{
 			aidingBird.Flying = true;
-			base.PlayLevelInstructionsAndStartTrial(delay, timeBetweenSounds);
+			base.PlayLevelInstructionsAndStartTrial(delay, timeBetweenItemSounds);
 		}
 
 		#region Procedural balloons

@@ -2,7 +2,6 @@ using System.Linq;
 using QuateVia.avatar;
 using QuateVia.ingame;
 using QuateVia.ingame.balloongame;
-using TMPro;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -12,26 +11,7 @@ namespace QuateVia.Tests
 {
     public class BalloonGameTests : GameRun
     {
-        // The scene's balloon prefab: a 2D body with its colours, its stub, its text and its string to the avatar.
-        static GameObject BalloonPrefab()
-        {
-            GameObject balloon = Prefab("Balloon", typeof(SpriteRenderer), typeof(CircleCollider2D), typeof(Rigidbody2D), typeof(SpriteColorHighlighter));
-            balloon.GetComponent<SpriteRenderer>().sprite = Art;
-            balloon.GetComponent<CircleCollider2D>().radius = 0.2f;
-            GameObject stub = Part(balloon, "Stub", typeof(SpriteRenderer), typeof(SpriteColorHighlighter));
-            stub.transform.localPosition = new Vector3(0, -0.2f, 0);
-            Part(balloon, "Text", typeof(MeshRenderer), typeof(TextMeshPro));
-            Part(balloon, "String", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>().sprite = Art;
-            balloon.transform.Find("String").gameObject.AddComponent<SpriteLineRenderer>();
-            balloon.transform.Find("String").gameObject.AddComponent<BalloonLine>();
-            Balloon b = balloon.AddComponent<Balloon>();
-            b.hilighter = balloon.GetComponent<SpriteColorHighlighter>();
-            b.stubColor = stub.GetComponent<SpriteColorHighlighter>();
-            balloon.AddComponent<BalloonTrialObject>();
-            return balloon;
-        }
-
-        // A bird as the scene holds it (and the cinematic's prefab of the flock): its sprite, face, speech bubble and chirps.
+        // The aiding bird as the scene holds it: its sprite, face, speech bubble and chirps, and the shipped exclamation.
         static BirdScript Bird(GameObject bird)
         {
             Part(bird, "Sprite", typeof(SpriteRenderer));
@@ -41,7 +21,7 @@ namespace QuateVia.Tests
             script.face = Part(bird, "Face");
             script.birdAnimation = new[] { Art, Art };
             script.chirps = Enumerable.Repeat(Sound, 5).ToArray();
-            Serialized(script, "exclamationPrefab", Prefab("Exclamation", typeof(SpriteRenderer)));
+            Serialized(script, "exclamationPrefab", Resources.Load<GameObject>("ingame/balloongame/Exclamation"));
             return script;
         }
 
@@ -65,18 +45,18 @@ namespace QuateVia.Tests
             controller.AddComponent<BalloonGameTrialBehaviour>();
             controller.AddComponent<BalloonGameItemBehaviour>();
             SpriteItemFactory factory = RootGameScenes.ItemFactory(controller);
-            Serialized(factory, "itemPrefab", BalloonPrefab().GetComponent<BalloonTrialObject>());
+            Serialized(factory, "itemPrefab", Resources.Load<BalloonTrialObject>("ingame/balloongame/Balloon"));
             BalloonGame game = controller.AddComponent<BalloonGame>();
             BalloonGameCinematic cinematic = controller.AddComponent<BalloonGameCinematic>();
             cinematic.startCinematicTimes = new[] { 0.5f, 0.5f, 0.5f };
-            cinematic.birdPrefab = Bird(Prefab("Bird"));
+            cinematic.birdPrefab = Resources.Load<BirdScript>("ingame/balloongame/Bird");
             cinematic.scream = cinematic.endCheer = Sound;
             Serialized(game, "cinematic", cinematic);
             game.characterAnchor = anchor;
             game.characterHanger = hanger;
             game.groundLevelTarget = new GameObject("Ground");
             game.groundLevelTarget.transform.position = new Vector3(0, -0.9f, 0);
-            game.explosionPrefab = Prefab("Explosion", typeof(ParticleSystem));
+            game.explosionPrefab = Resources.Load<GameObject>("ingame/balloongame/Explosion");
             game.aidingBird = Bird(new GameObject("AidingBird"));
             game.balloonPop = game.boingSound = Sound;
             controller.SetActive(true);

@@ -1,5 +1,6 @@
-// The start: does the Unity player's part and no more. It opens the first scene, puts the game's root object
-// (QuateVia.Ekapeli, the game's QuateVia.Game) in it as the scene would hold it, and runs the frame loop.
+// The start: does the Unity player's part and no more. It opens the first scene, puts in it what that scene holds
+// (the game's root object QuateVia.Ekapeli, the game's QuateVia.Game; the SponsorScreen, which moves on to the login or
+// the player selector; the AutoUpdater, which checks for updates), and runs the frame loop.
 // Arguments: --frames N (default 600) or --seconds S (game time) bound the run; the log and scene switches are printed.
 using System;
 using QuateVia;
@@ -24,6 +25,8 @@ static class Program
 
 		GameObject root = new GameObject("Game");
 		root.AddComponent<Ekapeli>();
+		new GameObject("SponsorScreen").AddComponent<SponsorScreen>();
+		new GameObject("AutoUpdater").AddComponent<AutoUpdater>();
 
 		int ran = seconds > 0 ? PlayerLoop.RunSeconds(seconds) : PlayerLoop.Run(frames);
 		Console.WriteLine("[host] ran " + ran + " frames, scene " + SceneManager.GetActiveScene().name

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using QuateVia.user;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -46,6 +47,29 @@ namespace QuateVia.Tests
             Game.SetPaused(false, PauseCause.MENU);
             Assert.Equal(new[] { true, false }, pauses);
             Assert.False(Game.Paused);
+        }
+
+        // The launch scene as host/ starts it: beside the game's root, the sponsor screen and the auto updater. The
+        // update check asks the update server (it offers none: the updater goes away); after its show time the sponsor
+        // screen opens the login, or the player selector when a user stays logged in.
+        [Theory]
+        [InlineData(false, SceneName.LoginModule)]
+        [InlineData(true, SceneName.PlayerSelector)]
+        public void LaunchSceneChecksForUpdatesAndMovesOnToTheLoginOrThePlayerSelector(bool stayLoggedIn, SceneName next)
+        {
+            using (new LocalServers())
+            using (new GameRun())
+            {
+                if (stayLoggedIn)
+                    UserHandler.Instance.SaveAutoLogin(GameRun.LocalUser); // as the login screen saves "stay logged in"
+                new GameObject("SponsorScreen").AddComponent<SponsorScreen>();
+                new GameObject("AutoUpdater").AddComponent<AutoUpdater>();
+                PlayerLoop.RunFrame();
+                Transform updater = Game.PersistentObject.transform.Find("Updater");
+                Assert.NotNull(updater);
+                Assert.True(LocalServers.RunUntil(() => updater == null && Game.Instance.CurrentModuleIs(next)));
+                Assert.Equal(PCUpdateHandler.PCUpdateState.NO_UPDATE, PCUpdateHandler.UpdateState);
+            }
         }
     }
 }

@@ -1,6 +1,7 @@
 // Shared test helper: one run of the game as the program starts it, for the tests of modules and games.
 //   new GameRun(scene, choosePlayer)  a data folder of its own, a fresh world whose first scene holds the game's root
-//                          object (QuateVia.Ekapeli), as host/ starts it; the parts that start once a run (module
+//                          object (QuateVia.Ekapeli), as host/ starts it, but without the launch scene's sponsor
+//                          screen and updater (a test opens its modules itself); the parts that start once a run (module
 //                          time, logger, player data saver) start again with it; choosePlayer: a local player chosen.
 //   Use it with `using`, or derive a test class from it (it is disposed after each test).
 //   ChooseNewPlayer()      an offline player created through the game's own classes, chosen in the player selector,

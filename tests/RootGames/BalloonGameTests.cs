@@ -11,20 +11,6 @@ namespace QuateVia.Tests
 {
     public class BalloonGameTests : GameRun
     {
-        // The aiding bird as the scene holds it: its sprite, face, speech bubble and chirps, and the shipped exclamation.
-        static BirdScript Bird(GameObject bird)
-        {
-            Part(bird, "Sprite", typeof(SpriteRenderer));
-            Part(bird, "Text").SetActive(false);
-            bird.AddComponent<Interpolation>();
-            BirdScript script = bird.AddComponent<BirdScript>();
-            script.face = Part(bird, "Face");
-            script.birdAnimation = new[] { Art, Art };
-            script.chirps = Enumerable.Repeat(Sound, 5).ToArray();
-            Serialized(script, "exclamationPrefab", Resources.Load<GameObject>("ingame/balloongame/Exclamation"));
-            return script;
-        }
-
         static BalloonGame BalloonScene()
         {
             Camera camera = SceneObjects.MainCamera();
@@ -57,7 +43,7 @@ namespace QuateVia.Tests
             game.groundLevelTarget = new GameObject("Ground");
             game.groundLevelTarget.transform.position = new Vector3(0, -0.9f, 0);
             game.explosionPrefab = Resources.Load<GameObject>("ingame/balloongame/Explosion");
-            game.aidingBird = Bird(new GameObject("AidingBird"));
+            game.aidingBird = Object.Instantiate(cinematic.birdPrefab); // the scene's aiding bird, an instance of the bird prefab
             game.balloonPop = game.boingSound = Sound;
             controller.SetActive(true);
             return game;

@@ -173,7 +173,7 @@ namespace UnityEngine.EventSystems
         public bool IsPointerOverGameObject(int pointerId) => UI.GraphicRaycaster.RaycastAll(Input.mousePosition).Count > 0;
 
         // The pointer input (Unity's StandaloneInputModule, folded in here): the mouse as Input reports it,
-        // raycast against the UI, raises enter/exit, down/up/click and drag/drop on the handlers.
+        // raycast against the UI, raises enter/exit, down/up/click and drag/drop on the handlers, and submit on the selected object.
         PointerEventData m_Pointer;
         protected virtual void Update()
         {
@@ -243,6 +243,8 @@ namespace UnityEngine.EventSystems
                 p.scrollDelta = Input.mouseScrollDelta;
                 ExecuteEvents.ExecuteHierarchy(hit, p, ExecuteEvents.scrollHandler);
             }
+            // Submit goes to the selected object (an input field ends its editing)
+            if (Input.GetButtonDown("Submit") && m_Selected != null) ExecuteEvents.Execute(m_Selected, new BaseEventData(this), ExecuteEvents.submitHandler);
         }
     }
 }

@@ -6,7 +6,6 @@ using QuateVia.RobotRunner;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
-using UnityEngine.UI;
 using Xunit;
 
 namespace QuateVia.Tests
@@ -42,57 +41,43 @@ namespace QuateVia.Tests
             }
         }
 
-        // What Unity's input module does for the selected input field and the stand-in's EventSystem does not: Submit ends the editing.
-        class SubmitInput : MonoBehaviour
-        {
-            public InputField field;
-
-            void Update()
-            {
-                if (Input.GetButtonDown("Submit")) field.OnSubmit(null);
-            }
-        }
-
-        // The debug console (the DebugConsole prefab's objects) runs the typed commands, completes them with Tab and closes itself.
+        // The debug console, opened with Ctrl+F6 as the game does (the shipped DebugConsole), runs the command typed into its
+        // field on Enter, completes it with Tab and closes itself.
         [Fact]
         public void ConsoleRunsAndCompletesCommands()
         {
-            PlayerLoop.Reset();
-            new GameObject("EventSystem").AddComponent<EventSystem>();
-            GameObject root = new GameObject("DebugConsole", typeof(RectTransform));
-            GameObject consoleObject = new GameObject("Console", typeof(RectTransform));
-            consoleObject.transform.SetParent(root.transform, false);
-            consoleObject.SetActive(false);
-            DebugConsole console = consoleObject.AddComponent<DebugConsole>();
-            console.text = new GameObject("Log", typeof(RectTransform)).AddComponent<Text>();
-            console.text.text = "Debug console";
-            console.inputField = new GameObject("Input", typeof(RectTransform)).AddComponent<InputField>();
-            console.scrollRect = new GameObject("Scroll", typeof(RectTransform)).AddComponent<ScrollRect>();
-            console.inputField.onEndEdit.AddListener(text => console.Submit());
-            consoleObject.AddComponent<SubmitInput>().field = console.inputField;
-            consoleObject.SetActive(true);
-            PlayerLoop.RunFrame();
-            Assert.Same(console, DebugConsole.instance);
+            using (new GameRun())
+            {
+                UnityEngine.Object.Instantiate(Resources.Load<GameObject>("GUI/EventSystem"));
+                PlayerLoop.RunFrame();
+                SimulatedInput.PressKey(KeyCode.LeftControl);
+                SimulatedInput.TapKey(KeyCode.F6);
+                PlayerLoop.Run(3);
+                SimulatedInput.ReleaseKey(KeyCode.LeftControl);
+                DebugConsole console = DebugConsole.instance;
+                Assert.NotNull(console);
+                GameObject root = console.transform.parent.gameObject;
+                SimulatedInput.ClickUI(console.inputField.gameObject);
+                Assert.Same(console.inputField.gameObject, EventSystem.current.currentSelectedGameObject);
+                console.inputField.text = "he";
+                SimulatedInput.TapKey(KeyCode.Tab);
+                PlayerLoop.RunFrame();
+                Assert.Equal("help", console.inputField.text);
+                SimulatedInput.TapKey(KeyCode.Return);
+                PlayerLoop.Run(3);
+                Assert.EndsWith("> help</color>\nCommands: close, help", console.text.text);
+                Assert.Equal(string.Empty, console.inputField.text);
 
-            console.inputField.ActivateInputField();
-            console.inputField.text = "he";
-            SimulatedInput.TapKey(KeyCode.Tab);
-            PlayerLoop.RunFrame();
-            Assert.Equal("help", console.inputField.text);
-            SimulatedInput.TapKey(KeyCode.Return);
-            PlayerLoop.Run(3);
-            Assert.EndsWith("> help</color>\nCommands: close, help", console.text.text);
-            Assert.Equal(string.Empty, console.inputField.text);
-
-            console.inputField.text = "jump";
-            SimulatedInput.TapKey(KeyCode.Return);
-            PlayerLoop.Run(3);
-            Assert.EndsWith("Unknown command jump</color>", console.text.text);
-            console.inputField.text = "close";
-            SimulatedInput.TapKey(KeyCode.Return);
-            PlayerLoop.Run(3);
-            Assert.True(root == null);
-            Assert.Null(DebugConsole.instance);
+                console.inputField.text = "jump";
+                SimulatedInput.TapKey(KeyCode.Return);
+                PlayerLoop.Run(3);
+                Assert.EndsWith("Unknown command jump</color>", console.text.text);
+                console.inputField.text = "close";
+                SimulatedInput.TapKey(KeyCode.Return);
+                PlayerLoop.Run(3);
+                Assert.True(root == null);
+                Assert.Null(DebugConsole.instance);
+            }
         }
 
         // The robot's batch run ends by writing its report (the last log lines) to the report cache, from which it reads back.

@@ -52,7 +52,7 @@ namespace QuateVia.Tests
         [Fact]
         public void ExpressionsShowHappinessAndFade()
         {
-            GameObject avatar = AvatarPrefab.Model(null);
+            GameObject avatar = Object.Instantiate(Resources.Load<GameObject>("avatar/MicroMale"));
             SkinnedMeshRenderer head = avatar.transform.Find("HeadModel").GetComponent<SkinnedMeshRenderer>();
             AvatarExpressions expressions = avatar.AddComponent<AvatarExpressions>();
             PlayerLoop.Run(1);
@@ -117,14 +117,16 @@ namespace QuateVia.Tests
             Assert.Equal(4f, path.speed, 3);
         }
 
-        // The player's avatar as a scene holds it (the map's, a game's): a copy of the avatar prefab, tagged Player.
+        // The player's avatar as a scene holds it (the map's, a game's): an instance of the shipped avatar prefab, tagged
+        // Player before it wakes.
         static GameObject SceneAvatar()
         {
-            Transform prefabs = new GameObject("Prefabs").transform;
-            prefabs.gameObject.SetActive(false);
-            GameObject prefab = AvatarPrefab.Create(prefabs).gameObject;
-            prefab.tag = "Player";
-            return Object.Instantiate(prefab);
+            GameObject scene = new GameObject("Scene");
+            scene.SetActive(false);
+            GameObject avatar = Object.Instantiate(Resources.Load<GameObject>("avatar/Avatar"), scene.transform);
+            avatar.tag = "Player";
+            scene.SetActive(true);
+            return avatar;
         }
 
         // Job 7, colours and wearables: a colour card, acquired as the shop hands it over, unlocks its colour for the

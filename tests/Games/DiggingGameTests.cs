@@ -21,7 +21,7 @@ namespace QuateVia.Tests
             {
                 Camera.main.gameObject.AddComponent<CameraShake>();
                 g.blocks = Object.Instantiate(Resources.Load<Blocks>("ingame/digging/Blocks"));
-                PlayerAvatar avatar = AvatarPrefab.Create(null);
+                PlayerAvatar avatar = Object.Instantiate(Resources.Load<PlayerAvatar>("avatar/Avatar"));
                 SceneObjectOf<Transform>("Pick(Clone)", avatar.transform);
                 SceneObjectOf<ParticleSystem>("Dirt", SceneObjectOf<Transform>("Shovel(Clone)", avatar.transform));
                 g.avatarScript = avatar.gameObject.AddComponent<DiggingGameAvatar>();

@@ -62,7 +62,7 @@ namespace QuateVia.Tests
                     a.mixer = new AudioMixer();
                     a.gasps = a.oohs = new[] { AudioClip.Create("ooh", 4410, 1, 44100, false) };
                 });
-                AvatarPrefab.Create(null).tag = "Player";
+                Object.Instantiate(Resources.Load<GameObject>("avatar/Avatar")).tag = "Player";
             }, typeof(UIItemFactory), typeof(QuizGameItemBehaviour), typeof(QuizGameTrialBehaviour)));
 
             Assert.True(RunUntil(() => game.activeTrial != null || !intro.isPlaying));

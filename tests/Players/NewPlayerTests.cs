@@ -50,15 +50,7 @@ namespace QuateVia.Tests
                 SceneObject<ToggleGroup>("Toggles", null, languages.transform);
                 Serialized(f, "contentLanguageGroup", languages);
                 Serialized(f, "languageGroupContents", SceneObject<RectTransform>("Contents", null, languages.transform));
-                Transform prefabs = SceneObject<Transform>("Prefabs", null, null, false);
-                ContentLanguageButton button = SceneObject<ContentLanguageButton>("LanguageButton", b =>
-                {
-                    b.gameObject.AddComponent<Toggle>();
-                    b.icon = SceneObject<Image>("Icon", null, b.transform);
-                    b.nameText = SceneObject<TextMeshProUGUI>("Name", null, b.transform);
-                    b.descriptionText = SceneObject<TextMeshProUGUI>("Description", null, b.transform);
-                }, prefabs);
-                Serialized(f, "languageButtonPrefab", button.gameObject);
+                Serialized(f, "languageButtonPrefab", Resources.Load<GameObject>("playerselector/ContentLanguageButton"));
             });
         }
 

@@ -26,19 +26,7 @@ namespace QuateVia.Tests
             base.Dispose();
         }
 
-        static SelectablePlayer SelectablePlayerPrefab(Transform prefabs)
-        {
-            return SceneObject<SelectablePlayer>("SelectablePlayer", p =>
-            {
-                p.gameObject.AddComponent<RectTransform>();
-                p.gameObject.AddComponent<Button>();
-                p.gameObject.AddComponent<LayoutElement>().preferredWidth = 300;
-                p.avatarHolder = SceneObject<RectTransform>("AvatarHolder", null, p.transform);
-                p.playerName = SceneObject<TextMeshProUGUI>("Name", null, p.transform);
-            }, prefabs);
-        }
-
-        // What the player selector's scene holds: the scrolling players panel, the prefabs of a player and its
+        // What the player selector's scene holds: the scrolling players panel, the shipped prefabs of a player and its
         // avatar, the cameras, the buttons panel and the status icons.
         static PlayerSelector OpenPlayerSelector()
         {
@@ -50,8 +38,6 @@ namespace QuateVia.Tests
         static PlayerSelector CreateSelectorScene()
         {
             Assert.Equal(SceneName.PlayerSelector.ToString(), SceneManager.GetActiveScene().name);
-            Transform prefabs = new GameObject("Prefabs").transform;
-            prefabs.gameObject.SetActive(false);
             Transform buttons = SceneObject<RectTransform>("ButtonsPanel");
             SceneObject<Button>("ExitButton", null, buttons);
             SceneObject<Button>("NewPlayerButton", null, buttons);
@@ -66,8 +52,8 @@ namespace QuateVia.Tests
                 s.playersCanvas = canvas;
                 Serialized(s, "playersHolder", holder);
                 Serialized(s, "playersScroll", scroll);
-                s.playerPrefab = SelectablePlayerPrefab(prefabs);
-                s.avatarPrefab = AvatarPrefab.Create(prefabs).gameObject;
+                s.playerPrefab = Resources.Load<SelectablePlayer>("playerselector/SelectablePlayer");
+                s.avatarPrefab = Resources.Load<GameObject>("avatar/Avatar");
                 s.playersCamera = SceneObject<Camera>("PlayersCamera", c => { c.orthographic = true; c.orthographicSize = 5; });
                 s.thumbNailCamera = SceneObject<Camera>("ThumbnailCamera", null, null, false);
                 s.newPlayerParticles = new GameObject("NewPlayerParticles");
@@ -107,8 +93,7 @@ namespace QuateVia.Tests
             Assert.Equal(0, selector.UpdateSearchTerm("Ville", true));
             Assert.Equal(3, selector.UpdateSearchTerm(null, true));
 
-            // (the player prefab's button calls OnClick)
-            ShownPlayers()[0].OnClick();
+            SimulatedInput.ClickUI(ShownPlayers()[0].gameObject); // the player prefab's button calls OnClick
             Assert.Equal(eero.playerID, PlayerHandler.CurrentPlayer.playerID);
             Assert.True(PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == BaseLevelSelectorScene, 600));
             Assert.NotNull(PlayerHandler.CurrentPlayer.progress);
@@ -219,12 +204,7 @@ namespace QuateVia.Tests
         // The registration menus under the selector scene's menu manager, each listing players with the entry prefab.
         static (PlayerAdopter adopter, ForceSync forceSync) RegistrationMenus()
         {
-            Transform prefabs = SceneObject<Transform>("MenuPrefabs", null, null, false);
-            AdoptablePlayerEntry entry = SceneObject<AdoptablePlayerEntry>("AdoptablePlayerEntry", e =>
-            {
-                e.toggle = SceneObject<Toggle>("Toggle", null, e.transform);
-                e.nameText = SceneObject<TextMeshProUGUI>("Name", null, e.transform);
-            }, prefabs);
+            AdoptablePlayerEntry entry = Resources.Load<AdoptablePlayerEntry>("playerselector/AdoptablePlayerEntry");
             GameObject menus = SceneObject<RectTransform>("Menus", null, null, false).gameObject;
             PlayerAdopter adopter = ServerScene.Child<PlayerAdopter>(menus, "PlayerAdoption");
             adopter.adoptablePlayerPrefab = entry;

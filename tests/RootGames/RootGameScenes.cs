@@ -41,10 +41,10 @@ namespace QuateVia.Tests
             return b;
         }
 
-        // The player's avatar as the game scenes hold it (tagged Player), its model animated.
+        // The player's avatar as the game scenes hold it (an instance of the shipped avatar prefab, tagged Player), its model animated.
         public static PlayerAvatar Avatar(Transform holder = null)
         {
-            PlayerAvatar avatar = AvatarPrefab.Create(holder);
+            PlayerAvatar avatar = Object.Instantiate(Resources.Load<PlayerAvatar>("avatar/Avatar"), holder);
             avatar.tag = "Player";
             avatar.ModelInstance.AddComponent<Animator>();
             return avatar;

@@ -55,7 +55,7 @@ namespace QuateVia.Tests
             Assert.Equal(gem, sparkles.startColor);
 
             // a size card makes the avatar big; the button shows which effect it cancels, and cancels it
-            GameObject avatar = Object.Instantiate(AvatarPrefab.Create(new GameObject("Prefabs").transform).gameObject);
+            GameObject avatar = Object.Instantiate(Resources.Load<GameObject>("avatar/Avatar"));
             avatar.tag = "Player";
             var scaler = new GameObject("ScalerCard").AddComponent<AvatarScalerCardBehaviour>();
             scaler.targetBodyPart = AvatarBodyPart.Body;

@@ -11,7 +11,7 @@ namespace QuateVia.Tests
 {
     // What the shop's scene (ShopModule) holds: the shelf of shop cards with the avatar walking along it, the selected
     // card panel with its buy button, the inventory panel with its activator, the HUD buttons, and the shop module on
-    // the GameController. The prefabs the scene points at (a shop card, an inventory cell) lie under an inactive holder.
+    // the GameController. The shop card and the inventory cell it points at are the shipped prefabs.
     class ShopScene
     {
         public ShopScreen shop;
@@ -32,17 +32,6 @@ namespace QuateVia.Tests
             return scene;
         }
 
-        // A shop's inventory prefab (an asset: it outlives the scene that points at it): the card categories it sells.
-        public static ShopInventory Inventory(string name, CardCategory categories)
-        {
-            GameObject holder = new GameObject("ShopInventories");
-            holder.SetActive(false);
-            Object.DontDestroyOnLoad(holder);
-            ShopInventory inventory = Child(holder, name).AddComponent<ShopInventory>();
-            inventory.categories = categories;
-            return inventory;
-        }
-
         static GameObject Button(string name, Transform parent = null)
         {
             return SceneObject<Button>(name, b => b.gameObject.AddComponent<Image>(), parent).gameObject;
@@ -52,36 +41,6 @@ namespace QuateVia.Tests
         {
             Camera camera = MainCamera();
             camera.orthographic = false;
-            GameObject prefabs = new GameObject("Prefabs", typeof(RectTransform));
-            prefabs.SetActive(false);
-
-            GameObject cardObject = Child(prefabs, "ShopCard");
-            ShopCard card = cardObject.AddComponent<ShopCard>();
-            cardObject.AddComponent<Button>();
-            Serialized(card, "itemIcon", Add<Image>(cardObject, "Icon"));
-            Serialized(card, "soldOutTag", Child(cardObject, "SoldOut"));
-            Serialized(card, "lockedImage", Child(cardObject, "Locked"));
-            Image tagImage = Add<Image>(cardObject, "PriceTag");
-            Serialized(card, "priceTagImage", tagImage);
-            PriceTag priceTag = tagImage.gameObject.AddComponent<PriceTag>();
-            priceTag.gold = Add<TextMeshProUGUI>(tagImage.gameObject, "Gold");
-            priceTag.silver = Add<TextMeshProUGUI>(tagImage.gameObject, "Silver");
-            priceTag.goldCoin = Child(tagImage.gameObject, "GoldCoin");
-            Serialized(card, "priceTag", priceTag);
-            Serialized(card, "colorableTag", Add<Image>(cardObject, "Colorable"));
-
-            GameObject cellObject = Child(prefabs, "InventoryCell");
-            cellObject.AddComponent<Image>();
-            cellObject.AddComponent<Button>();
-            InventoryItem cell = cellObject.AddComponent<InventoryItem>();
-            GameObject count = Child(cellObject, "Count");
-            Serialized(cell, "cardCountObj", count);
-            Serialized(cell, "cardCountText", Add<TextMeshProUGUI>(count, "Text"));
-            Serialized(cell, "cardEquippedObj", Child(cellObject, "Equipped"));
-            Serialized(cell, "cardPicture", Add<Image>(cellObject, "Picture"));
-            Serialized(cell, "colorableTag", Add<Image>(cellObject, "Colorable"));
-            Serialized(cell, "cardBackground", cellObject.GetComponent<Image>());
-
             ScrollRect scroll = SceneObject<ScrollRect>("ShelfScroll");
             scroll.content = SceneObject<RectTransform>("Shelf", null, scroll.transform);
             AvatarAnimationAdjuster walker = SceneObject<AvatarAnimationAdjuster>("ShopAvatar", a => a.gameObject.AddComponent<Animator>());
@@ -105,7 +64,7 @@ namespace QuateVia.Tests
             {
                 c.gameObject.AddComponent<GridLayoutGroup>();
                 c.gameObject.AddComponent<ContentSizeFitter>();
-                Serialized(c, "m_cardPrefab", card);
+                Serialized(c, "m_cardPrefab", Resources.Load<ShopCard>("shop/ShopCard"));
                 c.avatarSync = sync;
             }, scroll.content);
             selector = SceneObject<ShowCardSelector>("CardSelector", s =>
@@ -127,7 +86,7 @@ namespace QuateVia.Tests
             GameObject module = new GameObject("ShopModuleView");
             inventory = SceneObject<InventoryHandler>("Inventory", i =>
             {
-                InventoryContents contents = SceneObject<InventoryContents>("Contents", c => c.itemPrefab = cellObject, i.transform);
+                InventoryContents contents = SceneObject<InventoryContents>("Contents", c => c.itemPrefab = Resources.Load<GameObject>("shop/InventoryItem"), i.transform);
                 Serialized(i, "inventoryContents", contents);
                 Serialized(i, "inventoryContentsScrollbar", SceneObject<Scrollbar>("Scrollbar", null, i.transform));
                 i.infoPanelSwitcher = SceneObject<InventoryInfoPanelSwitcher>("InfoPanel", p =>

@@ -19,7 +19,7 @@ namespace QuateVia.Tests
         {
             Player player = ChooseNewPlayer();
             player.progress.ChangeCoinCount(85);
-            ShopScene scene = ShopScene.Open(ShopScene.Inventory("AllCards", (CardCategory)(-1)));
+            ShopScene scene = ShopScene.Open(Resources.Load<ShopInventory>("shop/ShopInventory"));
             ShopCard magnifier = scene.Card("MagnifyingGlassCard"), cap = scene.Card("CapCard");
             ShopCard red = scene.Card("Color#FFE04040");
             Assert.Null(scene.Card("Color#FF4060E0")); // a reward colour is not for sale
@@ -78,7 +78,7 @@ namespace QuateVia.Tests
         public void ShopOffersMoreCardsAsItsProgressIsReadBack()
         {
             Player player = ChooseNewPlayer();
-            ShopInventory cardShop = ShopScene.Inventory("CardShop", CardCategory.INGAME | CardCategory.MAP | CardCategory.INVENTORY);
+            ShopInventory cardShop = Resources.Load<ShopInventory>("shop/CardShop");
             ShopScene scene = ShopScene.Open(cardShop);
             List<string> offered = scene.shelf.currentCards.Select(c => c.name).ToList();
             Assert.True(scene.shop.ExitModule());
@@ -101,7 +101,7 @@ namespace QuateVia.Tests
         public void InventoryPanelUsesACardAndHudButtonsFollowTheInventory()
         {
             Player player = ChooseNewPlayer();
-            ShopScene scene = ShopScene.Open(ShopScene.Inventory("AllCards", (CardCategory)(-1)));
+            ShopScene scene = ShopScene.Open(Resources.Load<ShopInventory>("shop/ShopInventory"));
             GameObject inventoryButton = scene.shop.inventoryButton.gameObject, avatarButton = scene.shop.avatarButton.gameObject;
             Assert.False(inventoryButton.activeSelf);
             Assert.True(avatarButton.activeSelf); // the default colours are the player's

@@ -21,21 +21,6 @@ namespace QuateVia.Tests
             WhenSceneLoads(SceneName.Stickerbook.ToString(), scene =>
             {
                 MainCamera();
-                GameObject prefabs = new GameObject("Prefabs", typeof(RectTransform));
-                prefabs.SetActive(false);
-                GameObject sticker = Child(prefabs, "Sticker");
-                sticker.AddComponent<Image>();
-                sticker.AddComponent<uGUIDraggableButton>();
-                StickerObject stickerObject = sticker.AddComponent<StickerObject>();
-                stickerObject.priceTag = Child(sticker, "PriceTag");
-                stickerObject.priceTag.AddComponent<Image>();
-                stickerObject.priceTag.AddComponent<HorizontalLayoutGroup>();
-                stickerObject.priceTag.SetActive(false);
-                stickerObject.priceCoins = stickerObject.priceTag.AddComponent<PriceTag>();
-                stickerObject.priceCoins.gold = Add<TMPro.TextMeshProUGUI>(stickerObject.priceTag, "Gold");
-                stickerObject.priceCoins.silver = Add<TMPro.TextMeshProUGUI>(stickerObject.priceTag, "Silver");
-                stickerObject.priceCoins.goldCoin = Child(stickerObject.priceTag, "GoldCoin");
-
                 GameObject page = new GameObject("Page", typeof(RectTransform));
                 ((RectTransform)page.transform).sizeDelta = new Vector2(800, 600);
                 book = SceneObject<StickerBookModule>("StickerBook", b =>
@@ -43,7 +28,7 @@ namespace QuateVia.Tests
                     b.tag = "GameController";
                     b.exitButton = new GameObject("ExitButton");
                     b.backgroundTextures = new List<Texture2D> { new Texture2D(4, 4) { name = "Meadow" }, new Texture2D(4, 4) { name = "Sea" } };
-                    b.stickerPrefab = sticker;
+                    b.stickerPrefab = Resources.Load<GameObject>("stickers/Sticker");
                     b.stickerObjectContainer = Child(page, "Stickers").transform;
                     ((RectTransform)b.stickerObjectContainer).sizeDelta = new Vector2(800, 600);
                     b.pageBackground = page.AddComponent<MeshRenderer>();
@@ -68,7 +53,7 @@ namespace QuateVia.Tests
                         s.mainModule = b;
                         s.stickerContainer = Add<GridLayoutGroup>(s.gameObject, "Shelf");
                         s.stickerContainer.gameObject.AddComponent<ContentSizeFitter>();
-                        s.stickerObjectPrefab = sticker;
+                        s.stickerObjectPrefab = Resources.Load<GameObject>("stickers/Sticker");
                         s.shopRelated = new[] { Child(s.gameObject, "ShopPanel") };
                         s.deskRelated = new[] { Child(s.gameObject, "Desk") };
                         s.stickerbuyPanel = (RectTransform)Child(s.gameObject, "BuyPanel").transform;

@@ -19,17 +19,13 @@ namespace QuateVia.Tests
             GameObject flower = null;
             Start("Tests:MemorySpan", scene =>
             {
-                GameObject block = new GameObject("ColorBlock");
-                block.SetActive(false);
-                block.AddComponent<CircleCollider2D>().radius = 0.3f;
-                block.AddComponent<TrialColorObject>().GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("graphics/ItemBase");
                 flower = new GameObject("Flower");
                 flower.transform.position = new Vector3(0.8f, -0.8f, 0f);
                 flower.AddComponent<CircleCollider2D>().radius = 0.5f;
                 game = Controller<MemoryTaskColours>(g =>
                 {
                     g.flowerButton = flower;
-                    Serialized(g.GetComponent<SpriteItemFactory>(), "itemPrefab", block.GetComponent<TrialColorObject>());
+                    Serialized(g.GetComponent<SpriteItemFactory>(), "itemPrefab", Resources.Load<TrialColorObject>("ingame/memorytaskcolours/ColorBlock"));
                 }, typeof(SpriteItemFactory), typeof(MemoryTaskItemBehaviour), typeof(MemoryTaskTrialBehaviour));
             });
             var selections = new List<(string, bool)>();

@@ -87,14 +87,9 @@ namespace QuateVia.Tests
                 GameObject canvas = new GameObject("LevelCanvas", typeof(RectTransform), typeof(Canvas));
                 canvas.SetActive(false);
                 grid = SceneObjects.Add<GridLayoutGroup>(canvas, "ContentGrid");
-                GameObject item = new GameObject("PictureItem", typeof(RectTransform), typeof(Image), typeof(Button), typeof(CanvasGroup), typeof(ItemHolder));
-                item.SetActive(false);
-                UITrialObject itemObject = item.AddComponent<UITrialObject>();
-                itemObject.text = SceneObjects.Add<TMPro.TextMeshProUGUI>(item, "Text");
-                itemObject.itemImage = SceneObjects.Add<Image>(item, "Image");
                 UIItemFactory factory = controller.GetComponent<UIItemFactory>();
                 Serialized(factory, "itemsGroup", grid.gameObject.AddComponent<CanvasGroup>());
-                Serialized(factory, "itemPrefab", itemObject);
+                Serialized(factory, "itemPrefab", Resources.Load<UITrialObject>("ingame/picturematching/PictureItem"));
                 Serialized(factory, "activeTrialItemsHolder", grid.transform);
                 Serialized(controller.AddComponent<PictureMatchingItemBehaviour>(), "itemGrid", grid);
                 PictureMatchingGame matching = controller.AddComponent<PictureMatchingGame>();

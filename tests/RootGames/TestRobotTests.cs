@@ -22,7 +22,7 @@ namespace QuateVia.Tests
                 if (level.StartsWith("Words"))
                 {
                     game = WordFormingTests.WordFormingScene();
-                    Serialized(game, "testRobotPrefab", RootGameScenes.Prefab("TestRobot").AddComponent<TestRobotBaseWriting>());
+                    Serialized(game, "testRobotPrefab", Resources.Load<TestRobotBaseWriting>("ingame/wordforming/TestRobot"));
                 }
                 else
                     game = StarGameTests.StarScene();

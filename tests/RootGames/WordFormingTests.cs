@@ -1,6 +1,5 @@
 using System.Linq;
 using QuateVia.ingame;
-using TMPro;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -9,28 +8,8 @@ namespace QuateVia.Tests
 {
     public class WordFormingTests : GameRun
     {
-        // The scene's letter block prefab (its 2D parts) and answer slot prefab.
-        static WordFormingItem BlockPrefab()
-        {
-            GameObject block = RootGameScenes.Prefab("Block", typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(SpringJoint2D), typeof(BoxCollider2D));
-            block.GetComponent<SpriteRenderer>().sprite = RootGameScenes.Art;
-            RootGameScenes.Part(block, "Text", typeof(MeshRenderer), typeof(TextMeshPro));
-            var item = block.AddComponent<WordFormingItem>();
-            item.rb2D = block.GetComponent<Rigidbody2D>();
-            item.joint2D = block.GetComponent<SpringJoint2D>();
-            item.coll2D = block.GetComponent<BoxCollider2D>();
-            return item;
-        }
-
-        static GameObject SlotPrefab()
-        {
-            GameObject slot = RootGameScenes.Prefab("EmptySlot", typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(Slot));
-            slot.GetComponent<SpriteRenderer>().sprite = RootGameScenes.Art;
-            return slot;
-        }
-
-        // What the word-forming scene holds: the game with its item factory (the block prefab) and slot prefab, and
-        // the background scene it names.
+        // What the word-forming scene holds: the game with its item factory (the shipped letter block) and the shipped
+        // slot prefab, and the background scene it names.
         internal static BaseWritingGame WordFormingScene()
         {
             SceneObjects.MainCamera();
@@ -39,10 +18,10 @@ namespace QuateVia.Tests
             controller.AddComponent<WordFormingTrialBehaviour>();
             controller.AddComponent<WordFormingItemBehaviour>();
             var factory = controller.AddComponent<SpriteItemFactory>();
-            Serialized(factory, "itemPrefab", BlockPrefab());
+            Serialized(factory, "itemPrefab", Resources.Load<WordFormingItem>("ingame/wordforming/LetterBlock"));
             factory.baseSprite = RootGameScenes.Art;
             BaseWritingGame game = controller.AddComponent<BaseWritingGame>();
-            game.emptySlotPrefab = SlotPrefab();
+            game.emptySlotPrefab = Resources.Load<GameObject>("ingame/wordforming/EmptySlot");
             RootGameScenes.WithBackgroundScene(game, BackgroundScene.Park);
             controller.SetActive(true);
             return game;
@@ -92,16 +71,6 @@ namespace QuateVia.Tests
             Assert.True(player.playedLevels.IsPassed("Words:WordForming1"));
         }
 
-        // A worm part as the worm's scene holds it: its sprite, fins and their sprites.
-        static WormPart WormPart(GameObject part)
-        {
-            part.AddComponent<SpriteRenderer>().sprite = RootGameScenes.Art;
-            WormPart wormPart = part.AddComponent<WormPart>();
-            wormPart.fins = RootGameScenes.Part(part, "Fins", typeof(SpriteRenderer));
-            wormPart.finSprites = wormPart.tailSprites = new[] { RootGameScenes.Art, RootGameScenes.Art };
-            return wormPart;
-        }
-
         // The worm swims to the item it is told to eat, eats it, and grows a tail part for a right item; a wrong one
         // gives no progress. While idle it follows the pointer.
         [Fact]
@@ -109,14 +78,7 @@ namespace QuateVia.Tests
         {
             Camera camera = SceneObjects.MainCamera();
             camera.orthographicSize = 1;
-            GameObject wormObject = new GameObject("Worm");
-            wormObject.SetActive(false);
-            Worm worm = wormObject.AddComponent<Worm>();
-            worm.head = WormPart(RootGameScenes.Part(wormObject, "Head"));
-            worm.face = RootGameScenes.Part(wormObject, "Face", typeof(SpriteRenderer));
-            worm.faceIdle = worm.faceEating = worm.faceEaten = worm.faceFailed = RootGameScenes.Art;
-            worm.tailPrefab = WormPart(RootGameScenes.Prefab("WormTail"));
-            wormObject.SetActive(true);
+            Worm worm = Object.Instantiate(Resources.Load<Worm>("ingame/flowgame/Worm"));
             var states = new System.Collections.Generic.List<Worm.WormState>();
             worm.stateHandler += (w, from, to) => states.Add(to);
 

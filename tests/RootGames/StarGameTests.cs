@@ -11,16 +11,7 @@ namespace QuateVia.Tests
 {
     public class StarGameTests : GameRun
     {
-        // The scene's shooting star prefab: its burst, twinkle and explosion effects.
-        static GameObject ShootingStarPrefab()
-        {
-            GameObject star = RootGameScenes.Prefab("ShootingStar", typeof(ShootingStar));
-            foreach (string effect in new[] { "Star Burst", "Star Twinkle", "Star Explosion" })
-                RootGameScenes.Part(star, effect, typeof(ParticleSystem), typeof(ParticleAnimationMonitor)).GetComponent<ParticleSystem>().startLifetime = 0.5f;
-            return star;
-        }
-
-        // What the star game's scene holds: the star pattern with its pattern data and shooting star prefab, the
+        // What the star game's scene holds: the star pattern with its pattern data and the shipped shooting star, the
         // sputnik, the avatar at the telescope, the game and its item factory.
         internal static StarGame StarScene()
         {
@@ -28,7 +19,7 @@ namespace QuateVia.Tests
             SceneObject<StarPattern>("StarPattern", p =>
             {
                 p.starPatterns = new List<TextAsset> { Resources.Load<TextAsset>("StarPatterns/Kite"), Resources.Load<TextAsset>("StarPatterns/Dipper") };
-                p.shootingStarPrefab = ShootingStarPrefab();
+                p.shootingStarPrefab = Resources.Load<GameObject>("ingame/stargame/ShootingStar");
                 p.starLineCamera = Camera.main;
             });
             var sputnik = new GameObject("Sputnik", typeof(MeshRenderer), typeof(BoxCollider2D));

@@ -48,21 +48,6 @@ namespace QuateVia.Tests
             PlayerLoop.Run(1);
             Assert.Equal(BaseLevelSelector.ResolveLevelSelector(type).ToString(), SceneManager.GetActiveScene().name);
         }
-
-        // A button prefab as the selector scenes reference it: a Button with an Image and a child per name
-        // (a Text, or an Image named "...Icon").
-        protected static GameObject ButtonPrefab(string name, params string[] children)
-        {
-            Button button = SceneObject<Button>(name, b => b.gameObject.AddComponent<Image>());
-            foreach (string child in children)
-            {
-                if (child.EndsWith("Icon"))
-                    SceneObject<Image>(child, null, button.transform);
-                else
-                    SceneObject<Text>(child, null, button.transform);
-            }
-            return button.gameObject;
-        }
     }
 
     public class LevelSelectorTests : LevelSelectorRun
@@ -150,20 +135,13 @@ namespace QuateVia.Tests
             int generic = stream.streamLevels.FindIndex(level => level.moduleSettings.gameModule == IngameModule.Generic);
             player.playedLevels.AddTimes(stream.streamLevels[generic].FullName, 1, 1);
             OpenLevelSelector(LevelSelectorType.LIST);
-            GameObject chooser = SceneObject<Transform>("ModuleChooser", t =>
-            {
-                SceneObject<Text>("Text", null, t);
-                SceneObject<RectTransform>("ModuleButtons", null, SceneObject<RectTransform>("Panel", null, t));
-            }).gameObject;
             ListLevelSelector list = SceneObject<ListLevelSelector>("ListLevelSelector", l =>
             {
                 l.tag = "GameController";
-                l.streamSelectionButtonPrefab = ButtonPrefab("StreamButton", "Name");
-                GameObject levelButton = ButtonPrefab("LevelButton", "Name", "LevelIcon", "Tries");
-                levelButton.AddComponent<LongPressEventTrigger>();
-                l.levelSelectionButtonPrefab = levelButton;
-                l.moduleChooserPrefab = chooser;
-                l.moduleChooseButtonPrefab = ButtonPrefab("ModuleButton", "Name");
+                l.streamSelectionButtonPrefab = Resources.Load<GameObject>("levelselector/list/StreamButton");
+                l.levelSelectionButtonPrefab = Resources.Load<GameObject>("levelselector/list/LevelButton");
+                l.moduleChooserPrefab = Resources.Load<GameObject>("levelselector/list/ModuleChooser");
+                l.moduleChooseButtonPrefab = Resources.Load<GameObject>("levelselector/list/ModuleButton");
                 l.streamButtonsPanel = SceneObject<RectTransform>("Streams");
                 l.levelButtonsPanel = SceneObject<RectTransform>("Levels");
             });

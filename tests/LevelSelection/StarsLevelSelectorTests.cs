@@ -21,41 +21,6 @@ namespace QuateVia.Tests
             return SceneObject<T>(name, null, parent.transform);
         }
 
-        static StarsStreamButton StreamButtonPrefab()
-        {
-            return SceneObject<StarsStreamButton>("StreamButton", b =>
-            {
-                b.gameObject.AddComponent<LayoutElement>().preferredWidth = 200;
-                b.button = b.gameObject.AddComponent<Button>();
-                b.image = b.gameObject.AddComponent<Image>();
-                b.streamName = Child<TextMeshProUGUI>(b, "Name");
-                b.streamDescription = Child<TextMeshProUGUI>(b, "Description");
-                b.starCount = Child<TextMeshProUGUI>(b, "StarCount");
-                b.starsPanel = Child<RectTransform>(b, "Stars").gameObject;
-                b.star = Child<Image>(b.starsPanel.transform, "Star");
-                b.starGlow = Child<Image>(b, "StarGlow").gameObject;
-                b.lockImage = Child<Image>(b, "Lock").gameObject;
-                b.progressBar = Child<Slider>(b, "Progress");
-                b.streamStatsButton = Child<StreamStatsButton>(b, "Stats");
-                b.perfectGlow = Child<Image>(b, "PerfectGlow").gameObject;
-                b.passedMark = Child<Image>(b, "Passed").gameObject;
-            });
-        }
-
-        static StarsLevelButton LevelButtonPrefab()
-        {
-            return SceneObject<StarsLevelButton>("LevelButton", b =>
-            {
-                b.button = b.gameObject.AddComponent<Button>();
-                b.levelNumber = Child<TextMeshProUGUI>(b, "Number");
-                b.levelIcon = Child<Image>(b, "Icon");
-                b.lockIcon = Child<Image>(b, "Lock").gameObject;
-                b.starsPanel = Child<RectTransform>(b, "Stars").gameObject;
-                b.starImages = Enumerable.Range(0, 3).Select(i => Child<Image>(b.starsPanel.transform, "Star" + i)).ToArray();
-                b.timesPlayedText = Child<TextMeshProUGUI>(b, "TimesPlayed");
-            });
-        }
-
         static TreasureChest Chest(string name)
         {
             TreasureChest chest = SceneObject<TreasureChest>(name);
@@ -78,16 +43,16 @@ namespace QuateVia.Tests
                 ScrollRect scroll = SceneObject<ScrollRect>("StreamsScroll");
                 Serialized(streams, "streamsScroll", scroll);
                 Serialized(streams, "streamsPanel", Child<HorizontalLayoutGroup>(scroll, "StreamsPanel").transform);
-                Serialized(streams, "streamButtonPrefab", StreamButtonPrefab());
+                Serialized(streams, "streamButtonPrefab", Resources.Load<StarsStreamButton>("levelselector/stars/StreamButton"));
                 Serialized(streams, "streamsColor", new Gradient());
                 Serialized(streams, "pulse", SceneObject<PulseAnimationSynched>("StreamPulse"));
                 object levels = Serialized(selector, "levelMembers");
                 Serialized(levels, "levelViewObject", new GameObject("LevelView"));
                 Serialized(levels, "streamNameText", SceneObject<TextMeshProUGUI>("StreamName"));
-                Serialized(levels, "levelButtonPrefab", LevelButtonPrefab());
+                Serialized(levels, "levelButtonPrefab", Resources.Load<StarsLevelButton>("levelselector/stars/LevelButton"));
                 Serialized(levels, "levelButtonsPanel", SceneObject<RectTransform>("LevelButtons"));
                 Serialized(levels, "starsText", SceneObject<TextMeshProUGUI>("StarsText"));
-                Serialized(levels, "starsAnimationPrefab", SceneObject<LevelStarsAnimation>("StarsAnimation"));
+                Serialized(levels, "starsAnimationPrefab", Resources.Load<LevelStarsAnimation>("levelselector/stars/StarsAnimation"));
                 Serialized(levels, "starGlow", new GameObject("StarGlow"));
                 Serialized(levels, "pulse", SceneObject<PulseAnimationSynched>("LevelPulse"));
                 Serialized(levels, "bronzeChest", Chest("BronzeChest"));
@@ -130,7 +95,7 @@ namespace QuateVia.Tests
             Assert.Same(streamButtons[1].button, selector.latestStreamButton);
             Assert.All(streamButtons.Skip(2), b => Assert.True(b.lockImage.activeSelf));
 
-            streamButtons[0].SelectStream();
+            streamButtons[0].button.Press();
             Assert.Equal(StarsLevelSelector.StarsLevelSelectorState.LevelView, selector.State);
             StarsLevelButton[] levelButtons = UnityEngine.Object.FindObjectsOfType<StarsLevelButton>().Where(b => b.level != null).OrderBy(b => int.Parse(b.levelNumber.text)).ToArray();
             Assert.Equal(first.Count, levelButtons.Length);

@@ -26,27 +26,17 @@ namespace QuateVia.Tests
             player.MiniLogs.SaveMiniLog(log);
         }
 
-        // What the known-letters scene holds: the letter grid, the letter prefab and its learned effect, the background button.
+        // What the known-letters scene holds: the letter grid, the shipped letter prefab and its learned effect, the background button.
         static LearnedLettersScreen OpenKnownLetters()
         {
             LearnedLettersScreen screen = null;
             WhenSceneLoads(SceneName.KnownLetters.ToString(), scene =>
             {
-                GameObject prefabs = new GameObject("Prefabs", typeof(RectTransform));
-                prefabs.SetActive(false);
-                GameObject letter = Child(prefabs, "Letter");
-                ((RectTransform)letter.transform).sizeDelta = new Vector2(100f, 100f);
-                letter.AddComponent<Button>();
-                LearnedLetter learned = letter.AddComponent<LearnedLetter>();
-                learned.background = letter.AddComponent<Image>();
-                learned.knownHighlight = Add<Image>(letter, "Known");
-                learned.warningSign = Child(letter, "Warning");
-                Add<TextMeshProUGUI>(letter, "Text");
                 screen = SceneObject<LearnedLettersScreen>("KnownLetters", s =>
                 {
                     s.tag = "GameController";
-                    s.letterPrefab = letter;
-                    s.learnedLetterEffectPrefab = Child(prefabs, "LearnedEffect");
+                    s.letterPrefab = Resources.Load<GameObject>("learnedletters/Letter");
+                    s.learnedLetterEffectPrefab = Resources.Load<GameObject>("learnedletters/LearnedLetterEffect");
                     s.LettersList = SceneObject<RectTransform>("Letters", r => r.sizeDelta = new Vector2(1000f, 600f)).gameObject;
                     s.backgroundButton = SceneObject<Button>("Background").gameObject;
                 });
@@ -114,13 +104,6 @@ namespace QuateVia.Tests
             SpeedFeedbackScreen screen = null;
             WhenSceneLoads(SceneName.SpeedFeedbackScreen.ToString(), scene =>
             {
-                GameObject prefabs = new GameObject("Prefabs", typeof(RectTransform));
-                prefabs.SetActive(false);
-                GameObject panel = Child(prefabs, "Graph");
-                panel.AddComponent<LayoutElement>();
-                panel.AddComponent<SpeedFeedbackGraph>();
-                Add<TextMeshProUGUI>(panel, "TextMeshPro Text");
-                ((RectTransform)Child(Child(panel, "LineArea"), "Line").transform.parent).sizeDelta = new Vector2(300f, 200f);
                 ScrollRect scroll = SceneObject<ScrollRect>("Scroll", r => ((RectTransform)r.transform).sizeDelta = new Vector2(1200f, 600f));
                 scroll.horizontalScrollbar = Add<Scrollbar>(scroll.gameObject, "Scrollbar");
                 GameObject graphs = Child(scroll.gameObject, "Graphs");
@@ -129,7 +112,7 @@ namespace QuateVia.Tests
                 screen = SceneObject<SpeedFeedbackScreen>("SpeedFeedback", s =>
                 {
                     s.tag = "GameController";
-                    s.panelPrefab = panel;
+                    s.panelPrefab = Resources.Load<GameObject>("speedfeedback/GraphPanel");
                     s.graphs = graphs;
                     s.scrollRect = scroll;
                     s.lineTexture = new Texture2D(4, 4);

@@ -12,8 +12,8 @@ namespace QuateVia.Tests
 {
     public class ScreenTests : GameRun
     {
-        // A button with a one-time hint: the scene's TutorialButton with its key, its prerequisite and the hint prefab.
-        static TutorialButton HintedButton(string name, TutorialKey key, TutorialKey prerequisite, GameObject hint)
+        // A button with a one-time hint: the scene's TutorialButton with its key, its prerequisite and the shipped hint prefab.
+        static TutorialButton HintedButton(string name, TutorialKey key, TutorialKey prerequisite)
         {
             return SceneObject<Button>(name, b =>
             {
@@ -21,7 +21,7 @@ namespace QuateVia.Tests
                 TutorialButton tutorial = b.gameObject.AddComponent<TutorialButton>();
                 Serialized(tutorial, "key", key);
                 Serialized(tutorial, "prereqKey", prerequisite);
-                Serialized(tutorial, "tutorialObjectPrefabs", new[] { hint });
+                Serialized(tutorial, "tutorialObjectPrefabs", new[] { Resources.Load<GameObject>("tutorial/Hint") });
             }).GetComponent<TutorialButton>();
         }
 
@@ -31,17 +31,14 @@ namespace QuateVia.Tests
         public void TutorialHintIsShownOnceBehindItsPrerequisite()
         {
             Player player = ChooseNewPlayer();
-            GameObject hint = new GameObject("ShopHint");
-            hint.SetActive(false);
-            Object.DontDestroyOnLoad(hint);
-            TutorialButton shopHint = HintedButton("ShopButton", TutorialKey.Shop, TutorialKey.StickerBook, hint);
+            TutorialButton shopHint = HintedButton("ShopButton", TutorialKey.Shop, TutorialKey.StickerBook);
             Button shopButton = shopHint.GetComponent<Button>();
             PlayerLoop.Run(2);
             Assert.Equal(0, shopButton.transform.childCount);
 
             player.progress.AddToList(ProgressID.playerTutorial, TutorialKey.StickerBook);
             PlayerLoop.Run(1);
-            Transform shown = shopButton.transform.Find("ShopHint(Clone)");
+            Transform shown = shopButton.transform.Find("Hint(Clone)");
             Assert.True(shown.gameObject.activeSelf);
             shopButton.interactable = false;
             PlayerLoop.Run(1);
@@ -57,7 +54,7 @@ namespace QuateVia.Tests
             Assert.Contains(TutorialKey.Shop, player.progress.GetSetting<List<TutorialKey>>(ProgressID.playerTutorial));
 
             SelectPlayer(CardShelf.ReadBack(player));
-            TutorialButton again = HintedButton("ShopButtonAgain", TutorialKey.Shop, TutorialKey.None, hint);
+            TutorialButton again = HintedButton("ShopButtonAgain", TutorialKey.Shop, TutorialKey.None);
             PlayerLoop.Run(2);
             Assert.True(again == null);
             Assert.Equal(0, GameObject.Find("ShopButtonAgain").transform.childCount);

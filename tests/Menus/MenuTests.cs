@@ -100,8 +100,7 @@ namespace QuateVia.Tests
             menu.resolutionPanel = Child(settings, "Resolutions");
             menu.resolutionContents = (RectTransform)Child(menu.resolutionPanel, "Contents").transform;
             menu.resolutionContents.gameObject.AddComponent<ToggleGroup>();
-            menu.resolutionLinePrefab = new GameObject("ResolutionLine", typeof(RectTransform), typeof(Image), typeof(Toggle));
-            Add<TextMeshProUGUI>(menu.resolutionLinePrefab, "Text");
+            menu.resolutionLinePrefab = Resources.Load<GameObject>("menus/ResolutionLine");
             menu.qualitySlider = Add<Slider>(settings, "Quality");
             menu.fullScreenToggle = Add<Toggle>(settings, "FullScreen");
             menu.optimalResolutionToggle = Add<Toggle>(settings, "OptimalResolution");
@@ -169,15 +168,11 @@ namespace QuateVia.Tests
         {
             using (var run = new GameRun())
             {
-                GameObject folderPrefab = new GameObject("FolderButton", typeof(RectTransform), typeof(Image), typeof(Button));
-                folderPrefab.AddComponent<SoundFolderButton>().text = Add<Text>(folderPrefab, "Text");
-                GameObject soundPrefab = new GameObject("SoundButton", typeof(RectTransform), typeof(Image), typeof(Button));
-                soundPrefab.AddComponent<SoundButton>().text = Add<Text>(soundPrefab, "Text");
                 GameObject module = new GameObject("SoundTest", typeof(RectTransform)) { tag = "GameController" };
                 module.SetActive(false);
                 SoundTest soundTest = module.AddComponent<SoundTest>();
-                soundTest.SoundFolderButtonPrefab = folderPrefab;
-                soundTest.soundButtonPrefab = soundPrefab;
+                soundTest.SoundFolderButtonPrefab = Resources.Load<GameObject>("soundtest/FolderButton");
+                soundTest.soundButtonPrefab = Resources.Load<GameObject>("soundtest/SoundButton");
                 soundTest.startingLettersPanel = (RectTransform)Child(module, "Folders").transform;
                 soundTest.soundButtonsPanel = (RectTransform)Child(module, "Sounds").transform;
                 soundTest.selectedFolderColor = Color.yellow;
@@ -190,7 +185,7 @@ namespace QuateVia.Tests
                 SoundButton[] sounds = soundTest.soundButtonsPanel.GetComponentsInChildren<SoundButton>();
                 Assert.Equal(new[] { "pop0", "wrong" }, sounds.Select(b => b.text.text));
 
-                sounds[1].PlaySound();
+                sounds[1].GetComponent<Button>().Press();
                 Assert.Contains(SoundEngine.Instance.GetComponentsInChildren<AudioSource>(), s => s.isPlaying && s.clip.name.EndsWith("wrong"));
                 soundTest.ExitModule();
                 PlayerLoop.RunFrame();

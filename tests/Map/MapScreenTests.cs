@@ -20,31 +20,10 @@ namespace QuateVia.Tests
 {
     public class MapScreenTests : LevelSelectorRun
     {
-        Transform prefabs;
-
-        // A prefab that the scene references: kept out of the world (under an inactive holder), its copies are live.
-        T Prefab<T>(string name, System.Action<T> set = null) where T : Component
-        {
-            return SceneObject(name, set, prefabs);
-        }
-
-        T Pawn<T>(string name) where T : MapPawn
-        {
-            return Prefab<T>(name, pawn =>
-            {
-                SceneObject<SpriteRenderer>("Sprite", null, pawn.transform);
-                pawn.gameObject.AddComponent<MapPawnBounds>().Size = Vector3.one;
-                pawn.gameObject.AddComponent<HoverPulse>();
-                pawn.gameObject.AddComponent<PulseAnimation>();
-            });
-        }
-
         // What the map level selector's scene holds: the buttons, the grid and its scroll bar, the path finder,
-        // the player's pawn (an avatar with feet), the zoom, and the level creator with its batch and pawn prefabs.
+        // the player's pawn (an avatar with feet), the zoom, and the level creator with the shipped batch and shop pawn.
         MapScreen CreateMapScene()
         {
-            prefabs = new GameObject("Prefabs").transform;
-            prefabs.gameObject.SetActive(false);
             Camera camera = SceneObject<Camera>("Main Camera", c => { c.tag = "MainCamera"; c.transform.position = new Vector3(5, 10, -10); });
             Transform buttons = new GameObject("Buttons").transform;
             SceneObject<Button>("MenuButton", b => { b.gameObject.AddComponent<OpenMenu>(); b.gameObject.AddComponent<ClickOnEsc>(); }, buttons);
@@ -53,23 +32,13 @@ namespace QuateVia.Tests
             SceneObject<AstarPath>("A*");
             Grid grid = SceneObject<Grid>("Grid");
 
-            MapLevelBatch batch = Prefab<MapLevelBatch>("MapLevelBatch", b =>
-            {
-                b.levels = SceneObject<MapPawnContainer>("Levels", null, b.transform);
-                b.decorators = SceneObject<MapPawnContainer>("Decorators", null, b.transform);
-                b.misc = SceneObject<MapPawnContainer>("Misc", null, b.transform);
-                b.pathCreator = SceneObject<MapPathCreator>("Paths", null, b.transform);
-                b.levelPawnFactory = SceneObject<MapLevelPawnFactory>("LevelPawns", f => f.pawnPrefab = Pawn<MapLevelPawn>("LevelPawn"), b.transform);
-                b.decoratorPawnFactory = SceneObject<MapPrefabPawnFactory>("DecoratorPawns", f => f.pawnPrefabs = new List<MapPawn> { Pawn<MapSpritePawn>("Tree"), Pawn<MapSpritePawn>("Rock") }, b.transform);
-                b.miscPawnFactory = SceneObject<MapPrefabPawnFactory>("MiscPawns", f => f.pawnPrefabs = new List<MapPawn> { Pawn<StickerBookPawn>("StickerBook Pawn") }, b.transform);
-            });
             MapLevelCreator creator = SceneObject<MapLevelCreator>("LevelCreator", c =>
             {
                 c.grid = grid;
-                c.mapLevelBatchPrefab = batch;
+                c.mapLevelBatchPrefab = Resources.Load<MapLevelBatch>("map/MapLevelBatch");
                 c.positionRandomizer = c.gameObject.AddComponent<MapPositionRandomizer>();
                 c.shopPawnFactory = c.gameObject.AddComponent<MapPrefabPawnFactory>();
-                c.shopPawnFactory.GetComponent<MapPrefabPawnFactory>().pawnPrefabs.Add(Pawn<MapShopPawn>("Shop Pawn - Hats"));
+                c.shopPawnFactory.GetComponent<MapPrefabPawnFactory>().pawnPrefabs.Add(Resources.Load<MapShopPawn>("map/Shop Pawn - Hats"));
             });
 
             GridPositioner playerPawn = SceneObject<GridPositioner>("PlayerPawn", p => p.grid = grid);
@@ -100,7 +69,7 @@ namespace QuateVia.Tests
                 m.coinCountChangeIndicator = SceneObject<CanvasGroup>("CoinChange", g => SceneObject<TextMeshProUGUI>("Text", null, g.transform), canvas.transform, false).gameObject;
                 m.coinCounterPosition = canvas.transform;
                 m.revertAvatarScaleButton = SceneObject<Button>("RevertScale", null, null, false).gameObject;
-                m.footstepParticlePrefab = Prefab<ParticleSystem>("Footstep").gameObject;
+                m.footstepParticlePrefab = Resources.Load<GameObject>("map/FootstepParticles");
             });
         }
 

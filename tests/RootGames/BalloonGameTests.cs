@@ -126,7 +126,7 @@ namespace QuateVia.Tests
             PlayerLoop.Run(1);
             Assert.Equal(4, character.GetComponents<SpringJoint2D>().Length);
 
-            ParticleSystem effectPrefab = Prefab("BalloonBurst", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+            ParticleSystem effectPrefab = Resources.Load<ParticleSystem>("ingame/balloongame/Explosion");
             var effects = balloons.Select(balloon =>
             {
                 var exploder = Part(balloon, "Exploder").AddComponent<BalloonExploder>();

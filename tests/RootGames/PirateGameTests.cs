@@ -16,37 +16,19 @@ namespace QuateVia.Tests
 
         static readonly Color Dusk = new Color(0.9f, 0.6f, 0.5f);
 
-        static Shooter.ShootingArea Area(Vector3 center) => new Shooter.ShootingArea(center, 2, 2);
-
-        // A hot-air balloon as the scene's prefab and the captain's balloon hold it: the balloon, its text, its exploder
-        // and, for the pirates' balloons, the archer's shooter.
-        static HotAirBalloon Balloon(GameObject balloon, GameObject arrowPrefab)
+        // The captain's hot-air balloon as the scene holds it: the balloon, its text and its exploder.
+        static HotAirBalloon Balloon(GameObject balloon)
         {
             balloon.AddComponent<BoxCollider>().size = new Vector3(3, 3, 3);
             GameObject envelope = Part(balloon, "Balloon", typeof(MeshRenderer));
             Part(balloon, "Text", typeof(MeshRenderer), typeof(TextMeshPro));
             var exploder = Part(balloon, "Exploder").AddComponent<BalloonExploder>();
             exploder.balloonRenderer = envelope.GetComponent<MeshRenderer>();
-            exploder.explosionEffectPrefab = Prefab("BalloonExplosion", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
-            if (arrowPrefab != null)
-            {
-                Shooter archer = Part(balloon, "Archer").AddComponent<Shooter>();
-                archer.projectile = arrowPrefab;
-                archer.targetAreas = new[] { Area(new Vector3(0, -5, 8)) };
-                archer.missAreas = new[] { Area(new Vector3(6, -5, 8)) };
-            }
+            exploder.explosionEffectPrefab = Resources.Load<ParticleSystem>("ingame/balloongame/Explosion");
             var hotAirBalloon = balloon.AddComponent<HotAirBalloon>();
             hotAirBalloon.exploder = exploder;
             hotAirBalloon.impactSounds = hotAirBalloon.yarrSounds = new[] { Sound };
             return hotAirBalloon;
-        }
-
-        static GameObject ArrowPrefab()
-        {
-            GameObject arrow = Prefab("Arrow", typeof(Animation));
-            Part(arrow, "Fire Effect", typeof(ParticleSystem));
-            arrow.AddComponent<Arrow>();
-            return arrow;
         }
 
         // The cannon's named parts, its effects and shooter, the rope from the cannon to the avatar's hand.
@@ -58,7 +40,7 @@ namespace QuateVia.Tests
             Effect(tube, "Smoke Ring Effect");
             Effect(tube, "Fire Effect");
             Shooter shooter = Part(tube, "Shooter").AddComponent<Shooter>();
-            shooter.projectile = Prefab("CannonBall", typeof(MeshRenderer), typeof(ExplodingProjectile));
+            shooter.projectile = Resources.Load<GameObject>("ingame/pirategame/CannonBall");
             Serialized(shooter, "projectileFlightDuration", 0.4f);
             Part(cannon, "Right Wheel");
             Part(cannon, "Left Wheel");
@@ -99,7 +81,7 @@ namespace QuateVia.Tests
             PlayerAvatar pilot = Avatar(captain.transform); // the captain bails out with his parachute
             var parachute = pilot.gameObject.AddComponent<Parachute>();
             parachute.avatar = pilot;
-            parachute.parachuteItem = Prefab("Parachute", typeof(WearableItem)).GetComponent<WearableItem>();
+            parachute.parachuteItem = Resources.Load<WearableItem>("ingame/pirategame/Parachute");
             foreach (float x in new[] { -6f, 6f })
             {
                 GameObject barrel = new GameObject("Barrel", typeof(Animation));
@@ -119,11 +101,9 @@ namespace QuateVia.Tests
             factory.terrainCamera = camera;
             factory.cloudLevel = new GameObject("CloudLevel").transform;
             factory.cloudLevel.position = new Vector3(0, 0, 30);
-            GameObject balloonPrefab = Prefab("HotAirBalloon");
-            Balloon(balloonPrefab, ArrowPrefab());
-            Serialized(factory, "itemPrefab", balloonPrefab.AddComponent<PirateTrialObject>());
+            Serialized(factory, "itemPrefab", Resources.Load<PirateTrialObject>("ingame/pirategame/HotAirBalloon"));
             game.avatar = avatar;
-            game.pirateCaptain = Balloon(captain, null);
+            game.pirateCaptain = Balloon(captain);
             game.cannon = Cannon(avatar);
             game.rope = game.cannon.rope;
             game.accordionSound = game.fuseBurningSound = Sound;

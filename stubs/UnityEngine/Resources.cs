@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine's Resources, TextAsset and ScriptableObject: assets are read from the folders in StandIn.Folders.ResourceRoots
-// (prefabs from "<name>.prefab" JSON descriptions, see Prefabs.cs; a component type loads that component of the prefab); a typed load of
-// missing art (sprites, textures, sounds, prefabs, materials, fonts...) is a blank placeholder named after the path; a missing text or
-// data asset, and an untyped load of anything missing, is null, as in Unity.
+// (prefabs from "<name>.prefab" JSON descriptions, see Prefabs.cs; a component type loads that component of the prefab, null if it has
+// none); a typed load of missing art (sprites, textures, sounds, prefabs, materials, fonts...) is a blank placeholder named after the
+// path; a missing text or data asset, and an untyped load of anything missing, is null, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -68,7 +68,11 @@ namespace UnityEngine
             path = path.Replace('\\', '/').Trim('/');
             if (s_Cache.TryGetValue((path.ToLowerInvariant(), type), out var cached) && cached) return cached;
             Object asset = Find(path, type);
-            if (asset == null && typeof(Component).IsAssignableFrom(type) && Load(path, typeof(GameObject)) is GameObject prefab) asset = prefab.GetComponent(type);
+            if (asset == null && typeof(Component).IsAssignableFrom(type) && Load(path, typeof(GameObject)) is GameObject prefab)
+            {
+                asset = prefab.GetComponent(type);
+                if (asset == null && Find(path, typeof(GameObject)) != null) return null; // a prefab without that component, as in Unity
+            }
             if (asset == null && type != typeof(Object)) asset = Placeholder(path, type);
             if (asset != null) s_Cache[(path.ToLowerInvariant(), type)] = asset;
             return asset;

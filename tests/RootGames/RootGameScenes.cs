@@ -12,14 +12,6 @@ namespace QuateVia.Tests
     // What the scenes of the root-folder games hold in common, as the tests build them.
     static class RootGameScenes
     {
-        // A prefab that the scene references: built under an inactive holder, so it never wakes; its copies do.
-        public static GameObject Prefab(string name, params System.Type[] components)
-        {
-            GameObject holder = new GameObject("Prefabs");
-            holder.SetActive(false);
-            return Part(holder, name, components);
-        }
-
         // A child object with the given components (added once it is in place, so that they wake as the parent does).
         public static GameObject Part(GameObject parent, string name, params System.Type[] components)
         {

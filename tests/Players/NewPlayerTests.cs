@@ -5,7 +5,6 @@ using Quatevia.levels;
 using QuateVia.ValtaNix.Localization;
 using QuateVia.player;
 using QuateVia.playerselector;
-using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;

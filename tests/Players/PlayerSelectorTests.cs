@@ -6,7 +6,6 @@ using QuateVia.game;
 using QuateVia.player;
 using QuateVia.playerregistration;
 using QuateVia.playerselector;
-using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;

@@ -1,11 +1,15 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using QuateVia.avatar.items;
 using QuateVia.connection;
+using QuateVia.files;
 using QuateVia.game;
 using QuateVia.player;
 using QuateVia.playerregistration;
 using QuateVia.playerselector;
+using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -198,6 +202,77 @@ namespace QuateVia.Tests
             CreateSelectorScene();
             Assert.Equal("Luokka 1A", LocalUser.CurrentGroup.groupName);
             Assert.Equal(new[] { "Eero" }, ShownPlayers().Select(p => p.playerName.text));
+        }
+
+        // Job 26: the player manager, as its scene holds it with the shipped card and the expanded card's rows, lists the
+        // group's players by name; archiving a selected one writes its id to the user's ArchivedPlayers file, takes its
+        // card away and out of the player selector; the archived tab lists it, its expanded card shows its stat rows,
+        // and unarchiving brings it back.
+        [Fact]
+        public void PlayerManagerArchivesPlayersAndExpandsTheirCards()
+        {
+            Player eero = RegisterLocalPlayer("Eero", Gender.boy);
+            RegisterLocalPlayer("Aino");
+            WaitForFileWrites();
+            PlayerManagerElement expanded = null;
+            PlayerManager OpenPlayerManager()
+            {
+                GameObject screen = SceneObject<RectTransform>("ExpandedCardScreen").gameObject;
+                expanded = Object.Instantiate(Resources.Load<PlayerManagerElement>("playermanager/PlayerCard"), screen.transform);
+                Serialized(expanded, "expandedCard", true);
+                Serialized(expanded, "statAreaContent", SceneObject<VerticalLayoutGroup>("Stats", null, expanded.transform).transform);
+                Serialized(expanded, "statRowPrefab", Resources.Load<GameObject>("playermanager/StatRow"));
+                Serialized(expanded, "textRowPrefab", Resources.Load<GameObject>("playermanager/TextRow"));
+                Serialized(expanded, "headingPrefab", Resources.Load<GameObject>("playermanager/Heading"));
+                PlayerManager manager = SceneObject<PlayerManager>("PlayerManager", m =>
+                {
+                    m.PlayerListPrefab = Resources.Load<GameObject>("playermanager/PlayerCard");
+                    m.scrollRect = SceneObject<ScrollRect>("Scroll");
+                    m.PlayersList = SceneObject<VerticalLayoutGroup>("Players", null, m.scrollRect.transform).GetComponent<RectTransform>();
+                    m.mainCamera = SceneObjects.MainCamera();
+                    m.sortingPanel = new GameObject("SortingPanel");
+                    m.actionPanel = new GameObject("ActionPanel");
+                    m.archiveButton = SceneObject<Button>("Archive", b => UnityEventTools.AddPersistentListener(b.onClick, m.ArchiveSelectedPlayers)).gameObject;
+                    m.unarchiveButton = SceneObject<Button>("Unarchive", b => UnityEventTools.AddPersistentListener(b.onClick, m.ArchiveSelectedPlayers)).gameObject;
+                    m.resetImmigrantLanguageButton = new GameObject("ResetLanguage");
+                    m.firstSort = SceneObject<PlayerManagerSort>("SortByName", s =>
+                    {
+                        s.manager = m;
+                        s.up = SceneObject<Image>("Up", null, s.transform);
+                        s.down = SceneObject<Image>("Down", null, s.transform);
+                        s.buttonText = SceneObject<TextMeshProUGUI>("Text", null, s.transform);
+                    });
+                    Serialized(m, "expandedCardScreen", screen);
+                    Serialized(m, "expandedCard", expanded);
+                });
+                PlayerLoop.Run(2);
+                return manager;
+            }
+            PlayerManager manager = OpenPlayerManager();
+            PlayerManagerElement[] Cards() => manager.PlayersList.GetComponentsInChildren<PlayerManagerElement>();
+            Assert.Equal(new[] { "Aino", "Eero" }, Cards().Select(c => c.nameText.text));
+
+            SimulatedInput.ClickUI(Cards()[1].selectionToggle.gameObject);
+            Assert.True(SimulatedInput.ClickUI(manager.archiveButton));
+            Assert.True(PlayerLoop.RunUntil(() => Cards().Length == 1, 100));
+            FileInfo archived = DataStorage.Instance.GetUserGameFile(LocalUser.UserID, "ArchivedPlayers");
+            Assert.Equal(eero.playerID + "\n", File.ReadAllText(archived.FullName));
+            OpenPlayerSelector();
+            Assert.Equal(new[] { "Aino" }, ShownPlayers().Select(p => p.playerName.text));
+
+            manager = OpenPlayerManager();
+            manager.ShowArchivedPlayersButtonClicked();
+            PlayerManagerElement card = Assert.Single(Cards());
+            Assert.Equal("Eero", card.nameText.text);
+            SimulatedInput.ClickUI(card.gameObject);
+            Assert.Equal(new[] { "Peliaika", "Viimeksi pelattu", "Luotu", "Ei huomioita" },
+                expanded.GetComponentsInChildren<PlayerManagerStatRow>().Select(r => r.statName.text));
+            SimulatedInput.ClickUI(card.selectionToggle.gameObject);
+            Assert.True(SimulatedInput.ClickUI(manager.unarchiveButton));
+            Assert.True(PlayerLoop.RunUntil(() => Cards().Length == 0, 100));
+            Assert.False(File.Exists(archived.FullName));
+            manager.ShowPlayersButtonClicked();
+            Assert.Equal(new[] { "Aino", "Eero" }, Cards().Select(c => c.nameText.text));
         }
 
         // The registration menus under the selector scene's menu manager, each listing players with the entry prefab.

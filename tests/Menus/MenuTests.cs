@@ -180,7 +180,7 @@ namespace QuateVia.Tests
                 PlayerLoop.RunFrame();
 
                 SoundFolderButton[] folders = soundTest.startingLettersPanel.GetComponentsInChildren<SoundFolderButton>();
-                Assert.Equal(new[] { "effects", "letters", "syllables" }, folders.Select(f => f.text.text));
+                Assert.Equal(new[] { "effects", "kirjainaanet", "letters", "syllables" }, folders.Select(f => f.text.text));
                 Assert.Equal(Color.yellow, folders[0].GetComponent<Button>().image.color);
                 SoundButton[] sounds = soundTest.soundButtonsPanel.GetComponentsInChildren<SoundButton>();
                 Assert.Equal(new[] { "pop0", "wrong" }, sounds.Select(b => b.text.text));

@@ -66,6 +66,7 @@ namespace QuateVia.Tests
 
             Assert.Equal(QuateVia.game.GameSettings.LetterScreenLetters.Length, screen.LettersList.transform.childCount);
             Assert.True(Letter(screen, "A").knownHighlight.gameObject.activeSelf);
+            Assert.False(Letter(screen, "A").warningSign.activeSelf);
             Assert.False(Letter(screen, "C").knownHighlight.gameObject.activeSelf);
             Assert.True(Letter(screen, "B").warningSign.activeSelf);
             Assert.False(Letter(screen, "D").warningSign.activeSelf);
@@ -75,7 +76,7 @@ namespace QuateVia.Tests
             Assert.True(Letter(screen, "S").knownHighlight.gameObject.activeSelf);
             Assert.True(screen.backgroundButton.GetComponent<Button>().enabled);
 
-            screen.LetterClicked(Letter(screen, "B")); // (after its sound, which is art: not shipped)
+            Letter(screen, "B").GetComponent<Button>().Press(); // its sound (a placeholder), then LetterClicked
             Assert.Equal(LearnedLetter.warningColor.g, Letter(screen, "D").targetColor.g, 3); // mistaken for B: in warning red
             Assert.Equal(LearnedLetter.normalColor, Letter(screen, "C").targetColor);
             screen.ChangeCase();

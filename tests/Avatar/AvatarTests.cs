@@ -58,7 +58,7 @@ namespace QuateVia.Tests
             PlayerLoop.Run(1);
             expressions.Happiness = 2f;
             Assert.Equal(1f, expressions.Happiness);
-            Assert.Equal(100f, head.GetBlendShapeWeight((int)SkinHeadShapes.SmileIndex));
+            Assert.Equal(100f, head.GetBlendShapeWeight((int)BaseAvatar.Morphs.Happy));
             expressions.HoldExpressionFor = 1f;
             PlayerLoop.RunSeconds(0.5f);
             Assert.Equal(1f, expressions.Happiness);
@@ -66,8 +66,8 @@ namespace QuateVia.Tests
             Assert.InRange(expressions.Happiness, 0.6f, 0.9f);
 
             expressions.Happiness = -0.5f;
-            Assert.Equal(50f, head.GetBlendShapeWeight((int)SkinHeadShapes.SadIndex), 3);
-            Assert.Equal(0f, head.GetBlendShapeWeight((int)SkinHeadShapes.SmileIndex));
+            Assert.Equal(50f, head.GetBlendShapeWeight((int)BaseAvatar.Morphs.Sad), 3);
+            Assert.Equal(0f, head.GetBlendShapeWeight((int)BaseAvatar.Morphs.Happy));
             PlayerLoop.RunSeconds(1.5f);
             Assert.Equal(0f, expressions.Happiness);
         }

@@ -1,11 +1,11 @@
 namespace QuateVia.avatar
 {
 	/// <summary>
-	/// Blend shape indices of the avatar's head mesh.
+	/// Blend shape indices of the avatar's head mesh (ordered as BaseAvatar.Morphs).
 	/// </summary>
 	public enum SkinHeadShapes
 	{
-		SadIndex = 0,
-		SmileIndex = 1
+		SadIndex = 3,
+		SmileIndex = 2
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's physics types: colliders, rigidbodies and joints hold their values; Physics/Physics2D queries find no hits (no simulation is rebuilt); Plane and LayerMask do their maths.
+// Stand-in for UnityEngine's physics types: colliders, rigidbodies and joints hold their values (no simulation is rebuilt); Physics.Raycast finds the nearest active collider on the ray by its bounds; Plane and LayerMask do their maths.
 using System;
 using System.Collections.Generic;
 
@@ -12,23 +12,25 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
-        // Ray against the collider's bounds (slab test).
+        // Ray against the collider's bounds (slab test); the normal is that of the face the ray enters.
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
             if (!enabled || !gameObject.activeInHierarchy) return false;
             Bounds b = bounds;
             float tMin = 0f, tMax = maxDistance;
+            Vector3 normal = -ray.direction;
             for (int i = 0; i < 3; i++)
             {
                 float o = ray.origin[i], d = ray.direction[i], lo = b.min[i], hi = b.max[i];
                 if (Math.Abs(d) < 1e-8f) { if (o < lo || o > hi) return false; continue; }
                 float t1 = (lo - o) / d, t2 = (hi - o) / d;
                 if (t1 > t2) (t1, t2) = (t2, t1);
-                tMin = Math.Max(tMin, t1); tMax = Math.Min(tMax, t2);
+                if (t1 > tMin) { tMin = t1; normal = Vector3.zero; normal[i] = d > 0 ? -1f : 1f; }
+                tMax = Math.Min(tMax, t2);
                 if (tMin > tMax) return false;
             }
-            hitInfo = new RaycastHit { point = ray.GetPoint(tMin), distance = tMin, collider = this };
+            hitInfo = new RaycastHit { point = ray.GetPoint(tMin), normal = normal, distance = tMin, collider = this };
             return true;
         }
     }
@@ -161,10 +163,18 @@ namespace UnityEngine
         // No simulation: collision settings are accepted and have no effect.
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) { }
 
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo) { hitInfo = default; return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -5) { hitInfo = default; return false; }
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Raycast(ray, out hitInfo, float.PositiveInfinity);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(ray, out hitInfo, maxDistance, -5);
+        // The nearest active collider on the ray within the distance and layer mask (Collider.Raycast: by its bounds).
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            hitInfo = default;
+            foreach (Collider collider in Object.FindObjectsOfType<Collider>())
+                if ((layerMask & (1 << collider.gameObject.layer)) != 0 && collider.Raycast(ray, out RaycastHit hit, maxDistance) && (hitInfo.collider == null || hit.distance < hitInfo.distance))
+                    hitInfo = hit;
+            return hitInfo.collider != null;
+        }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -5) => Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
     }
 
     public static class Physics2D

@@ -117,6 +117,24 @@ namespace QuateVia.Tests
             Assert.Equal(4f, path.speed, 3);
         }
 
+        // Job 7, click-to-walk: a click on the ground puts the avatar's target (the shipped highlight) where the click
+        // meets the ground, the highlight turns green for a reachable target, and the avatar walks there.
+        [Fact]
+        public void AvatarWalksToTheClickedPoint()
+        {
+            new GameObject("A*").AddComponent<AstarPath>();
+            Camera camera = SceneObjects.MainCamera();
+            camera.transform.position = new Vector3(0f, 10f, 0f);
+            camera.transform.rotation = Quaternion.Euler(90f, 0f, 0f); // looking down at the ground
+            SceneObject<BoxCollider>("Ground", g => { g.size = new Vector3(10f, 1f, 10f); g.center = new Vector3(0f, -0.5f, 0f); });
+            AvatarInputMonitor avatar = SceneObject<AvatarInputMonitor>("Avatar", m => m.highlightPrefab = Resources.Load<ClickHighlighter>("avatar/ClickHighlight"));
+            Vector3 point = new Vector3(2f, 0f, 3f);
+            SimulatedInput.ClickMouse(camera.WorldToScreenPoint(point));
+            PlayerLoop.RunSeconds(3f);
+            Assert.True(Vector3.Distance(point, avatar.transform.position) <= 0.2f);
+            Assert.Equal(Color.green, avatar.GetComponent<AvatarAIPath>().target.GetComponent<Renderer>().material.color); // reachable
+        }
+
         // The player's avatar as a scene holds it (the map's, a game's): an instance of the shipped avatar prefab, tagged
         // Player before it wakes.
         static GameObject SceneAvatar()

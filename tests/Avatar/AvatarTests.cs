@@ -58,7 +58,7 @@ namespace QuateVia.Tests
             PlayerLoop.Run(1);
             expressions.Happiness = 2f;
             Assert.Equal(1f, expressions.Happiness);
-            Assert.Equal(100f, head.GetBlendShapeWeight((int)SkinHeadShapes.SmileIndex));
+            Assert.Equal(100f, head.GetBlendShapeWeight((int)BaseAvatar.Morphs.Happy));
             expressions.HoldExpressionFor = 1f;
             PlayerLoop.RunSeconds(0.5f);
             Assert.Equal(1f, expressions.Happiness);
@@ -66,8 +66,8 @@ namespace QuateVia.Tests
             Assert.InRange(expressions.Happiness, 0.6f, 0.9f);
 
             expressions.Happiness = -0.5f;
-            Assert.Equal(50f, head.GetBlendShapeWeight((int)SkinHeadShapes.SadIndex), 3);
-            Assert.Equal(0f, head.GetBlendShapeWeight((int)SkinHeadShapes.SmileIndex));
+            Assert.Equal(50f, head.GetBlendShapeWeight((int)BaseAvatar.Morphs.Sad), 3);
+            Assert.Equal(0f, head.GetBlendShapeWeight((int)BaseAvatar.Morphs.Happy));
             PlayerLoop.RunSeconds(1.5f);
             Assert.Equal(0f, expressions.Happiness);
         }
@@ -115,6 +115,24 @@ namespace QuateVia.Tests
             avatar.transform.localScale = new Vector3(2f, 2f, 2f);
             PlayerLoop.RunSeconds(0.3f);
             Assert.Equal(4f, path.speed, 3);
+        }
+
+        // Job 7, click-to-walk: a click on the ground puts the avatar's target (the shipped highlight) where the click
+        // meets the ground, the highlight turns green for a reachable target, and the avatar walks there.
+        [Fact]
+        public void AvatarWalksToTheClickedPoint()
+        {
+            new GameObject("A*").AddComponent<AstarPath>();
+            Camera camera = SceneObjects.MainCamera();
+            camera.transform.position = new Vector3(0f, 10f, 0f);
+            camera.transform.rotation = Quaternion.Euler(90f, 0f, 0f); // looking down at the ground
+            SceneObject<BoxCollider>("Ground", g => { g.size = new Vector3(10f, 1f, 10f); g.center = new Vector3(0f, -0.5f, 0f); });
+            AvatarInputMonitor avatar = SceneObject<AvatarInputMonitor>("Avatar", m => m.highlightPrefab = Resources.Load<ClickHighlighter>("avatar/ClickHighlight"));
+            Vector3 point = new Vector3(2f, 0f, 3f);
+            SimulatedInput.ClickMouse(camera.WorldToScreenPoint(point));
+            PlayerLoop.RunSeconds(3f);
+            Assert.True(Vector3.Distance(point, avatar.transform.position) <= 0.2f);
+            Assert.Equal(Color.green, avatar.GetComponent<AvatarAIPath>().target.GetComponent<Renderer>().material.color); // reachable
         }
 
         // The player's avatar as a scene holds it (the map's, a game's): an instance of the shipped avatar prefab, tagged

@@ -202,5 +202,22 @@ namespace QuateVia.Tests
             Assert.EndsWith("TrialEnd TrialFinished] LevelEnd", LastLevelLog());
             Assert.Empty(errors);
         }
+
+        // A trial whose item is "skipTrial" shows the skip arrow instead of items; a click on the arrow skips the trial,
+        // and the next trial comes.
+        [Fact]
+        public void TheSkipArrowOfASkipTrialSkipsIt()
+        {
+            GameLevel level = Classic();
+            level.contentRawData = new List<string> { "skipTrial" };
+            Answer = correct => GameObject.Find("SkipButton(Clone)");
+            Play<ClassicGame, SpriteItemFactory>(level);
+            var results = new List<TrialResult>();
+            game.trialBehaviour.trialEvents.TrialFinishedEvent += () => results.Add(game.trialResult);
+            Trial skipped = Click(true);
+            Assert.NotSame(skipped, game.activeTrial);
+            Assert.Equal(new[] { TrialResult.Skipped }, results);
+            Assert.Empty(errors);
+        }
     }
 }

@@ -66,6 +66,7 @@ namespace QuateVia.ingame {
                     skipButton = Instantiate (Resources.Load<GameObject> ("SkipArrow/SkipButton"), Vector3.zero, Quaternion.identity) as GameObject;
                     skipButton.GetComponent<ButtonScaler>().enabled = false;
                     skipButton.transform.localScale = Vector3.one;
+                    skipButton.AddEventListener<MouseClickedEvent>(e => SkipTrial());
                 }
                 else
                 {

@@ -21,9 +21,11 @@ namespace QuateVia.Tests
             {
                 Camera.main.gameObject.AddComponent<CameraShake>();
                 g.blocks = Object.Instantiate(Resources.Load<Blocks>("ingame/digging/Blocks"));
-                PlayerAvatar avatar = Object.Instantiate(Resources.Load<PlayerAvatar>("avatar/Avatar"));
-                SceneObjectOf<Transform>("Pick(Clone)", avatar.transform);
-                SceneObjectOf<ParticleSystem>("Dirt", SceneObjectOf<Transform>("Shovel(Clone)", avatar.transform));
+                Transform digging = GameRun.SceneObject<Transform>("Digging", null, null, false);
+                PlayerAvatar avatar = Object.Instantiate(Resources.Load<PlayerAvatar>("avatar/Avatar"), digging);
+                avatar.itemsToWear.Add(Resources.Load<GameObject>("ingame/digging/Pick"));
+                avatar.itemsToWear.Add(Resources.Load<GameObject>("ingame/digging/Shovel"));
+                digging.gameObject.SetActive(true); // the avatar wakes wearing the tools
                 g.avatarScript = avatar.gameObject.AddComponent<DiggingGameAvatar>();
                 Serialized(g.avatarScript, "rockHitParticles", SceneObjectOf<ParticleSystem>("RockHit"));
                 Serialized(g.avatarScript, "rockDestroyParticles", SceneObjectOf<ParticleSystem>("RockDestroy"));
@@ -59,6 +61,8 @@ namespace QuateVia.Tests
                 Tap(target.gameObject);
                 Assert.True(RunUntil(() => game.blocks.Center.Equals(block)), "the avatar does not dig to the block");
             }
+            foreach (string tool in new[] { "Pick(Clone)", "Shovel(Clone)" })
+                Assert.NotNull(game.avatarScript.transform.FindTransformInChildren(tool)); // both still worn, each in a hand of its own
             Assert.True(RunUntil(() => Object.FindObjectOfType<Diamond>() != null), "no diamond at the end");
             AssertLevelPlayed(game, "Games:DiggingGame", 3, 3);
         }

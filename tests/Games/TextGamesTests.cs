@@ -30,6 +30,7 @@ namespace QuateVia.Tests
             canvas.planeDistance = 10f;
             // where the camera's canvas lies: the screen in pixels, scaled to the camera's view
             ((RectTransform)canvas.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+            canvas.transform.position = gui.transform.position + Vector3.forward * canvas.planeDistance;
             canvas.transform.localScale = Vector3.one * (2f * camera.orthographicSize / Screen.height);
             TextMeshProUGUI text = SceneObjects.Add<TextMeshProUGUI>(canvas.gameObject, "Sentence");
             text.rectTransform.sizeDelta = new Vector2(1000f, 200f);
@@ -40,6 +41,7 @@ namespace QuateVia.Tests
         static Button SceneButton(GameObject parent, string name, UnityAction onClick)
         {
             Button button = SceneObjects.Add<Button>(parent, name);
+            button.gameObject.AddComponent<TestRobotClickable>();
             AddPersistentListener(button.onClick, onClick);
             return button;
         }
@@ -177,25 +179,30 @@ namespace QuateVia.Tests
             Assert.True(SimulatedInput.ClickUI(game.forwardButton));
         }
 
+        // What the section picking scene holds: the game, the sentence with its pick handler, the shipped word cross, the
+        // apply and continue buttons (which the test robot may click) and the test robot that the scene names.
+        internal static SectionPicking SectionPickingScene() => Controller<SectionPicking>(g =>
+        {
+            InBackgroundScene(g);
+            g.trialText = Sentence(out g.levelCanvas);
+            SectionPickHandler picks = g.trialText.gameObject.AddComponent<SectionPickHandler>();
+            AddPersistentListener(picks.clickEvent, g.OnClick);
+            Serialized(g, "sectionPickHandler", picks);
+            g.wordCrossPrefab = Resources.Load<Image>("ingame/sectionpicking/WordCross");
+            g.applyButton = SceneButton(g.levelCanvas.gameObject, "Apply", g.ApplySentence);
+            Serialized(g, "continueFinishingButton", SceneButton(g.levelCanvas.gameObject, "Continue", g.ContinueFinishingTrial)).gameObject.SetActive(false);
+            g.highlightParticles = Particles("Highlight");
+            Serialized(g, "smoke", Particles("Smoke"));
+            Serialized(g, "testRobotPrefab", Resources.Load<TextClickingRobot>("ingame/sectionpicking/TextClickingRobot"));
+        }, typeof(SentenceItemBehaviour), typeof(TextClickingTrialBehaviour));
+
         // Section picking: the marked words are picked from the sentence and applied; a wrong pick is cleared, and the
         // trial ends with the sentence shown without the marked words until the continue button.
         [Fact]
         public void SectionPickingMarksTheWords()
         {
             SectionPicking game = null;
-            Start("Reading:SectionPicking", scene => game = Controller<SectionPicking>(g =>
-            {
-                InBackgroundScene(g);
-                g.trialText = Sentence(out g.levelCanvas);
-                SectionPickHandler picks = g.trialText.gameObject.AddComponent<SectionPickHandler>();
-                AddPersistentListener(picks.clickEvent, g.OnClick);
-                Serialized(g, "sectionPickHandler", picks);
-                g.wordCrossPrefab = Resources.Load<Image>("ingame/sectionpicking/WordCross");
-                g.applyButton = SceneButton(g.levelCanvas.gameObject, "Apply", g.ApplySentence);
-                Serialized(g, "continueFinishingButton", SceneButton(g.levelCanvas.gameObject, "Continue", g.ContinueFinishingTrial)).gameObject.SetActive(false);
-                g.highlightParticles = Particles("Highlight");
-                Serialized(g, "smoke", Particles("Smoke"));
-            }, typeof(SentenceItemBehaviour), typeof(TextClickingTrialBehaviour)));
+            Start("Reading:SectionPicking", scene => game = SectionPickingScene());
             var selections = new System.Collections.Generic.List<(string, bool)>();
 
             for (int trial = 0; trial < 2; trial++)

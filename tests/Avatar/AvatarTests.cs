@@ -52,10 +52,9 @@ namespace QuateVia.Tests
         [Fact]
         public void ExpressionsShowHappinessAndFade()
         {
-            GameObject avatar = Object.Instantiate(Resources.Load<GameObject>("avatar/MicroMale"));
-            SkinnedMeshRenderer head = avatar.transform.Find("HeadModel").GetComponent<SkinnedMeshRenderer>();
-            AvatarExpressions expressions = avatar.AddComponent<AvatarExpressions>();
+            AvatarExpressions expressions = Object.Instantiate(Resources.Load<AvatarExpressions>("avatar/Avatar"));
             PlayerLoop.Run(1);
+            SkinnedMeshRenderer head = TransformExtensions.FindTransformInChildren(expressions.transform, "HeadModel").GetComponent<SkinnedMeshRenderer>();
             expressions.Happiness = 2f;
             Assert.Equal(1f, expressions.Happiness);
             Assert.Equal(100f, head.GetBlendShapeWeight((int)BaseAvatar.Morphs.Happy));

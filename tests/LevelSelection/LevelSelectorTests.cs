@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using QuateVia.adaptation;
 using QuateVia.game;
@@ -111,6 +112,32 @@ namespace QuateVia.Tests
             Assert.Equal(3, player.playedLevels.GetLevelStars(classic).stars);
             Assert.True(player.analysisData.TotalLevelTimeMS > 0);
             Assert.Equal(levels[at + 1].VisibleName, CreateDeskScene().headerText.text);
+        }
+
+        // Job 6, the selectors' common part: the pending coins become the player's coins when the selector starts; the
+        // queued level starts from it before the chosen one and leaves the queue when the selector is back; its exit
+        // button opens the player selector.
+        [Fact]
+        public void SelectorStartsTheQueuedLevelTakesInPendingCoinsAndExitsToThePlayerSelector()
+        {
+            int coins = player.progress.CoinCount;
+            player.progress.SetSetting(ProgressID.pendingCoins, 5);
+            player.progress.SetSetting(ProgressID.levelQueue, new List<string> { "Games:ClassicGame" });
+            OpenLevelSelector(LevelSelectorType.DESK);
+            DeskLevelSelector desk = CreateDeskScene();
+            Assert.Equal(coins + 5, player.progress.CoinCount);
+
+            desk.levelButton.GetComponent<EventDispatcher>().NotifyMouseClicked();
+            PlayerLoop.Run(1);
+            Assert.Equal("Games:ClassicGame", GameHandler.Instance.CurrentLevel.FullName);
+            GameHandler.Instance.LevelFinished();
+            PlayerLoop.Run(1);
+            CreateDeskScene();
+            Assert.False(player.progress.Contains(ProgressID.levelQueue));
+
+            SceneObject<Button>("ExitButton", b => UnityEditor.Events.UnityEventTools.AddPersistentListener(b.onClick, b.gameObject.AddComponent<ExitModule>().OnClick)).Press();
+            PlayerLoop.Run(1);
+            Assert.Equal(SceneName.PlayerSelector.ToString(), SceneManager.GetActiveScene().name);
         }
 
         // Job 9, desk: when every level is passed the desk shows the diploma instead of a next level.

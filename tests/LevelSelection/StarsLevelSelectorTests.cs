@@ -37,7 +37,12 @@ namespace QuateVia.Tests
                 selector.exitButton = new GameObject("ExitButton");
                 Serialized(selector, "backButton", new GameObject("BackButton"));
                 Serialized(selector, "playerNameText", SceneObject<TextMeshProUGUI>("PlayerName"));
-                Serialized(selector, "streamStats", SceneObject<StreamStats>("StreamStats", null, null, false));
+                Serialized(selector, "streamStats", SceneObject<StreamStats>("StreamStats", stats =>
+                {
+                    stats.streamNameText = Child<TextMeshProUGUI>(stats, "Title");
+                    stats.rowsHolder = Child<RectTransform>(stats, "Rows");
+                    stats.rowPrefab = Resources.Load<TextMeshProUGUI>("levelselector/stars/StatsRow");
+                }, null, false));
                 object streams = Serialized(selector, "streamMembers");
                 Serialized(streams, "streamViewObject", new GameObject("StreamView"));
                 ScrollRect scroll = SceneObject<ScrollRect>("StreamsScroll");
@@ -61,7 +66,12 @@ namespace QuateVia.Tests
                 Serialized(levels, "cardsParent", new GameObject("Cards").transform);
                 Serialized(levels, "statsButton", new GameObject("StatsButton"));
                 Serialized(levels, "prevStreamButton", new GameObject("PrevStream"));
-                Serialized(levels, "nextStreamButton", new GameObject("NextStream"));
+                Serialized(levels, "nextStreamButton", SceneObject<StreamChangeButton>("NextStream", next =>
+                {
+                    next.buttonText = Child<TextMeshProUGUI>(next, "Text");
+                    next.tutorialArrow = new GameObject("TutorialArrow");
+                    UnityEditor.Events.UnityEventTools.AddPersistentListener(next.gameObject.AddComponent<Button>().onClick, next.OnClick);
+                }).gameObject);
             });
         }
 
@@ -112,6 +122,33 @@ namespace QuateVia.Tests
 
             Assert.True(selector.ExitModule());
             Assert.Equal(StarsLevelSelector.StarsLevelSelectorState.StreamView, selector.State);
+        }
+
+        // Job 7: in a finished stream the next-stream button names the next stream and shows its levels; a stream
+        // button's stats button opens that stream's stats, a row per level.
+        [Fact]
+        public void NextStreamButtonShowsTheNextStreamAndTheStatsButtonItsStats()
+        {
+            List<GameLevelStream> streams = GameLevels.Instance.GetStreamsCopy(false);
+            streams[0].streamLevels.ForEach(level => Played(level, 10, 0));
+            OpenLevelSelector(LevelSelectorType.STARS);
+            StarsLevelSelector selector = CreateStarsScene();
+            PlayerLoop.Run(1);
+            StarsStreamButton first = selector.latestStreamButton.transform.parent.GetComponentsInChildren<StarsStreamButton>()[0];
+
+            first.button.Press();
+            StreamChangeButton next = UnityEngine.Object.FindObjectOfType<StreamChangeButton>();
+            Assert.Equal(streams[1].streamName, next.buttonText.text);
+            next.GetComponent<Button>().Press();
+            Assert.Equal(streams[1].streamName, StarsLevelSelector.currentStreamName);
+            StarsLevelButton[] levelButtons = UnityEngine.Object.FindObjectsOfType<StarsLevelButton>();
+            Assert.Equal(streams[1].streamLevels.Select(level => level.FullName), levelButtons.OrderBy(b => int.Parse(b.levelNumber.text)).Select(b => b.level.FullName));
+
+            Assert.True(selector.ExitModule());
+            first.streamStatsButton.GetComponent<Button>().Press();
+            StreamStats stats = UnityEngine.Object.FindObjectOfType<StreamStats>();
+            Assert.Equal(streams[0].streamName, stats.streamNameText.text);
+            Assert.Equal(streams[0].streamLevels.Count, stats.rowsHolder.childCount);
         }
     }
 }

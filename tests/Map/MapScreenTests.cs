@@ -26,7 +26,11 @@ namespace QuateVia.Tests
         {
             Camera camera = SceneObject<Camera>("Main Camera", c => { c.tag = "MainCamera"; c.transform.position = new Vector3(5, 10, -10); });
             Transform buttons = new GameObject("Buttons").transform;
-            SceneObject<Button>("MenuButton", b => { b.gameObject.AddComponent<OpenMenu>(); b.gameObject.AddComponent<ClickOnEsc>(); }, buttons);
+            SceneObject<Button>("MenuButton", b =>
+            {
+                UnityEditor.Events.UnityEventTools.AddPersistentListener(b.onClick, b.gameObject.AddComponent<OpenMenu>().PauseMenu);
+                b.gameObject.AddComponent<ClickOnEsc>();
+            }, buttons);
             SceneObject<Button>("InventoryButton", null, buttons);
             SceneObject<Button>("AvatarButton", null, buttons);
             SceneObject<AstarPath>("A*");
@@ -145,6 +149,32 @@ namespace QuateVia.Tests
             Assert.NotEmpty(map.levelCreator.LastLevel.levels.Pawns);
             Assert.Equal(2, SavedMap(player).Count);
             Assert.True(SavedMap(player)[0].IsFinished);
+        }
+
+        // Job 12: Esc on the map clicks the menu button, which opens the level selector's pause menu; while a menu is
+        // open, Esc does nothing.
+        [Fact]
+        public void EscClicksTheMenuButtonUnlessAMenuIsOpen()
+        {
+            OpenLevelSelector(LevelSelectorType.MAP);
+            ShowMap();
+            GameObject menus = new GameObject("Menus", typeof(RectTransform));
+            PauseMenu pause = SceneObjects.Add<PauseMenu>(menus, "Pause Menu");
+            pause.quitButton = SceneObjects.Child(pause.gameObject, "QuitButton");
+            pause.changePlayerButton = SceneObjects.Child(pause.gameObject, "ChangePlayerButton");
+            menus.AddComponent<MenuManager>();
+            int clicks = 0;
+            GameObject.Find("Buttons/MenuButton").GetComponent<Button>().onClick.AddListener(() => clicks++);
+
+            SimulatedInput.TapKey(KeyCode.Escape);
+            PlayerLoop.Run(2);
+            Assert.Equal(1, clicks);
+            Assert.True(pause.gameObject.activeSelf);
+            Assert.Equal(PauseMenu.MenuType.LevelSelectorPauseMenu, pause.menuType);
+
+            SimulatedInput.TapKey(KeyCode.Escape);
+            PlayerLoop.Run(2);
+            Assert.Equal(1, clicks);
         }
     }
 }

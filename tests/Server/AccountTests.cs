@@ -15,17 +15,20 @@ namespace QuateVia.Tests
     {
         const string EMAIL = "opettaja@koulu.fi", PASSWORD = "Lukutaito2024!";
 
-        // The login screen module as its scene holds it: login, registration and forgotten password forms, wired.
+        // The login screen module, started as the game starts it, as its scene holds it: login (with its play offline
+        // button), registration and forgotten password forms, wired.
         class LoginScene
         {
             public LoginScreen screen;
             public UserLogin login;
             public InputField email, password, password2, loginEmail, loginPassword, forgotEmail;
-            public Button register, loginButton, forgot;
+            public Button register, loginButton, forgot, offline;
             public Toggle stayLogged;
 
             public LoginScene()
             {
+                Game.Instance.ActivateModule(SceneName.LoginModule);
+                PlayerLoop.RunFrame();
                 GameObject screenObject = new GameObject("LoginScreen");
                 screenObject.SetActive(false);
                 screenObject.tag = "GameController";
@@ -45,6 +48,7 @@ namespace QuateVia.Tests
                 login.stayLoggedToggle = stayLogged = ServerScene.Child<Toggle>(login.gameObject, "StayLogged");
                 login.loginSubmitButton = loginButton = ServerScene.Child<Button>(login.gameObject, "Submit");
                 loginButton.onClick.AddListener(login.LoginButtonPressed);
+                offline = ServerScene.Child<Button>(login.gameObject, "PlayOffline");
 
                 ForgotPassword forgotten = ServerScene.Child<ForgotPassword>(screenObject, "ForgotPassword");
                 forgotten.forgotPassInput = forgotEmail = ServerScene.Field(forgotten.gameObject, "Email");
@@ -57,6 +61,8 @@ namespace QuateVia.Tests
                 screen.forgottenPasswordGroup = forgotten.gameObject;
                 screen.eulaGroup = ServerScene.Child<RectTransform>(screenObject, "Eula").gameObject;
                 screen.introGroup = ServerScene.Child<RectTransform>(screenObject, "Intro").gameObject;
+                offline.onClick.AddListener(screen.PlayOffline);
+                login.loginSuccessEvent.AddListener(screen.LoginSuccess);
                 screenObject.SetActive(true);
                 PlayerLoop.RunFrame();
             }
@@ -115,6 +121,7 @@ namespace QuateVia.Tests
                 scene.stayLogged.isOn = true;
                 scene.LogIn(EMAIL, PASSWORD);
                 Assert.True(LocalServers.RunUntil(() => loggedIn == 1));
+                Assert.True(LocalServers.RunUntil(() => Game.Instance.CurrentModuleIs(SceneName.PlayerSelector))); // LoginSuccess
                 User user = UserHandler.Instance.CurrentUser;
                 Assert.Equal(EMAIL, user.UserName);
                 string refreshToken = user.RefreshToken, authToken = user.AuthToken;
@@ -124,21 +131,74 @@ namespace QuateVia.Tests
                 Assert.Equal(GraphoStatusCode.OK, AuthToken(user));
                 Assert.NotEqual(authToken, user.AuthToken);
 
-                // The account dialog shows the user and logs the device out on the server.
+                // The account dialog (in the player selector) shows the user, and the change-password button only for a
+                // logged-in user, and logs the device out on the server.
                 GameObject dialogObject = new GameObject("LoginMenu");
                 dialogObject.SetActive(false);
                 LoginDialog dialog = dialogObject.AddComponent<LoginDialog>();
                 dialog.userLogin = scene.login;
                 dialog.userNameField = ServerScene.Child<TextMeshProUGUI>(dialogObject, "UserName");
                 dialog.logoutButton = ServerScene.Child<Button>(dialogObject, "Logout").gameObject;
+                GameObject changePassword = ServerScene.Child<ChangePasswordButton>(dialogObject, "ChangePassword").gameObject;
                 dialogObject.SetActive(true);
                 Assert.Equal(EMAIL, dialog.userNameField.text);
+                Assert.True(changePassword.activeSelf);
                 dialog.Logout();
                 Assert.True(LocalServers.RunUntil(() => user.RefreshToken == null));
                 Assert.True(UserHandler.Instance.CurrentUser.isLocal);
                 Assert.Equal(Language.Get("playerSelector_localUser", TK.SHEET_DEFAULT), dialog.userNameField.text);
                 Assert.False(dialog.logoutButton.activeSelf);
+                dialogObject.SetActive(false); // closed and opened again
+                dialogObject.SetActive(true);
+                Assert.False(changePassword.activeSelf);
                 Assert.Equal(GraphoStatusCode.InvalidRefreshToken, AuthToken(new User(user.UserID, EMAIL) { RefreshToken = refreshToken }));
+            }
+        }
+
+        // Playing offline makes the local user current, remembers it for the next start (which then skips the login) and
+        // opens the player selector.
+        [Fact]
+        public void PlayingOfflineChoosesTheLocalUserForThisAndTheNextStart()
+        {
+            using (new LocalServers())
+            {
+                ServerScene.StartGame();
+                LoginScene scene = new LoginScene();
+                scene.offline.Press();
+                PlayerLoop.RunFrame();
+                Assert.True(Game.Instance.CurrentModuleIs(SceneName.PlayerSelector));
+                Assert.True(UserHandler.Instance.CurrentUser.isLocal);
+                Assert.Equal(UserHandler.LOCAL_USER_ID, new AutoLoginManager().GetAutoLogin().userID);
+            }
+        }
+
+        // The login menu's register and forgot-password buttons close the menu and show their form.
+        [Fact]
+        public void LoginMenuButtonsCloseTheMenuAndShowTheirForm()
+        {
+            using (new LocalServers())
+            {
+                ServerScene.StartGame();
+                LoginScene scene = new LoginScene();
+                GameObject menus = new GameObject("Menus");
+                menus.SetActive(false);
+                GameObject menu = ServerScene.Child<BaseMenu>(menus, "LoginMenu").gameObject;
+                Button register = ServerScene.Child<Button>(menu, "Register");
+                register.onClick.AddListener(register.gameObject.AddComponent<RegisterButton>().OnClick);
+                Button forgot = ServerScene.Child<Button>(menu, "ForgotPassword");
+                forgot.onClick.AddListener(forgot.gameObject.AddComponent<ForgotPasswordButton>().OnClick);
+                menus.AddComponent<MenuManager>();
+                menus.SetActive(true);
+
+                foreach (var (button, form) in new[] { (register, scene.screen.registerUserGroup), (forgot, scene.screen.forgottenPasswordGroup) })
+                {
+                    MenuManager.Instance.SwitchMenu("LoginMenu");
+                    button.Press();
+                    Assert.False(MenuManager.Instance.InMenus());
+                    PlayerLoop.Run(2);
+                    Assert.True(form.activeSelf);
+                    Assert.False(scene.login.gameObject.activeSelf);
+                }
             }
         }
 

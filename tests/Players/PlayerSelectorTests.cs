@@ -200,6 +200,25 @@ namespace QuateVia.Tests
             Assert.Equal(new[] { "Eero" }, ShownPlayers().Select(p => p.playerName.text));
         }
 
+        // Job 11: in the selector of a logged-in user whose server does not answer, the profiles fail to load and the
+        // connection warning shows.
+        [Fact]
+        public void ConnectionWarningShowsWhenTheServerDoesNotAnswer()
+        {
+            using (var servers = new LocalServers())
+            {
+                ServerScene.StartGame();
+                ServerScene.LogInNewUser("opettaja@koulu.fi", "Lukutaito2024!", false);
+                servers.Server.Dispose();
+                PlayerSelector.ForcePlayersReload();
+                PlayerSelector selector = OpenPlayerSelector();
+                ConnectionWarnings warnings = SceneObject<ConnectionWarnings>("ConnectionWarnings",
+                    w => w.internetWarning = SceneObject<Image>("InternetWarning", null, w.transform, false).gameObject);
+                Assert.True(LocalServers.RunUntil(() => warnings.internetWarning.activeSelf));
+                Assert.True(selector.UnableToLoadPlayerProfilesFromServer);
+            }
+        }
+
         // The registration menus under the selector scene's menu manager, each listing players with the entry prefab.
         static (PlayerAdopter adopter, ForceSync forceSync) RegistrationMenus()
         {

@@ -99,6 +99,22 @@ namespace QuateVia.Tests
             Assert.Equal(eero.playerID, PlayerSelector.LoadLatestPlayersFile()[0]);
         }
 
+        // Item 3: a player shown in the selector gets its thumbnail (its avatar taken by the thumbnail camera) in its
+        // file, which a fresh copy of the player reads back.
+        [Fact]
+        public void ShownPlayerGetsAThumbnailThatAFreshCopyReads()
+        {
+            Player aino = RegisterLocalPlayer("Aino");
+            WaitForFileWrites();
+            OpenPlayerSelector();
+            Assert.True(QuateVia.files.DataStorage.Instance.GetPlayerGameFile(aino.playerID, "thumbnail.png").Exists);
+            LocalUser.ResetCurrentPlayerGroup();
+            Player fresh = LocalUser.GetPlayer(aino.playerID);
+            Assert.NotSame(aino, fresh);
+            Assert.False(fresh.ThumbnailNeedsUpdating);
+            Assert.Equal(256, fresh.Thumbnail.width);
+        }
+
         static string BaseLevelSelectorScene { get { return QuateVia.levelselector.BaseLevelSelector.DefaultLevelSelectorType.ToString(); } }
 
         // Job 4: the test player only after the confirm dialog says yes; a deleted player leaves the selector

@@ -38,7 +38,7 @@ namespace QuateVia.Tests
         {
             Assert.Equal(SceneName.PlayerSelector.ToString(), SceneManager.GetActiveScene().name);
             Transform buttons = SceneObject<RectTransform>("ButtonsPanel");
-            SceneObject<Button>("ExitButton", null, buttons);
+            SceneObject<Button>("ExitButton", b => b.onClick.AddListener(b.gameObject.AddComponent<ExitModule>().OnClick), buttons);
             SceneObject<Button>("NewPlayerButton", null, buttons);
             Canvas canvas = SceneObject<Canvas>("PlayersCanvas");
             ScrollRect scroll = SceneObject<ScrollRect>("ScrollPanel", null, canvas.transform);
@@ -62,6 +62,7 @@ namespace QuateVia.Tests
                 s.GiveLicenseCodeButton = SceneObject<Button>("LicenseButton", null, null, false).gameObject;
                 Serialized(s, "searchField", new GameObject("SearchField"));
                 Serialized(s, "loadingIcon", new GameObject("LoadingIcon"));
+                Serialized(s, "exitInfoText", SceneObject<Transform>("ExitInfo", null, null, false).gameObject);
                 Serialized(s, "serverAnimation", SceneObject<ServerAnimation>("ServerIcon", a => a.icon = a.gameObject.AddComponent<Image>()));
             });
             PlayerLoop.Run(5);
@@ -113,6 +114,37 @@ namespace QuateVia.Tests
             Assert.NotSame(aino, fresh);
             Assert.False(fresh.ThumbnailNeedsUpdating);
             Assert.Equal(256, fresh.Thumbnail.width);
+        }
+
+        // Item 4: leaving the selector by its exit button quits the game at once offline; with a logged-in user's player
+        // data not yet sent, the exit info shows and the game quits once the data is sent.
+        [Fact]
+        public void LeavingTheSelectorQuitsOnceTheDataIsSent()
+        {
+            OpenPlayerSelector();
+            GameObject.Find("ExitButton").GetComponent<Button>().Press();
+            Assert.True(PlayerLoop.QuitRequested);
+            using (new LocalServers())
+            {
+                ServerScene.StartGame();
+                ServerScene.LogInNewUser("opettaja@koulu.fi", "Lukutaito2024!", false);
+                Player aino = ServerPlayerDataTests.RegisterPlayer("Aino", null);
+                aino.progress.ChangeCoinCount(30);
+                PlayerDataSaver.Instance.SaveToDisk();
+                Assert.True(aino.HasUnsynchedGameData());
+                PlayerSelector.ForcePlayersReload();
+                var slowServer = new System.Threading.ManualResetEventSlim(); // the game server answers once the exit is pressed
+                GameServer.Instance.QueueNetworkCall(() => slowServer.Wait(15000));
+                PlayerSelector selector = OpenPlayerSelector();
+                GameObject exitInfo = (GameObject)Serialized(selector, "exitInfoText");
+                GameObject.Find("ExitButton").GetComponent<Button>().Press();
+                slowServer.Set();
+                PlayerLoop.RunFrame();
+                Assert.False(PlayerLoop.QuitRequested);
+                Assert.True(exitInfo.activeSelf);
+                Assert.True(LocalServers.RunUntil(() => PlayerLoop.QuitRequested));
+                Assert.False(LocalUser.GetPlayer(aino.playerID).HasUnsynchedGameData());
+            }
         }
 
         static string BaseLevelSelectorScene { get { return QuateVia.levelselector.BaseLevelSelector.DefaultLevelSelectorType.ToString(); } }

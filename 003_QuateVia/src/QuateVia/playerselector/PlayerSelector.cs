@@ -1139,6 +1139,7 @@ namespace QuateVia.playerselector {
 				exitInfoText.SetActive (true);
 			}
 			while (ServerProcessing ()) {
+				SendPendingPlayerData ();
 				yield return null;
 			}
 			Ekapeli.ExitGame();

@@ -45,6 +45,12 @@ namespace QuateVia.Tests
             RectTransform holder = SceneObject<HorizontalLayoutGroup>("Players", null, scroll.transform).GetComponent<RectTransform>();
             scroll.content = holder;
             scroll.gameObject.AddComponent<ScrollRectAutoScroll>();
+            Object.Instantiate(Resources.Load<GameObject>("GUI/EventSystem"));
+            PlayerSearchField search = SceneObject<PlayerSearchField>("SearchField", null, canvas.transform, false);
+            InputField field = SceneObject<InputField>("InputField", f => f.image = f.gameObject.AddComponent<Image>(), search.transform);
+            field.onValueChanged.AddListener(text => search.TextUpdated());
+            Serialized(search, "inputField", field);
+            Serialized(search, "exclamation", SceneObject<Transform>("Exclamation", null, search.transform, false).gameObject);
             PlayerSelector selector = SceneObject<PlayerSelector>("PlayerSelector", s =>
             {
                 s.tag = "GameController";
@@ -60,7 +66,8 @@ namespace QuateVia.Tests
                 s.spotlightSprite = new GameObject("Spotlight");
                 s.expirationInfo = SceneObject<Transform>("ExpirationInfo", null, null, false).gameObject;
                 s.GiveLicenseCodeButton = SceneObject<Button>("LicenseButton", null, null, false).gameObject;
-                Serialized(s, "searchField", new GameObject("SearchField"));
+                Serialized(s, "searchField", search.gameObject);
+                Serialized(search, "playerSelector", s);
                 Serialized(s, "loadingIcon", new GameObject("LoadingIcon"));
                 Serialized(s, "exitInfoText", SceneObject<Transform>("ExitInfo", null, null, false).gameObject);
                 Serialized(s, "serverAnimation", SceneObject<ServerAnimation>("ServerIcon", a => a.icon = a.gameObject.AddComponent<Image>()));
@@ -145,6 +152,28 @@ namespace QuateVia.Tests
                 Assert.True(LocalServers.RunUntil(() => PlayerLoop.QuitRequested));
                 Assert.False(LocalUser.GetPlayer(aino.playerID).HasUnsynchedGameData());
             }
+        }
+
+        // Item 5: with more than five players the search field shows; typed text is cleaned and searched, and a search
+        // with no match shows the field's exclamation and marks it red.
+        [Fact]
+        public void SearchFieldCleansTheTextAndMarksANoMatch()
+        {
+            foreach (string name in new[] { "Aino", "Eero", "Iida", "Otto", "Ulla", "Ville" })
+                RegisterLocalPlayer(name);
+            WaitForFileWrites();
+            OpenPlayerSelector();
+            PlayerSearchField search = Object.FindObjectOfType<PlayerSearchField>();
+            InputField field = search.GetComponentInChildren<InputField>();
+            GameObject exclamation = (GameObject)Serialized(search, "exclamation");
+            field.text = "  Ii<da>  ";
+            Assert.Equal("Iida", field.text);
+            Assert.Equal(new[] { "Iida" }, ShownPlayers().Select(p => p.playerName.text));
+            Assert.False(exclamation.activeSelf);
+            field.text = "Pekka";
+            Assert.True(exclamation.activeSelf);
+            Assert.Equal(Color.red, field.image.color);
+            Assert.Empty(ShownPlayers());
         }
 
         static string BaseLevelSelectorScene { get { return QuateVia.levelselector.BaseLevelSelector.DefaultLevelSelectorType.ToString(); } }

@@ -42,13 +42,19 @@ namespace QuateVia.Tests
         {
             Assert.Equal(SceneName.PlayerSelector.ToString(), SceneManager.GetActiveScene().name);
             Transform buttons = SceneObject<RectTransform>("ButtonsPanel");
-            SceneObject<Button>("ExitButton", null, buttons);
+            SceneObject<Button>("ExitButton", b => b.onClick.AddListener(b.gameObject.AddComponent<ExitModule>().OnClick), buttons);
             SceneObject<Button>("NewPlayerButton", null, buttons);
             Canvas canvas = SceneObject<Canvas>("PlayersCanvas");
             ScrollRect scroll = SceneObject<ScrollRect>("ScrollPanel", null, canvas.transform);
             RectTransform holder = SceneObject<HorizontalLayoutGroup>("Players", null, scroll.transform).GetComponent<RectTransform>();
             scroll.content = holder;
             scroll.gameObject.AddComponent<ScrollRectAutoScroll>();
+            Object.Instantiate(Resources.Load<GameObject>("GUI/EventSystem"));
+            PlayerSearchField search = SceneObject<PlayerSearchField>("SearchField", null, canvas.transform, false);
+            InputField field = SceneObject<InputField>("InputField", f => f.image = f.gameObject.AddComponent<Image>(), search.transform);
+            field.onValueChanged.AddListener(text => search.TextUpdated());
+            Serialized(search, "inputField", field);
+            Serialized(search, "exclamation", SceneObject<Transform>("Exclamation", null, search.transform, false).gameObject);
             PlayerSelector selector = SceneObject<PlayerSelector>("PlayerSelector", s =>
             {
                 s.tag = "GameController";
@@ -64,8 +70,10 @@ namespace QuateVia.Tests
                 s.spotlightSprite = new GameObject("Spotlight");
                 s.expirationInfo = SceneObject<Transform>("ExpirationInfo", null, null, false).gameObject;
                 s.GiveLicenseCodeButton = SceneObject<Button>("LicenseButton", null, null, false).gameObject;
-                Serialized(s, "searchField", new GameObject("SearchField"));
+                Serialized(s, "searchField", search.gameObject);
+                Serialized(search, "playerSelector", s);
                 Serialized(s, "loadingIcon", new GameObject("LoadingIcon"));
+                Serialized(s, "exitInfoText", SceneObject<Transform>("ExitInfo", null, null, false).gameObject);
                 Serialized(s, "serverAnimation", SceneObject<ServerAnimation>("ServerIcon", a => a.icon = a.gameObject.AddComponent<Image>()));
             });
             PlayerLoop.Run(5);
@@ -101,6 +109,75 @@ namespace QuateVia.Tests
             Assert.True(PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == BaseLevelSelectorScene, 600));
             Assert.NotNull(PlayerHandler.CurrentPlayer.progress);
             Assert.Equal(eero.playerID, PlayerSelector.LoadLatestPlayersFile()[0]);
+        }
+
+        // Item 3: a player shown in the selector gets its thumbnail (its avatar taken by the thumbnail camera) in its
+        // file, which a fresh copy of the player reads back.
+        [Fact]
+        public void ShownPlayerGetsAThumbnailThatAFreshCopyReads()
+        {
+            Player aino = RegisterLocalPlayer("Aino");
+            WaitForFileWrites();
+            OpenPlayerSelector();
+            Assert.True(QuateVia.files.DataStorage.Instance.GetPlayerGameFile(aino.playerID, "thumbnail.png").Exists);
+            LocalUser.ResetCurrentPlayerGroup();
+            Player fresh = LocalUser.GetPlayer(aino.playerID);
+            Assert.NotSame(aino, fresh);
+            Assert.False(fresh.ThumbnailNeedsUpdating);
+            Assert.Equal(256, fresh.Thumbnail.width);
+        }
+
+        // Item 4: leaving the selector by its exit button quits the game at once offline; with a logged-in user's player
+        // data not yet sent, the exit info shows and the game quits once the data is sent.
+        [Fact]
+        public void LeavingTheSelectorQuitsOnceTheDataIsSent()
+        {
+            OpenPlayerSelector();
+            GameObject.Find("ExitButton").GetComponent<Button>().Press();
+            Assert.True(PlayerLoop.QuitRequested);
+            using (new LocalServers())
+            {
+                ServerScene.StartGame();
+                ServerScene.LogInNewUser("opettaja@koulu.fi", "Lukutaito2024!", false);
+                Player aino = ServerPlayerDataTests.RegisterPlayer("Aino", null);
+                aino.progress.ChangeCoinCount(30);
+                PlayerDataSaver.Instance.SaveToDisk();
+                Assert.True(aino.HasUnsynchedGameData());
+                PlayerSelector.ForcePlayersReload();
+                var slowServer = new System.Threading.ManualResetEventSlim(); // the game server answers once the exit is pressed
+                GameServer.Instance.QueueNetworkCall(() => slowServer.Wait(15000));
+                PlayerSelector selector = OpenPlayerSelector();
+                GameObject exitInfo = (GameObject)Serialized(selector, "exitInfoText");
+                GameObject.Find("ExitButton").GetComponent<Button>().Press();
+                slowServer.Set();
+                PlayerLoop.RunFrame();
+                Assert.False(PlayerLoop.QuitRequested);
+                Assert.True(exitInfo.activeSelf);
+                Assert.True(LocalServers.RunUntil(() => PlayerLoop.QuitRequested));
+                Assert.False(LocalUser.GetPlayer(aino.playerID).HasUnsynchedGameData());
+            }
+        }
+
+        // Item 5: with more than five players the search field shows; typed text is cleaned and searched, and a search
+        // with no match shows the field's exclamation and marks it red.
+        [Fact]
+        public void SearchFieldCleansTheTextAndMarksANoMatch()
+        {
+            foreach (string name in new[] { "Aino", "Eero", "Iida", "Otto", "Ulla", "Ville" })
+                RegisterLocalPlayer(name);
+            WaitForFileWrites();
+            OpenPlayerSelector();
+            PlayerSearchField search = Object.FindObjectOfType<PlayerSearchField>();
+            InputField field = search.GetComponentInChildren<InputField>();
+            GameObject exclamation = (GameObject)Serialized(search, "exclamation");
+            field.text = "  Ii<da>  ";
+            Assert.Equal("Iida", field.text);
+            Assert.Equal(new[] { "Iida" }, ShownPlayers().Select(p => p.playerName.text));
+            Assert.False(exclamation.activeSelf);
+            field.text = "Pekka";
+            Assert.True(exclamation.activeSelf);
+            Assert.Equal(Color.red, field.image.color);
+            Assert.Empty(ShownPlayers());
         }
 
         static string BaseLevelSelectorScene { get { return QuateVia.levelselector.BaseLevelSelector.DefaultLevelSelectorType.ToString(); } }

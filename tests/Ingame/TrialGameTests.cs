@@ -202,5 +202,21 @@ namespace QuateVia.Tests
             Assert.EndsWith("TrialEnd TrialFinished] LevelEnd", LastLevelLog());
             Assert.Empty(errors);
         }
+
+        // The fast words level (a trial time-out that fades the texts) fades the item texts of a trial left unanswered,
+        // ends the trial on its time-out as a wrong one, and the next trial comes with its texts shown again.
+        [Fact]
+        public void FastWordsFadesTheTextsOfAnUnansweredTrialAndEndsItOnItsTimeout()
+        {
+            Play<ClassicGame>("Words:FastWords", null, IngameModule.ClassicGame);
+            Trial first = game.activeTrial;
+            TMPro.TMP_Text text = game.trialItemFactory.activeTrialObjects[0].text;
+            Assert.True(LocalServers.RunUntil(() => text.alpha < 0.5f), "the texts do not fade"); // trial time is real time
+            Assert.Same(first, game.activeTrial);
+            Assert.True(LocalServers.RunUntil(() => game.activeTrial != first && TrialActive(game)), "the trial does not time out");
+            Assert.Equal((0, 1), (game.correctTrialsInLevel, game.wrongTrialsInLevel));
+            Assert.All(game.trialItemFactory.activeTrialObjects, o => Assert.True(o.text.alpha > 0.5f));
+            Assert.Empty(errors.Where(e => !e.StartsWith("No sound found")));
+        }
     }
 }

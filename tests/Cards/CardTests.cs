@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
+using QuateVia.adaptation;
 using QuateVia.avatar;
 using QuateVia.game;
 using QuateVia.ingame;
+using QuateVia.levels;
 using QuateVia.player;
 using QuateVia.treasure;
 using UnityEngine;
@@ -75,6 +77,39 @@ namespace QuateVia.Tests
             Assert.True(holder.IsUsed);
             Assert.True(RunUntil(() => !panel.gameObject.activeSelf, 200));
             Assert.All(game.trialItemFactory.activeTrialObjects, o => Assert.NotEqual(BaseTrialObject.TrialItemState.DISABLED, o.ItemState));
+        }
+
+        // The capital letters, magnifying glass and easy trials cards, used from the card bar in a level whose adaptation
+        // has trial difficulties, upper-case and enlarge the item texts and give easy trials for three trials (the easy
+        // trials card from the trial after the one it is used in); each is undone when it runs out. A level that allows
+        // no cards (an assessment) shows no card bar.
+        [Fact]
+        public void InGameCardsChangeTheTrialsUntilTheyRunOut()
+        {
+            Player player = ChooseNewPlayer();
+            CardShelf.Give(player, CardsMap.Instance.GetCard(CardShelf.Info("CapitalLettersCard")),
+                CardsMap.Instance.GetCard(CardShelf.Info("MagnifyingGlassCard")), CardsMap.Instance.GetCard(CardShelf.Info("EasyTrialsCard")));
+            ClassicGame game = ClassicLevel.Start(Level("Letters:Letters2"));
+            CardHolderPanel panel = game.levelCards.cardHolderPanel;
+            float size = game.trialItemFactory.activeTrialObjects[0].text.fontSize;
+            Assert.Equal(3, panel.GetComponentsInChildren<CardIconHolder>().Count(holder => panel.UseCard(holder)));
+            for (int trial = 0; trial < 5; trial++)
+            {
+                PlayerLoop.RunFrame();
+                Assert.All(game.trialItemFactory.activeTrialObjects, o =>
+                    Assert.Equal((trial < 3, trial < 3 ? size * 1.5f : size), (o.text.text.All(char.IsUpper), o.text.fontSize)));
+                Assert.Equal(trial < 4 ? TrialDifficulty.EASY : TrialDifficulty.DEFAULT, game.adaptation.PreferredTrialDifficulty);
+                ClassicLevel.AnswerRight(game);
+            }
+            Assert.All(panel.GetComponentsInChildren<CardIconHolder>(true), holder => Assert.True(holder.IsUsed));
+            while (!game.levelEnded)
+                ClassicLevel.AnswerRight(game);
+            Assert.True(RunUntil(() => game == null));
+
+            CardShelf.Give(player, CardsMap.Instance.GetCard(CardShelf.Info("CapitalLettersCard")));
+            GameLevel assessment = Level("Games:ClassicGame").DeepCopy();
+            assessment.settings.analysisSettings.levelIntention = LevelIntention.ASSESSMENT_LEVEL;
+            Assert.Null(ClassicLevel.Start(assessment).levelCards.cardHolderPanel);
         }
 
         // The inventory keeps each card as a record of its category, features, permanence and price, and reads them back

@@ -1,5 +1,6 @@
 using QuateVia.adaptation;
 using QuateVia.ingame;
+using QuateVia.levels;
 using QuateVia.ui.menus;
 using UnityEngine;
 using Xunit;
@@ -11,12 +12,12 @@ namespace QuateVia.Tests
     // A classic game level (Games:ClassicGame, six trials) as the card and level-screen tests play it.
     static class ClassicLevel
     {
-        // Starts the level; its scene holds the camera, the menus the game opens and the game with its item factory
-        // (whose sprites the scene sets). Returns when the first trial is active.
-        public static ClassicGame Start()
+        // Starts the level (or another classic level); its scene holds the camera, the menus the game opens and the game
+        // with its item factory (whose sprites the scene sets). Returns when the first trial is active.
+        public static ClassicGame Start(GameLevel level = null)
         {
             ClassicGame game = null;
-            StartLevel(Level("Games:ClassicGame"), scene =>
+            StartLevel(level ?? Level("Games:ClassicGame"), scene =>
             {
                 MainCamera().orthographicSize = 1;
                 GameObject menus = new GameObject("Menus", typeof(RectTransform));

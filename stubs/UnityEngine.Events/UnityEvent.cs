@@ -107,5 +107,9 @@ namespace UnityEditor.Events
             unityEvent.AddPersistentListener((UnityEngine.Object)call.Target, call.Method.Name, null);
         public static void AddPersistentListener<T0>(UnityEngine.Events.UnityEvent<T0> unityEvent, UnityEngine.Events.UnityAction<T0> call) =>
             unityEvent.AddPersistentListener((UnityEngine.Object)call.Target, call.Method.Name, null);
+        public static void AddVoidPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction call) =>
+            unityEvent.AddPersistentListener((UnityEngine.Object)call.Target, call.Method.Name, new object[0]);
+        public static void AddIntPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction<int> call, int argument) =>
+            unityEvent.AddPersistentListener((UnityEngine.Object)call.Target, call.Method.Name, new object[] { argument });
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI's interactive controls (Selectable, Button, Toggle/ToggleGroup, Slider, Scrollbar, ScrollRect, InputField, Dropdown): they hold their values and raise their events; Button.Press() clicks as a player would.
+// Stand-in for UnityEngine.UI's interactive controls (Selectable, Button, Toggle/ToggleGroup, Slider, Scrollbar, ScrollRect, InputField, Dropdown): they hold their values and raise their events; Button.Press() clicks as a player would; a ScrollRect's velocity scrolls it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -241,6 +241,19 @@ namespace UnityEngine.UI
         }
 
         public void StopMovement() => velocity = Vector2.zero;
+
+        // Inertia, as Unity's clamped ScrollRect: a horizontal velocity (content units a second, content moving right
+        // for a positive one) scrolls across the content's part beyond the view, slowing by Unity's deceleration rate.
+        protected virtual void LateUpdate()
+        {
+            float hidden = content != null ? content.rect.width - ((RectTransform)transform).rect.width : 0f;
+            if (velocity.x == 0f || hidden <= 0f) return;
+            float dt = Time.unscaledDeltaTime;
+            horizontalNormalizedPosition = Mathf.Clamp01(m_Normalized.x - velocity.x * dt / hidden);
+            bool stops = m_Normalized.x == 0f || m_Normalized.x == 1f || Mathf.Abs(velocity.x) < 1f;
+            velocity = stops ? Vector2.zero : velocity * Mathf.Pow(0.135f, dt);
+        }
+
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { }
         public virtual void OnEndDrag(PointerEventData eventData) { }

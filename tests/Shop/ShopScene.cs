@@ -2,6 +2,7 @@ using QuateVia.avatar;
 using QuateVia.avatar.items;
 using QuateVia.levelselector.map;
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.UI;
 using static QuateVia.Tests.GameRun;
@@ -9,9 +10,9 @@ using static QuateVia.Tests.SceneObjects;
 
 namespace QuateVia.Tests
 {
-    // What the shop's scene (ShopModule) holds: the shelf of shop cards with the avatar walking along it, the selected
-    // card panel with its buy button, the inventory panel with its activator, the HUD buttons, and the shop module on
-    // the GameController. The shop card and the inventory cell it points at are the shipped prefabs.
+    // What the shop's scene (ShopModule) holds: the shelf of shop cards (wider than its view, its scroll buttons wired to
+    // scroll it) with the avatar walking along it, the selected card panel with its buy button, the inventory panel with
+    // its activator, the HUD buttons, and the shop module on the GameController. The shop card and the inventory cell it points at are the shipped prefabs.
     class ShopScene
     {
         public ShopScreen shop;
@@ -41,8 +42,8 @@ namespace QuateVia.Tests
         {
             Camera camera = MainCamera();
             camera.orthographic = false;
-            ScrollRect scroll = SceneObject<ScrollRect>("ShelfScroll");
-            scroll.content = SceneObject<RectTransform>("Shelf", null, scroll.transform);
+            ScrollRect scroll = SceneObject<ScrollRect>("ShelfScroll", r => ((RectTransform)r.transform).sizeDelta = new Vector2(1000f, 300f));
+            scroll.content = SceneObject<RectTransform>("Shelf", c => c.sizeDelta = new Vector2(1500f, 300f), scroll.transform); // as its layout sizes it
             AvatarAnimationAdjuster walker = SceneObject<AvatarAnimationAdjuster>("ShopAvatar", a => a.gameObject.AddComponent<Animator>());
             ShopButtonScroll scrollButtons = SceneObject<ShopButtonScroll>("ScrollButtons", b =>
             {
@@ -60,6 +61,9 @@ namespace QuateVia.Tests
                 s.perspectiveCamera = camera;
             });
             scrollButtons.avatarSync = sync;
+            UnityEventTools.AddVoidPersistentListener(scroll.onValueChanged, sync.UpdatePosition);
+            UnityEventTools.AddIntPersistentListener(scrollButtons.leftButton.GetComponent<Button>().onClick, sync.AutoScrollToPos, 1);
+            UnityEventTools.AddIntPersistentListener(scrollButtons.rightButton.GetComponent<Button>().onClick, sync.AutoScrollToPos, -1);
             shelf = SceneObject<ShopContents>("ShopCards", c =>
             {
                 c.gameObject.AddComponent<GridLayoutGroup>();

@@ -72,6 +72,25 @@ namespace QuateVia.Tests
             Assert.Equal(new[] { "CoinsCard", "MagnifyingGlassCard", "CapCard" }, CardShelf.Inventory(saved).GetCardList().Select(c => c.name));
         }
 
+        // A shelf wider than its view shows the right scroll button, not the left; the right button scrolls the shelf to its
+        // end, where the buttons swap, and the target the avatar walks to follows the scroll.
+        [Fact]
+        public void ScrollButtonsScrollTheShelfAndTheAvatarFollows()
+        {
+            ChooseNewPlayer();
+            AvatarSyncWithScrollBar sync = ShopScene.Open(Resources.Load<ShopInventory>("shop/ShopInventory")).shelf.avatarSync;
+            ShopButtonScroll buttons = sync.scrollButtons;
+            Assert.True(RunUntil(() => sync.canScroll, 5));
+            Assert.Equal((false, true), (buttons.leftButton.activeSelf, buttons.rightButton.activeSelf));
+            float target = sync.avatar.targetPosition.x;
+
+            buttons.rightButton.GetComponent<Button>().Press();
+            Assert.True(RunUntil(() => !buttons.rightButton.activeSelf, 120));
+            Assert.True(buttons.leftButton.activeSelf);
+            PlayerLoop.RunFrame();
+            Assert.True(sync.avatar.targetPosition.x > target);
+        }
+
         // The map advances a shop's progress when it places the shop (kept with the player's progress); the shop, opened
         // again with the progress read back, offers more of its cards than before, the earlier ones among them.
         [Fact]

@@ -33,7 +33,8 @@ public class AvatarButtonManager : MonoBehaviour
 			inventoryButton = GameObject.Find("InventoryButton");
 			if (inventoryButton != null)
 			{
-				inventoryButtonHilight = inventoryButton.transform.Find("Highlight").gameObject;
+				Transform inventoryHilightTransform = inventoryButton.transform.Find("Highlight");
+				inventoryButtonHilight = inventoryHilightTransform != null ? inventoryHilightTransform.gameObject : null;
 				if (inventoryButtonHilight != null)
 				{
 					inventoryButtonHilight.SetActive(false);
@@ -46,7 +47,8 @@ public class AvatarButtonManager : MonoBehaviour
 			avatarButton = GameObject.Find("AvatarButton");
 			if (avatarButton != null)
 			{
-				avatarButtonHilight = avatarButton.transform.Find("Highlight").gameObject;
+				Transform avatarHilightTransform = avatarButton.transform.Find("Highlight");
+				avatarButtonHilight = avatarHilightTransform != null ? avatarHilightTransform.gameObject : null;
 				if (avatarButtonHilight != null)
 				{
 					avatarButtonHilight.SetActive(false);

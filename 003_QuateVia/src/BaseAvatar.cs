@@ -824,7 +824,7 @@ public abstract class BaseAvatar : MonoBehaviour
     internal Bounds GetBounds()
     {
         gameObject.GetComponentsInChildren<Renderer>(renderers);
-        Bounds avatarBounds = new Bounds();
+        Bounds avatarBounds = renderers.Count > 0 ? renderers[0].bounds : new Bounds();
         for (int i = 0; i < renderers.Count; i++)
             avatarBounds.Encapsulate(renderers[i].bounds);
         return avatarBounds;
@@ -832,9 +832,8 @@ public abstract class BaseAvatar : MonoBehaviour
 
     internal Bounds GetMinimalBounds()
     {
-        Bounds avatarBounds = new Bounds();
+        Bounds avatarBounds = GetBounds(headBone);
 
-        avatarBounds.Encapsulate(GetBounds(headBone));
         avatarBounds.Encapsulate(GetBounds(headModel));
         avatarBounds.Encapsulate(GetBounds(leftFootBone));
         avatarBounds.Encapsulate(GetBounds(rightFootBone));
@@ -851,6 +850,6 @@ public abstract class BaseAvatar : MonoBehaviour
         Renderer renderer = gameObject.GetComponentInChildren<Renderer>();
         if(renderer != null)
             return renderer.bounds;
-        return new Bounds();
+        return new Bounds(gameObject.transform.position, Vector3.zero);
     }
 }

@@ -57,7 +57,7 @@ public abstract class BaseProjectile : MonoBehaviour
       this.FlightFinished();
     }
 
-    var timeFraction = this.time / this.flightDuration;
+    var timeFraction = this.flightDuration > 0.0f ? this.time / this.flightDuration : 1.0f;
     var currentPos = this.startPos + ((this.endPos - this.startPos) * timeFraction);
 
     if (this.trajectory != null)

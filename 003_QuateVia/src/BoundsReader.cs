@@ -164,7 +164,7 @@ public class BoundsReader : MonoBehaviour
 		//write fetched values to check against later
 		old_position = transform.position;
 		old_scale = transform.lossyScale;
-		old_cameraAspect = RenderingCamera.aspect;
+		if (RenderingCamera != null) old_cameraAspect = RenderingCamera.aspect;
 		old_rotation = transform.rotation;
 		if(m_spriteRenderer!=null)
 			old_sprite = m_spriteRenderer.sprite;

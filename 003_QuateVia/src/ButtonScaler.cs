@@ -65,5 +65,9 @@ public class ButtonScaler : MonoBehaviour
 			float ratio = (minSize / sizeInch);
 			transform.localScale = new Vector3 (ratio, ratio, 1);
 		}
+		else
+		{
+			transform.localScale = Vector3.one;
+		}
 	}
 }

@@ -109,7 +109,10 @@ public class CarNavigation : MonoBehaviour
         }
         set
         {
-            m_target = NextPoint();
+            if (value && m_target == null)
+            {
+                m_target = NextPoint();
+            }
             m_navigating = value;
         }
     }

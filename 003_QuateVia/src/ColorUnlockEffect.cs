@@ -68,7 +68,8 @@ public class ColorUnlockEffect : MonoBehaviour
         var parts = GetComponent<ParticleSystem>();
         var partRender = GetComponent<ParticleSystemRenderer>();
         var spriteRender = GetComponent<Renderer>();
-        partRender.sortingLayerID = spriteRender.sortingLayerID - 2;
+        partRender.sortingLayerID = spriteRender.sortingLayerID;
+        partRender.sortingOrder = spriteRender.sortingOrder - 2;
         parts.startColor = Color;
 
         // Zoom from small to large

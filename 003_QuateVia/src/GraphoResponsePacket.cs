@@ -169,7 +169,7 @@ public class GraphoResponsePacket
 	{
 		DateTime javaEpoc = new DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Utc);
 
-		long ms = time.Subtract(javaEpoc).Ticks / 10000;
+		long ms = (time.Kind == System.DateTimeKind.Local ? time.ToUniversalTime() : time).Subtract(javaEpoc).Ticks / 10000;
 
 		return ms;
 	}

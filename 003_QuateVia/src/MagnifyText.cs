@@ -39,7 +39,7 @@ public class MagnifyText : MonoBehaviour {
             return;
         }
 
-        if (gotTexts) {
+        if (gotTexts && !gotTMPTexts && !gotUGUITexts) {
             origSize = new float[texts.Length];
         }
         else if (gotTMPTexts)
@@ -53,7 +53,7 @@ public class MagnifyText : MonoBehaviour {
 		
         for(int i = 0; i < origSize.Length; i++)
         {
-            if (gotTexts)
+            if (gotTexts && !gotTMPTexts && !gotUGUITexts)
             {
                 origSize[i] = texts[i].characterSize;
             }

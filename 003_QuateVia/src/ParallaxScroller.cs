@@ -21,8 +21,8 @@ public class ParallaxScroller : MonoBehaviour
         progression = Mathf.Clamp(progression, 0, 1);
         for (int i=0; i<items.Count; ++i) 
         {
-            float x = items[i].moveX ? (items[i].startPosition.x + ((items[i].endPosition.x - items[i].startPosition.x) * progression)) : 0;
-            float y = items[i].moveY ? (items[i].startPosition.y + ((items[i].endPosition.y - items[i].startPosition.y) * progression)) : 0;
+            float x = items[i].moveX ? (items[i].startPosition.x + ((items[i].endPosition.x - items[i].startPosition.x) * progression)) : items[i].item.position.x;
+            float y = items[i].moveY ? (items[i].startPosition.y + ((items[i].endPosition.y - items[i].startPosition.y) * progression)) : items[i].item.position.y;
             float z = items[i].startPosition.z;
 
             items[i].Tween(time,  new Vector3(x, y, z), easeFunction);

@@ -92,7 +92,12 @@ public class PirateGameItemFactory : ItemFactory
 					if (!idleBalloon.isHit && !idleBalloon.IsFleeing && !idleBalloon.IsRising && Vector3.Distance(idleBalloon.transform.position, targetVec) < 0.05f) {
 						idleBalloons.RemoveAt(x);
 						idleBalloon.GetComponent<TrialObject>().ItemState = BaseTrialObject.TrialItemState.DISABLED;
-						idleBalloon.SetText(item.RichText);
+						if (item != null) {
+							idleBalloon.SetText(item.RichText);
+						}
+						else {
+							idleBalloon.Text = string.Empty;
+						}
 						balloon = idleBalloon;
 						break;
 					}

@@ -37,7 +37,10 @@ public class PlayerDataSaver
         {
             return;
         }
-        changedData.Add(data);
+        lock (changedData)
+        {
+            changedData.Add(data);
+        }
     }
 
     private void Save()
@@ -53,7 +56,13 @@ public class PlayerDataSaver
         }
         try
         {
-            foreach (ISaveablePlayerData data in changedData)
+            List<ISaveablePlayerData> toSave;
+            lock (changedData)
+            {
+                toSave = new List<ISaveablePlayerData>(changedData);
+                changedData.Clear();
+            }
+            foreach (ISaveablePlayerData data in toSave)
             {
                 byte[] b = data.Serialize();
                 if (b == null || b.Length == 0)
@@ -79,7 +88,6 @@ public class PlayerDataSaver
         {
             UnityEngine.Debug.LogException(e);
         }
-        changedData.Clear();
     }
 
     public void SaveToDisk()

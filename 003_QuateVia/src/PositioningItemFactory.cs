@@ -138,6 +138,7 @@ public abstract class PositioningItemFactory : ItemFactory
 
             float f = itemSize * 0.8f / pixelWidth;
             tempItem.transform.localScale = new Vector3(f, f, f);
+            tempItem.SetLogicalPosition(position.x, position.y);
 
         }
         else

@@ -60,6 +60,11 @@ public class ProgressDialogUI : MonoBehaviour
 	
 	void UpdateSize()
 	{
+		for (int i = 0; i < progressItems.Count && i < bars.Count; i++)
+		{
+			bars[i].gameObject.SetActive(true);
+		}
+		
 		if (bars.Count > progressItems.Count)
 		{
 			for (int i = progressItems.Count; i < bars.Count; i++)

@@ -103,13 +103,18 @@ namespace QuateVia.Analysis {
 					FileInfo fi = files[i];
 					List<ProtoMiniLog> miniLogs = LoadMiniLogArchive(fi);
 					if(miniLogs != null) {
+						bool allSaved = true;
 						for(int j = 0; j < miniLogs.Count; j++) {
 							ProtoMiniLog log = miniLogs[j];
 							SaveMiniLog(log, false);
+							FileInfo savedFile = DataStorage.Instance.GetPlayerGameFile(playerID, string.Format("{0}/{1}{2}", UNSYNCHED_MINILOGS_DIR, log.startDate, MINILOG_EXTENSION));
+							allSaved &= savedFile.Exists;
+						}
+						//delete original file
+						if(allSaved) {
+							fi.Delete();
 						}
 					}
-					//delete original file
-					fi.Delete();
 				} catch(Exception ex) {
 					Debug.LogException(ex);
 				}

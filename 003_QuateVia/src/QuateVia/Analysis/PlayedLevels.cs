@@ -98,7 +98,7 @@ namespace QuateVia.Analysis
 
         public int GetTimesPassed(GameLevel level)
         {
-            if (level == null || string.IsNullOrEmpty(level.FullName))
+            if (level == null || level.settings == null || string.IsNullOrEmpty(level.FullName))
                 return 0;
             if (level.settings.passSettings.levelPassType == LevelPassType.NeverPass)
                 return 0;

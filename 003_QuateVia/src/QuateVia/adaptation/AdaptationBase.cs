@@ -559,6 +559,10 @@ namespace QuateVia.adaptation
                 return null;
             }
             int length = tagName.Length;
+            if (num + length >= text.Length)
+            {
+                return null;
+            }
             if (text[num + tagName.Length] != '=')
             {
                 return AdaptationBase.GetTag(tagName, ref text, num + length + 1);

@@ -653,6 +653,13 @@ namespace QuateVia.adaptation
                 {
                     li.knowledge = PlayerKnowledge.GetItemKnowledge(selectedItem);
                 }
+                foreach (string correctAnswer in correctAnswersVisible)
+                {
+                    if (li.item.RichText.EqualsIgnoreCase(correctAnswer))
+                    {
+                        li.knowledge = PlayerKnowledge.GetItemKnowledge(correctAnswer);
+                    }
+                }
             }
 
             if (correctAnswersVisible.Count == 1 && wrongAnswersVisible.Count > 0)

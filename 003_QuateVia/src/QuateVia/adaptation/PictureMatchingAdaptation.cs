@@ -144,7 +144,7 @@ namespace QuateVia.adaptation
                 endIndex = s.IndexOf(' ');
 
                 int idx2 = s.IndexOf('\t');
-                if (idx2 < endIndex && idx2 >= 0)
+                if (idx2 >= 0 && (endIndex < 0 || idx2 < endIndex))
                 {
                     endIndex = idx2;
                 }

@@ -112,7 +112,7 @@ namespace QuateVia.adaptation.generaldimension
 			if (activeContents.ContainsKey(ContentType.Syllables) && activeContents[ContentType.Syllables] && !currentContents.ContainsKey(ContentType.Syllables))
             {
                 string syllableContentsFile = DEFAULT_SYLLABLE_CONTENTS_FILE;
-                if (QuateVia.ResourceList.Instance.Exists(syllableContentsFile))
+                if (QuateVia.ResourceList.Instance.Exists(syllableContentsFile) && currentContents.ContainsKey(ContentType.Letters))
                 {
                     SyllableContents dim = new SyllableContents(syllableContentsFile, currentContents[ContentType.Letters], targetSelector);
                     currentContents[ContentType.Syllables] = dim;
@@ -127,7 +127,7 @@ namespace QuateVia.adaptation.generaldimension
 			if (activeContents.ContainsKey(ContentType.Words) && activeContents[ContentType.Words] && !currentContents.ContainsKey(ContentType.Words))
             {
                 string wordContentsFile = DEFAULT_WORD_CONTENTS_FILE;
-                if (QuateVia.ResourceList.Instance.Exists(wordContentsFile))
+                if (QuateVia.ResourceList.Instance.Exists(wordContentsFile) && currentContents.ContainsKey(ContentType.Letters))
                 {
                     WordContents dim = new WordContents(wordContentsFile, currentContents[ContentType.Letters], targetSelector);
                     currentContents[ContentType.Words] = dim;

@@ -169,6 +169,10 @@ namespace QuateVia.avatar.items
             {
                 SelectedItem = Contents.currentItems[0];
             }
+            else
+            {
+                SelectedItem = null;
+            }
 
             SelectionChanged();
             inventoryContentsScrollbar.value = 0;

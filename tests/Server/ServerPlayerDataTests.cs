@@ -49,6 +49,8 @@ namespace QuateVia.Tests
                 Assert.Equal(GraphoStatusCode.OK, Status(done => server.AddPlayerGroup("3A", null, (result, group) => done(result))));
                 Assert.Equal(GraphoStatusCode.UnknownFailure, Status(done => server.AddPlayerGroup("3A", null, (result, group) => done(result))));
                 Assert.Equal(new[] { defaultGroup, "3A" }, user.PlayerGroupNames);
+                Assert.Empty(ServerScene.Call<List<long>>(server, done => server.GetPlayersOfGroup("3A", true, (result, ids, stamps) => done(ids))));
+                Assert.Contains(player, user.CurrentGroup.Players); // another group's list leaves the current group as it is
                 Assert.Equal(GraphoStatusCode.OK, Status(done => server.AddPlayerToGroup(player, "3A", (result, p, group) => done(result))));
                 var ofGroup = ServerScene.Call<List<long>>(server, done => server.GetPlayersOfGroup("3A", true, (result, ids, stamps) => done(ids)));
                 Assert.Equal(new[] { player.playerID }, ofGroup);

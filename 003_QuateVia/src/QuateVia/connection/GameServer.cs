@@ -796,24 +796,31 @@ namespace QuateVia.connection
 						}
 
 						// Find local only players
-						UserHandler.Instance.CurrentUser.CurrentGroup.GetUnregisteredPlayers (ref playersOnServer);
+						PlayerGroup playerGroup = UserHandler.Instance.CurrentUser.CurrentGroup;
+						if (groupName != null && playerGroup.groupName != groupName) {
+							playerGroup = PlayerGroup.LoadPlayerGroup (groupName);
+							if (playerGroup == null) {
+								playerGroup = new PlayerGroup (groupName);
+							}
+						}
+						playerGroup.GetUnregisteredPlayers (ref playersOnServer);
 
 
 						// Check if new players were missing from the local list.
-						bool newPlayerFoundOnServer = UserHandler.Instance.CurrentUser.CurrentGroup.Players.Count != playersOnServer.Count;
+						bool newPlayerFoundOnServer = playerGroup.Players.Count != playersOnServer.Count;
 
 						if(!newPlayerFoundOnServer) {
 							for(int i = 0; i < playersOnServer.Count; i++) {
 								Player player = playersOnServer [i];
-								if (!UserHandler.Instance.CurrentUser.CurrentGroup.ContainsPlayerID (player.playerID)) {
+								if (!playerGroup.ContainsPlayerID (player.playerID)) {
 									newPlayerFoundOnServer = true;
 									break;
 								}
 							}
 						}
 
-						UserHandler.Instance.CurrentUser.CurrentGroup.Players = playersOnServer;
-						UserHandler.Instance.CurrentUser.CurrentGroup.SaveToFile ();
+						playerGroup.Players = playersOnServer;
+						playerGroup.SaveToFile ();
 					
 
 						// Other commands may be waiting for callback results, must run at main thread

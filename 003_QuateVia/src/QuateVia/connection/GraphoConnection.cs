@@ -129,7 +129,9 @@ namespace QuateVia.connection {
 			GraphoResponsePacket response = Send(request);
 
 			if (response == null) {
-				throw new System.Exception("Registration failed");
+				Loom.QueueOnMainThread(() => {
+					callback(RegisterUserResult.connectiondown);
+				});
 
 			} else {
 				if(response.serverResult != GraphoStatusCode.OK) {
@@ -550,9 +552,8 @@ namespace QuateVia.connection {
 				
 						if(player == null) {
 							player = new Player(playerID);
-						} else {
-							players.Add(player);
 						}
+						players.Add(player);
 						user.SavePlayerToDisk(player);
 
 					}

@@ -330,7 +330,7 @@ namespace QuateVia.connection
             {
                 if (result == GraphoStatusCode.OK)
                     SendLogs(command, LogsToSend, callback, player, unsynchedDir, synchedDir, miniLogs, user, playerToken, maxBatchSize);
-                else
+                else if (callback != null)
                     Loom.QueueOnMainThread(() => callback(result, user, player));
             };
 
@@ -391,7 +391,7 @@ namespace QuateVia.connection
 
             var response = Send(packet, 60);
             if (response == null || response.serverResult == GraphoStatusCode.NoConnection)
-                Loom.QueueOnMainThread(() => callback(GraphoStatusCode.NoConnection, user, player));
+                Loom.QueueOnMainThread(() => { if (callback != null) callback(GraphoStatusCode.NoConnection, user, player); });
             else if (response.serverResult == GraphoStatusCode.InvalidAuthToken)
             {
                 user.AuthToken = null;

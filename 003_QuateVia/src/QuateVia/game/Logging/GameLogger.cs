@@ -104,7 +104,7 @@ namespace QuateVia.game.Logging {
 		/// Records event in session log.
 		/// </summary>
 		public void LevelStarted() {
-			GameLog log = GameLog.StartLog(GameLogType.Session, LaunchConfig.Instance.gameID, 
+			GameLog log = GameLog.StartLog(GameLogType.Level, LaunchConfig.Instance.gameID, 
 				UserHandler.Instance.CurrentUser.UserID, PlayerHandler.CurrentPlayer.playerID, PlayerHandler.CurrentPlayer.ResearchCode);
 
 			GameLevel level = GameHandler.Instance.CurrentLevel;

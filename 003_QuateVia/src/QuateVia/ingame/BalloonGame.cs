@@ -459,7 +459,7 @@ namespace QuateVia.ingame
 				float rowWidth = Mathf.Sin(angleBetweenBalloons * maximumBalloonsForRow * 0.5f) * rowDistance * 2f + 2f * balloonRadius;
 				while (rowWidth > maxTopRowWidth && maximumBalloonsForRow > 0)
 				{
-					rowWidth = Mathf.Sin(angleBetweenBalloons * --maximumBalloonsForRow) * rowDistance + 2f * balloonRadius;
+					rowWidth = Mathf.Sin(angleBetweenBalloons * --maximumBalloonsForRow * 0.5f) * rowDistance * 2f + 2f * balloonRadius;
 				}
 				if (maximumBalloonsForRow <= 0)
 				{

@@ -276,7 +276,7 @@ namespace QuateVia.ingame
             }
 
             //position the preview pieces
-            for (int i = 0; i < numSlots; i++)
+            for (int i = 0; correctPartsOrder != null && i < numSlots; i++)
             {
                 TrialItem trialItem = correctPartsOrder[i];
                 if (trialItem.itemType == ItemType.PREVIEW)

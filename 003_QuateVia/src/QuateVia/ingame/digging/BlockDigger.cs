@@ -111,7 +111,7 @@ namespace QuateVia.ingame.digging
 						obstacleBlock = (RockBlock)diggableBlock;
 					}
 
-					if (diggableBlock.IsDigged)
+					if (!diggableBlock.IsDigged)
 					{
 						diggableBlock.DiggingDirection = direction;
 						blocksToDig.Add(diggableBlock);

@@ -47,7 +47,7 @@ namespace QuateVia.ingame.digging
         {
             get
             {
-                return DiggingProgress <= 0.0001f;
+                return DiggingProgress >= 0.9999f;
             }
         }
         #endregion

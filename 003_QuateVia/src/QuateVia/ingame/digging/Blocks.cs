@@ -162,11 +162,20 @@ namespace QuateVia.ingame.digging
             ItemBlockColor = theme.colors[2];
             ResetBlocks();
 
-            if (groundPrefab != null)
+            bool hadGround = groundPrefab != null;
+            if (hadGround)
                 ObjectPool.RecycleAll(groundPrefab);
             Block newGroundPrefab = theme.groundPrefab.GetComponent<Block>();
             groundPrefab = newGroundPrefab;
             InitializeObjectPool(groundPrefab, minHorizontalBlockCount);
+            if (hadGround)
+            {
+                foreach (BlockGrid.Coordinate coord in Grid.UsedCoordinates)
+                {
+                    if (coord.row == 0)
+                        CreateGroundBlock(Grid.GetBlockGroup(coord.row, coord.column));
+                }
+            }
         }
 
         public void ResetBlocks()

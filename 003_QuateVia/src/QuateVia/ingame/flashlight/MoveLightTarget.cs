@@ -10,6 +10,7 @@ namespace QuateVia.ingame.flashlight
 
         public float moveTime = 3;
         private Vector3 velocity;
+        private float remainingTime;
 
         public UnityEvent finishedListener = new UnityEvent();
 
@@ -17,13 +18,14 @@ namespace QuateVia.ingame.flashlight
         {
             this.transform.position = start;
             velocity = (end - start) / moveTime;
+            remainingTime = moveTime;
         }
 
         void LateUpdate()
         {
             this.transform.position += velocity * Time.deltaTime;
-            moveTime -= Time.deltaTime;
-            if (moveTime <= 0)
+            remainingTime -= Time.deltaTime;
+            if (remainingTime <= 0)
             {
                 this.enabled = false;
                 finishedListener.Invoke();

@@ -40,7 +40,7 @@ namespace QuateVia.ingame.memorytaskcolours
             if (baseModule.WispInstance != null)
             {
                 var targetObj = baseModule.trialBehaviour.GetTargetAnswerObject();
-                if (targetObj.Item.isTarget)
+                if (targetObj != null && targetObj.Item.isTarget)
                 {
                     baseModule.WispInstance.TrialStarted();
                 }

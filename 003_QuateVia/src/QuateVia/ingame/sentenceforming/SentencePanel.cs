@@ -263,6 +263,8 @@ namespace QuateVia.ingame.sentenceforming
                         if (newPos == null)
                         {
                             Debug.LogWarning("No free positions!");
+                            cloneObj.gameObject.SetActive(false);
+                            SentenceUpdated();
                             return;
                         }
                         newPos.CurrentText = cloneOriginal;

@@ -132,13 +132,13 @@ namespace QuateVia.levelchooser
             float fluencyProbability= Math.Max(0, (maxFluency - 250) * 0.002f);
             if (readingLevel == ReadingLevelSetting.Fluency)
                 fluencyProbability = 1;
-            if (fluencyProbability > 0f)
+            if (fluencyProbability > 0f && words.streamLevels.Count > 0)
             {
                 levelsFromStream.Add(words.streamLevels[0]);
 				words.streamLevels.RemoveAt(0);
             }
 			
-            if (fluencyProbability < 0.6f)
+            if (fluencyProbability < 0.6f && letters.streamLevels.Count > 0)
             {
                 levelsFromStream.Add(letters.streamLevels[0]); 
                 letters.streamLevels.RemoveAt(0);

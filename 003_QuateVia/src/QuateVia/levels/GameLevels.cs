@@ -186,7 +186,7 @@ namespace QuateVia.levels
 
                 if (isComment)
                 {
-                    if (line.StartsWith("*/"))
+                    if (line.Contains("*/"))
                         isComment = false;
                 }
                 else if (line.StartsWith("[DefaultSettings]"))

@@ -298,7 +298,7 @@ namespace QuateVia.levels
 
             public bool HasSetting(Enum key)
             {
-                return moduleParams.ContainsKey(key);
+                return moduleParams != null && moduleParams.ContainsKey(key);
             }
         }
 
@@ -414,7 +414,7 @@ namespace QuateVia.levels
 
             public bool HasSetting(Enum key)
             {
-                return adaptationParams.ContainsKey(key);
+                return adaptationParams != null && adaptationParams.ContainsKey(key);
             }
         }
 

@@ -267,7 +267,7 @@ namespace QuateVia.levelselector
             string template = null;
             if (nextLevels != null)
             {
-                template = nextLevels[PlayerHandler.CurrentPlayer.playerID];
+                nextLevels.TryGetValue(PlayerHandler.CurrentPlayer.playerID, out template);
                 nextLevels.Remove(PlayerHandler.CurrentPlayer.playerID);
             }
 

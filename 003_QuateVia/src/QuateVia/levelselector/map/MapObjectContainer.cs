@@ -125,20 +125,19 @@ namespace QuateVia.levelselector.map {
       this.destroyAlphaTargetsAfterFading = destroyAfter;
       GoKitLite.instance.stopTween(this.alphaTween, false);
       this.alphaTargets = new List<T>(targetObjects);
+      this.currentAlpha = this.GetAlpha(this.alphaTargets[0]);
       // Instantly change alpha to the desired value if duration is zero.
       if (duration == 0) {
         this.Alpha = alpha;
-        yield break;
-      }
-
-      // Create float transition tween and wait for it to end.
-      this.currentAlpha = this.GetAlpha(this.alphaTargets[0]);
-      this.alphaTween = GoKitLite.instance.propertyTween(
-        new FloatTweenProperty(this, "Alpha", alpha, false),
-        duration
-      ).setEaseFunction(GoKitLiteEasing.Linear.EaseNone).getId();
-      while (GoKitLite.instance.isTweenActive(this.alphaTween)) {
-        yield return null;
+      } else {
+        // Create float transition tween and wait for it to end.
+        this.alphaTween = GoKitLite.instance.propertyTween(
+          new FloatTweenProperty(this, "Alpha", alpha, false),
+          duration
+        ).setEaseFunction(GoKitLiteEasing.Linear.EaseNone).getId();
+        while (GoKitLite.instance.isTweenActive(this.alphaTween)) {
+          yield return null;
+        }
       }
 
       // Destroy if requested

@@ -899,6 +899,10 @@ namespace QuateVia.levelselector.map {
 
             var levelBatch = this.CreateNextLevel();
             this.SaveLevels();
+            if (levelBatch == null) {
+                this.HandleNoMoreLevels();
+                yield break;
+            }
 
             yield return this.StartCoroutine(this.PlayLevelCreation(levelBatch));
         }

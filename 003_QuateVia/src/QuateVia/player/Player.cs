@@ -713,7 +713,10 @@ namespace QuateVia.player
                     //If still not anywhere... add legacy support from PlayerProg
                     if (thumbnail == null)
                     {
-                        LoadLocalPlayerProgress();
+                        if (_progressData == null)
+                        {
+                            LoadLocalPlayerProgress();
+                        }
                         byte[] picData = progress.GetOldPictureData();
                         if (picData != null)
                         {

@@ -49,6 +49,7 @@ namespace QuateVia.player
         {
             PlayerID = playerID;
             _playedLevels = new PlayedLevels(PlayerID);
+            _playedLevels.changedListener += ()=> Changed();
         }
         
         public void Deserialize(byte[] bytes)

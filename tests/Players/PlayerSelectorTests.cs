@@ -371,6 +371,21 @@ namespace QuateVia.Tests
             }
         }
 
+        // Job 4 for a new account, whose group has no players on the server: the selector's loading ends, as choosing
+        // a player waits for it.
+        [Fact]
+        public void LoadingEndsWhenTheServerListsNoPlayers()
+        {
+            using (new LocalServers())
+            {
+                ServerScene.StartGame();
+                ServerScene.LogInNewUser("opettaja@koulu.fi", "Lukutaito2024!", false);
+                PlayerSelector.ForcePlayersReload();
+                OpenPlayerSelector();
+                Assert.True(LocalServers.RunUntil(() => PlayerSelector.loadingStatus == LoadingStatus.Loaded && !GameServer.InstanceProcessing));
+            }
+        }
+
         // The registration menus under the selector scene's menu manager, each listing players with the entry prefab.
         static (PlayerAdopter adopter, ForceSync forceSync) RegistrationMenus()
         {

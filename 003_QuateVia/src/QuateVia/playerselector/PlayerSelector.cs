@@ -245,6 +245,7 @@ namespace QuateVia.playerselector {
 					StartCoroutine (UpdatePlayerProfilesFromServer2 (playerIdsToUpdate, 0));
 				} else {
 					Debug.Log ("All profiles up to date");
+					loadingStatus = LoadingStatus.Loaded;
 				}
 
 

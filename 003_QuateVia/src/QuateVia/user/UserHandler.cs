@@ -41,6 +41,7 @@ namespace QuateVia.user
 
         private static string USERS_FILE_NAME = "users.proto";
         private User currentUser;
+        private bool loadFailed;
 
         public AutoLoginManager autoLoginManager { get; private set; }
 
@@ -82,7 +83,10 @@ namespace QuateVia.user
                 localUser.isLocal = true;
                 instance.users[LOCAL_USER_ID] = localUser;
 
-                instance.SaveToFile();
+                if (!instance.loadFailed)
+                {
+                    instance.SaveToFile();
+                }
             } else
             {
                 instance.users[LOCAL_USER_ID].isLocal = true;
@@ -132,6 +136,7 @@ namespace QuateVia.user
 			catch (Exception e)
 			{
 				Debug.LogWarning("Failed to deserialize users file");
+				loadFailed = true;
 				Debug.LogException(e);
 			}
             return false;

@@ -33,8 +33,11 @@ public class ShopCard : MonoBehaviour
         {
             card = value;
             itemIcon.sprite = ((value != null) ? value.picture : null);
-            CardIconColor.ApplyColor(itemIcon, value.gameObject);
-            CardIconDetail.ApplyDetailSprite(itemIcon, value.gameObject);
+            if (value != null)
+            {
+                CardIconColor.ApplyColor(itemIcon, value.gameObject);
+                CardIconDetail.ApplyDetailSprite(itemIcon, value.gameObject);
+            }
         }
     }
 

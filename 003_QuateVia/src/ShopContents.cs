@@ -372,6 +372,8 @@ public class ShopContents : MonoBehaviour
 
 	public void ColorizePriceTags()
 	{
+		if (currentCards == null)
+			return;
 		int coins = PlayerHandler.CurrentPlayer.progress.CoinCount;
 		for (int i = 0; i < currentCards.Count; i++)
 		{

@@ -97,6 +97,7 @@ public class ShopScreen : GameModule
 	private void HandleInventoryOpening()
 	{
 		cardSelector.enableAnimations = false;
+		cardSelector.SelectedShopCard = null;
 		cardSelector.State = ShowCardSelector.CardState.HIDDEN;
 		cardSelector.enableAnimations = true;
 	}

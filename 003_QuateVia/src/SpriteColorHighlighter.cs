@@ -70,7 +70,7 @@ public class SpriteColorHighlighter : ItemHighlighter
 	
 	void OnDisable()
 	{
-		if (disabledColor.a <= 0 && renderers[0].color == baseColor) // color not defined in Unity Editor
+		if (disabledColor.a > 0 && renderers[0].color == baseColor) // color defined in Unity Editor
 		{
 			for (int i = 0; i < renderers.Count; i++)
 				renderers[i].color = disabledColor;  // group members have same color

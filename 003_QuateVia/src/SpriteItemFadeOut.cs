@@ -105,6 +105,12 @@ public class SpriteItemFadeOut : ItemFadeOut
 
     private void OnDisable()
     {
+        if (timer < fadeTime)
+        {
+            timer = 0;
+            return;
+        }
+
         float a = 0.0f;
         SetAlpha(a);
 

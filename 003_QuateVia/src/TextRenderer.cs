@@ -230,7 +230,7 @@ public class TextRenderer
 		}
 		else
 		{
-			th = new GameObject("Text " + text);
+			th = new GameObject("Text");
 			th.transform.parent = gameObject.transform;
 			th.AddComponent<MeshRenderer>();
 			TextMesh newTextMesh = th.AddComponent<TextMesh>();

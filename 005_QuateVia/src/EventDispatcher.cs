@@ -296,6 +296,12 @@ public class EventDispatcher : MonoBehaviour {
 		this.MouseUp = null;
 		this.MouseClicked = null;
 		this.MouseOver = null;
+
+		this.MouseDragStarted = null;
+		this.MouseDragUpdated = null;
+		this.MouseDragEnded = null;
+
+		this.uguiButtonPressed = null;
 	}
 
 	/// <summary>
@@ -339,6 +345,8 @@ public class EventDispatcher : MonoBehaviour {
 			dispatcher.MouseDragUpdated -= listener as GameEventListener<MouseDragUpdateEvent>;
 		} else if (type==typeof(MouseDragEndedEvent)) {
 			dispatcher.MouseDragEnded -= listener as GameEventListener<MouseDragEndedEvent>;
+		} else if (type==typeof(UGUIButtonPressedEvent)) {
+			dispatcher.uguiButtonPressed -= listener as GameEventListener<UGUIButtonPressedEvent>;
 		} else {
 			throw new Exception("Event type "+ type + " not implemented yet!");
 		}
@@ -500,6 +508,8 @@ public class EventDispatcher : MonoBehaviour {
 			return dispatcher.MouseDragUpdated!=null; 
 		} else if (type==typeof(MouseDragEndedEvent)) {						
 			return dispatcher.MouseDragEnded!=null; 
+		} else if (type==typeof(UGUIButtonPressedEvent)) {
+			return dispatcher.uguiButtonPressed!=null;
 		} else {
 			throw new Exception("Event type "+ type + " not implemented yet!");
 		}

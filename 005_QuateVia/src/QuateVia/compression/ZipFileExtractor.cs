@@ -27,33 +27,41 @@ namespace QuateVia.compression{
             }
 
             Running = true;
-            totalFiles = 0;
-            processedFiles = 0;
-            this.progressListener = progressListener;
-            FastZip fastZip = null;
-
-            if(progressListener != null)
+            try
             {
-                fastZip = new FastZip(new FastZipEvents(){
-                    ProcessFile     = ProcessFileMethod   ,
-                });
+                totalFiles = 0;
+                processedFiles = 0;
+                this.progressListener = progressListener;
+                FastZip fastZip = null;
+
+                if(progressListener != null)
+                {
+                    fastZip = new FastZip(new FastZipEvents(){
+                        ProcessFile     = ProcessFileMethod   ,
+                    });
+                    foreach(ExtractInfo info in extractInfos)
+                    {
+                        ZipFile zipFile = new ZipFile(info.archiveFile);
+                        totalFiles += zipFile.Count;
+                        zipFile.Close();
+                    }
+                }
+                else
+                {
+                    fastZip = new FastZip();
+                }
+
                 foreach(ExtractInfo info in extractInfos)
                 {
-                    ZipFile zipFile = new ZipFile(info.archiveFile);
-                    totalFiles += zipFile.Count;
-                    zipFile.Close();
+                    if(!Directory.Exists(info.destinationDir))
+                        Directory.CreateDirectory(info.destinationDir);
+                    fastZip.ExtractZip(info.archiveFile, info.destinationDir, null);
                 }
             }
-            else
+            catch
             {
-                fastZip = new FastZip();
-            }
-
-            foreach(ExtractInfo info in extractInfos)
-            {
-                if(!Directory.Exists(info.destinationDir))
-                    Directory.CreateDirectory(info.destinationDir);
-                fastZip.ExtractZip(info.archiveFile, info.destinationDir, null);
+                Running = false;
+                throw;
             }
 
             if(!Running)

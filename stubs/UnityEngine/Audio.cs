@@ -74,6 +74,7 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
+        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool isPlaying => m_Playing && !m_Paused;
         public float time { get => m_Position; set => m_Position = Math.Max(0f, value); }
 
@@ -120,11 +121,17 @@ namespace UnityEngine.Audio
         public bool SetFloat(string name, float value) { m_Params[name] = value; return true; }
         public bool GetFloat(string name, out float value) => m_Params.TryGetValue(name, out value);
         public AudioMixerSnapshot FindSnapshot(string name) => new AudioMixerSnapshot { name = name, audioMixer = this };
+        AudioMixerGroup m_Master;
+        // A mixer has its Master group; the groups whose path starts with the given one.
+        public AudioMixerGroup[] FindMatchingGroups(string subPath) => "Master".StartsWith(subPath ?? "", StringComparison.Ordinal)
+            ? new[] { m_Master ??= new AudioMixerGroup(this) { name = "Master" } } : new AudioMixerGroup[0];
     }
 
     public class AudioMixerGroup : Object
     {
         AudioMixer m_Mixer;
+        public AudioMixerGroup() { }
+        internal AudioMixerGroup(AudioMixer mixer) { m_Mixer = mixer; }
         public AudioMixer audioMixer => m_Mixer ??= new AudioMixer { name = name };
     }
 

@@ -239,7 +239,9 @@ namespace QuateVia.sound
 		/// <summary>Makes the group of the named mixer (a Resources asset) the engine's output group.</summary>
 		public void SetAudioMixerGroup(string mixerName, string groupName)
 		{
-			defaultAudioMixerGroup = Resources.Load<AudioMixerGroup>(mixerName + "/" + groupName);
+			AudioMixer mixer = Resources.Load<AudioMixer>(mixerName);
+			AudioMixerGroup[] groups = mixer != null ? mixer.FindMatchingGroups(groupName) : null;
+			defaultAudioMixerGroup = groups != null && groups.Length > 0 ? groups[0] : null;
 		}
 
 		protected virtual void Update()
@@ -283,6 +285,7 @@ namespace QuateVia.sound
 			channel.parameters = parameters;
 			channel.Paused = false;
 			channel.source.clip = clip;
+			channel.source.outputAudioMixerGroup = defaultAudioMixerGroup;
 			channel.source.loop = parameters.Looping;
 			channel.source.pitch = parameters.FreqFactor;
 			ApplyVolume(channel);

@@ -85,7 +85,7 @@ namespace QuateVia.connection
 
                         Loom.QueueOnMainThread(() =>
                         {
-                            callback.Invoke(GraphoStatusCode.NoRightsToPlayer, callbackUser, player);
+                            callback?.Invoke(GraphoStatusCode.NoRightsToPlayer, callbackUser, player);
                         });
 
                         return;
@@ -96,7 +96,7 @@ namespace QuateVia.connection
                 {
                     Loom.QueueOnMainThread(() =>
                     {
-                        callback.Invoke(result, callbackUser, player);
+                        callback?.Invoke(result, callbackUser, player);
                     });
                 }
             };

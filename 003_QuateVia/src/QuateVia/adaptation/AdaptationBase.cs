@@ -126,15 +126,14 @@ namespace QuateVia.adaptation
             }
             if (this.guessedAnswerSpeedLimits.resultCount >= this.trialsNeededForSpeedDeviationCalculation)
             {
-                float num = Mathf.Abs(reactionTime - this.guessedAnswerSpeedLimits.mean) / this.guessedAnswerSpeedLimits.deviation;
-                if (num > 1f)
+                float deviations = Mathf.Abs(reactionTime - this.guessedAnswerSpeedLimits.mean) / this.guessedAnswerSpeedLimits.deviation;
+                if (deviations > 1f)
                 {
-                    float num2 = 1f / num;
-                    reliabilityMultiplier *= num2;
+                    reliabilityMultiplier *= 1f / deviations;
                 }
             }
             
-            var wisp = UnityEngine.Object.FindObjectOfType<Wisp>() as Wisp;
+            var wisp = UnityEngine.Object.FindObjectOfType<Wisp>();
             if (wisp)
             {
                 reliabilityMultiplier = Mathf.Min(.05f, reliabilityMultiplier);
@@ -150,12 +149,12 @@ namespace QuateVia.adaptation
             float maxDeviation = 1f;
             GuessedAnswerSpeed result = new GuessedAnswerSpeed();
             List<QuateVia.Protobuf.Logging.ProtoMiniLog> miniLogs = player.PlayerHandler.CurrentPlayer.MiniLogs.miniLogs;
-            List<float> list = new List<float>();
-            GameLevels instance = GameLevels.Instance;
+            List<float> answerTimes = new List<float>();
+            GameLevels gameLevels = GameLevels.Instance;
             for (int m = miniLogs.Count - 1; m >= 0; m--)
             {
                 QuateVia.Protobuf.Logging.ProtoMiniLog log = miniLogs[m];
-                GameLevel level = instance.GetLevel(log.levelName, false);
+                GameLevel level = gameLevels.GetLevel(log.levelName, false);
                 if (!(level == null))
                 {
                     if (level.settings.moduleSettings.gameModule == this.levelSettings.moduleSettings.gameModule)
@@ -165,37 +164,37 @@ namespace QuateVia.adaptation
                             QuateVia.Protobuf.Logging.ProtoMiniLogTrial trial = log.trials[i];
                             if (trial.answerWasCorrect)
                             {
-                                list.Add(trial.trialSelectableTime);
-                                if (list.Count > this.trialsNeededForSpeedDeviationCalculation)
+                                answerTimes.Add(trial.trialSelectableTime);
+                                if (answerTimes.Count > this.trialsNeededForSpeedDeviationCalculation)
                                 {
                                     break;
                                 }
                             }
                         }
-                        if (list.Count > this.trialsNeededForSpeedDeviationCalculation)
+                        if (answerTimes.Count > this.trialsNeededForSpeedDeviationCalculation)
                         {
                             break;
                         }
                     }
                 }
             }
-            if (list.Count == 0)
+            if (answerTimes.Count == 0)
             {
                 return result;
             }
-            result.resultCount = list.Count;
-            float num = 0f;
-            for (int j = 0; j < list.Count; j++)
+            result.resultCount = answerTimes.Count;
+            float sum = 0f;
+            for (int j = 0; j < answerTimes.Count; j++)
             {
-                num += list[j];
+                sum += answerTimes[j];
             }
-            result.mean = num / (float)list.Count;
-            num = 0f;
-            for (int k = 0; k < list.Count; k++)
+            result.mean = sum / answerTimes.Count;
+            sum = 0f;
+            for (int k = 0; k < answerTimes.Count; k++)
             {
-                num += (result.mean - list[k]) * (result.mean - list[k]);
+                sum += (result.mean - answerTimes[k]) * (result.mean - answerTimes[k]);
             }
-            result.deviation = Mathf.Sqrt(num / (float)list.Count);
+            result.deviation = Mathf.Sqrt(sum / answerTimes.Count);
             result.deviation = Mathf.Max(maxDeviation, result.deviation);
             return result;
         }
@@ -337,244 +336,241 @@ namespace QuateVia.adaptation
             {
                 return null;
             }
-            List<List<TrialItem>> list = new List<List<TrialItem>>();
-            List<TrialItem> list2 = null;
+            List<List<TrialItem>> sets = new List<List<TrialItem>>();
+            List<TrialItem> set = null;
             if (content[0].EndsWith(".txt"))
             {
-                string text = ResourceList.Instance.GetText(content[0]);
-                using (System.IO.TextReader textReader = new System.IO.StringReader(text))
+                string fileText = ResourceList.Instance.GetText(content[0]);
+                using (System.IO.TextReader textReader = new System.IO.StringReader(fileText))
                 {
-                    string text2;
-                    while ((text2 = textReader.ReadLine()) != null)
+                    string line;
+                    while ((line = textReader.ReadLine()) != null)
                     {
-                        text2 = System.Text.RegularExpressions.Regex.Replace(text2, @"\s+", " ");
-                        if (text2.Length != 0)
+                        line = System.Text.RegularExpressions.Regex.Replace(line, @"\s+", " ");
+                        if (line.Length != 0)
                         {
-                            if (!text2.StartsWith("#"))
+                            if (!line.StartsWith("#"))
                             {
-                                list2 = ParseSimpleGroupedSet(text2, itemCase, levelSettings);
-                                if (list2 != null)
+                                set = ParseSimpleGroupedSet(line, itemCase, levelSettings);
+                                if (set != null)
                                 {
-                                    list.Add(list2);
-                                    list2 = null;
+                                    sets.Add(set);
+                                    set = null;
                                 }
                             }
                         }
                     }
-                    return list;
+                    return sets;
                 }
             }
-            bool flag = false;
+            bool grouped = false;
             using (IEnumerator<string> enumerator = content.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
-                    string text3 = enumerator.Current;
-                    string text4 = System.Text.RegularExpressions.Regex.Replace(text3, @"[^\S\r\n]+", " ");
-                    text4 = text4.Replace("\\n", "\n");
-                    if (text4.StartsWith("group:"))
+                    string line = System.Text.RegularExpressions.Regex.Replace(enumerator.Current, @"[^\S\r\n]+", " ");
+                    line = line.Replace("\\n", "\n");
+                    if (line.StartsWith("group:"))
                     {
-                        flag = true;
-                        if (list2 != null)
+                        grouped = true;
+                        if (set != null)
                         {
-                            list.Add(list2);
+                            sets.Add(set);
                         }
-                        list2 = new List<TrialItem>();
+                        set = new List<TrialItem>();
                     }
-                    else if (flag)
+                    else if (grouped)
                     {
-                        TrialItem trialItem = AdaptationBase.ParseItem(text4, itemCase, levelSettings.trialSettings.soundFolder);
+                        TrialItem trialItem = AdaptationBase.ParseItem(line, itemCase, levelSettings.trialSettings.soundFolder);
                         if (trialItem != null)
                         {
-                            if (list2 == null)
+                            if (set == null)
                             {
-                                list2 = new List<TrialItem>();
+                                set = new List<TrialItem>();
                             }
-                            list2.Add(trialItem);
+                            set.Add(trialItem);
                         }
                     }
                     else
                     {
-                        list2 = ParseSimpleGroupedSet(text4, itemCase, levelSettings);
-                        if (list2 != null)
+                        set = ParseSimpleGroupedSet(line, itemCase, levelSettings);
+                        if (set != null)
                         {
-                            list.Add(list2);
-                            list2 = null;
+                            sets.Add(set);
+                            set = null;
                         }
                     }
                 }
             }
-            if (list2 != null)
+            if (set != null)
             {
-                list.Add(list2);
+                sets.Add(set);
             }
-            return list;
+            return sets;
         }
 
         private static List<TrialItem> ParseSimpleGroupedSet(string line, ItemCase itemCase, LevelSettings levelSettings)
         {
-            List<TrialItem> list = new List<TrialItem>();
-            string tag = AdaptationBase.GetTag("text", ref line, 0);
-            if (tag != null)
+            List<TrialItem> items = new List<TrialItem>();
+            string instructionText = AdaptationBase.GetTag("text", ref line, 0);
+            if (instructionText != null)
             {
-                TrialItem trialItem = new TrialItem("text", tag, null);
-                trialItem.itemType = ItemType.INSTRUCTION;
-                list.Add(trialItem);
+                TrialItem instructionTextItem = new TrialItem("text", instructionText, null);
+                instructionTextItem.itemType = ItemType.INSTRUCTION;
+                items.Add(instructionTextItem);
             }
-            string tag2 = AdaptationBase.GetTag("sound", ref line, 0);
-            if (tag2 != null)
+            string instructionSound = AdaptationBase.GetTag("sound", ref line, 0);
+            if (instructionSound != null)
             {
-                TrialItem trialItem2 = new TrialItem("sound", tag2, null);
-                trialItem2.itemType = ItemType.INSTRUCTION;
-                list.Add(trialItem2);
+                TrialItem instructionSoundItem = new TrialItem("sound", instructionSound, null);
+                instructionSoundItem.itemType = ItemType.INSTRUCTION;
+                items.Add(instructionSoundItem);
             }
-            string[] array = line.Split(new char[]
+            string[] parts = line.Split(new char[]
             {
                 '|'
             });
-            string[] array2;
-            string text = array[0].Trim();
-            string text2 = "%COMMA%";
-            text = text.Replace("\\,", text2);
-            if (text.Contains(","))
+            string[] words;
+            string targets = parts[0].Trim();
+            string commaPlaceholder = "%COMMA%";
+            targets = targets.Replace("\\,", commaPlaceholder);
+            if (targets.Contains(","))
             {
-                array2 = text.Split(new char[]
+                words = targets.Split(new char[]
                 {
                     ','
                 });
             }
             else
             {
-                array2 = text.Split(new char[]
+                words = targets.Split(new char[]
                 {
                     ' '
                 });
             }
-            bool flag = levelSettings.moduleSettings.gameModule == IngameModule.BaseWritingGame;
-            bool flag2 = levelSettings.moduleSettings.gameModule == IngameModule.SentenceForming;
-            int num = 0;
-            foreach (string text4 in array2)
+            bool writingGame = levelSettings.moduleSettings.gameModule == IngameModule.BaseWritingGame;
+            bool sentenceForming = levelSettings.moduleSettings.gameModule == IngameModule.SentenceForming;
+            int index = 0;
+            foreach (string word in words)
             {
-                string text3 = text4.Replace(text2, ",").Trim();
-                bool flag3 = false;
-                string text5 = null;
-                if (text3.Contains("sound="))
+                string itemText = word.Replace(commaPlaceholder, ",").Trim();
+                bool preview = false;
+                string soundName = null;
+                if (itemText.Contains("sound="))
                 {
-                    string[] array4 = text3.Split(new string[]
+                    string[] soundParts = itemText.Split(new string[]
                     {
                         "sound="
                     }, StringSplitOptions.RemoveEmptyEntries);
-                    text3 = array4[0].Trim();
-                    text5 = array4[1];
-                    int num2 = text5.IndexOf('"') + 1;
-                    int num3 = text5.LastIndexOf('"');
-                    text5 = text5.Substring(num2, num3 - num2).Trim();
+                    itemText = soundParts[0].Trim();
+                    soundName = soundParts[1];
+                    int soundStart = soundName.IndexOf('"') + 1;
+                    int soundEnd = soundName.LastIndexOf('"');
+                    soundName = soundName.Substring(soundStart, soundEnd - soundStart).Trim();
                 }
-                int num4 = text3.IndexOf('[');
-                int num5 = text3.IndexOf(']');
-                if (num4 > 0 && num5 > 0)
+                int bracketStart = itemText.IndexOf('[');
+                int bracketEnd = itemText.IndexOf(']');
+                if (bracketStart > 0 && bracketEnd > 0)
                 {
-                    text5 = text3.Substring(num4 + 1, num5 - num4 - 1);
-                    text3 = text3.Substring(0, num4);
+                    soundName = itemText.Substring(bracketStart + 1, bracketEnd - bracketStart - 1);
+                    itemText = itemText.Substring(0, bracketStart);
                 }
-                if (flag || flag2)
+                if (writingGame || sentenceForming)
                 {
-                    if (text3.EndsWith("*"))
+                    if (itemText.EndsWith("*"))
                     {
-                        text3 = text3.Substring(0, text3.Length - 1);
-                        flag3 = true;
+                        itemText = itemText.Substring(0, itemText.Length - 1);
+                        preview = true;
                     }
                 }
-                string text6 = text3;
-
-                TrialItem trialItem3 = new TrialItem(text6, text6, null);
-                if (flag3)
+                TrialItem item = new TrialItem(itemText, itemText, null);
+                if (preview)
                 {
-                    trialItem3.itemType = ItemType.PREVIEW;
-                    trialItem3.canClick = false;
+                    item.itemType = ItemType.PREVIEW;
+                    item.canClick = false;
                 }
-                if (text5 != null)
+                if (soundName != null)
                 {
-                    trialItem3.presetSoundName = text5;
+                    item.presetSoundName = soundName;
                 }
-                trialItem3.ParseHighlight();
-                trialItem3.SoundFolder = levelSettings.trialSettings.soundFolder;
-                trialItem3.isTarget = true;
-                trialItem3.originalIndex = num++;
-                list.Add(trialItem3);
+                item.ParseHighlight();
+                item.SoundFolder = levelSettings.trialSettings.soundFolder;
+                item.isTarget = true;
+                item.originalIndex = index++;
+                items.Add(item);
             }
-            if (flag)
+            if (writingGame)
             {
                 System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-                for (int j = 0; j < list.Count; j++)
+                for (int j = 0; j < items.Count; j++)
                 {
-                    TrialItem trialItem4 = list[j];
-                    trialItem4.isTarget = false;
-                    stringBuilder.Append(trialItem4.PlainText);
+                    TrialItem part = items[j];
+                    part.isTarget = false;
+                    stringBuilder.Append(part.PlainText);
                 }
-                string text7 = stringBuilder.ToString();
-                TrialItem trialItem5 = new TrialItem(text7, text7, null);
-                trialItem5.itemType = ItemType.MODEL;
-                trialItem5.SoundFolder = levelSettings.trialSettings.soundFolder;
-                trialItem5.isTarget = true;
-                list.Add(trialItem5);
+                string modelText = stringBuilder.ToString();
+                TrialItem modelItem = new TrialItem(modelText, modelText, null);
+                modelItem.itemType = ItemType.MODEL;
+                modelItem.SoundFolder = levelSettings.trialSettings.soundFolder;
+                modelItem.isTarget = true;
+                items.Add(modelItem);
             }
-            if (array.Length >= 2)
+            if (parts.Length >= 2)
             {
-                string text8 = array[1].Trim();
-                if (text8.Length > 0)
+                string distractors = parts[1].Trim();
+                if (distractors.Length > 0)
                 {
-                    if (text8.Contains(","))
+                    if (distractors.Contains(","))
                     {
-                        array2 = text8.Split(new char[]
+                        words = distractors.Split(new char[]
                         {
                             ','
                         });
                     }
                     else
                     {
-                        array2 = text8.Split(new char[]
+                        words = distractors.Split(new char[]
                         {
                             ' '
                         });
                     }
-                    foreach (string text9 in array2)
+                    foreach (string distractor in words)
                     {
-                        string text10 = text9.Trim();
-                        TrialItem trialItem6 = new TrialItem(text10, text10, null);
-                        trialItem6.SoundFolder = levelSettings.trialSettings.soundFolder;
-                        trialItem6.itemType = ItemType.DISTRACTOR;
-                        list.Add(trialItem6);
+                        string distractorText = distractor.Trim();
+                        TrialItem distractorItem = new TrialItem(distractorText, distractorText, null);
+                        distractorItem.SoundFolder = levelSettings.trialSettings.soundFolder;
+                        distractorItem.itemType = ItemType.DISTRACTOR;
+                        items.Add(distractorItem);
                     }
                 }
             }
-            return list;
+            return items;
         }
 
         private static string GetTag(string tagName, ref string text, int startIndex = 0)
         {
-            int num = text.IndexOf(tagName, startIndex);
-            if (num < 0)
+            int tagIndex = text.IndexOf(tagName, startIndex);
+            if (tagIndex < 0)
             {
                 return null;
             }
             int length = tagName.Length;
-            if (num + length >= text.Length)
+            if (tagIndex + length >= text.Length)
             {
                 return null;
             }
-            if (text[num + tagName.Length] != '=')
+            if (text[tagIndex + tagName.Length] != '=')
             {
-                return AdaptationBase.GetTag(tagName, ref text, num + length + 1);
+                return AdaptationBase.GetTag(tagName, ref text, tagIndex + length + 1);
             }
-            int num2 = text.IndexOf('"', num + length);
-            int num3 = text.IndexOf('"', num2 + 1);
-            if (num2 < 0 || num3 < 0)
+            int valueStart = text.IndexOf('"', tagIndex + length);
+            int valueEnd = text.IndexOf('"', valueStart + 1);
+            if (valueStart < 0 || valueEnd < 0)
             {
                 throw new ArgumentException(string.Format("Error on line {0}, looking for \"{1}\"", text, tagName));
             }
-            string result = text.Substring(num2 + 1, num3 - num2 - 1);
-            text = text.Remove(num, num3 - num + 1).Trim();
+            string result = text.Substring(valueStart + 1, valueEnd - valueStart - 1);
+            text = text.Remove(tagIndex, valueEnd - tagIndex + 1).Trim();
             return result;
         }
 
@@ -585,8 +581,8 @@ namespace QuateVia.adaptation
             {
                 return null;
             }
-            Dictionary<string, string> dictionary = new Dictionary<string, string>();
-            string itemDefinition2 = AdaptationBase.ParseItemTags(dictionary, itemDefinition, new string[]
+            Dictionary<string, string> itemTags = new Dictionary<string, string>();
+            string untaggedDefinition = AdaptationBase.ParseItemTags(itemTags, itemDefinition, new string[]
             {
                 "image",
                 "text",
@@ -595,10 +591,10 @@ namespace QuateVia.adaptation
                 "target",
                 "sound"
             });
-            string itemField = AdaptationBase.GetItemField(dictionary, "text");
-            if (itemField == null)
+            string itemText = AdaptationBase.GetItemField(itemTags, "text");
+            if (itemText == null)
             {
-                itemField = itemDefinition2.Trim(new char[]
+                itemText = untaggedDefinition.Trim(new char[]
                 {
                     '"'
                 });
@@ -606,41 +602,41 @@ namespace QuateVia.adaptation
             switch (itemCase)
             {
                 case ItemCase.Lowercase:
-                    itemField = itemField.ToLower();
+                    itemText = itemText.ToLower();
                     break;
                 case ItemCase.Uppercase:
-                    itemField = itemField.ToUpper();
+                    itemText = itemText.ToUpper();
                     break;
             }
-            string itemField2 = AdaptationBase.GetItemField(dictionary, "image");
-            string itemField3 = AdaptationBase.GetItemField(dictionary, "itemType");
-            string itemField4 = AdaptationBase.GetItemField(dictionary, "sound");
-            string itemField5 = AdaptationBase.GetItemField(dictionary, "hideItemBackground");
-            string itemField6 = AdaptationBase.GetItemField(dictionary, "target");
-            string text = string.IsNullOrEmpty(itemField) ? itemDefinition2 : itemField;
-            if (text.Contains("{") && text.Contains("}"))
+            string image = AdaptationBase.GetItemField(itemTags, "image");
+            string itemType = AdaptationBase.GetItemField(itemTags, "itemType");
+            string sound = AdaptationBase.GetItemField(itemTags, "sound");
+            string hideItemBackground = AdaptationBase.GetItemField(itemTags, "hideItemBackground");
+            string target = AdaptationBase.GetItemField(itemTags, "target");
+            string name = string.IsNullOrEmpty(itemText) ? untaggedDefinition : itemText;
+            if (name.Contains("{") && name.Contains("}"))
             {
-                text = itemField.Replace("{", string.Empty).Replace("}", string.Empty);
-                if (itemField4 == null)
+                name = itemText.Replace("{", string.Empty).Replace("}", string.Empty);
+                if (sound == null)
                 {
-                    itemField4 = text;
+                    sound = name;
                 }
             }
-            TrialItem trialItem = new TrialItem(text, itemField, itemField2);
+            TrialItem trialItem = new TrialItem(name, itemText, image);
             trialItem.SoundFolder = soundFolder;
-            if (itemField3 != null)
+            if (itemType != null)
             {
-                trialItem.itemType = (ItemType)((int)Enum.Parse(typeof(ItemType), itemField3));
+                trialItem.itemType = (ItemType)Enum.Parse(typeof(ItemType), itemType);
             }
-            if (itemField4 != null)
+            if (sound != null)
             {
-                trialItem.presetSoundName = itemField4;
+                trialItem.presetSoundName = sound;
             }
-            if (itemField5 != null)
+            if (hideItemBackground != null)
             {
-                trialItem.SetShowItemBackground(!bool.Parse(itemField5));
+                trialItem.SetShowItemBackground(!bool.Parse(hideItemBackground));
             }
-            if (itemField6 != null && bool.Parse(itemField6))
+            if (target != null && bool.Parse(target))
             {
                 trialItem.isTarget = true;
             }
@@ -651,15 +647,15 @@ namespace QuateVia.adaptation
         {
             for (int i = 0; i < tags.Length; i++)
             {
-                string text = tags[i] + "=\"";
-                int num = itemDefinition.IndexOf(text);
-                if (num >= 0)
+                string tagStart = tags[i] + "=\"";
+                int tagIndex = itemDefinition.IndexOf(tagStart);
+                if (tagIndex >= 0)
                 {
-                    int num2 = num + text.Length;
-                    int num3 = itemDefinition.IndexOf("\"", num2);
-                    string value = itemDefinition.Substring(num2, num3 - num2).Trim();
+                    int valueStart = tagIndex + tagStart.Length;
+                    int valueEnd = itemDefinition.IndexOf("\"", valueStart);
+                    string value = itemDefinition.Substring(valueStart, valueEnd - valueStart).Trim();
                     itemTags[tags[i]] = value;
-                    itemDefinition = itemDefinition.Remove(num, num3 - num + 1);
+                    itemDefinition = itemDefinition.Remove(tagIndex, valueEnd - tagIndex + 1);
                 }
             }
             return itemDefinition.Trim();
@@ -678,21 +674,21 @@ namespace QuateVia.adaptation
             {
                 return 0f;
             }
-            float num = 0f;
+            float knowledgeChange = 0f;
             if (correct)
             {
-                float num2 = (float)correctAnswersVisible / (float)(correctAnswersVisible + wrongAnswersVisible);
-                if ((double)num2 < 0.99)
+                float correctShare = (float)correctAnswersVisible / (float)(correctAnswersVisible + wrongAnswersVisible);
+                if (correctShare < 0.99)
                 {
-                    num = reliabilityMultiplier * (0.1f / (num2 + 0.04f)) * 3f;
+                    knowledgeChange = reliabilityMultiplier * (0.1f / (correctShare + 0.04f)) * 3f;
                 }
             }
             else
             {
-                float num2 = (float)wrongAnswersVisible / (float)(correctAnswersVisible + wrongAnswersVisible);
-                num = -reliabilityMultiplier * (1f / num2) * 3f;
+                float wrongShare = (float)wrongAnswersVisible / (float)(correctAnswersVisible + wrongAnswersVisible);
+                knowledgeChange = -reliabilityMultiplier * (1f / wrongShare) * 3f;
             }
-            return num;
+            return knowledgeChange;
         }
 
         internal static string HandleCase(string itemText, ItemCase letterCaseSetting)

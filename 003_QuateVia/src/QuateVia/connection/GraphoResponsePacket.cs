@@ -77,20 +77,20 @@ namespace QuateVia.connection
                     break;
                 case 3:
 
-                    int num = ReadLength(parameterData);
+                    int length = ReadLength(parameterData);
 
-                    byte[] buffer = parameterData.ReadBytes(num);
+                    byte[] buffer = parameterData.ReadBytes(length);
                     string text = Encoding.UTF8.GetString(buffer);
 
                     parameters.Add(text);
 
                     break;
                 case 5:
-                    int num6 = ReadLength(parameterData);
+                    int binaryLength = ReadLength(parameterData);
 
-                    byte[] buffer2 = parameterData.ReadBytes(num6);
+                    byte[] binary = parameterData.ReadBytes(binaryLength);
 
-                    parameters.Add(buffer2);
+                    parameters.Add(binary);
                     break;
 
                 case 6:
@@ -108,8 +108,8 @@ namespace QuateVia.connection
                     parameters.Add(IPAddress.HostToNetworkOrder(parameterData.ReadInt64()));
                     break;
                 case 8:
-                    long javaMietdSecond = IPAddress.HostToNetworkOrder(parameterData.ReadInt64());
-                    DateTime date = ConvertJavaMilliSecondToDateTime(javaMietdSecond);
+                    long javaMilliSeconds = IPAddress.HostToNetworkOrder(parameterData.ReadInt64());
+                    DateTime date = ConvertJavaMilliSecondToDateTime(javaMilliSeconds);
                     parameters.Add(date);
                     break;
                 case 9:

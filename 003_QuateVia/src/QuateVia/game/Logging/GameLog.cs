@@ -565,7 +565,7 @@ namespace QuateVia.game.Logging
 
         public static LogEventParameter[] GetSystemInfo()
         {
-            string[] array =
+            string[] keys =
             {
                 "devicePlatform",
                 "buildPlatform",
@@ -577,7 +577,7 @@ namespace QuateVia.game.Logging
                 "GPU RAM"
             };
 
-            string[] array2 =
+            string[] values =
             {
                 Application.platform.ToString(),
                 VersionInfo.Instance.platform.ToString(),
@@ -589,10 +589,10 @@ namespace QuateVia.game.Logging
                 SystemInfo.graphicsMemorySize.ToString()
             };
 
-            LogEventParameter[] logfields = new LogEventParameter[array.Length];
-            for (int i = 0; i < array.Length; i++)
+            LogEventParameter[] logfields = new LogEventParameter[keys.Length];
+            for (int i = 0; i < keys.Length; i++)
             {
-                logfields[i] = new LogEventParameter(array[i], array2[i]);
+                logfields[i] = new LogEventParameter(keys[i], values[i]);
             }
 
             return logfields;

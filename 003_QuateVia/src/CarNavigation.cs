@@ -182,7 +182,7 @@ public class CarNavigation : MonoBehaviour
 
             float rotationAngle = Vector3.Angle(direction.normalized, this.transform.forward);
 
-            float turningStep = (m_turningSpeed / (float)Mathf.Rad2Deg) * Time.deltaTime;
+            float turningStep = (m_turningSpeed / Mathf.Rad2Deg) * Time.deltaTime;
             this.transform.forward = Vector3.RotateTowards(this.transform.forward, direction, turningStep, 0).normalized;
 
             float movingStep = Mathf.Min(m_speed * Time.deltaTime, direction.magnitude);

@@ -75,7 +75,7 @@ public class PirateGameItemFactory : ItemFactory
 			float z = Vector3.Project(cloudLevel.position - terrainCamera.transform.position, terrainCamera.transform.forward).magnitude;
 
 			float aspect = Mathf.Clamp(terrainCamera.aspect, 1f, 1.4f);
-			float angle = (0.0174532924f * (float) terrainCamera.fieldOfView) * aspect / ((float) (predictedCount + 1));
+			float angle = (Mathf.Deg2Rad * terrainCamera.fieldOfView) * aspect / ((float) (predictedCount + 1));
 
 			for (int i = 0; i < n; i++) {
 				TrialItem item = selectedTrialItems[i];

@@ -343,11 +343,11 @@ namespace QuateVia.ingame.digging
             lookAtTime -= Time.deltaTime;
             if (lookAtTime < 0f)
             {
-                if ((int)UnityEngine.Random.Range(0, 2) == 0)
+                if (UnityEngine.Random.Range(0, 2) == 0)
                 {
                     avatarEyes.lookAtPosition = transform.position + new Vector3(UnityEngine.Random.Range(-5f, 5f), UnityEngine.Random.Range(-5f, 5f), 0);
 
-                    lookAtTime = (int)UnityEngine.Random.Range(2, 5);
+                    lookAtTime = UnityEngine.Random.Range(2, 5);
                 } else
                 {
                     GameObject[] ObjectsWithSpecifiedTag = GameObject.FindGameObjectsWithTag("TAG_INGAME");

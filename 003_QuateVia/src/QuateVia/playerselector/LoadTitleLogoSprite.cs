@@ -14,7 +14,7 @@ namespace QuateVia.playerselector
 
         void Awake()
         {
-            Sprite sprite = (Sprite)Resources.Load<Sprite>(filename);
+            Sprite sprite = Resources.Load<Sprite>(filename);
 
             if (sprite != null)
             {

@@ -94,7 +94,7 @@ namespace QuateVia.playerselector
                 targetScene = SceneName.ClassroomPC;
             }
 
-            Ekapeli.EkapeliInstance.ActivateModule((SceneName)targetScene);
+            Ekapeli.EkapeliInstance.ActivateModule(targetScene);
         }
     }
 }

@@ -1381,7 +1381,7 @@ namespace QuateVia.playerselector {
 			if (autoScroll.Stopped && visibleSelectablePlayers.IndexOf (selectablePlayer) == autoScroll.GetCenterIndex ()) {
 				selectablePlayer.enabled = false; //Disables further clicking
 				selectablePlayer.GetComponent<Button> ().enabled = false;
-				PlayerSelected ((SelectablePlayer)selectablePlayer);
+				PlayerSelected (selectablePlayer);
 			} else {
 				autoScroll.ScrollToTarget (visibleSelectablePlayers.IndexOf (selectablePlayer));
 			}

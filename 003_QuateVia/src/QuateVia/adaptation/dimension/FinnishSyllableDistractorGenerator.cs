@@ -163,7 +163,7 @@ namespace QuateVia.adaptation.dimension
 			switch (structure)
 			{
 			case SyllableStructure.UNDEFINED:
-				int rand = RandRange.RandInt(0,(int)target.Length);
+				int rand = RandRange.RandInt(0,target.Length);
 				char ch = target[rand];
 				sb.Append(target.Substring(0,rand));
 				if (Contains(voc,ch))
@@ -176,7 +176,7 @@ namespace QuateVia.adaptation.dimension
 				}
 				else 
 				{
-					sb.Append(target[RandRange.RandInt(0,(int)target.Length)]);
+					sb.Append(target[RandRange.RandInt(0,target.Length)]);
 				}
 				sb.Append(target.Substring(rand+1, target.Length-rand-1));
 				return sb.ToString();

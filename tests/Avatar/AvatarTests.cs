@@ -18,7 +18,7 @@ namespace QuateVia.Tests
 {
     public class AvatarTests : GameRun
     {
-        // Job 7, settings file: the avatar settings are saved with the player and read back as the selector reads
+        // Settings file: the avatar settings are saved with the player and read back as the selector reads
         // them; a corrupt file is renamed .bak and the player gets default settings of its gender.
         [Fact]
         public void AvatarSettingsAreReadBackAndACorruptFileIsRenamed()
@@ -47,7 +47,7 @@ namespace QuateVia.Tests
             Assert.Equal(Gender.girl, PlayerAvatarSettings.LoadFromFile(aino.playerID).Gender);
         }
 
-        // Job 7, expressions: happiness shows as the smile or the sad face of the head and fades back to neutral,
+        // Expressions: happiness shows as the smile or the sad face of the head and fades back to neutral,
         // unless the expression is held.
         [Fact]
         public void ExpressionsShowHappinessAndFade()
@@ -71,7 +71,7 @@ namespace QuateVia.Tests
             Assert.Equal(0f, expressions.Happiness);
         }
 
-        // Job 7, animation audio: the walk animation's footsteps play the step sounds in turn, never over each other,
+        // Animation audio: the walk animation's footsteps play the step sounds in turn, never over each other,
         // at a volume that follows the walking speed.
         [Fact]
         public void FootstepsPlayInTurnAtTheWalkingSpeed()
@@ -94,7 +94,7 @@ namespace QuateVia.Tests
             Assert.Equal(new[] { right }, Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying).Select(s => s.clip));
         }
 
-        // Job 7, AI path: the avatar walks its path to the target, the path's end is told to the listener, and its
+        // AI path: the avatar walks its path to the target, the path's end is told to the listener, and its
         // speed grows with its scale.
         [Fact]
         public void AvatarWalksItsPathAndItsSpeedFollowsItsScale()
@@ -116,7 +116,7 @@ namespace QuateVia.Tests
             Assert.Equal(4f, path.speed, 3);
         }
 
-        // Job 7, click-to-walk: a click on the ground puts the avatar's target (the shipped highlight) where the click
+        // Click-to-walk: a click on the ground puts the avatar's target (the shipped highlight) where the click
         // meets the ground, the highlight turns green for a reachable target, and the avatar walks there.
         [Fact]
         public void AvatarWalksToTheClickedPoint()
@@ -146,7 +146,7 @@ namespace QuateVia.Tests
             return avatar;
         }
 
-        // Job 7, colours and wearables: a colour card, acquired as the shop hands it over, unlocks its colour for the
+        // Colours and wearables: a colour card, acquired as the shop hands it over, unlocks its colour for the
         // player, and the avatar shows an unlocked colour chosen for its hair; a wearable card puts its item on the
         // avatar's bone and in the saved settings, and used again takes it off for the default.
         [Fact]
@@ -178,7 +178,7 @@ namespace QuateVia.Tests
             Assert.DoesNotContain(capID, player.avatarSettings.EquippedItems);
         }
 
-        // Job 7, TimedAvatarScaler: an avatar scaler card makes the player's avatar big for its minutes of play; the
+        // TimedAvatarScaler: an avatar scaler card makes the player's avatar big for its minutes of play; the
         // effect is kept in the progress, so that after a restart the player's avatar is big again at once; when the
         // time is up the avatar returns to its size.
         [Fact]
@@ -214,7 +214,7 @@ namespace QuateVia.Tests
             Assert.False(player.progress.Contains(ProgressID.avatarScalerData));
         }
 
-        // Job 7, profile exporter: the debug export asks for a folder and zips the players' data there.
+        // Profile exporter: the debug export asks for a folder and zips the players' data there.
         [Fact]
         public void ProfileExporterZipsThePlayersData()
         {

@@ -46,7 +46,7 @@ namespace QuateVia.Tests
             player.playedLevels.AddTimes(level.FullName, 1, 1);
         }
 
-        // Job 10, Default and Optimal: the first unpassed allowed level, a generic one in distinct concrete modules;
+        // Default and Optimal: the first unpassed allowed level, a generic one in distinct concrete modules;
         // a stream named in the settings gives random levels of it; a finished game offers nothing.
         [Fact]
         public void DefaultAndOptimalOfferTheFirstUnpassedAllowedLevel()
@@ -78,7 +78,7 @@ namespace QuateVia.Tests
             Assert.All(fromStream, level => Assert.Equal(stream.streamName, level.StreamName));
         }
 
-        // Job 10, EkapeliAlku: letter levels first, and what is left when the letter stream runs out; a high
+        // EkapeliAlku: letter levels first, and what is left when the letter stream runs out; a high
         // word-fluency index brings a word level first.
         [Fact]
         public void EkapeliAlkuMixesLetterWordAndFluencyLevels()
@@ -95,7 +95,7 @@ namespace QuateVia.Tests
             Assert.Equal(words, Assert.Single(NextLevels(chooser(), 1)).StreamName);
         }
 
-        // Job 10, EkapeliMaahanmuuttaja, built as GameSettings builds it for the immigrant game: the levels of the
+        // EkapeliMaahanmuuttaja, built as GameSettings builds it for the immigrant game: the levels of the
         // player's language (levels/levels-ru.txt), the main stream in order, every third try with the first story
         // level added; a finished main stream offers nothing.
         [Fact]

@@ -71,7 +71,7 @@ namespace QuateVia.Tests
             return desk;
         }
 
-        // Job 8: the selector finds the next level through the game's chooser and starts it through GameHandler into
+        // The selector finds the next level through the game's chooser and starts it through GameHandler into
         // its module's scene; the level is played to its end there, and the selector shows the next level, with the
         // result recorded in the played levels (its stars) and the play time counted.
         [Fact]
@@ -114,7 +114,7 @@ namespace QuateVia.Tests
             Assert.Equal(levels[at + 1].VisibleName, CreateDeskScene().headerText.text);
         }
 
-        // Job 6, the selectors' common part: the pending coins become the player's coins when the selector starts; the
+        // The selectors' common part: the pending coins become the player's coins when the selector starts; the
         // queued level starts from it before the chosen one and leaves the queue when the selector is back; its exit
         // button opens the player selector.
         [Fact]
@@ -140,7 +140,7 @@ namespace QuateVia.Tests
             Assert.Equal(SceneName.PlayerSelector.ToString(), SceneManager.GetActiveScene().name);
         }
 
-        // Job 9, desk: when every level is passed the desk shows the diploma instead of a next level.
+        // Desk: when every level is passed the desk shows the diploma instead of a next level.
         [Fact]
         public void DeskShowsTheDiplomaWhenEveryLevelIsPassed()
         {
@@ -153,7 +153,7 @@ namespace QuateVia.Tests
             Assert.Null(desk.levelButton.GetComponent<EventDispatcher>());
         }
 
-        // Job 9, list: a button per stream and per level of the selected stream, a passed level coloured and its
+        // List: a button per stream and per level of the selected stream, a passed level coloured and its
         // tries shown; a generic level asks for its module first and then starts in the chosen one.
         [Fact]
         public void ListSelectorListsStreamsAndLevelsAndStartsAGenericLevelInTheChosenModule()

@@ -81,7 +81,7 @@ namespace QuateVia.Tests
             player.playedLevels.AddTimes(level.FullName, 1, 1);
         }
 
-        // Job 9, stars: the streams after the first unfinished one are locked; in a stream each level shows the stars
+        // Stars: the streams after the first unfinished one are locked; in a stream each level shows the stars
         // of its best result and the levels after the first unplayed one are locked; a finished stream's bronze chest
         // opens once and is remembered.
         [Fact]
@@ -124,7 +124,7 @@ namespace QuateVia.Tests
             Assert.Equal(StarsLevelSelector.StarsLevelSelectorState.StreamView, selector.State);
         }
 
-        // Job 7: in a finished stream the next-stream button names the next stream and shows its levels; a stream
+        // In a finished stream the next-stream button names the next stream and shows its levels; a stream
         // button's stats button opens that stream's stats, a row per level.
         [Fact]
         public void NextStreamButtonShowsTheNextStreamAndTheStatsButtonItsStats()

@@ -90,7 +90,7 @@ namespace QuateVia.Tests
             return map;
         }
 
-        // Job 9, map: the first visit lays out a batch of the next levels with decorations on the grid and saves it;
+        // Map: the first visit lays out a batch of the next levels with decorations on the grid and saves it;
         // the avatar walks to the clicked level, which starts through GameHandler; back on the map the batch is read
         // back as finished and the next batch follows it.
         [Fact]
@@ -151,7 +151,7 @@ namespace QuateVia.Tests
             Assert.True(SavedMap(player)[0].IsFinished);
         }
 
-        // Job 12: Esc on the map clicks the menu button, which opens the level selector's pause menu; while a menu is
+        // Esc on the map clicks the menu button, which opens the level selector's pause menu; while a menu is
         // open, Esc does nothing.
         [Fact]
         public void EscClicksTheMenuButtonUnlessAMenuIsOpen()

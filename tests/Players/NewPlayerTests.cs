@@ -62,7 +62,7 @@ namespace QuateVia.Tests
             return form.createButton.interactable;
         }
 
-        // Job 5: the form refuses an empty, a too short and a taken name and cleans the typed one; the new player
+        // The form refuses an empty, a too short and a taken name and cleans the typed one; the new player
         // goes through the avatar customization, is registered and saved, and the player selector shows it.
         [Fact]
         public void NewPlayerIsCreatedThroughTheFormAndTheAvatarAndSaved()
@@ -110,7 +110,7 @@ namespace QuateVia.Tests
             PlayerSelector.highlightNewPlayer = false;
         }
 
-        // Job 5, research form: a game that asks player codes opens it; the code is validated on the server, one that
+        // Research form: a game that asks player codes opens it; the code is validated on the server, one that
         // another player has is refused with a message, a free one goes on to the avatar customization.
         [Fact]
         public void ResearchFormValidatesTheCodeOnTheServer()

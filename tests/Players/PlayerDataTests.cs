@@ -11,7 +11,7 @@ namespace QuateVia.Tests
 {
     public class PlayerDataTests : GameRun
     {
-        // Job 1: a player registered offline is saved, loaded back through its group, re-keyed to a server id and deleted;
+        // A player registered offline is saved, loaded back through its group, re-keyed to a server id and deleted;
         // a corrupt player file is renamed .bak and the player left out of the group.
         [Fact]
         public void PlayerIsSavedLoadedRekeyedAndDeleted()
@@ -57,7 +57,7 @@ namespace QuateVia.Tests
             Assert.Empty(LocalUser.CurrentGroup.Players);
         }
 
-        // Job 2: a list in the progress changed in place is still saved by PlayerDataSaver (and counts a point).
+        // A list in the progress changed in place is still saved by PlayerDataSaver (and counts a point).
         [Fact]
         public void InPlaceProgressChangeIsSaved()
         {
@@ -71,7 +71,7 @@ namespace QuateVia.Tests
             Assert.Equal(new[] { 11, 12 }, PlayerProgress.LoadFromFile(player.playerID).GetSetting<System.Collections.Generic.List<int>>(ProgressID.unlockedHairColors));
         }
 
-        // Job 2 and job 7's stats providers: at a level's end the mini-logs go through the game's processing pipeline;
+        // The stats providers: at a level's end the mini-logs go through the game's processing pipeline;
         // letter confusions become an alert and the words read give the reading level and speed, both kept in the
         // overview that the player manager shows.
         [Fact]
@@ -106,7 +106,7 @@ namespace QuateVia.Tests
             Assert.Equal(4, stats.GetBasicStatRows(player).Count);
         }
 
-        // Job 3: the current, test and exit player, and the registry of local players with unique temporary ids.
+        // The current, test and exit player, and the registry of local players with unique temporary ids.
         [Fact]
         public void CurrentTestAndExitPlayerAndLocalRegistry()
         {

@@ -86,7 +86,7 @@ namespace QuateVia.Tests
                 .OrderBy(p => p.transform.GetSiblingIndex()).ToArray();
         }
 
-        // Job 4: the selector lists the players of the current group (the latest played first), finds them by a
+        // The selector lists the players of the current group (the latest played first), finds them by a
         // search, and a click on the centred player chooses it, loads its data and opens the level selector.
         [Fact]
         public void SelectorListsSearchesAndChoosesAPlayer()
@@ -111,7 +111,7 @@ namespace QuateVia.Tests
             Assert.Equal(eero.playerID, PlayerSelector.LoadLatestPlayersFile()[0]);
         }
 
-        // Item 3: a player shown in the selector gets its thumbnail (its avatar taken by the thumbnail camera) in its
+        // A player shown in the selector gets its thumbnail (its avatar taken by the thumbnail camera) in its
         // file, which a fresh copy of the player reads back.
         [Fact]
         public void ShownPlayerGetsAThumbnailThatAFreshCopyReads()
@@ -127,7 +127,7 @@ namespace QuateVia.Tests
             Assert.Equal(256, fresh.Thumbnail.width);
         }
 
-        // Item 4: leaving the selector by its exit button quits the game at once offline; with a logged-in user's player
+        // Leaving the selector by its exit button quits the game at once offline; with a logged-in user's player
         // data not yet sent, the exit info shows and the game quits once the data is sent.
         [Fact]
         public void LeavingTheSelectorQuitsOnceTheDataIsSent()
@@ -158,7 +158,7 @@ namespace QuateVia.Tests
             }
         }
 
-        // Item 5: with more than five players the search field shows; typed text is cleaned and searched, and a search
+        // With more than five players the search field shows; typed text is cleaned and searched, and a search
         // with no match shows the field's exclamation and marks it red.
         [Fact]
         public void SearchFieldCleansTheTextAndMarksANoMatch()
@@ -182,7 +182,7 @@ namespace QuateVia.Tests
 
         static string BaseLevelSelectorScene { get { return QuateVia.levelselector.BaseLevelSelector.DefaultLevelSelectorType.ToString(); } }
 
-        // Job 4: the test player only after the confirm dialog says yes; a deleted player leaves the selector
+        // The test player only after the confirm dialog says yes; a deleted player leaves the selector
         // (its own entry, also after the list was rebuilt in another order).
         [Fact]
         public void TestPlayerIsConfirmedAndADeletedPlayerLeavesTheList()
@@ -214,7 +214,7 @@ namespace QuateVia.Tests
             Assert.Equal(BaseLevelSelectorScene, SceneManager.GetActiveScene().name);
         }
 
-        // Job 4, the cheat player: a new player with every card the game offers in its inventory, its avatar wearing
+        // The cheat player: a new player with every card the game offers in its inventory, its avatar wearing
         // the wearable cards' items; both are saved.
         [Fact]
         public void CheatPlayerOwnsEveryCardAndWearsTheWearables()
@@ -239,7 +239,7 @@ namespace QuateVia.Tests
             Assert.Subset(wearables.ToHashSet(), saved.avatarSettings.EquippedItems.ToHashSet());
         }
 
-        // Job 4: an expired build stops at the expiry notice and lists no players.
+        // An expired build stops at the expiry notice and lists no players.
         [Fact]
         public void ExpiredBuildListsNoPlayers()
         {
@@ -252,7 +252,7 @@ namespace QuateVia.Tests
             Assert.Empty(ShownPlayers());
         }
 
-        // Job 4: choosing another group of the user in the group list shows that group's players.
+        // Choosing another group of the user in the group list shows that group's players.
         [Fact]
         public void SwitchingTheGroupShowsItsPlayers()
         {
@@ -281,7 +281,7 @@ namespace QuateVia.Tests
             Assert.Equal(new[] { "Eero" }, ShownPlayers().Select(p => p.playerName.text));
         }
 
-        // Job 26: the player manager, as its scene holds it with the shipped card and the expanded card's rows, lists the
+        // The player manager, as its scene holds it with the shipped card and the expanded card's rows, lists the
         // group's players by name; archiving a selected one writes its id to the user's ArchivedPlayers file, takes its
         // card away and out of the player selector; the archived tab lists it, its expanded card shows its stat rows,
         // and unarchiving brings it back.
@@ -352,7 +352,7 @@ namespace QuateVia.Tests
             Assert.Equal(new[] { "Aino", "Eero" }, Cards().Select(c => c.nameText.text));
         }
 
-        // Job 11: in the selector of a logged-in user whose server does not answer, the profiles fail to load and the
+        // In the selector of a logged-in user whose server does not answer, the profiles fail to load and the
         // connection warning shows.
         [Fact]
         public void ConnectionWarningShowsWhenTheServerDoesNotAnswer()
@@ -371,7 +371,7 @@ namespace QuateVia.Tests
             }
         }
 
-        // Job 4 for a new account, whose group has no players on the server: the selector's loading ends, as choosing
+        // For a new account, whose group has no players on the server: the selector's loading ends, as choosing
         // a player waits for it.
         [Fact]
         public void LoadingEndsWhenTheServerListsNoPlayers()
@@ -402,7 +402,7 @@ namespace QuateVia.Tests
             return (adopter, forceSync);
         }
 
-        // Job 6: when a user logs in on this device, the selector offers its local players for adoption; the chosen
+        // When a user logs in on this device, the selector offers its local players for adoption; the chosen
         // ones are registered into the account, their progress sent, and the selector shows them. Then the force-sync
         // menu's upload and download.
         [Fact]

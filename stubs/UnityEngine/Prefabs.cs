@@ -18,7 +18,7 @@
 //               for a UnityEvent: an array of persistent listeners
 //                 [ { "$ref": "path", "$type": "Component", "method": "Name", "arg": value (optional fixed argument) } ].
 // A ScriptableObject asset ("<name>.json") is one JSON object of its fields, given as in a component ($ref aside).
-// How to add a prefab: put "<Name>.prefab" under 003_QuateVia/Resources (in the folder the code's path names), holding the
+// How to add a prefab: put "<Name>.prefab" under Resources (in the folder the code's path names), holding the
 // components the code gets from it and the fields it reads; a field left out keeps the value the class gives it.
 using System;
 using System.Collections;

@@ -106,9 +106,7 @@ namespace QuateVia.Analysis {
 						bool allSaved = true;
 						for(int j = 0; j < miniLogs.Count; j++) {
 							ProtoMiniLog log = miniLogs[j];
-							SaveMiniLog(log, false);
-							FileInfo savedFile = DataStorage.Instance.GetPlayerGameFile(playerID, string.Format("{0}/{1}{2}", UNSYNCHED_MINILOGS_DIR, log.startDate, MINILOG_EXTENSION));
-							allSaved &= savedFile.Exists;
+							allSaved &= SaveMiniLog(log, false);
 						}
 						//delete original file
 						if(allSaved) {
@@ -150,7 +148,8 @@ namespace QuateVia.Analysis {
 			}
 		}
 
-		public void SaveMiniLog(ProtoMiniLog miniLog, bool addToLogsList = true) {
+		/// <returns>Whether the mini-log was written to its file.</returns>
+		public bool SaveMiniLog(ProtoMiniLog miniLog, bool addToLogsList = true) {
 			if(addToLogsList) {
 				if(_miniLogs.Contains(miniLog)) {
 					throw new InvalidOperationException("MiniLog with date " + miniLog.startDate + " already exists!");
@@ -163,8 +162,10 @@ namespace QuateVia.Analysis {
 				string miniLogFileName = string.Format("{0}/{1}{2}", UNSYNCHED_MINILOGS_DIR, miniLog.startDate, MINILOG_EXTENSION);
 				FileInfo file = DataStorage.Instance.GetPlayerGameFile(playerID, miniLogFileName);
 				FileOperations.WriteBinaryFileAuto(miniLogBytes, file, FileFlags.Aes);
+				return true;
 			} catch(Exception ex) {
 				Debug.LogException(ex);
+				return false;
 			}
 		}
 

@@ -106,7 +106,7 @@ namespace QuateVia.connection
         {
 
             AddDataBytes(dataTypeDate);
-            var time = GraphoResponsePacket.ConvertDateTimeToJavaMilliSecond(value.Kind == DateTimeKind.Local ? value.ToUniversalTime() : value);
+            var time = GraphoResponsePacket.ConvertDateTimeToJavaMilliSecond(value);
             parameterStream.Write(IPAddress.HostToNetworkOrder(time));
 
 

@@ -143,7 +143,7 @@ namespace QuateVia.connection
         public static long ConvertDateTimeToJavaMilliSecond(DateTime time)
         {
             var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            var ms = time.Subtract(epoch).Ticks / TimeSpan.TicksPerMillisecond;
+            var ms = (time.Kind == DateTimeKind.Local ? time.ToUniversalTime() : time).Subtract(epoch).Ticks / TimeSpan.TicksPerMillisecond;
             return ms;
         }
 

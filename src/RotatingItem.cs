@@ -126,14 +126,14 @@ public class RotatingItem : MonoBehaviour
 
 		plate.GetComponent<Rigidbody>().isKinematic = true;
 
+		StopRotating();
+
 		if (plate.transform.localEulerAngles.sqrMagnitude > 0.0001f)
 		{
 			var tween = GoKitLite.instance.localRotationTo(plate.transform, 0.5f, Vector3.zero)
 				.setEaseFunction(GoKitLiteEasing.Linear.EaseNone);
 			this.facingTweenId = tween.getId();
 		}
-
-		StopRotating();
 
 		Vector3 targetRotation;
 		switch (position)

@@ -37,11 +37,11 @@ public class ProgressDialog : BaseDialog
         if (iconTexture != null)
         {
             iconSize = new Vector2(iconTexture.width, iconTexture.height);
+            var widthFactor = iconTextureSize / iconSize.x;
+            var heightFactor = iconTextureSize / iconSize.y;
+            var scale = Mathf.Min(widthFactor, heightFactor);
+            iconSize = new Vector2(iconSize.x * scale, iconSize.y * scale);
         }
-        var widthFactor = iconTextureSize / iconSize.x;
-        var heightFactor = iconTextureSize / iconSize.y;
-        var scale = Mathf.Min(widthFactor, heightFactor);
-        iconSize = new Vector2(iconSize.x * scale, iconSize.y * scale);
         updateSize = true;
     }
 

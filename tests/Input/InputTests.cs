@@ -126,6 +126,8 @@ namespace QuateVia.Tests
             GUIHandler.ShowProgressDialog(new ProgressParams("download", 0, 2, false, null) { cancelListener = (sender, args) => canceled++ });
             PlayerLoop.RunFrame();
             Assert.True(GUIHandler.IsEnabled);
+            // The dialog has no icon texture: its window still gets a size
+            Assert.True(GameObject.Find("ProgressDialog").GetComponent<ProgressDialog>().windowRect.height > 0);
             GUIHandler.ShowProgressDialog(new ProgressParams("upload", 4, 4, true, null) { hide = true });
             PlayerLoop.RunFrame();
             Assert.True(GUIHandler.IsEnabled);

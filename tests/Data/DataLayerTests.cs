@@ -37,6 +37,17 @@ namespace QuateVia.Tests
             Assert.Equal(new[] { 0.5f, 1f }, progress);
             Assert.Equal("second", ZipFileExtractor.ReadZipAsString(new FileInfo(zip), "sub/b.log"));
 
+            // Two source folders go to the one archive
+            string more = Path.Combine(dir, "more");
+            Directory.CreateDirectory(more);
+            File.WriteAllText(Path.Combine(more, "c.log"), "third");
+            progress.Clear();
+            archive = new ArchiveInfo { sourceFolderPaths = source + "|" + more, destinationArchivePath = zip };
+            Assert.Equal(ProcessDoneResult.OK, new ZipFileCreator().CompressFiles(progress.Add, archive));
+            Assert.Equal(1f, progress[progress.Count - 1]);
+            Assert.Equal("second", ZipFileExtractor.ReadZipAsString(new FileInfo(zip), "sub/b.log"));
+            Assert.Equal("third", ZipFileExtractor.ReadZipAsString(new FileInfo(zip), "c.log"));
+
             progress.Clear();
             string target = Path.Combine(dir, "extracted");
             new ZipFileExtractor().ExtractFiles(progress.Add, new ExtractInfo(zip, target));

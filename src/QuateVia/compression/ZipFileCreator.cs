@@ -95,7 +95,28 @@ namespace QuateVia.compression{
                     fastZip.CreateEmptyDirectories = false;
                     try
                     {
-                        fastZip.CreateZip(archive.destinationArchivePath, sourceFile.FullName, true, null);
+                        if (path == paths[0])
+                        {
+                            fastZip.CreateZip(archive.destinationArchivePath, sourceFile.FullName, true, null);
+                        }
+                        else
+                        {
+                            // The following folders are added to the archive that the first one created
+                            using (ZipFile zipFile = new ZipFile(archive.destinationArchivePath))
+                            {
+                                zipFile.NameTransform = new ZipNameTransform(sourceFile.FullName);
+                                zipFile.BeginUpdate();
+                                foreach (string file in Directory.GetFiles(sourceFile.FullName, "*", SearchOption.AllDirectories))
+                                {
+                                    zipFile.Add(file);
+                                    if (progressListener != null)
+                                    {
+                                        ProcessFileMethod(this, new ScanEventArgs(file));
+                                    }
+                                }
+                                zipFile.CommitUpdate();
+                            }
+                        }
                     }catch(Exception e)
                     {
                         Debug.LogError("ZipFileCreator.CompressFiles - error compressing " + archive.destinationArchivePath + " to " + sourceFile.FullName);

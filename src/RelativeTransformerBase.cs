@@ -37,6 +37,10 @@ public abstract class RelativeTransformerBase : MonoBehaviour
 			if( m_parentTransform != value )
 			{
 				m_parentTransform = value;
+				if( m_parentBounds != null )
+				{
+					m_parentBounds.ChangedListener -= HandleBoundsChanged;
+				}
             
 	            if( value != null )
 				{
@@ -46,6 +50,7 @@ public abstract class RelativeTransformerBase : MonoBehaviour
 					{
 						m_parentBounds = value.gameObject.AddComponent<BoundsReader>();
 					}
+					m_parentBounds.ChangedListener += HandleBoundsChanged;
 				}
 	            else
 	            {
@@ -102,6 +107,7 @@ public abstract class RelativeTransformerBase : MonoBehaviour
 		OwnBoundsReader.ChangedListener += HandleBoundsChanged;
 		if(m_parentBounds != null)
 		{
+			m_parentBounds.ChangedListener -= HandleBoundsChanged;
 			m_parentBounds.ChangedListener += HandleBoundsChanged;
 		}
 

@@ -138,6 +138,14 @@ namespace QuateVia.Tests
             {
                 Screen.SetResolution(1280, 720, false);
             }
+
+            // Placed relative to another object later, the badge follows that object when it moves
+            SpriteRenderer card = Sprite("Card");
+            badgePlace.RelativeTo = card.transform;
+            PlayerLoop.Run(2);
+            card.transform.position = new Vector3(-2f, -1f, 0f);
+            PlayerLoop.Run(2);
+            Assert.Equal((Vector2)card.bounds.min, (Vector2)badge.bounds.min);
         }
 
         // Screen and UI fades: the screen fade goes from its colour to the other in its time and then turns itself off; a

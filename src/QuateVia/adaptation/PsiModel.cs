@@ -53,7 +53,7 @@ namespace QuateVia.adaptation
         }
 
         /// <summary>Adds the answer (1 = correct, 0 = wrong) given at stimulus level x.</summary>
-        public void update(int x, int response)
+        public void update(double x, int response)
         {
             double total = 0;
             for (int a = 0; a < paramValues[0].Length; a++)
